@@ -1,0 +1,34 @@
+using Microsoft.Extensions.DependencyInjection;
+using Volo.Abp.Application;
+using Volo.Abp.AutoMapper;
+using Volo.Abp.Domain;
+using Volo.Abp.Identity;
+using Volo.Abp.Modularity;
+using QuaviNia.XTime.Site;
+
+namespace QuaviNia.XTime.Shop;
+
+[DependsOn(
+    typeof(ShopDomainModule),
+    typeof(ShopApplicationContractsModule),
+    typeof(AbpDddApplicationModule),
+    typeof(AbpIdentityApplicationModule),
+    typeof(AbpAutoMapperModule),
+    typeof(SiteApplicationModule)
+    )]
+public class ShopApplicationModule : AbpModule
+{
+    public override void ConfigureServices(ServiceConfigurationContext context)
+    {
+        // Registers a mapper bound to this module's context; ShopAppService picks it via
+        // ObjectMapperContext, so both must name the same type.
+        context.Services.AddAutoMapperObjectMapper<ShopApplicationModule>();
+
+        Configure<AbpAutoMapperOptions>(options =>
+        {
+            // Unmapped destination members in this assembly's profiles then surface only at
+            // runtime.
+            options.AddMaps<ShopApplicationModule>(false); // Add the 'false' to disable validation for this module.
+        });
+    }
+}
