@@ -277,7 +277,7 @@ public class UserAddressesAppService : ApplicationService, IUserAddressesAppServ
 
             if (!_currentUser.Id.HasValue)
             {
-                response.Status = ResponseStatus.NotFound;
+                response.Status = ResponseStatus.NoLoggedIn;
                 response.Message = "用户未登录";
                 return response;
             }

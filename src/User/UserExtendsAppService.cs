@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Authorization;
 using Volo.Abp.Application.Services;
-using QuaviNia.XTime.Common;
 using QuaviNia.XTime.Shop.Domain;
 
 namespace QuaviNia.XTime.Shop.User;

@@ -1,0 +1,34 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using QuaviNia.XTime.Shop.EntityFrameworkCore;
+using Volo.Abp;
+using Volo.Abp.Castle;
+using Volo.Abp.Modularity;
+
+namespace QuaviNia.XTime.Shop.Example;
+
+/// <summary>
+/// The host's part: the shop with its database, Redis as the distributed cache, the request's HttpContext,
+/// and interception of service calls; the schema is made from the model at start.
+/// </summary>
+[DependsOn(
+    typeof(ShopApplicationModule),
+    typeof(ShopEntityFrameworkCoreModule),
+    typeof(AbpCastleCoreModule)
+    )]
+public class ShopExampleModule : AbpModule
+{
+    public override void ConfigureServices(ServiceConfigurationContext context)
+    {
+        var configuration = context.Services.GetConfiguration();
+        context.Services.AddStackExchangeRedisCache(options => options.Configuration = configuration["Redis:Configuration"]);
+        context.Services.AddHttpContextAccessor();
+    }
+
+    public override void OnApplicationInitialization(ApplicationInitializationContext context)
+    {
+        using var scope = context.ServiceProvider.CreateScope();
+        scope.ServiceProvider.GetRequiredService<ShopDbContext>().Database.EnsureCreated();
+    }
+}

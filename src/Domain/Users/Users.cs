@@ -1,0 +1,10 @@
+using Volo.Abp.Domain.Entities;
+
+namespace QuaviNia.XTime.Shop.Domain.Users;
+
+/// <summary>
+/// A shop user; the shop's own data about a signed-in account.
+/// </summary>
+public class Users : AggregateRoot<Guid>
+{
+}

@@ -1,0 +1,21 @@
+namespace QuaviNia.XTime.Helper;
+
+public static class JsonHelper
+{
+    /// <summary>
+    /// Copies each readable property of the source to the target's writable property of the same name, where
+    /// the value's type fits it.
+    /// </summary>
+    public static void CopyProperties(object source, object target)
+    {
+        var targetProperties = target.GetType().GetProperties().Where(p => p.CanWrite).ToDictionary(p => p.Name);
+        foreach (var sourceProperty in source.GetType().GetProperties().Where(p => p.CanRead && p.GetIndexParameters().Length == 0))
+        {
+            if (targetProperties.TryGetValue(sourceProperty.Name, out var targetProperty)
+                && targetProperty.PropertyType.IsAssignableFrom(sourceProperty.PropertyType))
+            {
+                targetProperty.SetValue(target, sourceProperty.GetValue(source));
+            }
+        }
+    }
+}

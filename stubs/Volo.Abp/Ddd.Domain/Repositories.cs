@@ -1,0 +1,28 @@
+// Stand-in for ABP's Volo.Abp.Ddd.Domain repository contracts (package not served): the members the project
+// calls. EfCoreRepository in ../EntityFrameworkCore implements them over EF Core.
+using System.Linq.Expressions;
+using Volo.Abp.Domain.Entities;
+
+namespace Volo.Abp.Domain.Repositories
+{
+    public interface IRepository<TEntity> where TEntity : class
+    {
+        /// <summary>The one entity that matches, or null; more than one match throws.</summary>
+        Task<TEntity> FindAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = true, CancellationToken cancellationToken = default);
+
+        Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = false, CancellationToken cancellationToken = default);
+
+        /// <summary>An EF Core query over the entity's table, with the data filters applied; valid inside the unit of work.</summary>
+        Task<IQueryable<TEntity>> GetQueryableAsync();
+
+        Task<TEntity> InsertAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default);
+
+        Task<TEntity> UpdateAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default);
+
+        Task DeleteAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default);
+    }
+
+    public interface IRepository<TEntity, TKey> : IRepository<TEntity> where TEntity : class, IEntity<TKey>
+    {
+    }
+}

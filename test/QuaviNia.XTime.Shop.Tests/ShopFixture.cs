@@ -1,0 +1,69 @@
+using System.Security.Claims;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using QuaviNia.XTime.Shop.EntityFrameworkCore;
+using QuaviNia.XTime.Shop.Example;
+using QuaviNia.XTime.Site.Site;
+using Volo.Abp;
+using Volo.Abp.Security.Claims;
+using Volo.Abp.Uow;
+
+namespace QuaviNia.XTime.Shop.Tests;
+
+/// <summary>
+/// Boots the example's module once per run against a fresh shop_test database.
+/// </summary>
+public sealed class ShopFixture : IAsyncLifetime
+{
+    private IAbpApplicationWithInternalServiceProvider _application;
+
+    public IServiceProvider Services => _application.ServiceProvider;
+
+    public async Task InitializeAsync()
+    {
+        Environment.SetEnvironmentVariable("Abp__Telemetry__IsEnabled", "false");
+        var settings = new ConfigurationBuilder().SetBasePath(AppContext.BaseDirectory).AddJsonFile("appsettings.json").AddEnvironmentVariables().Build();
+        var configuration = new ConfigurationBuilder()
+            .AddConfiguration(settings)
+            .AddInMemoryCollection(new Dictionary<string, string> { ["ConnectionStrings:Default"] = settings.GetConnectionString("Test") })
+            .Build();
+        _application = await AbpApplicationFactory.CreateAsync<ShopExampleModule>(options => options.Services.ReplaceConfiguration(configuration));
+        await _application.InitializeAsync();
+        using var scope = _application.ServiceProvider.CreateScope();
+        var database = scope.ServiceProvider.GetRequiredService<ShopDbContext>().Database;
+        await database.EnsureDeletedAsync();
+        await database.EnsureCreatedAsync();
+    }
+
+    public async Task DisposeAsync()
+    {
+        await _application.ShutdownAsync();
+        _application.Dispose();
+    }
+
+    /// <summary>Makes the user (null: nobody) the caller until the result is disposed.</summary>
+    public IDisposable SignIn(Guid? userId)
+    {
+        var claims = userId.HasValue ? new[] { new Claim(AbpClaimTypes.UserId, userId.Value.ToString()) } : Array.Empty<Claim>();
+        var principal = new ClaimsPrincipal(new ClaimsIdentity(claims, userId.HasValue ? "test" : null));
+        return Services.GetRequiredService<ICurrentPrincipalAccessor>().Change(principal);
+    }
+
+    /// <summary>Resolves a service as the example does, so that its interceptors run.</summary>
+    public T Get<T>() => Services.GetRequiredService<T>();
+
+    /// <summary>A new site with a code of its own; no job creates sites.</summary>
+    public async Task<string> CreateSiteAsync()
+    {
+        var code = "site-" + Guid.NewGuid().ToString("N")[..12];
+        using var unitOfWork = Get<IUnitOfWorkManager>().Begin();
+        await Get<ISitesRepository>().InsertAsync(new Sites { Code = code });
+        await unitOfWork.CompleteAsync();
+        return code;
+    }
+}
+
+[CollectionDefinition(nameof(ShopCollection))]
+public class ShopCollection : ICollectionFixture<ShopFixture>
+{
+}
