@@ -12,6 +12,10 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
 {
     public DbSet<UserAddresses> UserAddresses { get; set; }
 
+    public DbSet<UserInvoiceTitles> UserInvoiceTitles { get; set; }
+
+    public DbSet<UserPoints> UserPoints { get; set; }
+
     public DbSet<Domain.Users.Users> Users { get; set; }
 
     public DbSet<Sites> Sites { get; set; }

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using QuaviNia.XTime.Enum;
 using QuaviNia.XTime.Shop.Enum;
-using QuaviNia.XTime.Shop.Services;
 using QuaviNia.XTime.Shop.User.Dto;
 using QuaviNia.XTime.Site.Site;
 using Microsoft.AspNetCore.Authorization;

@@ -6,6 +6,7 @@ namespace QuaviNia.XTime.Enum;
 public enum ResponseStatus
 {
     Success = 200,
+    ParameterInvalid = 400,
     NoLoggedIn = 401,
     NotFound = 404,
     ServerError = 500

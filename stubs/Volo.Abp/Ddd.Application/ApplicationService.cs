@@ -9,6 +9,7 @@ using Volo.Abp.Domain;
 using Volo.Abp.Modularity;
 using Volo.Abp.ObjectMapping;
 using Volo.Abp.Uow;
+using Volo.Abp.Users;
 
 namespace Volo.Abp.Application
 {
@@ -35,6 +36,8 @@ namespace Volo.Abp.Application.Services
         /// <summary>The context type of the IObjectMapper&lt;TContext&gt; that ObjectMapper uses; null takes the default mapper.</summary>
         protected Type ObjectMapperContext { get; set; }
 
+        protected ICurrentUser CurrentUser => LazyServiceProvider.LazyGetRequiredService<ICurrentUser>();
+
         protected IObjectMapper ObjectMapper => ObjectMapperContext == null
             ? LazyServiceProvider.LazyGetRequiredService<IObjectMapper>()
             : (IObjectMapper)LazyServiceProvider.LazyGetRequiredService(typeof(IObjectMapper<>).MakeGenericType(ObjectMapperContext));
@@ -59,6 +62,10 @@ namespace Volo.Abp.Application.Dtos
     {
         public long TotalCount { get; set; }
         public IReadOnlyList<T> Items { get; set; }
+
+        public PagedResultDto()
+        {
+        }
 
         public PagedResultDto(long totalCount, IReadOnlyList<T> items)
         {
