@@ -1,7 +1,12 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Payments.Transfer;
 using QuaviNia.XTime.Shop.EntityFrameworkCore;
+using RedLockNet;
+using RedLockNet.SERedis;
+using RedLockNet.SERedis.Configuration;
+using StackExchange.Redis;
 using Volo.Abp;
 using Volo.Abp.Castle;
 using Volo.Abp.Modularity;
@@ -9,8 +14,8 @@ using Volo.Abp.Modularity;
 namespace QuaviNia.XTime.Shop.Example;
 
 /// <summary>
-/// The host's part: the shop with its database, Redis as the distributed cache, the request's HttpContext,
-/// and interception of service calls; the schema is made from the model at start.
+/// The host's part: the shop with its database, Redis as the distributed cache and for RedLock locks, the
+/// request's HttpContext, the payment transfer stand-in, and interception of service calls; the schema is made from the model at start.
 /// </summary>
 [DependsOn(
     typeof(ShopApplicationModule),
@@ -24,6 +29,8 @@ public class ShopExampleModule : AbpModule
         var configuration = context.Services.GetConfiguration();
         context.Services.AddStackExchangeRedisCache(options => options.Configuration = configuration["Redis:Configuration"]);
         context.Services.AddHttpContextAccessor();
+        context.Services.AddSingleton<IDistributedLockFactory>(_ => RedLockFactory.Create(new List<RedLockMultiplexer> { ConnectionMultiplexer.Connect(configuration["Redis:Configuration"]) }));
+        context.Services.AddSingleton<ITransferClient, StandInTransferClient>();
     }
 
     public override void OnApplicationInitialization(ApplicationInitializationContext context)

@@ -1,6 +1,8 @@
 using AutoMapper;
 using QuaviNia.XTime.Shop.User;
 using QuaviNia.XTime.Shop.User.Dto;
+using QuaviNia.XTime.Site.User;
+using QuaviNia.XTime.Site.User.Dtos;
 
 namespace QuaviNia.XTime.Shop;
 
@@ -14,5 +16,7 @@ public class ShopApplicationAutoMapperProfile : Profile
         CreateMap<UserInvoiceTitles, UserInvoiceTitlesResponseDto>();
         CreateMap<UserInvoiceTitles, UserInvoiceTitlesPageResponseDto>();
         CreateMap<UserPoints, GetUserPointResponseDto>();
+        CreateMap<UserWithdrawal, UserWithdrawalDto>();
+        CreateMap<UserLoginProviders, UserLoginProvidersDto>();
     }
 }

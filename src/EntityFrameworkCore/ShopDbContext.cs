@@ -1,7 +1,10 @@
 using Microsoft.EntityFrameworkCore;
 using QuaviNia.XTime.Shop.User;
+using QuaviNia.XTime.Site.Application;
 using QuaviNia.XTime.Site.Site;
+using QuaviNia.XTime.Site.User;
 using Volo.Abp.EntityFrameworkCore;
+using Volo.Abp.Identity;
 
 namespace QuaviNia.XTime.Shop.EntityFrameworkCore;
 
@@ -16,7 +19,23 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
 
     public DbSet<UserPoints> UserPoints { get; set; }
 
+    public DbSet<UserExtends> UserExtends { get; set; }
+
+    public DbSet<UserCapitalAccounts> UserCapitalAccounts { get; set; }
+
+    public DbSet<UserCommissions> UserCommissions { get; set; }
+
+    public DbSet<UserWithdrawal> UserWithdrawal { get; set; }
+
     public DbSet<Domain.Users.Users> Users { get; set; }
+
+    public DbSet<IdentityUser> IdentityUsers { get; set; }
+
+    public DbSet<Applications> Applications { get; set; }
+
+    public DbSet<ApplicationClients> ApplicationClients { get; set; }
+
+    public DbSet<UserLoginProviders> UserLoginProviders { get; set; }
 
     public DbSet<Sites> Sites { get; set; }
 

@@ -1,4 +1,3 @@
-using AlibabaCloud.SDK.Linkedmall20220531.Models;
 using AutoMapper;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Logging;
@@ -9,23 +8,16 @@ using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using Volo.Abp;
 using Volo.Abp.Application.Dtos;
-using Volo.Abp.Caching;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Identity;
 using Volo.Abp.Uow;
-using QuaviNia.BaoFu.Common.Baofoo.Business;
-using QuaviNia.BaoFu.Common.Request;
 using QuaviNia.XTime.Common.Enum;
 using QuaviNia.XTime.Common.Enum.WeChat;
 using QuaviNia.XTime.Common.Error;
-using QuaviNia.XTime.Common.Property;
-using QuaviNia.XTime.Common.Request.WeChat;
-using QuaviNia.XTime.Shop.Application.Contracts.User;
 using QuaviNia.XTime.Shop.User.Dto;
 using QuaviNia.XTime.Shop.User.Dto.Admin;
 using QuaviNia.XTime.Shop.User.Manager;
 using QuaviNia.XTime.Site.Application;
-using QuaviNia.XTime.Site.Application.Admin.Dtos;
 using QuaviNia.XTime.Site.User;
 using QuaviNia.XTime.Site.User.Dtos;
 
@@ -144,7 +136,7 @@ namespace QuaviNia.XTime.Shop.User
                         decimal chargeAmount = (funPermitted * feeRate) > feeMaximum ? feeMaximum : (funPermitted * feeRate);//扣除手续费
                         chargeAmount = Math.Round(chargeAmount, 2);
                         //提现申请记录
-                        var entity = await _userWithdrawalManager.CreateAsync(userModel.Id, amountPermitted, input.WithdrawalActualAmount, chargeAmount, feeRate, transactionDays);
+                        var entity = await _userWithdrawalManager.CreateAsync(userModel.Id, funPermitted, actualAmount, chargeAmount, feeRate, transactionDays);
                         var dto = ObjectMapper.Map<UserWithdrawal, UserWithdrawalDto>(entity);
                         response.NeedPassword = true;
                         response.UserCapitalAccountsWithdrawal = dto;

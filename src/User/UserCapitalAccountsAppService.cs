@@ -17,6 +17,7 @@ using Volo.Abp.MultiTenancy;
 using Volo.Abp.Uow;
 using QuaviNia.XTime.Common;
 using QuaviNia.XTime.Common.Enum.WeChat;
+using QuaviNia.XTime.Common.Error;
 using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.User;
 using QuaviNia.XTime.Shop.User.Dto;
@@ -403,6 +404,47 @@ public class UserCapitalAccountsAppService : ApplicationService, IUserCapitalAcc
             throw;
         }
         return response;
+    }
+    /// <summary>
+    /// 用户资金变动: books capital income (a distribution commission, say) into the user's capital account,
+    /// its frozen part as not withdrawable, and writes the bill row; a user without an account gets one.
+    /// </summary>
+    [UnitOfWork]
+    [RemoteService(false)]
+    public async virtual Task<UserCapitalAccountsMovableResponseDto> UserCapitalAccountsMovableFunctionAsync(UserCapitalAccountsMovableRequestDto input)
+    {
+        try
+        {
+            // One movement of a user's capital at a time, saved before the lock is released.
+            await using var redLock = await _distributedLockFactory.CreateLockAsync($"{input.UserId}", TimeSpan.FromSeconds(20)).ConfigureAwait(false);
+            if (!redLock.IsAcquired)
+            {
+                throw new UserFriendlyException(XTimeErrorCodes.NetworkBusyPleaseTryAgainLater);
+            }
+
+            var userExtend = await _userExtendsRepository.FindAsync(x => x.UserId == input.UserId).ConfigureAwait(false);
+            if (userExtend == null)
+            {
+                userExtend = await _userExtendsManager.CreateAsync(input.UserId).ConfigureAwait(false);
+                await _userExtendsRepository.InsertAsync(userExtend).ConfigureAwait(false);
+            }
+
+            var oldCapital = userExtend.Capital;
+            await _userExtendsManager.AddCapitalAsync(userExtend, input.Capital, input.FrozenCapital).ConfigureAwait(false);
+            await _userExtendsRepository.UpdateAsync(userExtend, autoSave: true).ConfigureAwait(false);
+            var bill = await _userCapitalAccountsManager.CreateAsync(input.UserId, input.SiteCode, input.Type, input.ChanngeType, input.MovableType,
+                input.Capital, oldCapital, userExtend.Capital, input.FrozenCapital, input.Synopsis).ConfigureAwait(false);
+            await _userCapitalAccountsRepository.InsertAsync(bill, autoSave: true).ConfigureAwait(false);
+            return new UserCapitalAccountsMovableResponseDto
+            {
+                UserCapitalAccountsAmountPermitted = userExtend.Capital - userExtend.CapitalNonWithdrawal
+            };
+        }
+        catch (Exception e)
+        {
+            _logger.LogError(e, "用户资金变动遇到异常");
+            throw;
+        }
     }
     /// <summary>
     /// 获取userloginsproviderkeys

@@ -123,9 +123,13 @@ namespace QuaviNia.XTime.Shop.User
                 UserWithdrawal withdrawal = await _userWithdrawalManager.GetAsync(id);
                 if (input.Status == UserWithdrawalExamineStatus.Yes)
                 {
-                    //调用提现 用户資金赋值 用户id，金额
+                    //调用提现 用户資金赋值 用户id，金额: the approved record is paid out (step 2) to the WeChat
+                    // login of the app it was requested through.
+                    withdrawal.AuditStatus = QuaviNia.XTime.Common.Enum.AuditStatusEnum.通过;
                     UserCapitalAccountsWithdrawalRequestDto requestDto = new UserCapitalAccountsWithdrawalRequestDto
                     {
+                        Id = withdrawal.Id, Step = 2, Payment = QuaviNia.XTime.Common.Enum.PaymentEnum.微信,
+                        UserWithdrawalNumber = withdrawal.UserWithdrawalNumber, WithdrawalAmount = withdrawal.Capital,
                         UserId = withdrawal.CreatorId.Value,
                         SiteCode = withdrawal.SiteCode,
                         ClientId = withdrawal.ClientId,

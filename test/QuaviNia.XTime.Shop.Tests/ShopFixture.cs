@@ -6,6 +6,7 @@ using QuaviNia.XTime.Shop.Example;
 using QuaviNia.XTime.Site.Site;
 using Volo.Abp;
 using Volo.Abp.Security.Claims;
+using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Uow;
 
 namespace QuaviNia.XTime.Shop.Tests;
@@ -56,10 +57,29 @@ public sealed class ShopFixture : IAsyncLifetime
     public async Task<string> CreateSiteAsync()
     {
         var code = "site-" + Guid.NewGuid().ToString("N")[..12];
-        using var unitOfWork = Get<IUnitOfWorkManager>().Begin();
-        await Get<ISitesRepository>().InsertAsync(new Sites { Code = code });
-        await unitOfWork.CompleteAsync();
+        await InsertAsync(new Sites { Code = code });
         return code;
+    }
+
+    /// <summary>Saves rows that no job of the area creates, through their repository.</summary>
+    public async Task InsertAsync<TEntity>(params TEntity[] entities) where TEntity : class
+    {
+        using var unitOfWork = Get<IUnitOfWorkManager>().Begin();
+        foreach (var entity in entities)
+        {
+            await Get<IRepository<TEntity>>().InsertAsync(entity);
+        }
+
+        await unitOfWork.CompleteAsync();
+    }
+
+    /// <summary>Reads rows in a unit of work of their own.</summary>
+    public async Task<List<TEntity>> ListAsync<TEntity>(System.Linq.Expressions.Expression<Func<TEntity, bool>> predicate) where TEntity : class
+    {
+        using var unitOfWork = Get<IUnitOfWorkManager>().Begin();
+        var list = await Get<IRepository<TEntity>>().GetListAsync(predicate);
+        await unitOfWork.CompleteAsync();
+        return list;
     }
 }
 

@@ -7,4 +7,13 @@ namespace QuaviNia.XTime.Shop.Domain.Users;
 /// </summary>
 public class Users : AggregateRoot<Guid>
 {
+    public string Name { get; set; }
+
+    protected Users()
+    {
+    }
+
+    public Users(Guid id) : base(id)
+    {
+    }
 }

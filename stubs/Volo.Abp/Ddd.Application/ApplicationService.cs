@@ -61,7 +61,8 @@ namespace Volo.Abp.Application.Dtos
     public class PagedResultDto<T>
     {
         public long TotalCount { get; set; }
-        public IReadOnlyList<T> Items { get; set; }
+        /// <summary>The page's items; empty, never null, when none were set.</summary>
+        public IReadOnlyList<T> Items { get; set; } = Array.Empty<T>();
 
         public PagedResultDto()
         {

@@ -13,6 +13,13 @@ namespace Volo.Abp.Domain.Entities
     {
     }
 
+    public class EntityNotFoundException : AbpException
+    {
+        public EntityNotFoundException(Type entityType, object id) : base($"There is no {entityType.Name} with the id {id}.")
+        {
+        }
+    }
+
     public abstract class Entity<TKey> : IEntity<TKey>
     {
         public virtual TKey Id { get; protected set; }

@@ -24,5 +24,9 @@ namespace Volo.Abp.Domain.Repositories
 
     public interface IRepository<TEntity, TKey> : IRepository<TEntity> where TEntity : class, IEntity<TKey>
     {
+        /// <summary>The entity with the id; throws EntityNotFoundException when there is none.</summary>
+        Task<TEntity> GetAsync(TKey id, bool includeDetails = true, CancellationToken cancellationToken = default);
+
+        Task<TEntity> FindAsync(TKey id, bool includeDetails = true, CancellationToken cancellationToken = default);
     }
 }

@@ -179,11 +179,26 @@ namespace Volo.Abp.Domain.Repositories.EntityFrameworkCore
 
         protected async Task<DbSet<TEntity>> GetDbSetAsync() => (await GetDbContextAsync()).Set<TEntity>();
 
+        /// <summary>Adds the entity's details (child collections) to a query; none by default.</summary>
+        protected virtual IQueryable<TEntity> IncludeDetails(IQueryable<TEntity> query) => query;
+
+        private async Task<IQueryable<TEntity>> QueryAsync(bool includeDetails)
+        {
+            var query = (await GetDbSetAsync()).AsQueryable();
+            return includeDetails ? IncludeDetails(query) : query;
+        }
+
         public async Task<TEntity> FindAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = true, CancellationToken cancellationToken = default) =>
-            await (await GetDbSetAsync()).Where(predicate).SingleOrDefaultAsync(cancellationToken);
+            await (await QueryAsync(includeDetails)).Where(predicate).SingleOrDefaultAsync(cancellationToken);
 
         public async Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = false, CancellationToken cancellationToken = default) =>
-            await (await GetDbSetAsync()).Where(predicate).ToListAsync(cancellationToken);
+            await (await QueryAsync(includeDetails)).Where(predicate).ToListAsync(cancellationToken);
+
+        public async Task<TEntity> FindAsync(TKey id, bool includeDetails = true, CancellationToken cancellationToken = default) =>
+            await (await QueryAsync(includeDetails)).SingleOrDefaultAsync(e => e.Id.Equals(id), cancellationToken);
+
+        public async Task<TEntity> GetAsync(TKey id, bool includeDetails = true, CancellationToken cancellationToken = default) =>
+            await FindAsync(id, includeDetails, cancellationToken) ?? throw new EntityNotFoundException(typeof(TEntity), id);
 
         public async Task<IQueryable<TEntity>> GetQueryableAsync() => await GetDbSetAsync();
 

@@ -1,12 +1,46 @@
-// Stand-in for ABP's Volo.Abp.Identity.Application module (a sign-in service, not rebuilt): the module the
-// shop depends on. Identity users and their repository come with the area that first calls them.
+// Stand-in for ABP's Volo.Abp.Identity (a sign-in service, not rebuilt): the module the shop depends on, and the
+// identity user with its logins as the shop reads them. The user table lives in the shop's DbContext; its
+// repository class is in src/EntityFrameworkCore.
+using System.ComponentModel.DataAnnotations.Schema;
+using Microsoft.EntityFrameworkCore;
 using Volo.Abp.Application;
+using Volo.Abp.Domain.Entities;
+using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Modularity;
 
 namespace Volo.Abp.Identity
 {
     [DependsOn(typeof(AbpDddApplicationModule))]
     public class AbpIdentityApplicationModule : AbpModule
+    {
+    }
+
+    public class IdentityUser : AggregateRoot<Guid>
+    {
+        /// <summary>The external logins: LoginProvider names the login's client, ProviderKey its key there.</summary>
+        [ForeignKey(nameof(IdentityUserLogin.UserId))]
+        public virtual ICollection<IdentityUserLogin> Logins { get; protected set; } = new List<IdentityUserLogin>();
+
+        protected IdentityUser()
+        {
+        }
+
+        public IdentityUser(Guid id) : base(id)
+        {
+        }
+    }
+
+    [PrimaryKey(nameof(UserId), nameof(LoginProvider))]
+    public class IdentityUserLogin
+    {
+        public Guid UserId { get; set; }
+
+        public string LoginProvider { get; set; }
+
+        public string ProviderKey { get; set; }
+    }
+
+    public interface IIdentityUserRepository : IRepository<IdentityUser, Guid>
     {
     }
 }

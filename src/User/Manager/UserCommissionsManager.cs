@@ -1,0 +1,30 @@
+using Volo.Abp.Domain.Services;
+
+namespace QuaviNia.XTime.Shop.User.Manager;
+
+/// <summary>
+/// A user's commission per site.
+/// </summary>
+public class UserCommissionsManager : DomainService
+{
+    private readonly IUserCommissionsRepository _userCommissionsRepository;
+
+    public UserCommissionsManager(IUserCommissionsRepository userCommissionsRepository)
+    {
+        _userCommissionsRepository = userCommissionsRepository;
+    }
+
+    public Task<UserCommissions> GetByUserIdSiteCodeAsync(Guid userId, string siteCode) =>
+        _userCommissionsRepository.FindAsync(x => x.UserId == userId && x.SiteCode == siteCode);
+
+    /// <summary>
+    /// Adds the amount (negative to take it off) to the part pending withdrawal review; the caller saves.
+    /// </summary>
+    public Task UpdatePendingAuditingWithdrawNoSaveAsync(UserCommissions userCommissions, decimal amount)
+    {
+        userCommissions.PendingAuditingWithdraw += amount;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateAsync(UserCommissions userCommissions) => _userCommissionsRepository.UpdateAsync(userCommissions, autoSave: true);
+}

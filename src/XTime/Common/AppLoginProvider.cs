@@ -1,0 +1,10 @@
+using Volo.Abp.DependencyInjection;
+
+namespace QuaviNia.XTime.Common;
+
+/// <summary>
+/// The app sign-in provider registered for IAppLoginProvider.
+/// </summary>
+public class AppLoginProvider : IAppLoginProvider, ITransientDependency
+{
+}

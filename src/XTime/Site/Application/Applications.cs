@@ -1,0 +1,17 @@
+using Volo.Abp.Domain.Entities;
+
+namespace QuaviNia.XTime.Site.Application;
+
+/// <summary>
+/// An application (an app of the platform) that users sign in to through its clients.
+/// </summary>
+public class Applications : AggregateRoot<Guid>
+{
+    protected Applications()
+    {
+    }
+
+    public Applications(Guid id) : base(id)
+    {
+    }
+}

@@ -1,0 +1,7 @@
+using Volo.Abp.Domain.Repositories;
+
+namespace QuaviNia.XTime.Site.Application;
+
+public interface IApplicationsRepository : IRepository<Applications, Guid>
+{
+}
