@@ -126,6 +126,7 @@ namespace QuaviNia.XTime.Shop.User
                     //调用提现 用户資金赋值 用户id，金额: the approved record is paid out (step 2) to the WeChat
                     // login of the app it was requested through.
                     withdrawal.AuditStatus = QuaviNia.XTime.Common.Enum.AuditStatusEnum.通过;
+                    await _userWithdrawalRepository.UpdateAsync(withdrawal, autoSave: true);
                     UserCapitalAccountsWithdrawalRequestDto requestDto = new UserCapitalAccountsWithdrawalRequestDto
                     {
                         Id = withdrawal.Id, Step = 2, Payment = QuaviNia.XTime.Common.Enum.PaymentEnum.微信,

@@ -3,7 +3,13 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using QuaviNia.XTime.Shop.EntityFrameworkCore;
 using QuaviNia.XTime.Shop.Example;
+using QuaviNia.XTime.Shop.Enum;
+using QuaviNia.XTime.Shop.User;
+using QuaviNia.XTime.Shop.User.Dto;
+using QuaviNia.XTime.Site.Application;
 using QuaviNia.XTime.Site.Site;
+using QuaviNia.XTime.Site.User;
+using Volo.Abp.Identity;
 using Volo.Abp;
 using Volo.Abp.Security.Claims;
 using Volo.Abp.Domain.Repositories;
@@ -71,6 +77,31 @@ public sealed class ShopFixture : IAsyncLifetime
         }
 
         await unitOfWork.CompleteAsync();
+    }
+
+    /// <summary>
+    /// A user of a WeChat app client (identity login, openid, balance, commission) who asks to withdraw 50 of
+    /// their commission through the app; the withdrawal's id.
+    /// </summary>
+    public async Task<(Guid UserId, string Site, Guid WithdrawalId)> RequestWithdrawalAsync(string openid)
+    {
+        var (userId, applicationId, clientId, loginId) = (Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
+        var site = await CreateSiteAsync();
+        await InsertAsync(new Domain.Users.Users(userId) { Name = "张三" });
+        await InsertAsync(new Applications(applicationId));
+        await InsertAsync(new ApplicationClients(clientId) { ApplicationId = applicationId });
+        await InsertAsync(new UserLoginProviders(loginId) { ApplicationClientId = clientId, Openid = openid, UnionId = "u-" + openid });
+        var identityUser = new IdentityUser(userId);
+        identityUser.Logins.Add(new IdentityUserLogin { UserId = userId, LoginProvider = clientId.ToString(), ProviderKey = loginId.ToString() });
+        await InsertAsync(identityUser);
+        await InsertAsync(new UserExtends { UserId = userId, Capital = 100M, Balance = 100M });
+        await InsertAsync(new UserCommissions { UserId = userId, SiteCode = site });
+
+        using var _ = SignIn(userId);
+        var app = Get<IUserCapitalAccountsAppService>();
+        Assert.True((await app.UserWithdrawalAsync(new UserWithdrawalRequestDto { Amount = 50M, ClientId = clientId, SiteCode = site, WithdrawalType = WithdrawalType.Commission })).Result);
+        var withdrawal = (await ListAsync<UserWithdrawal>(x => x.UserId == userId)).Single();
+        return (userId, site, withdrawal.Id);
     }
 
     /// <summary>Reads rows in a unit of work of their own.</summary>
