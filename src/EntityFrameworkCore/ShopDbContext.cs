@@ -42,4 +42,12 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
     public ShopDbContext(DbContextOptions<ShopDbContext> options) : base(options)
     {
     }
+
+    /// <summary>
+    /// Money is kept to the cent.
+    /// </summary>
+    protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
+    {
+        configurationBuilder.Properties<decimal>().HavePrecision(18, 2);
+    }
 }
