@@ -1,4 +1,6 @@
 using AutoMapper;
+using QuaviNia.XTime.Shop.Goods;
+using QuaviNia.XTime.Shop.Shop.Dto.ShopGoodsCollect;
 using QuaviNia.XTime.Shop.User;
 using QuaviNia.XTime.Shop.User.Dto;
 using QuaviNia.XTime.Site.User;
@@ -18,5 +20,6 @@ public class ShopApplicationAutoMapperProfile : Profile
         CreateMap<UserPoints, GetUserPointResponseDto>();
         CreateMap<UserWithdrawal, UserWithdrawalDto>();
         CreateMap<UserLoginProviders, UserLoginProvidersDto>();
+        CreateMap<GoodsCollect, ShopGoodsCollectPageResponseDto>();
     }
 }

@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using QuaviNia.XTime.Shop.Goods;
 using QuaviNia.XTime.Shop.User;
 using QuaviNia.XTime.Site.Application;
 using QuaviNia.XTime.Site.Site;
@@ -38,6 +39,14 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
     public DbSet<UserLoginProviders> UserLoginProviders { get; set; }
 
     public DbSet<Sites> Sites { get; set; }
+
+    public DbSet<Channels> Channels { get; set; }
+
+    public DbSet<Goods.Goods> Goods { get; set; }
+
+    public DbSet<GoodsSKU> GoodsSKU { get; set; }
+
+    public DbSet<GoodsCollect> GoodsCollect { get; set; }
 
     public ShopDbContext(DbContextOptions<ShopDbContext> options) : base(options)
     {

@@ -1,0 +1,11 @@
+using Volo.Abp.Domain.Entities;
+
+namespace QuaviNia.XTime.Site.Site;
+
+/// <summary>
+/// A sales channel of a site, known by its code.
+/// </summary>
+public class Channels : AggregateRoot<Guid>
+{
+    public string Code { get; set; }
+}
