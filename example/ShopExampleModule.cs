@@ -1,3 +1,5 @@
+using Medallion.Threading;
+using Medallion.Threading.Redis;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -30,6 +32,7 @@ public class ShopExampleModule : AbpModule
         context.Services.AddStackExchangeRedisCache(options => options.Configuration = configuration["Redis:Configuration"]);
         context.Services.AddHttpContextAccessor();
         context.Services.AddSingleton<IDistributedLockFactory>(_ => RedLockFactory.Create(new List<RedLockMultiplexer> { ConnectionMultiplexer.Connect(configuration["Redis:Configuration"]) }));
+        context.Services.AddSingleton<IDistributedLockProvider>(_ => new RedisDistributedSynchronizationProvider(ConnectionMultiplexer.Connect(configuration["Redis:Configuration"]).GetDatabase()));
         context.Services.AddSingleton<ITransferClient, StandInTransferClient>();
     }
 

@@ -1,5 +1,8 @@
 using AutoMapper;
+using Newtonsoft.Json;
 using QuaviNia.XTime.Shop.Goods;
+using QuaviNia.XTime.Shop.Goods.Public.Dto;
+using QuaviNia.XTime.Shop.Shop.Dto;
 using QuaviNia.XTime.Shop.Shop.Dto.ShopGoodsCollect;
 using QuaviNia.XTime.Shop.User;
 using QuaviNia.XTime.Shop.User.Dto;
@@ -21,5 +24,9 @@ public class ShopApplicationAutoMapperProfile : Profile
         CreateMap<UserWithdrawal, UserWithdrawalDto>();
         CreateMap<UserLoginProviders, UserLoginProvidersDto>();
         CreateMap<GoodsCollect, ShopGoodsCollectPageResponseDto>();
+        CreateMap<Categories, CategoryDto>();
+        CreateMap<Goods.Goods, ShopGoodsListDto>();
+        // Member-card prices are kept as a JSON array.
+        CreateMap<string, List<EquityCardPriceDto>>().ConvertUsing(json => string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<List<EquityCardPriceDto>>(json));
     }
 }

@@ -32,7 +32,7 @@ namespace QuaviNia.XTime.Shop
             CreateMap<Goods.Goods, GoodsDetailDto>()
                 .ForMember(x => x.Thumb, opt => opt.MapFrom(model => ObjectHelper.StringToArray(model.Thumb).ToList()));
             // 商品详情
-            CreateMap<GoodsInfo, GoodsInfoDto>().ForMember(x => x.Config, opt => opt.MapFrom(model => new GoodsInfoConfigDto
+            CreateMap<Goods.GoodsInfo, GoodsInfoDto>().ForMember(x => x.Config, opt => opt.MapFrom(model => new GoodsInfoConfigDto
             {
                 AllowComment = model.AllowComment,
                 CommentCount = model.CommentCount,

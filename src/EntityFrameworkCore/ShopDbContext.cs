@@ -1,8 +1,17 @@
 using Microsoft.EntityFrameworkCore;
+using QuaviNia.XTime.Shop.Coupon;
+using QuaviNia.XTime.Shop.Customer;
 using QuaviNia.XTime.Shop.Goods;
+using QuaviNia.XTime.Shop.Marketing;
+using QuaviNia.XTime.Shop.Order;
+using QuaviNia.XTime.Shop.Orders;
+using QuaviNia.XTime.Shop.RefundRecords;
+using QuaviNia.XTime.Shop.ShopFreights;
 using QuaviNia.XTime.Shop.User;
+using QuaviNia.XTime.Shop.WriteOff;
 using QuaviNia.XTime.Site.Application;
 using QuaviNia.XTime.Site.Site;
+using QuaviNia.XTime.Site.Tag;
 using QuaviNia.XTime.Site.User;
 using Volo.Abp.EntityFrameworkCore;
 using Volo.Abp.Identity;
@@ -47,6 +56,52 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
     public DbSet<GoodsSKU> GoodsSKU { get; set; }
 
     public DbSet<GoodsCollect> GoodsCollect { get; set; }
+
+    public DbSet<GoodsInfo> GoodsInfo { get; set; }
+
+    public DbSet<GoodsCategories> GoodsCategories { get; set; }
+
+    public DbSet<GoodsTags> GoodsTags { get; set; }
+
+    public DbSet<GoodsSpec> GoodsSpec { get; set; }
+
+    public DbSet<Categories> Categories { get; set; }
+
+    public DbSet<Marketing.Marketing> Marketing { get; set; }
+
+    public DbSet<MarketingActivityGoods> MarketingActivityGoods { get; set; }
+
+    public DbSet<EquityCards> EquityCards { get; set; }
+
+    public DbSet<MarketingGroupBuy> MarketingGroupBuy { get; set; }
+
+    public DbSet<ActivityPage> ActivityPage { get; set; }
+
+    public DbSet<Coupons> Coupons { get; set; }
+
+    public DbSet<CouponsGoods> CouponsGoods { get; set; }
+
+    public DbSet<OrderGoods> OrderGoods { get; set; }
+
+    public DbSet<OrderGoodsReviews> OrderGoodsReviews { get; set; }
+
+    public DbSet<Supplier.Supplier> Supplier { get; set; }
+
+    public DbSet<Tags> Tags { get; set; }
+
+    public DbSet<OrdersItem> OrdersItem { get; set; }
+
+    public DbSet<RefundRecord> RefundRecord { get; set; }
+
+    public DbSet<WriteOffCode> WriteOffCode { get; set; }
+
+    public DbSet<ShopFreight> ShopFreight { get; set; }
+
+    public DbSet<SystemConfigGroup> SystemConfigGroup { get; set; }
+
+    public DbSet<SaasUserConfig> SaasUserConfig { get; set; }
+
+    public DbSet<SaasPlatformPreset> SaasPlatformPreset { get; set; }
 
     public ShopDbContext(DbContextOptions<ShopDbContext> options) : base(options)
     {

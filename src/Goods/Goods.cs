@@ -1,3 +1,4 @@
+using QuaviNia.XTime.Shop.Enum;
 using Volo.Abp.Domain.Entities.Auditing;
 using Volo.Abp.MultiTenancy;
 
@@ -8,9 +9,21 @@ namespace QuaviNia.XTime.Shop.Goods;
 /// </summary>
 public class Goods : FullAuditedAggregateRoot<Guid>, IMultiTenant
 {
+    public Goods()
+    {
+    }
+
+    public Goods(Guid id) : base(id)
+    {
+    }
+
     public Guid? TenantId { get; set; }
 
+    public Guid SiteId { get; set; }
+
     public string SiteCode { get; set; }
+
+    public Guid ChannelId { get; set; }
 
     public string ChannelCode { get; set; }
 
@@ -18,8 +31,81 @@ public class Goods : FullAuditedAggregateRoot<Guid>, IMultiTenant
 
     public string Name { get; set; }
 
+    public string Synopsis { get; set; }
+
+    public string ShareSynopsis { get; set; }
+
+    public string Introduction { get; set; }
+
+    public int Type { get; set; }
+
     /// <summary>
-    /// 1 is on sale.
+    /// The pictures, comma-separated.
+    /// </summary>
+    public string Thumb { get; set; }
+
+    public string VideoUrl { get; set; }
+
+    public decimal Price { get; set; }
+
+    public decimal MarketPrice { get; set; }
+
+    public decimal CostPrice { get; set; }
+
+    public int Stock { get; set; }
+
+    public int MinBuy { get; set; }
+
+    public ReduceStockType ReduceStockType { get; set; }
+
+    public bool IsDistribution { get; set; }
+
+    public bool IsAllowExchangeGoods { get; set; }
+
+    public bool IsAllowReturn { get; set; }
+
+    public bool IsAutoRefund { get; set; }
+
+    /// <summary>
+    /// 1 is on sale (GoodsStatus).
     /// </summary>
     public int Status { get; set; }
+
+    public GoodsOpeningTimeType OpeningTimeType { get; set; }
+
+    public DateTime OpeningTime { get; set; }
+
+    public bool IsGift { get; set; }
+
+    public string PurchaseButton { get; set; }
+
+    public bool IsRecommend { get; set; }
+
+    /// <summary>
+    /// The member-card prices, a JSON array of EquityCardPriceDto.
+    /// </summary>
+    public string EquityCardPrice { get; set; }
+
+    public Guid SupplierId { get; set; }
+
+    public long ItemId { get; set; }
+
+    /// <summary>
+    /// The LinkedMall item this goods sells, if any; one goods per item.
+    /// </summary>
+    public string LMItemId { get; set; }
+
+    public int Sort { get; set; }
+
+    public int SalesVolume { get; set; }
+
+    public int VirtualSalesVolume { get; set; }
+
+    public bool IsNew { get; set; }
+
+    public bool IsShow { get; set; }
+
+    public bool IsSoldOut { get; set; }
+
+    public bool IsTop { get; set; }
 }

@@ -1,15 +1,35 @@
+using System.ComponentModel.DataAnnotations.Schema;
+using QuaviNia.XTime.Shop.Enum;
 using Volo.Abp.Domain.Entities.Auditing;
 
 namespace QuaviNia.XTime.Shop.Goods;
 
 /// <summary>
-/// A sellable variant (规格) of a goods, with its own price.
+/// A sellable variant (规格) of a goods, with its own price and stock.
 /// </summary>
 public class GoodsSKU : FullAuditedAggregateRoot<Guid>
 {
+    public GoodsSKU()
+    {
+    }
+
+    public GoodsSKU(Guid id) : base(id)
+    {
+    }
+
     public Guid GoodsId { get; set; }
 
+    public Guid SiteId { get; set; }
+
+    public string SiteCode { get; set; }
+
+    public Guid ChannelId { get; set; }
+
+    public string ChannelCode { get; set; }
+
     public string Code { get; set; }
+
+    public string BarCode { get; set; }
 
     public string Name { get; set; }
 
@@ -19,5 +39,53 @@ public class GoodsSKU : FullAuditedAggregateRoot<Guid>
 
     public decimal Price { get; set; }
 
+    public decimal MarketPrice { get; set; }
+
+    public decimal CostPrice { get; set; }
+
+    public decimal OriginalPrice { get; set; }
+
+    public int Stock { get; set; }
+
+    public int MinBuy { get; set; }
+
+    public ReduceStockType ReduceStockType { get; set; }
+
     public string Thumb { get; set; }
+
+    public string Images { get; set; }
+
+    public int Type { get; set; }
+
+    public Guid DeliveryTemplateId { get; set; }
+
+    public int Sort { get; set; }
+
+    /// <summary>
+    /// 1 is on sale (GoodsSKUStatus).
+    /// </summary>
+    public int Status { get; set; }
+
+    public bool IsDefault { get; set; }
+
+    /// <summary>
+    /// The member-card prices, a JSON array of EquityCardPriceDto.
+    /// </summary>
+    public string EquityCardPrice { get; set; }
+
+    public long LMSkuId { get; set; }
+
+    public int SalesVolume { get; set; }
+
+    /// <summary>
+    /// The older name of Name.
+    /// </summary>
+    [NotMapped]
+    public string SkuName { get => Name; set => Name = value; }
+
+    /// <summary>
+    /// The older name of the SKU's selling price.
+    /// </summary>
+    [NotMapped]
+    public decimal? MarketingPrice { get => Price; set => Price = value ?? 0; }
 }

@@ -10,17 +10,8 @@ using Volo.Abp.Domain.Repositories;
 using QuaviNia.XTime.Shop.Goods.Admin.Dto;
 using QuaviNia.XTime.Site.Site;
 using Volo.Abp.MultiTenancy;
-using QuaviNia.XTime.Shop.Permissions;
 using QuaviNia.XTime.Shop.Goods.Admin;
-using Volo.Abp.Linq;
-using QuaviNia.XTime.Shop.Orders.Admin.Dto;
-using QuaviNia.XTime.Shop.Orders.Admin;
 using QuaviNia.XTime.Shop.Orders;
-using QuaviNia.XTime.Shop.Services.Admin.Dto;
-using QuaviNia.XTime.Shop.Services.Admin;
-using QuaviNia.XTime.Shop.Services;
-using QuaviNia.XTime.Shop.Orders.Admin.Dto.Enum;
-using QuaviNia.XTime.Shop.Services.Enums;
 using Volo.Abp;
 
 namespace QuaviNia.XTime.Shop.Goods
@@ -121,7 +112,7 @@ namespace QuaviNia.XTime.Shop.Goods
                                 SKUId = item.Id,
                                 SKUName = item.SkuName,
                                 MarketingPrice = item.MarketingPrice ?? 0,
-                                Stock = item.Stock ?? 0,
+                                Stock = item.Stock,
                                 MarketingType = isExist.marketingId == Guid.Empty ? 0 : 1
                             };
 

@@ -2,11 +2,10 @@ using AutoMapper.Internal.Mappers;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using RedLockNet.Abstractions;
+using Medallion.Threading;
 using StackExchange.Redis;
 using System.Linq.Expressions;
 using Volo.Abp.Application.Services;
-using Volo.Abp.Caching;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.MultiTenancy;
 using Volo.Abp.Security;
@@ -25,7 +24,6 @@ using QuaviNia.XTime.Shop.Supplier;
 using QuaviNia.XTime.Shop.WriteOff;
 using QuaviNia.XTime.Site.Common.Admin;
 using QuaviNia.XTime.Site.Common.Admin.Dtos;
-using QuaviNia.XTime.Site.Domain.Shared;
 
 namespace QuaviNia.XTime.Shop.Goods
 {
@@ -33,7 +31,7 @@ namespace QuaviNia.XTime.Shop.Goods
     /// 商品
     /// </summary>
     [Authorize]
-    public class ShopGoodsAdminAppService : ApplicationService, IShopGoodsAdminAppService
+    public partial class ShopGoodsAdminAppService : ApplicationService, IShopGoodsAdminAppService
     {
         /// <summary>
         /// 商品仓储
@@ -46,7 +44,7 @@ namespace QuaviNia.XTime.Shop.Goods
         /// <summary>
         /// sku
         /// </summary>
-        private readonly IRepository<GoodsSKU, Guid> _goodsSKURepository;
+        private readonly IRepository<GoodsSKU, Guid> _goodsSkuRepository;
         /// <summary>
         /// 商品标签
         /// </summary>
@@ -58,7 +56,7 @@ namespace QuaviNia.XTime.Shop.Goods
         /// <summary>
         /// 商品分类
         /// </summary>
-        private readonly IRepository<GoodsCategories, Guid> _goodsCategoryRepository;
+        private readonly IRepository<GoodsCategories, Guid> _goodsCategoriesRepository;
         /// <summary>
         /// 订单商品
         /// </summary>
@@ -76,7 +74,7 @@ namespace QuaviNia.XTime.Shop.Goods
         /// <summary>
         /// 权益卡维表
         /// </summary>
-        private readonly IRepository<EquityCards, Guid> _equityCardRepository;
+        private readonly IRepository<EquityCards, Guid> _equityCardsRepository;
 
         /// <summary>
         /// 标签仓储
@@ -149,16 +147,16 @@ namespace QuaviNia.XTime.Shop.Goods
         {
             _goodsRepository = goodsRepository;
             _goodsInfoRepository = goodsInfoRepository;
-            _goodsSKURepository = goodsSKURepository;
+            _goodsSkuRepository = goodsSKURepository;
             _goodsTagsRepository = goodsTagsRepository;
             _goodsSpecRepository = goodsSpecRepository;
-            _goodsCategoryRepository = goodsCategoryRepository;
+            _goodsCategoriesRepository = goodsCategoryRepository;
             _ordersItemRepository = ordersItemRepository;
             _supplierRepository = supplierRepository;
             _refundRecordRepository = refundRecordRepository;
             _marketingActivityGoodsRepository = marketingActivityGoodsRepository;
             _marketingRepository = marketingRepository;
-            _equityCardRepository = equityCardRepository;
+            _equityCardsRepository = equityCardRepository;
             _tagsRepository = tagsRepository;
             _writeOffCodeRepository = writeOffCodeRepository;
             _systemConfigGroup = systemConfigGroup;

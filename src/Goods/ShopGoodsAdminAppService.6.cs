@@ -131,18 +131,18 @@ namespace QuaviNia.XTime.Shop.Goods
                 goodsCategories.ForEach(x => { deleteCategoriesIdList.Add(x.CategoryId); oldCategoriesIdList.Add(x.CategoryId); });
                 if (!deleteCategoriesIdList.IsNullOrEmpty())
                 {
-                    // All existing category links are deleted. The ones the client kept are taken
-                    // out of the request and are not inserted again.
-                    await _goodsCategoriesRepository.DeleteAsync(x => x.GoodsId == id && deleteCategoriesIdList.Contains(x.CategoryId));
+                    // Existing category links the client dropped are deleted. The ones the client kept
+                    // stay, and are taken out of the request so they are not inserted again.
+                    await _goodsCategoriesRepository.DeleteAsync(x => x.GoodsId == id && deleteCategoriesIdList.Contains(x.CategoryId) && !input.GoodsBasicInfo.CategoryIds.Contains(x.CategoryId));
                 }
 
                 // List.Remove drops only one occurrence, so a duplicate id in the request can
                 // survive. CategoryIds must not be null, or this lambda throws.
                 oldCategoriesIdList.ForEach(x =>
                 {
-                    // Example: stored {A,B} and requested {B,C}. Both A and B are deleted, only C
-                    // is inserted, and the product ends up with C alone, without B. This works on
-                    // the request list itself, so the request is changed in place.
+                    // Example: stored {A,B} and requested {B,C}. A is deleted, B stays and only C
+                    // is inserted, so the product ends up with B and C. This works on the request
+                    // list itself, so the request is changed in place.
                     input.GoodsBasicInfo.CategoryIds.Remove(x);
                 });
                 if (!input.GoodsBasicInfo.CategoryIds.IsNullOrEmpty())

@@ -1,4 +1,3 @@
-using AlibabaCloud.SDK.Linkedmall20220531.Models;
 using AutoMapper;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
@@ -12,18 +11,14 @@ using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Uow;
 using QuaviNia.XTime.Common.Enum;
 using QuaviNia.XTime.Helper;
-using QuaviNia.XTime.Shop.Delivery.Services;
 using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Goods;
 using QuaviNia.XTime.Shop.Goods.Admin.Dto;
-using QuaviNia.XTime.Shop.Goods.Dtos;
 using QuaviNia.XTime.Shop.Goods.Manager;
 using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
-using QuaviNia.XTime.Shop.Marketing.Interface;
 using QuaviNia.XTime.Shop.Supplier;
 using QuaviNia.XTime.Site;
 using QuaviNia.XTime.Site.Common.Admin.Dtos;
-using QuaviNia.XTime.Site.Common.Interface;
 using QuaviNia.XTime.Site.Enum;
 
 namespace QuaviNia.XTime.Shop.Goods
@@ -88,7 +83,7 @@ namespace QuaviNia.XTime.Shop.Goods
                 // The same ICO stamping is applied to each SKU's own card prices. This must finish
                 // before the SKUs are created, because their card prices are serialized at
                 // creation time.
-                var skuEquityCardList = input.GoodsSkus.Where(x => x.EquityCardPrice is not null && x.EquityCardPrice.Any());
+                var skuEquityCardList = (input.GoodsSkus ?? new List<GoodsSkuCreateUpdateDto>()).Where(x => x.EquityCardPrice is not null && x.EquityCardPrice.Any());
                 if (skuEquityCardList.Any())
                 {
                     foreach (var skuItem in skuEquityCardList)

@@ -3,7 +3,6 @@ using Volo.Abp.Application.Services;
 using QuaviNia.XTime.Shop.Goods.Public.Dto;
 using Volo.Abp.Domain.Repositories;
 using QuaviNia.XTime.Shop.Enum;
-using QuaviNia.XTime.Shop.MarketingParticipationLog.Dto;
 using Newtonsoft.Json;
 using Microsoft.Extensions.Logging;
 using QuaviNia.XTime.Shop.Coupon;
@@ -328,7 +327,7 @@ public partial class ShopGoodsPublicAppService : ApplicationService, IShopGoodsP
                                 foreach (var equityCard in equityCardList)
                                 {
                                     var equityCardModel = equityCardModels
-                                        .Where(x => x.Id == equityCard.EquityCardId)
+                                        .Where(x => x.Id == equityCard.Id)
                                         .FirstOrDefault();
                                     // Entries whose card no longer exists keep only the values
                                     // stored in the JSON.

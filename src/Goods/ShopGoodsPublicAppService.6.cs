@@ -5,12 +5,10 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Volo.Abp.Application.Services;
 using QuaviNia.XTime.Helper;
-using QuaviNia.XTime.Shop.Domain.Goods;
 using QuaviNia.XTime.Shop.Goods.Public;
 using QuaviNia.XTime.Shop.Goods.Public.Dto;
 
 using QuaviNia.XTime.Shop.Marketing.Dto.Public;
-using QuaviNia.XTime.Shop.Marketing.Interface;
 using QuaviNia.XTime.Shop.Order;
 using QuaviNia.XTime.Shop.Enum;
 using Microsoft.Extensions.Logging;
@@ -34,7 +32,7 @@ namespace QuaviNia.XTime.Shop.Goods
                 // An empty id list returns a response whose SKUGoods is never set, without
                 // touching the database.
                 if (input.SkuIds.Count == 0) { return res; }
-                var marketingInfo = await GetMarketingInfoBySkuIdFunctionAsync(input);
+                var marketingInfo = await GetMarketingInfoListBySKUAsync(input);
 
                 // These are the current user's order lines for the requested SKUs, excluding
                 // status 1. They are read once and only used for the limited-offer BuyCount.
@@ -138,10 +136,10 @@ namespace QuaviNia.XTime.Shop.Goods
                                     {
                                         if (info.GoodsList != null && info.GoodsList.Count > 0)
                                         {
-                                            var goodsData = info.GoodsList.Where(x => x.ShopGoodsSKUId == shopGoodsSKU.ShopGoodsSKU.Id).FirstOrDefault();
+                                            var goodsData = info.GoodsList.Where(x => x.SkuId == shopGoodsSKU.ShopGoodsSKU.Id).FirstOrDefault();
                                             if (goodsData != null)
                                             {
-                                                if (goodsData.Type == ShopMarketingType.LimitedTimePurchase || goodsData.Type == ShopMarketingType.LimitSecondKill)
+                                                if (info.Type == ShopMarketingType.LimitedTimePurchase || info.Type == ShopMarketingType.LimitSecondKill)
                                                 {
                                                     // The purchased count is the sum of Count over this
                                                     // user's order lines for the SKU. For example, two

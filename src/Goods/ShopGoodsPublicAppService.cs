@@ -11,15 +11,11 @@ using QuaviNia.XTime.Helper;
 using QuaviNia.XTime.Shop.Coupon;
 using QuaviNia.XTime.Shop.Marketing;
 using QuaviNia.XTime.Shop.Marketing.Dto.Public;
-using QuaviNia.XTime.Shop.Marketing.Interface;
 using System.Linq.Expressions;
 using QuaviNia.XTime.Order.Public.Dto;
-using QuaviNia.XTime.Shop.Dto.Request;
 using QuaviNia.XTime.Shop.Marketing.Enum;
 using QuaviNia.XTime.Shop.Order;
-using QuaviNia.XTime.Shop.Order.Public;
 using Volo.Abp;
-using Volo.Abp.Specifications;
 using QuaviNia.XTime.Shop.Goods.Public.Dto.Request;
 using QuaviNia.XTime.ShopGoods.Enum;
 using Microsoft.Extensions.DependencyInjection;
@@ -106,7 +102,7 @@ namespace QuaviNia.XTime.Shop.Goods
             List<GoodSkuPageResponseDto> finalList = new List<GoodSkuPageResponseDto>();
             // Set to the id of a running rush purchase for the store channel, or of a running
             // group buy for the group channel, when one of the requested SKUs is linked to it.
-            Guid guidMarketingId = Guid.NewGuid();
+            Guid guidMarketingId = Guid.Empty;
 
             // The activity lookup runs only when the caller asks for specific SKU ids.
             if (input.GoodsSkuIds.Any()) {
@@ -114,7 +110,7 @@ namespace QuaviNia.XTime.Shop.Goods
                 // Only enabled, undeleted activity links of the requested SKUs count.
                 var marketingActivityGoodsInfos = await _marketingActivityGoodsRepository.GetListAsync(x =>
                     x.Status == MarketingStatus.Enabled && x.DeletionTime == null &&
-                    input.GoodsSkuIds.Contains(x.GoodsSkuId));
+                    input.GoodsSkuIds.Contains(x.SkuId));
 
                 if (marketingActivityGoodsInfos.Any()) {
                     var marketingIds = marketingActivityGoodsInfos.Select(x => x.MarketingId).ToList();
@@ -130,7 +126,7 @@ namespace QuaviNia.XTime.Shop.Goods
                         //抢购活动
                         var rushList = await _marketingRepository.GetListAsync(x =>
                             x.Status == MarketingStatus.Enabled && x.DeletionTime == null &&
-                            x.BeginTime < now && x.EndTime > now &&
+                            x.StartTime < now && x.EndTime > now &&
                             x.Type == MarketingType.RushPurchase &&
                             marketingIds.Contains(x.Id));
                         // Only one activity is used. No order is applied to the query, so with
@@ -147,7 +143,7 @@ namespace QuaviNia.XTime.Shop.Goods
                         //拼团活动
                         var rushList = await _marketingRepository.GetListAsync(x =>
                             x.Status == MarketingStatus.Enabled && x.DeletionTime == null &&
-                            x.BeginTime < now && x.EndTime > now &&
+                            x.StartTime < now && x.EndTime > now &&
                             x.Type == MarketingType.GroupPurchase &&
                             marketingIds.Contains(x.Id));
                         var rush = rushList.FirstOrDefault();
@@ -262,7 +258,7 @@ namespace QuaviNia.XTime.Shop.Goods
                             {
                                 if (input.GoodsSkuIds.Any(x=>x == skuItem.Id))
                                 {
-                                    var guidMarketingId1 = Guid.Empty;
+                                    Guid? guidMarketingId1 = null;
                                     if (guidMarketingId != Guid.Empty)
                                     {
                                         guidMarketingId1 = guidMarketingId;
@@ -286,7 +282,7 @@ namespace QuaviNia.XTime.Shop.Goods
                             {
                                 if (skuItem.IsDefault)
                                 {
-                                    var guidMarketingId1 = Guid.Empty;
+                                    Guid? guidMarketingId1 = null;
                                     if (guidMarketingId != Guid.Empty)
                                     {
                                         guidMarketingId1 = guidMarketingId;
@@ -538,7 +534,7 @@ namespace QuaviNia.XTime.Shop.Goods
 
                 // Running means BeginTime <= now < EndTime.
                 marketingList = await _marketingRepository.GetListAsync(x =>
-                x.Id == marketingActivityGoodsInfo.MarketingId && x.BeginTime <= nowDate && x.EndTime > nowDate);
+                x.Id == marketingActivityGoodsInfo.MarketingId && x.StartTime <= nowDate && x.EndTime > nowDate);
                 marketingInfo = marketingList.FirstOrDefault();
                 if (marketingInfo == null)
                 {
@@ -689,7 +685,7 @@ namespace QuaviNia.XTime.Shop.Goods
             
             var nowDate = DateTime.Now;
             var marketingList = await _marketingRepository.GetListAsync(x => 
-            x.Id == marketingActivityGoodsInfo.MarketingId && x.BeginTime <= nowDate && x.EndTime > nowDate);
+            x.Id == marketingActivityGoodsInfo.MarketingId && x.StartTime <= nowDate && x.EndTime > nowDate);
             var marketingInfo = marketingList.FirstOrDefault();
             if (marketingInfo == null)
             {

@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace QuaviNia.XTime.Helper;
 
 public static class JsonHelper
@@ -18,4 +20,8 @@ public static class JsonHelper
             }
         }
     }
+
+    public static string SerializeObject(object value) => JsonConvert.SerializeObject(value);
+
+    public static T Deserialize<T>(string json) => JsonConvert.DeserializeObject<T>(json);
 }

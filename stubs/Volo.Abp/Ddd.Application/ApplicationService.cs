@@ -6,7 +6,9 @@ using Volo.Abp.Authorization;
 using Volo.Abp.AutoMapper;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.Domain;
+using Volo.Abp.Guids;
 using Volo.Abp.Modularity;
+using Volo.Abp.MultiTenancy;
 using Volo.Abp.ObjectMapping;
 using Volo.Abp.Uow;
 using Volo.Abp.Users;
@@ -37,6 +39,10 @@ namespace Volo.Abp.Application.Services
         protected Type ObjectMapperContext { get; set; }
 
         protected ICurrentUser CurrentUser => LazyServiceProvider.LazyGetRequiredService<ICurrentUser>();
+
+        protected ICurrentTenant CurrentTenant => LazyServiceProvider.LazyGetRequiredService<ICurrentTenant>();
+
+        protected IGuidGenerator GuidGenerator => LazyServiceProvider.LazyGetRequiredService<IGuidGenerator>();
 
         protected IObjectMapper ObjectMapper => ObjectMapperContext == null
             ? LazyServiceProvider.LazyGetRequiredService<IObjectMapper>()

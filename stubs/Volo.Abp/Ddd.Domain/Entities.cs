@@ -18,6 +18,10 @@ namespace Volo.Abp.Domain.Entities
         public EntityNotFoundException(Type entityType, object id) : base($"There is no {entityType.Name} with the id {id}.")
         {
         }
+
+        public EntityNotFoundException(Type entityType) : base($"There is no such {entityType.Name}.")
+        {
+        }
     }
 
     public abstract class Entity<TKey> : IEntity<TKey>

@@ -229,6 +229,36 @@ namespace Volo.Abp.Domain.Repositories.EntityFrameworkCore
             await SaveIfAsync(dbContext, autoSave, cancellationToken);
         }
 
+        public async Task<TEntity> GetAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = true, CancellationToken cancellationToken = default) =>
+            await FindAsync(predicate, includeDetails, cancellationToken) ?? throw new EntityNotFoundException(typeof(TEntity));
+
+        public async Task<List<TEntity>> GetListAsync(bool includeDetails = false, CancellationToken cancellationToken = default) =>
+            await (await QueryAsync(includeDetails)).ToListAsync(cancellationToken);
+
+        public async Task InsertManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default)
+        {
+            var dbContext = await GetDbContextAsync();
+            await dbContext.Set<TEntity>().AddRangeAsync(entities, cancellationToken);
+            await SaveIfAsync(dbContext, autoSave, cancellationToken);
+        }
+
+        public async Task UpdateManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default)
+        {
+            foreach (var entity in entities)
+            {
+                await UpdateAsync(entity, false, cancellationToken);
+            }
+
+            await SaveIfAsync(await GetDbContextAsync(), autoSave, cancellationToken);
+        }
+
+        public async Task DeleteAsync(Expression<Func<TEntity, bool>> predicate, bool autoSave = false, CancellationToken cancellationToken = default)
+        {
+            var dbContext = await GetDbContextAsync();
+            dbContext.Set<TEntity>().RemoveRange(await dbContext.Set<TEntity>().Where(predicate).ToListAsync(cancellationToken));
+            await SaveIfAsync(dbContext, autoSave, cancellationToken);
+        }
+
         private static async Task SaveIfAsync(DbContext dbContext, bool autoSave, CancellationToken cancellationToken)
         {
             if (autoSave)

@@ -7,5 +7,7 @@ namespace QuaviNia.XTime.Site.Site;
 /// </summary>
 public class Channels : AggregateRoot<Guid>
 {
+    public Guid SiteId { get; set; }
+
     public string Code { get; set; }
 }

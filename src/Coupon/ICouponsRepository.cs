@@ -1,0 +1,7 @@
+using Volo.Abp.Domain.Repositories;
+
+namespace QuaviNia.XTime.Shop.Coupon;
+
+public interface ICouponsRepository : IRepository<Coupons, Guid>
+{
+}

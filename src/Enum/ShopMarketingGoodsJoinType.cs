@@ -1,0 +1,16 @@
+namespace QuaviNia.XTime.Shop.Enum;
+
+/// <summary>
+/// Which goods take part in a promotion (Marketing.GoodsJoinType).
+/// </summary>
+public enum ShopMarketingGoodsJoinType
+{
+    /// <summary>Every goods.</summary>
+    ShopGoodsAll = 1,
+
+    /// <summary>The goods the promotion lists (MarketingActivityGoods).</summary>
+    ShopGoodsPart = 2,
+
+    /// <summary>A new-goods launch; it wins over every other promotion of a SKU.</summary>
+    Newstore = 3
+}

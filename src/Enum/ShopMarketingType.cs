@@ -1,0 +1,55 @@
+namespace QuaviNia.XTime.Shop.Enum;
+
+/// <summary>
+/// The kind of a promotion (Marketing.Type).
+/// </summary>
+public enum ShopMarketingType
+{
+    /// <summary>限时折扣</summary>
+    LimitedTimeDiscount = 1,
+
+    /// <summary>限时折扣, the price set per specification.</summary>
+    LimitedTimeDiscountContinuizedSpec = 2,
+
+    /// <summary>第N件折扣</summary>
+    NthDiscount = 3,
+
+    /// <summary>满件折扣</summary>
+    FullTermDiscount = 4,
+
+    /// <summary>满减</summary>
+    FullDiscount = 5,
+
+    /// <summary>拼团</summary>
+    GroupBy = 6,
+
+    /// <summary>会员折扣升级</summary>
+    VIPDiscountUpgrade = 7,
+
+    /// <summary>限时抢购, sold from the promotion's own stock.</summary>
+    FlashSale = 8,
+
+    /// <summary>新品发售; reserved goods sell from the promotion's stock.</summary>
+    CompletedGoods = 9,
+
+    /// <summary>限时限购</summary>
+    LimitedTimePurchase = 10,
+
+    /// <summary>限量秒杀</summary>
+    LimitSecondKill = 11,
+
+    /// <summary>满赠</summary>
+    FullGift = 12,
+
+    /// <summary>加价购</summary>
+    ExtraBuy = 13,
+
+    /// <summary>新人礼</summary>
+    NewUserExclusiveGift = 14,
+
+    /// <summary>投诉有奖</summary>
+    OrderComplaint = 15,
+
+    /// <summary>买几送几</summary>
+    BuySomeGoodsGetFree = 16
+}

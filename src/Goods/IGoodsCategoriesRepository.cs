@@ -1,0 +1,7 @@
+using Volo.Abp.Domain.Repositories;
+
+namespace QuaviNia.XTime.Shop.Goods;
+
+public interface IGoodsCategoriesRepository : IRepository<GoodsCategories, Guid>
+{
+}

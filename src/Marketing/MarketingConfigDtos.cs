@@ -1,0 +1,55 @@
+namespace QuaviNia.XTime.Shop.Marketing;
+
+/// <summary>
+/// The Config of a limited-time discount promotion.
+/// </summary>
+public class TimeLimitConfigDto
+{
+}
+
+/// <summary>
+/// The Config of an Nth-item discount promotion.
+/// </summary>
+public class NthDiscountConfigDto
+{
+}
+
+/// <summary>
+/// The Config of a group-buy promotion.
+/// </summary>
+public class GroupByConfigDto
+{
+}
+
+/// <summary>
+/// The Config of a member-discount promotion.
+/// </summary>
+public class ShopMarketingGroupByConfigDto
+{
+}
+
+/// <summary>
+/// The Config of a full-quantity discount promotion: its tiers and how they count.
+/// </summary>
+public class ShopMarketingFullDiscountConfigDto
+{
+    public List<FullDiscountConfigDto> DiscountConfigs { get; set; }
+
+    public int FullDiscountType { get; set; }
+
+    public int FullDiscountUnitType { get; set; }
+}
+
+/// <summary>
+/// A tier of a full discount.
+/// </summary>
+public class FullDiscountConfigDto
+{
+}
+
+/// <summary>
+/// An activity landing page as shown.
+/// </summary>
+public class GetShopActivityPageInfoResponseDto
+{
+}

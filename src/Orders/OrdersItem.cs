@@ -1,0 +1,10 @@
+using Volo.Abp.Domain.Entities;
+
+namespace QuaviNia.XTime.Shop.Orders;
+
+/// <summary>
+/// An item of an order. The admin goods service holds its repository.
+/// </summary>
+public class OrdersItem : AggregateRoot<Guid>
+{
+}
