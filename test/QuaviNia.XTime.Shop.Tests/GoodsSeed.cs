@@ -1,0 +1,100 @@
+using QuaviNia.XTime.Shop.Enum;
+using QuaviNia.XTime.Shop.Goods;
+using QuaviNia.XTime.Shop.Goods.Admin.Dto;
+using QuaviNia.XTime.Shop.Marketing;
+using QuaviNia.XTime.Site.Enum;
+using QuaviNia.XTime.Site.Site;
+using QuaviNia.XTime.Site.Tag;
+
+namespace QuaviNia.XTime.Shop.Tests;
+
+/// <summary>
+/// A site and channel of their own with what no job of the Goods area creates (supplier, categories, a tag, a
+/// member card), and goods made through the admin service as a signed-in admin.
+/// </summary>
+public sealed class GoodsSeed
+{
+    private readonly ShopFixture _fixture;
+
+    public string Site { get; } = "site-" + Guid.NewGuid().ToString("N")[..12];
+    public string Channel { get; } = "ch-" + Guid.NewGuid().ToString("N")[..8];
+    public Guid ChannelId { get; private set; }
+    public Guid SupplierId { get; private set; }
+    public Guid CategoryA { get; private set; }
+    public Guid CategoryB { get; private set; }
+    public Guid CategoryC { get; private set; }
+    public Guid CardId { get; private set; }
+    public string Tag { get; } = "tag-" + Guid.NewGuid().ToString("N")[..8];
+
+    private GoodsSeed(ShopFixture fixture) => _fixture = fixture;
+
+    public static async Task<GoodsSeed> CreateAsync(ShopFixture fixture)
+    {
+        var seed = new GoodsSeed(fixture);
+        var site = new Sites { Code = seed.Site };
+        await fixture.InsertAsync(site);
+        var channel = new Channels { Code = seed.Channel, SiteId = site.Id };
+        var supplier = new Supplier.Supplier();
+        var categories = new[] { new Categories(), new Categories(), new Categories() };
+        var card = new EquityCards { Name = "金卡", ICO = "gold.png", Synopsis = "会员", Price = 99M };
+        await fixture.InsertAsync(channel);
+        await fixture.InsertAsync(supplier);
+        await fixture.InsertAsync(categories);
+        await fixture.InsertAsync(new Tags { Name = seed.Tag, Type = TagType.商品标签 });
+        await fixture.InsertAsync(card);
+        (seed.ChannelId, seed.SupplierId, seed.CardId) = (channel.Id, supplier.Id, card.Id);
+        (seed.CategoryA, seed.CategoryB, seed.CategoryC) = (categories[0].Id, categories[1].Id, categories[2].Id);
+        return seed;
+    }
+
+    public GoodsCreateRequestDto Request(string name, params GoodsSkuCreateUpdateDto[] skus) => new()
+    {
+        SiteCode = Site,
+        ChannelCode = Channel,
+        GoodsBasicInfo = new GoodsBasicInfoDto
+        {
+            Name = name, Type = 1, Thumbs = new() { "a.jpg", "b.jpg" }, Price = 10M, Stock = 5, Status = GoodsStatus.Release,
+            SupplierId = SupplierId, CategoryIds = new() { CategoryA }, TagNames = new() { Tag, "no-such-tag" },
+            EquityCardPrice = new() { new EquityCardPriceDto { Id = CardId, Price = 8M } }
+        },
+        GoodsSkus = skus.ToList(),
+        StockAndPurchaseLimits = new StockAndPurchaseLimitsDto { MinBuy = 1, LimitPurchase = 3 },
+        DistributionConfig = new DistributionConfigDto { IsDistribution = true, PercentLv1 = -5M, PercentLv2 = 10M },
+        DeliveryConfigs = new DeliveryConfigDto(),
+        GoodsInfoIntroduce = "<p>好吃</p>"
+    };
+
+    public static GoodsSkuCreateUpdateDto Sku(string name, decimal price, int stock, int sort = 0) => new()
+    {
+        Title = "SKU " + name, Name = name, Specifications = name, Price = price, Stock = stock, Sort = sort, Thumb = name + ".jpg",
+        EquityCardPrice = new() { new EquityCardPriceDto { Price = price - 1 } }
+    };
+
+    /// <summary>Creates the goods as a signed-in admin; its result.</summary>
+    public async Task<GoodsCreateUpdateResponseDto> CreateAsync(GoodsCreateRequestDto request)
+    {
+        using var _ = _fixture.SignIn(Guid.NewGuid());
+        return await _fixture.Get<IShopGoodsAdminAppService>().CreateGoodsAsync(request);
+    }
+
+    /// <summary>A promotion running now (or in the window given) that lists the SKUs.</summary>
+    public async Task<Marketing.Marketing> PromotionAsync(ShopMarketingType type, ShopMarketingGoodsJoinType joinType, DateTime? start, DateTime? end, params (Guid GoodsId, Guid SkuId, int Stock)[] skus)
+    {
+        var marketing = new Marketing.Marketing
+        {
+            Name = "活动", Title = "活动标题", Tag = "抢", Type = type, Status = MarketingStatus.Enabled, GoodsJoinType = joinType,
+            StartTime = start ?? DateTime.Now.AddDays(-1), EndTime = end ?? DateTime.Now.AddDays(1), Config = "{}", LevelIds = ""
+        };
+        await _fixture.InsertAsync(marketing);
+        foreach (var (goodsId, skuId, stock) in skus)
+        {
+            await _fixture.InsertAsync(new MarketingActivityGoods
+            {
+                MarketingId = marketing.Id, GoodsId = goodsId, SkuId = skuId, GoodType = ShopMarketingGoodType.Normal, Type = 1,
+                PresentPrice = 9M, Stock = stock, Status = MarketingStatus.Enabled
+            });
+        }
+
+        return marketing;
+    }
+}
