@@ -3,19 +3,14 @@ using QuaviNia.XTime.Shop.Enum;
 namespace QuaviNia.XTime.Shop.Goods.Admin.Dto;
 
 /// <summary>
-/// A new goods of a site's channel: its fields, SKUs, stock and purchase limits, distribution, delivery, gifts
-/// and introduction.
+/// A goods' fields, SKUs, stock and purchase limits, distribution, delivery, gifts and introduction.
 /// </summary>
-public class GoodsCreateRequestDto
+public abstract class GoodsRequestDto
 {
-    public string SiteCode { get; set; }
-
-    public string ChannelCode { get; set; }
-
     public GoodsBasicInfoDto GoodsBasicInfo { get; set; }
 
     /// <summary>
-    /// None makes one default SKU from the goods' own price and stock.
+    /// On create, none makes one default SKU from the goods' own price and stock.
     /// </summary>
     public List<GoodsSkuCreateUpdateDto> GoodsSkus { get; set; }
 
@@ -34,25 +29,21 @@ public class GoodsCreateRequestDto
 }
 
 /// <summary>
-/// The new fields of a goods; SKUs without SkuId are added, the others changed, and DeleteSkuId removed.
+/// A new goods of a site's channel.
 /// </summary>
-public class GoodsUpdateRequestDto
+public class GoodsCreateRequestDto : GoodsRequestDto
 {
-    public GoodsBasicInfoDto GoodsBasicInfo { get; set; }
+    public string SiteCode { get; set; }
 
-    public List<GoodsSkuCreateUpdateDto> GoodsSkus { get; set; }
+    public string ChannelCode { get; set; }
+}
 
+/// <summary>
+/// The new state of a goods; SKUs without SkuId are added, the others changed, and DeleteSkuId removed.
+/// </summary>
+public class GoodsUpdateRequestDto : GoodsRequestDto
+{
     public List<Guid> DeleteSkuId { get; set; }
-
-    public StockAndPurchaseLimitsDto StockAndPurchaseLimits { get; set; }
-
-    public DistributionConfigDto DistributionConfig { get; set; }
-
-    public DeliveryConfigDto DeliveryConfigs { get; set; }
-
-    public List<Guid> Gifts { get; set; }
-
-    public string GoodsInfoIntroduce { get; set; }
 }
 
 public class GoodsBasicInfoDto
