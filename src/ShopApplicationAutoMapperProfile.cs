@@ -1,5 +1,7 @@
 using AutoMapper;
 using Newtonsoft.Json;
+using QuaviNia.XTime.Shop.Coupon;
+using QuaviNia.XTime.Shop.Coupon.Dto.Admin;
 using QuaviNia.XTime.Shop.Goods;
 using QuaviNia.XTime.Shop.Goods.Public.Dto;
 using QuaviNia.XTime.Shop.Shop.Dto;
@@ -26,6 +28,11 @@ public class ShopApplicationAutoMapperProfile : Profile
         CreateMap<GoodsCollect, ShopGoodsCollectPageResponseDto>();
         CreateMap<Categories, CategoryDto>();
         CreateMap<Goods.Goods, ShopGoodsListDto>();
+        CreateMap<Coupons, GetShopCouponsPageResponseDto>();
+        CreateMap<Coupons, GetShopCouponsResponseDto>();
+        CreateMap<Coupons, GetShopCouponsByGoodsSkuResponseDto>();
+        CreateMap<UserCoupons, GetUserShopCouponsResponseDto>();
+        CreateMap<UserCoupons, GetUserCanUseShopCouponsResponseDto>();
         // Member-card prices are kept as a JSON array.
         CreateMap<string, List<EquityCardPriceDto>>().ConvertUsing(json => string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<List<EquityCardPriceDto>>(json));
     }

@@ -76,7 +76,7 @@ namespace QuaviNia.XTime.Shop.Coupon
         // 优惠券ID列表
         List<Guid> couponIds = shopCouponsDtos.Select(x => x.Id).ToList();
         // 是否领取数量
-        List<Shop.User.UserCoupons> userCoupons = await userCouponsRepository.GetListAsync(c => couponIds.Contains(c.CouponsId), default);
+        List<UserCoupons> userCoupons = await userCouponsRepository.GetListAsync(c => couponIds.Contains(c.CouponsId), default);
         // The claimed counts come from a single query for the whole page. A coupon with no claims
         // keeps whatever ReceivedCount the mapping gave it.
         shopCouponsDtos.ForEach(x =>

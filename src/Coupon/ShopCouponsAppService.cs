@@ -1,4 +1,3 @@
-using AlibabaCloud.SDK.Linkedmall20220531.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;

@@ -81,6 +81,8 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
 
     public DbSet<CouponsGoods> CouponsGoods { get; set; }
 
+    public DbSet<UserCoupons> UserCoupons { get; set; }
+
     public DbSet<OrderGoods> OrderGoods { get; set; }
 
     public DbSet<OrderGoodsReviews> OrderGoodsReviews { get; set; }

@@ -12,5 +12,9 @@ public enum ShopMarketingGoodsJoinType
     ShopGoodsPart = 2,
 
     /// <summary>A new-goods launch; it wins over every other promotion of a SKU.</summary>
-    Newstore = 3
+    Newstore = 3,
+
+    All = ShopGoodsAll,
+
+    Partial = ShopGoodsPart
 }

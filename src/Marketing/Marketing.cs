@@ -33,6 +33,11 @@ public class Marketing : FullAuditedAggregateRoot<Guid>, IMultiTenant
     public string Config { get; set; }
 
     /// <summary>
+    /// Whether coupons may be used on the goods it covers.
+    /// </summary>
+    public bool UseCoupon { get; set; }
+
+    /// <summary>
     /// The member levels it is for, comma-separated ids.
     /// </summary>
     public string LevelIds { get; set; }

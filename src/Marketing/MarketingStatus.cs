@@ -27,4 +27,6 @@ public static class GoodsJoinType
 public static class GoodType
 {
     public const QuaviNia.XTime.Shop.Enum.ShopMarketingGoodType Normal = QuaviNia.XTime.Shop.Enum.ShopMarketingGoodType.Normal;
+
+    public const QuaviNia.XTime.Shop.Enum.ShopMarketingGoodType Effective = Normal;
 }

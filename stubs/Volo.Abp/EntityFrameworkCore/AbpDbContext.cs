@@ -252,6 +252,13 @@ namespace Volo.Abp.Domain.Repositories.EntityFrameworkCore
             await SaveIfAsync(await GetDbContextAsync(), autoSave, cancellationToken);
         }
 
+        public async Task DeleteManyAsync(IEnumerable<TEntity> entities, bool autoSave = false, CancellationToken cancellationToken = default)
+        {
+            var dbContext = await GetDbContextAsync();
+            dbContext.Set<TEntity>().RemoveRange(entities);
+            await SaveIfAsync(dbContext, autoSave, cancellationToken);
+        }
+
         public async Task DeleteAsync(Expression<Func<TEntity, bool>> predicate, bool autoSave = false, CancellationToken cancellationToken = default)
         {
             var dbContext = await GetDbContextAsync();
