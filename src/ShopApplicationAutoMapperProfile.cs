@@ -3,6 +3,8 @@ using Newtonsoft.Json;
 using QuaviNia.XTime.Shop.Coupon;
 using QuaviNia.XTime.Shop.Coupon.Dto.Admin;
 using QuaviNia.XTime.Shop.Goods;
+using QuaviNia.XTime.Shop.Marketing;
+using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
 using QuaviNia.XTime.Shop.Goods.Public.Dto;
 using QuaviNia.XTime.Shop.Shop.Dto;
 using QuaviNia.XTime.Shop.Shop.Dto.ShopGoodsCollect;
@@ -33,6 +35,7 @@ public class ShopApplicationAutoMapperProfile : Profile
         CreateMap<Coupons, GetShopCouponsByGoodsSkuResponseDto>();
         CreateMap<UserCoupons, GetUserShopCouponsResponseDto>();
         CreateMap<UserCoupons, GetUserCanUseShopCouponsResponseDto>();
+        CreateMap<ActivityPage, GetShopActivityPageResponseDto>();
         // Member-card prices are kept as a JSON array.
         CreateMap<string, List<EquityCardPriceDto>>().ConvertUsing(json => string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<List<EquityCardPriceDto>>(json));
     }

@@ -52,4 +52,25 @@ public class FullDiscountConfigDto
 /// </summary>
 public class GetShopActivityPageInfoResponseDto
 {
+    public Guid Id { get; set; }
+
+    public string SiteCode { get; set; }
+
+    public string ChannelCode { get; set; }
+
+    public string Name { get; set; }
+
+    public string Thumb { get; set; }
+
+    public string Synopsis { get; set; }
+
+    public string Code { get; set; }
+
+    public string Config { get; set; }
+
+    public int Status { get; set; }
+
+    public int Type { get; set; }
+
+    public int Sort { get; set; }
 }

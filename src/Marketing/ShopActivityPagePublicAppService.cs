@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using QuaviNia.XTime.Shop.Marketing.Dto.Public;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
-using QuaviNia.XTime.Site.Marketing;
 using Volo.Abp.Application.Services;
 using Volo.Abp.MultiTenancy;
 using Volo.Abp.Uow;

@@ -48,10 +48,11 @@ public sealed class ShopFixture : IAsyncLifetime
         _application.Dispose();
     }
 
-    /// <summary>Makes the user (null: nobody) the caller until the result is disposed.</summary>
-    public IDisposable SignIn(Guid? userId)
+    /// <summary>Makes the user (null: nobody), of the tenant if one is given, the caller until the result is disposed.</summary>
+    public IDisposable SignIn(Guid? userId, Guid? tenantId = null)
     {
-        var claims = userId.HasValue ? new[] { new Claim(AbpClaimTypes.UserId, userId.Value.ToString()) } : Array.Empty<Claim>();
+        var claims = (userId.HasValue ? new[] { new Claim(AbpClaimTypes.UserId, userId.Value.ToString()) } : Array.Empty<Claim>())
+            .Concat(tenantId.HasValue ? new[] { new Claim(AbpClaimTypes.TenantId, tenantId.Value.ToString()) } : Array.Empty<Claim>());
         var principal = new ClaimsPrincipal(new ClaimsIdentity(claims, userId.HasValue ? "test" : null));
         return Services.GetRequiredService<ICurrentPrincipalAccessor>().Change(principal);
     }
