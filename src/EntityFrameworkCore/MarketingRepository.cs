@@ -9,4 +9,6 @@ public class MarketingRepository : EfCoreRepository<ShopDbContext, Marketing.Mar
     public MarketingRepository(IDbContextProvider<ShopDbContext> dbContextProvider) : base(dbContextProvider)
     {
     }
+
+    public Task UpdateAsync(List<Marketing.Marketing> marketings) => UpdateManyAsync(marketings);
 }

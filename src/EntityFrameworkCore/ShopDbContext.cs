@@ -77,6 +77,20 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
 
     public DbSet<ActivityPage> ActivityPage { get; set; }
 
+    public DbSet<MarketingActivityOrders> MarketingActivityOrders { get; set; }
+
+    public DbSet<MarketingNoticeLog> MarketingNoticeLog { get; set; }
+
+    public DbSet<MarketingSession> MarketingSession { get; set; }
+
+    public DbSet<MarketingStatistic> MarketingStatistic { get; set; }
+
+    public DbSet<MarketingConfig> MarketingConfig { get; set; }
+
+    public DbSet<MarketingGroupBuyOrder> MarketingGroupBuyOrder { get; set; }
+
+    public DbSet<UserLevels> UserLevels { get; set; }
+
     public DbSet<Coupons> Coupons { get; set; }
 
     public DbSet<CouponsGoods> CouponsGoods { get; set; }
@@ -115,5 +129,17 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
     protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
     {
         configurationBuilder.Properties<decimal>().HavePrecision(18, 2);
+    }
+
+    /// <summary>
+    /// A promotion's sites are kept as one ';'-separated column.
+    /// </summary>
+    protected override void OnModelCreating(ModelBuilder modelBuilder)
+    {
+        base.OnModelCreating(modelBuilder);
+        modelBuilder.Entity<Marketing.Marketing>().Property(x => x.SiteIds).HasConversion(
+            siteIds => string.Join(';', siteIds),
+            column => column.Split(';', StringSplitOptions.RemoveEmptyEntries).ToList(),
+            new Microsoft.EntityFrameworkCore.ChangeTracking.ValueComparer<List<string>>((a, b) => a.SequenceEqual(b), x => x.Aggregate(0, (hash, item) => HashCode.Combine(hash, item.GetHashCode())), x => x.ToList()));
     }
 }

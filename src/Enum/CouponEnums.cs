@@ -51,10 +51,12 @@ public enum CouponUseType
 }
 
 /// <summary>
-/// Marketing.Status (an int column) as the coupon and order code name it.
+/// Marketing.Status as the shop's side names it, and a promotion's state for the shopper: running now
+/// (InProgress) or to come (UpComing).
 /// </summary>
 public static class ShopMarketingStatus
 {
-    /// <summary>Enabled; whether it runs now is its StartTime and EndTime.</summary>
-    public const int InProgress = 1;
+    public const QuaviNia.XTime.Enum.Status InProgress = QuaviNia.XTime.Enum.Status.Display;
+
+    public const QuaviNia.XTime.Enum.Status UpComing = QuaviNia.XTime.Enum.Status.Pending;
 }

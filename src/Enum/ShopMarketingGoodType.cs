@@ -9,5 +9,30 @@ public enum ShopMarketingGoodType
     Normal = 1,
 
     /// <summary>Reserved ahead of a launch; sold from the promotion's stock.</summary>
-    Reservation = 2
+    Reservation = 2,
+
+    /// <summary>A whole goods takes part (its SkuId is the goods' index, GetGoodIndex).</summary>
+    Goods = 3,
+
+    /// <summary>One SKU takes part.</summary>
+    Sku = Normal
+}
+
+/// <summary>
+/// The ids of promotion goods rows.
+/// </summary>
+public static class ShopMarketingGoodTypeExtensions
+{
+    /// <summary>
+    /// The id a promotion goods row of the kind keeps for the goods or SKU id: the id itself.
+    /// </summary>
+    public static Guid GetGoodIndex(this ShopMarketingGoodType goodType, Guid id) => id;
+}
+
+/// <summary>
+/// MarketingActivityGoods.GoodType under the name of the shopper's side.
+/// </summary>
+public static class ShopMarketingGoodsType
+{
+    public const ShopMarketingGoodType Platform = ShopMarketingGoodType.Sku;
 }

@@ -16,5 +16,9 @@ public enum ShopMarketingGoodsJoinType
 
     All = ShopGoodsAll,
 
-    Partial = ShopGoodsPart
+    Partial = ShopGoodsPart,
+
+    Part = ShopGoodsPart,
+
+    Goods = ShopGoodsPart
 }

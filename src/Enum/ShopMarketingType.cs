@@ -5,6 +5,9 @@ namespace QuaviNia.XTime.Shop.Enum;
 /// </summary>
 public enum ShopMarketingType
 {
+    /// <summary>No type: lists of promotions take every type.</summary>
+    None = 0,
+
     /// <summary>限时折扣</summary>
     LimitedTimeDiscount = 1,
 
@@ -51,5 +54,21 @@ public enum ShopMarketingType
     OrderComplaint = 15,
 
     /// <summary>买几送几</summary>
-    BuySomeGoodsGetFree = 16
+    BuySomeGoodsGetFree = 16,
+
+    /// <summary>会员价, for the member levels of its config (JoinLevelType).</summary>
+    ShopMembership = 17,
+
+    /// <summary>组合套装, a price for a set of goods.</summary>
+    PackagePrice = 18,
+
+    Group = GroupBy,
+
+    Seckill = LimitSecondKill,
+
+    VipPrice = ShopMembership,
+
+    Gift = FullGift,
+
+    Discount = LimitedTimeDiscount
 }

@@ -108,4 +108,18 @@ public class Goods : FullAuditedAggregateRoot<Guid>, IMultiTenant
     public bool IsSoldOut { get; set; }
 
     public bool IsTop { get; set; }
+
+    /// <summary>
+    /// More settings as a JSON object, e.g. the promotion purchase limit (GoodsConsts.CommonGoods.SecKillGoodsLimit).
+    /// </summary>
+    public string AdditionalInfo { get; set; }
+
+    /// <summary>
+    /// The older model's shop and deletion state.
+    /// </summary>
+    public Guid ShopId { get; set; }
+
+    public QuaviNia.XTime.Enum.DataStatus DataStatus { get; set; }
+
+    public bool IsOutOfStock { get; set; }
 }

@@ -88,4 +88,22 @@ public class GoodsSKU : FullAuditedAggregateRoot<Guid>
     /// </summary>
     [NotMapped]
     public decimal? MarketingPrice { get => Price; set => Price = value ?? 0; }
+
+    /// <summary>
+    /// More settings as a JSON object, e.g. the promotion purchase limit (GoodsConsts.CommonGoods.SecKillGoodsLimit).
+    /// </summary>
+    public string AdditionalInfo { get; set; }
+
+    /// <summary>
+    /// The older model's shop and deletion state.
+    /// </summary>
+    public Guid ShopId { get; set; }
+
+    public QuaviNia.XTime.Enum.DataStatus DataStatus { get; set; }
+
+    /// <summary>
+    /// The older name of Stock.
+    /// </summary>
+    [NotMapped]
+    public int SpuStock { get => Stock; set => Stock = value; }
 }

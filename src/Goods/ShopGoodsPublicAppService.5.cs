@@ -44,7 +44,7 @@ public partial class ShopGoodsPublicAppService : ApplicationService, IShopGoodsP
         {
             // The requested promotion must pass the same status and date checks, or the result
             // stays empty.
-            var marketing = await _marketingRepository.FindAsync(x => x.Id == marketingId && x.Status == 1 && x.StartTime <= DateTime.Now && x.EndTime >= DateTime.Now);
+            var marketing = await _marketingRepository.FindAsync(x => x.Id == marketingId && (int)x.Status == 1 && x.StartTime <= DateTime.Now && x.EndTime >= DateTime.Now);
             if (marketing != null)
             {
                 var item = ObjectMapper.Map<Marketing.Marketing, MarketingInfoDto>(marketing);

@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations.Schema;
+using QuaviNia.XTime.Enum;
 using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Marketing.Enum;
 using Volo.Abp.Domain.Entities.Auditing;
@@ -12,7 +13,47 @@ namespace QuaviNia.XTime.Shop.Marketing;
 /// </summary>
 public class Marketing : FullAuditedAggregateRoot<Guid>, IMultiTenant
 {
+    public Marketing()
+    {
+    }
+
+    public Marketing(Guid id) : base(id)
+    {
+    }
+
     public Guid? TenantId { get; set; }
+
+    /// <summary>
+    /// The app (Site.Application) it belongs to.
+    /// </summary>
+    public Guid AppId { get; set; }
+
+    public string SiteCode { get; set; }
+
+    public string ChannelCode { get; set; }
+
+    /// <summary>
+    /// The config template (MarketingConfig) it was made from.
+    /// </summary>
+    public Guid ConfigId { get; set; }
+
+    public int DiscountType { get; set; }
+
+    /// <summary>
+    /// The sites it runs on.
+    /// </summary>
+    public List<string> SiteIds { get; set; } = new List<string>();
+
+    public bool ShowOriginGoodsPrice { get; set; }
+
+    public bool ShowOrderPromotionTip { get; set; }
+
+    public bool IsRecommend { get; set; }
+
+    /// <summary>
+    /// The goods it lists.
+    /// </summary>
+    public List<MarketingActivityGoods> MarketingActivityGoods { get; set; } = new List<MarketingActivityGoods>();
 
     public string Name { get; set; }
 
@@ -22,7 +63,7 @@ public class Marketing : FullAuditedAggregateRoot<Guid>, IMultiTenant
 
     public ShopMarketingType Type { get; set; }
 
-    public int Status { get; set; }
+    public Status Status { get; set; }
 
     public DateTime StartTime { get; set; }
 
@@ -52,6 +93,28 @@ public class Marketing : FullAuditedAggregateRoot<Guid>, IMultiTenant
     public decimal Amount { get; set; }
 
     public decimal Discount { get; set; }
+
+    /// <summary>
+    /// The older model's shop, deletion state and introduction.
+    /// </summary>
+    public Guid ShopId { get; set; }
+
+    public DataStatus DataStatus { get; set; }
+
+    public string Introduce { get; set; }
+
+    public void SetGoodsJoinType(ShopMarketingGoodsJoinType goodsJoinType) => GoodsJoinType = goodsJoinType;
+
+    /// <summary>
+    /// Lists the goods or SKUs (with their purchase limit) in the promotion; they are saved with it.
+    /// </summary>
+    public void MarketingActivityGoodsJoin(List<(ShopMarketingGoodType goodType, Guid putGoodId, Guid skuId, int goodsLimitNum)> goods)
+    {
+        foreach (var (goodType, putGoodId, skuId, goodsLimitNum) in goods)
+        {
+            MarketingActivityGoods.Add(new MarketingActivityGoods(Id, putGoodId, goodType, skuId, goodsLimitNum));
+        }
+    }
 
     /// <summary>
     /// The older name of StartTime.

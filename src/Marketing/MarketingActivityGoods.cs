@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations.Schema;
+using QuaviNia.XTime.Enum;
 using QuaviNia.XTime.Shop.Enum;
 using Volo.Abp.Domain.Entities.Auditing;
 
@@ -9,7 +10,27 @@ namespace QuaviNia.XTime.Shop.Marketing;
 /// </summary>
 public class MarketingActivityGoods : FullAuditedAggregateRoot<Guid>
 {
+    public MarketingActivityGoods()
+    {
+    }
+
+    public MarketingActivityGoods(Guid marketingId, Guid goodsId, ShopMarketingGoodType goodType, Guid skuId, int goodsLimit)
+    {
+        MarketingId = marketingId;
+        GoodsId = goodsId;
+        GoodType = goodType;
+        SkuId = skuId;
+        GoodsLimit = goodsLimit;
+    }
+
     public Guid MarketingId { get; set; }
+
+    public Marketing Marketing { get; set; }
+
+    /// <summary>
+    /// How many one shopper may buy in the promotion.
+    /// </summary>
+    public int GoodsLimit { get; set; }
 
     public Guid GoodsId { get; set; }
 
@@ -37,7 +58,7 @@ public class MarketingActivityGoods : FullAuditedAggregateRoot<Guid>
     /// <summary>
     /// The older model's switch (MarketingStatus).
     /// </summary>
-    public int Status { get; set; }
+    public Status Status { get; set; }
 
     /// <summary>
     /// The older name of SkuId.

@@ -1,10 +1,23 @@
+using QuaviNia.XTime.Shop.Enum;
 using Volo.Abp.Domain.Entities.Auditing;
 
 namespace QuaviNia.XTime.Shop.Marketing;
 
 /// <summary>
-/// A group buy opened under a group-buy promotion.
+/// A group buy of a SKU that a shopper (GroupUser) opened under a group-buy promotion; it completes with
+/// GroupNumber paid members.
 /// </summary>
 public class MarketingGroupBuy : FullAuditedAggregateRoot<Guid>
 {
+    public Guid MarketingId { get; set; }
+
+    public Guid SkuId { get; set; }
+
+    public Guid GroupUser { get; set; }
+
+    public int GroupNumber { get; set; }
+
+    public ShopMarketingGroupBuyStatus Status { get; set; }
+
+    public DateTime CreateTime { get; set; }
 }

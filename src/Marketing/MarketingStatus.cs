@@ -1,16 +1,18 @@
+using QuaviNia.XTime.Enum;
+
 namespace QuaviNia.XTime.Shop.Marketing;
 
 /// <summary>
-/// The values of Marketing.Status and MarketingActivityGoods.Status (int columns) under the names the code uses.
+/// Marketing.Status and MarketingActivityGoods.Status under the older names.
 /// </summary>
 public static class MarketingStatus
 {
-    public const int Disable = 0;
+    public const Status Disable = Status.Close;
 
-    public const int Enabled = 1;
+    public const Status Enabled = Status.Display;
 
     /// <summary>Enabled; whether it runs now is its StartTime and EndTime.</summary>
-    public const int InProgress = Enabled;
+    public const Status InProgress = Enabled;
 }
 
 /// <summary>

@@ -17,4 +17,6 @@ public class UserExtends : AggregateRoot<Guid>
     public decimal Capital { get; set; }
 
     public decimal CapitalNonWithdrawal { get; set; }
+
+    public string Avatar { get; set; }
 }

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace QuaviNia.XTime.Helper;
 
@@ -24,4 +25,11 @@ public static class JsonHelper
     public static string SerializeObject(object value) => JsonConvert.SerializeObject(value);
 
     public static T Deserialize<T>(string json) => JsonConvert.DeserializeObject<T>(json);
+
+    /// <summary>
+    /// The value as a JSON node.
+    /// </summary>
+    public static JsonNode ToJson(object value) => new JsonNode(value == null ? JValue.CreateNull() : JToken.FromObject(value));
+
+    public static T ToJsonObject<T>(string json) => JsonConvert.DeserializeObject<T>(json);
 }

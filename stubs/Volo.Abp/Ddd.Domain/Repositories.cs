@@ -5,8 +5,12 @@ using Volo.Abp.Domain.Entities;
 
 namespace Volo.Abp.Domain.Repositories
 {
-    public interface IRepository<TEntity> where TEntity : class
+    /// <summary>Also a query over the entity's table (with the data filters), valid inside the unit of work.</summary>
+    public interface IRepository<TEntity> : IQueryable<TEntity> where TEntity : class
     {
+        /// <summary>The query over the entity's table, as older ABP versions named it.</summary>
+        IQueryable<TEntity> GetQueryable();
+
         /// <summary>The one entity that matches, or null; more than one match throws.</summary>
         Task<TEntity> FindAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = true, CancellationToken cancellationToken = default);
 

@@ -202,6 +202,18 @@ namespace Volo.Abp.Domain.Repositories.EntityFrameworkCore
 
         public async Task<IQueryable<TEntity>> GetQueryableAsync() => await GetDbSetAsync();
 
+        public IQueryable<TEntity> GetQueryable() => GetDbSetAsync().GetAwaiter().GetResult();
+
+        public Type ElementType => typeof(TEntity);
+
+        public Expression Expression => GetQueryable().Expression;
+
+        public IQueryProvider Provider => GetQueryable().Provider;
+
+        public IEnumerator<TEntity> GetEnumerator() => GetQueryable().GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+
         public async Task<TEntity> InsertAsync(TEntity entity, bool autoSave = false, CancellationToken cancellationToken = default)
         {
             var dbContext = await GetDbContextAsync();
