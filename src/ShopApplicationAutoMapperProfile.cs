@@ -36,6 +36,7 @@ public class ShopApplicationAutoMapperProfile : Profile
         CreateMap<UserCoupons, GetUserShopCouponsResponseDto>();
         CreateMap<UserCoupons, GetUserCanUseShopCouponsResponseDto>();
         CreateMap<ActivityPage, GetShopActivityPageResponseDto>();
+        CreateMap<MarketingConfig, ShopMarketingConfigDetailDto>();
         // Member-card prices are kept as a JSON array.
         CreateMap<string, List<EquityCardPriceDto>>().ConvertUsing(json => string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<List<EquityCardPriceDto>>(json));
     }

@@ -1,6 +1,37 @@
 namespace QuaviNia.XTime.Shop.Marketing;
 
 /// <summary>
+/// The Config of a limited-time purchase.
+/// </summary>
+public class ShopMarketingTimeLimitConfigDto
+{
+    public QuaviNia.XTime.Shop.Enum.TimeLimitExceedBuyType ExceedBuyType { get; set; }
+}
+
+/// <summary>
+/// The Config of a seckill.
+/// </summary>
+public class ShopMarketingSeckillConfigDto
+{
+    public QuaviNia.XTime.Shop.Enum.TimeLimitExceedBuyType ExceedBuyType { get; set; }
+}
+
+/// <summary>
+/// The Config of an Nth-item discount.
+/// </summary>
+public class ShopMarketingNthDiscountConfigDto
+{
+    public QuaviNia.XTime.Shop.Enum.ShopMarketingNthDiscountType DiscountType { get; set; }
+}
+
+/// <summary>
+/// The Config of a package price.
+/// </summary>
+public class ShopMarketingPackagePriceConfigDto
+{
+}
+
+/// <summary>
 /// The Config of a limited-time discount promotion.
 /// </summary>
 public class TimeLimitConfigDto

@@ -12,23 +12,16 @@ using StackExchange.Redis;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
 using Volo.Abp.Uow;
-using QuaviNia.XTime.Common.Helpers;
 using QuaviNia.XTime.Enum;
-using QuaviNia.XTime.Shop.Adapter;
-using QuaviNia.XTime.Shop.CardCoupons;
 using QuaviNia.XTime.Shop.Goods;
 using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
 using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Site;
-using QuaviNia.XTime.Site.Domain;
-using QuaviNia.XTime.Utility.Helpers;
 using System.Linq.Expressions;
 using System.Dynamic;
 using System.Data;
 using System.Security.Cryptography;
-using QuaviNia.XTime.Shop.Trade;
 using QuaviNia.XTime.Site.Application;
-using QuaviNia.XTime.Utility.Common;
 
 namespace QuaviNia.XTime.Shop.Marketing
 {

@@ -25,9 +25,7 @@ using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Goods;
 using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
 using QuaviNia.XTime.Shop.Marketing.Manager;
-using QuaviNia.XTime.Shop.Marketing.Session.Dto;
 using QuaviNia.XTime.Shop.User;
-using QuaviNia.XTime.Site.Domain.Entities.Users;
 
 namespace QuaviNia.XTime.Shop.Marketing;
 
@@ -157,7 +155,7 @@ public partial class ShopMarketingAdminAppService : ApplicationService,
             var allMarketingGoody = await _marketingActivityGoodsRepository.Where(x => marketingIds.Contains(x.MarketingId))
                       .ToListAsync().ConfigureAwait(false);
 
-            if (!allMarketingGoody.IsNullOrEmpty())
+            if (allMarketingGoody != null)
             {
                 //所有活动商品Id
                 var allMarketingSkuIds = allMarketingGoody.Select(x => x.SkuId).ToList();

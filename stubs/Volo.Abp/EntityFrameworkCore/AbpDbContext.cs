@@ -202,7 +202,8 @@ namespace Volo.Abp.Domain.Repositories.EntityFrameworkCore
 
         public async Task<IQueryable<TEntity>> GetQueryableAsync() => await GetDbSetAsync();
 
-        public IQueryable<TEntity> GetQueryable() => GetDbSetAsync().GetAwaiter().GetResult();
+        /// <summary>Waits for the table on the thread pool, so that a caller's synchronization context is never blocked on it.</summary>
+        public IQueryable<TEntity> GetQueryable() => Task.Run(GetDbSetAsync).GetAwaiter().GetResult();
 
         public Type ElementType => typeof(TEntity);
 

@@ -16,4 +16,9 @@ public class MarketingGoodsDto
     public string VideoUrl { get; set; }
 
     public bool IsRecommend { get; set; }
+
+    /// <summary>
+    /// The goods' prices per member level (older model).
+    /// </summary>
+    public List<DiscountLevelPriceDto> DiscountLevelPrice { get; set; } = new List<DiscountLevelPriceDto>();
 }

@@ -1,0 +1,132 @@
+using Newtonsoft.Json.Linq;
+using QuaviNia.XTime.Enum;
+using QuaviNia.XTime.Shop.Enum;
+using QuaviNia.XTime.Shop.Goods;
+using QuaviNia.XTime.Shop.Marketing;
+using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
+
+namespace QuaviNia.XTime.Shop.Tests;
+
+/// <summary>
+/// The admin's promotions. Promotions are not kept apart by app, so each test finds its own by a title of its own, and
+/// windows that must not meet other tests' promotions lie far ahead.
+/// </summary>
+[Collection(nameof(ShopCollection))]
+public class ShopMarketingAdminAppServiceTests
+{
+    private readonly ShopFixture _fixture;
+    private readonly IShopMarketingAdminAppService _service;
+
+    public ShopMarketingAdminAppServiceTests(ShopFixture fixture)
+    {
+        _fixture = fixture;
+        _service = fixture.Get<IShopMarketingAdminAppService>();
+    }
+
+    private static ShopMarketingUpdateDto Promotion(string title, DateTime start, DateTime end, params (Guid GoodsId, Guid SkuId, int Limit)[] skus) => new()
+    {
+        AppId = Guid.NewGuid(), Title = title, StartTime = start, EndTime = end, Type = ShopMarketingType.Seckill, GoodsJoinType = ShopMarketingGoodsJoinType.Part,
+        SiteIds = new() { "s1", "s2" }, ShowOriginGoodsPrice = true, Config = "{}",
+        MarketingGoodsSku = skus.Select(x => (ShopMarketingGoodType.Sku, x.GoodsId, x.SkuId, x.Limit)).ToList()
+    };
+
+    /// <summary>A goods with two SKUs, and a promotion of its first SKU created through the service; the promotion's id.</summary>
+    private async Task<(GoodsSKU Sku1, GoodsSKU Sku2, Guid MarketingId, ShopMarketingUpdateDto Request)> CreateAsync(DateTime start, DateTime end)
+    {
+        var seed = await GoodsSeed.CreateAsync(_fixture);
+        var goods = await seed.CreateAsync(seed.Request("苹果", GoodsSeed.Sku("1kg", 10M, 10), GoodsSeed.Sku("2kg", 20M, 5)));
+        var skus = await _fixture.ListAsync<GoodsSKU>(x => x.GoodsId == goods.GoodsId);
+        var (sku1, sku2) = (skus.Single(x => x.Name == "1kg"), skus.Single(x => x.Name == "2kg"));
+        var request = Promotion("秒杀-" + seed.Site, start, end, (goods.GoodsId, sku1.Id, 2));
+        using var _ = _fixture.SignIn(Guid.NewGuid());
+        Assert.True((await _service.AddMarketingFunctionAsync(request)).Result);
+        return (sku1, sku2, (await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == request.Title)).Single().Id, request);
+    }
+
+    [Fact]
+    public async Task Create_page_and_get_a_promotion_with_its_skus_and_their_limits()
+    {
+        var (sku1, _, id, request) = await CreateAsync(DateTime.Now.AddDays(100), DateTime.Now.AddDays(101).Date.AddHours(10));
+        using var _ = _fixture.SignIn(Guid.NewGuid());
+
+        var listed = Assert.Single((await _service.GetMarketingPageFunctionAsync(new ShopMarketingPageRequestDto { Title = request.Title, MaxResultCount = 10 })).Items);
+        Assert.Equal((Status.Pending, 10M), (listed.Status, listed.TotalStock));
+        var detail = await _service.GetMarketingDetailFunctionAsync(id);
+        Assert.Equal((true, request.EndTime.Date.AddDays(1).AddSeconds(-1)), (detail.Result, detail.Marketing.EndTime));
+        Assert.Equal("s1;s2", JObject.Parse(detail.Marketing.Config)["SiteIds"]!.Value<string>());
+        Assert.Equal(2, JObject.Parse((await _fixture.ListAsync<GoodsSKU>(x => x.Id == sku1.Id)).Single().AdditionalInfo)[GoodsConsts.CommonGoods.SecKillGoodsLimit]!.Value<int>());
+
+        Assert.False((await _service.GetMarketingDetailFunctionAsync(Guid.NewGuid())).Result);
+        Assert.False((await _service.AddMarketingFunctionAsync(Promotion("倒置", request.EndTime, request.StartTime))).Result);
+    }
+
+    [Fact]
+    public async Task Update_refuses_another_type_and_replaces_the_promotion_goods()
+    {
+        var (_, sku2, id, request) = await CreateAsync(DateTime.Now.AddDays(200), DateTime.Now.AddDays(201));
+        using var _ = _fixture.SignIn(Guid.NewGuid());
+        var otherType = Promotion(request.Title, request.StartTime, request.EndTime);
+        otherType.Type = ShopMarketingType.NthDiscount;
+        var refused = await _service.UpdateMarketingFunctionAsync(id, otherType);
+        Assert.Equal((true, "活动类型与原发布类型不一致"), (refused.Result, refused.Message));
+
+        var update = Promotion(request.Title + "2", request.StartTime, request.EndTime, (sku2.GoodsId, sku2.Id, 3));
+        Assert.True((await _service.UpdateMarketingFunctionAsync(id, update)).Result);
+        var row = Assert.Single(await _fixture.ListAsync<MarketingActivityGoods>(x => x.MarketingId == id));
+        Assert.Equal((sku2.Id, 3), (row.SkuId, row.GoodsLimit));
+        Assert.False((await _service.UpdateMarketingFunctionAsync(Guid.NewGuid(), update)).Result);
+    }
+
+    [Fact]
+    public async Task Show_a_promotion_only_in_its_time_and_without_a_running_one_on_its_skus()
+    {
+        var (sku1, _, running, _) = await CreateAsync(DateTime.Now.AddHours(-1), DateTime.Now.AddHours(2));
+        var later = (await CreateAsync(DateTime.Now.AddDays(300), DateTime.Now.AddDays(301))).MarketingId;
+        var clashing = Promotion("撞车-" + Guid.NewGuid(), DateTime.Now.AddHours(-1), DateTime.Now.AddHours(2), (sku1.GoodsId, sku1.Id, 1));
+        using var _ = _fixture.SignIn(Guid.NewGuid());
+        await _service.AddMarketingFunctionAsync(clashing);
+        var clashingId = (await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == clashing.Title)).Single().Id;
+        var display = new ShopMarketingStatusUpdateDto { Status = Status.Display };
+
+        Assert.True((await _service.UpdateMarketingStatusFunctionAsync(running, display)).Result);
+        Assert.False((await _service.UpdateMarketingStatusFunctionAsync(later, display)).Result);
+        Assert.False((await _service.UpdateMarketingStatusFunctionAsync(clashingId, display)).Result);
+        var statuses = (await _fixture.ListAsync<Marketing.Marketing>(x => x.Id == running || x.Id == later || x.Id == clashingId)).ToDictionary(x => x.Id, x => x.Status);
+        Assert.Equal((Status.Display, Status.Pending, Status.Pending), (statuses[running], statuses[later], statuses[clashingId]));
+        await _service.UpdateMarketingStatusFunctionAsync(running, new ShopMarketingStatusUpdateDto { Status = Status.Close });
+    }
+
+    [Fact]
+    public async Task Promotion_stats_count_paid_orders_only()
+    {
+        var (_, _, id, _) = await CreateAsync(DateTime.Now.AddDays(400), DateTime.Now.AddDays(401));
+        await _fixture.InsertAsync(
+            new MarketingActivityOrders { MarketingId = id, TotalOrderId = Guid.NewGuid(), TotalPayMoney = 30M, PaymentStatus = PaymentStatus.Paid },
+            new MarketingActivityOrders { MarketingId = id, TotalOrderId = Guid.NewGuid(), TotalPayMoney = 20M, PaymentStatus = PaymentStatus.Paid },
+            new MarketingActivityOrders { MarketingId = id, TotalOrderId = Guid.NewGuid(), TotalPayMoney = 99M });
+        using var _ = _fixture.SignIn(Guid.NewGuid());
+
+        var stats = await _service.GetMarketingDataAsync(id);
+
+        Assert.Equal((id, 2, 50M), (stats.Id, stats.TotalOrder, stats.TotalOrderMoney));
+        Assert.Equal(Guid.Empty, (await _service.GetMarketingDataAsync(Guid.NewGuid())).Id);
+    }
+
+    [Fact]
+    public async Task Config_templates_are_added_changed_paged_and_read()
+    {
+        var title = "模板-" + Guid.NewGuid();
+        using var _ = _fixture.SignIn(Guid.NewGuid());
+        Assert.True((await _service.AddMarketingConfigFunctionAsync(new ShopMarketingConfigCreateDto { AppId = Guid.NewGuid(), Type = ShopMarketingType.NthDiscount, Title = title, Config = "{}" })).Result);
+        var id = (await _fixture.ListAsync<MarketingConfig>(x => x.Title == title)).Single().Id;
+
+        var updated = await _service.UpdateMarketingConfigFunctionAsync(id, new ShopMarketingConfigUpdateDto { Title = title + "2", Config = "{\"a\":1}", Status = Status.Display });
+        Assert.Equal((true, "保存成功,请您到活动的详情页发布"), (updated.Result, updated.Message));
+        Assert.False((await _service.UpdateMarketingConfigFunctionAsync(Guid.NewGuid(), new ShopMarketingConfigUpdateDto())).Result);
+        var page = await _service.GetMarketingConfigPageFunctionAsync(new ShopMarketingConfigPageRequestDto { ConditionType = ShopMarketingType.NthDiscount, Title = title, MaxResultCount = 10 });
+        Assert.Equal(id, Assert.Single(page.Items).Id);
+        var detail = await _service.GetMarketingConfigDetailFunctionAsync(id);
+        Assert.Equal((title + "2", "{\"a\":1}"), (detail.Title, detail.Config));
+        Assert.Null((await _service.GetMarketingConfigDetailFunctionAsync(Guid.NewGuid())).Title);
+    }
+}
