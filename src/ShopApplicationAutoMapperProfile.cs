@@ -4,6 +4,7 @@ using QuaviNia.XTime.Shop.Coupon;
 using QuaviNia.XTime.Shop.Coupon.Dto.Admin;
 using QuaviNia.XTime.Shop.Goods;
 using QuaviNia.XTime.Shop.Marketing;
+using QuaviNia.XTime.Shop.Marketing.Dto;
 using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
 using QuaviNia.XTime.Shop.Goods.Public.Dto;
 using QuaviNia.XTime.Shop.Shop.Dto;
@@ -37,6 +38,15 @@ public class ShopApplicationAutoMapperProfile : Profile
         CreateMap<UserCoupons, GetUserCanUseShopCouponsResponseDto>();
         CreateMap<ActivityPage, GetShopActivityPageResponseDto>();
         CreateMap<MarketingConfig, ShopMarketingConfigDetailDto>();
+        CreateMap<GroupSolitaire, Marketing.Dto.Admin.GetShopGroupSolitairePageResponseDto>();
+        CreateMap<GroupSolitaire, Marketing.Dto.Admin.GetShopGroupSolitaireResponseDto>();
+        CreateMap<Order.OrderGoods, ShopGroupSolitaireOrderGoods>();
+        CreateMap<ProbabilityGames, GetProbabilityGamesPageResponseDto>();
+        CreateMap<ProbabilityGames, GetInProgressProbabilityGamesResponseDto>();
+        CreateMap<ProbabilityGamePrizes, PrizesDto>();
+        CreateMap<ProbabilityGamePrizes, GamePrizesDto>();
+        CreateMap<ProbabilityGameRecords, GetProbabilityGameRecordsPageResponseDto>();
+        CreateMap<ProbabilityGameRecords, GetProbabilityGamesUserRecordsResponseDto>();
         // Member-card prices are kept as a JSON array.
         CreateMap<string, List<EquityCardPriceDto>>().ConvertUsing(json => string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<List<EquityCardPriceDto>>(json));
     }

@@ -4,7 +4,6 @@ using QuaviNia.XTime.Shop.Customer;
 using QuaviNia.XTime.Shop.Goods;
 using QuaviNia.XTime.Shop.Marketing;
 using QuaviNia.XTime.Shop.Order;
-using QuaviNia.XTime.Shop.Orders;
 using QuaviNia.XTime.Shop.RefundRecords;
 using QuaviNia.XTime.Shop.ShopFreights;
 using QuaviNia.XTime.Shop.User;
@@ -76,6 +75,20 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
     public DbSet<MarketingGroupBuy> MarketingGroupBuy { get; set; }
 
     public DbSet<ActivityPage> ActivityPage { get; set; }
+
+    public DbSet<GroupSolitaire> GroupSolitaire { get; set; }
+
+    public DbSet<GroupSolitaireGoods> GroupSolitaireGoods { get; set; }
+
+    public DbSet<GroupSolitaireOrder> GroupSolitaireOrder { get; set; }
+
+    public DbSet<ProbabilityGames> ProbabilityGames { get; set; }
+
+    public DbSet<ProbabilityGamePrizes> ProbabilityGamePrizes { get; set; }
+
+    public DbSet<ProbabilityGameRecords> ProbabilityGameRecords { get; set; }
+
+    public DbSet<Orders> Orders { get; set; }
 
     public DbSet<MarketingActivityOrders> MarketingActivityOrders { get; set; }
 

@@ -56,6 +56,13 @@ public class Goods : FullAuditedAggregateRoot<Guid>, IMultiTenant
 
     public int MinBuy { get; set; }
 
+    /// <summary>
+    /// The most one order takes; 0 is no limit.
+    /// </summary>
+    public int MaxBuy { get; set; }
+
+    public DateTime? PublishDate { get; set; }
+
     public ReduceStockType ReduceStockType { get; set; }
 
     public bool IsDistribution { get; set; }

@@ -49,6 +49,11 @@ public class GoodsSKU : FullAuditedAggregateRoot<Guid>
 
     public int MinBuy { get; set; }
 
+    /// <summary>
+    /// The most one order takes; 0 is no limit.
+    /// </summary>
+    public int MaxBuy { get; set; }
+
     public ReduceStockType ReduceStockType { get; set; }
 
     public string Thumb { get; set; }
@@ -76,6 +81,12 @@ public class GoodsSKU : FullAuditedAggregateRoot<Guid>
     public long LMSkuId { get; set; }
 
     public int SalesVolume { get; set; }
+
+    /// <summary>
+    /// The name of IsDefault in the requests and the group solitaire.
+    /// </summary>
+    [NotMapped]
+    public bool IsDefaults { get => IsDefault; set => IsDefault = value; }
 
     /// <summary>
     /// The older name of Name.

@@ -11,7 +11,6 @@ using QuaviNia.XTime.Shop.Goods.Admin.Dto;
 using QuaviNia.XTime.Site.Site;
 using Volo.Abp.MultiTenancy;
 using QuaviNia.XTime.Shop.Goods.Admin;
-using QuaviNia.XTime.Shop.Orders;
 using Volo.Abp;
 
 namespace QuaviNia.XTime.Shop.Goods

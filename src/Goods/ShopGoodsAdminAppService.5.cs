@@ -17,7 +17,7 @@ using QuaviNia.XTime.Shop.Goods.Admin;
 using QuaviNia.XTime.Shop.Goods.Admin.Dto;
 using QuaviNia.XTime.Shop.Marketing;
 using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
-using QuaviNia.XTime.Shop.Orders;
+using QuaviNia.XTime.Shop.Order;
 using QuaviNia.XTime.Shop.RefundRecords;
 using QuaviNia.XTime.Shop.ShopFreights;
 using QuaviNia.XTime.Shop.Supplier;

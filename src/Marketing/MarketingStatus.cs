@@ -13,6 +13,24 @@ public static class MarketingStatus
 
     /// <summary>Enabled; whether it runs now is its StartTime and EndTime.</summary>
     public const Status InProgress = Enabled;
+
+    public const Status Enable = Enabled;
+}
+
+/// <summary>
+/// MarketingActivityGoods.GoodType as the group solitaire names it.
+/// </summary>
+public static class MarketingGoodType
+{
+    public const QuaviNia.XTime.Shop.Enum.ShopMarketingGoodType Product = QuaviNia.XTime.Shop.Enum.ShopMarketingGoodType.Sku;
+}
+
+/// <summary>
+/// ProbabilityGames.Status as the player's side names it.
+/// </summary>
+public static class ProbabilityGamesStatus
+{
+    public const Status Enable = Status.启用;
 }
 
 /// <summary>

@@ -8,17 +8,11 @@ using Volo.Abp.Uow;
 using QuaviNia.XTime.Enum;
 using QuaviNia.XTime.Helper;
 using QuaviNia.XTime.Shop.Enum;
-using QuaviNia.XTime.Shop.Interface;
 using QuaviNia.XTime.Shop.Marketing.Dto;
 using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
-using QuaviNia.XTime.Shop.Marketing.Interface;
 using QuaviNia.XTime.Shop.Marketing.Manager;
-using QuaviNia.XTime.Shop.Marketing.Member;
-using QuaviNia.XTime.Shop.Product;
 using QuaviNia.XTime.Shop.User;
-using QuaviNia.XTime.Shop.Yfd;
 using QuaviNia.XTime.Site.Site;
-using QuaviNia.XTime.Users;
 using JsonConvert = Newtonsoft.Json.JsonConvert;
 
 namespace QuaviNia.XTime.Shop.Marketing;

@@ -1,18 +1,17 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Volo.Abp;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
 using Volo.Abp.Identity;
 using Volo.Abp.Uow;
 using QuaviNia.XTime.Shop.Marketing.Dto;
-using QuaviNia.XTime.Shop.Marketing.Interface;
 using QuaviNia.XTime.Shop.User;
 using QuaviNia.XTime.Shop.Marketing.Manager;
 using QuaviNia.XTime.Helper;
 using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Site.Application;
 using System;
-using QuaviNia.XTime.Site.Application.Contracts;
 using System.Linq;
 using Microsoft.AspNetCore.Authorization;
 using Newtonsoft.Json;
@@ -132,7 +131,7 @@ namespace QuaviNia.XTime.Shop.Marketing
                         };
                         var user = users.Where(u => u.Id == item.UserId).FirstOrDefault();
                         if (user != null && !string.IsNullOrEmpty(user.PhoneNumber))
-                            record.UserMobile = user.PhoneNumber.Replace(user.PhoneNumber.Substring(3, 4), "****");
+                            record.UserMobile = user.PhoneNumber.Substring(0, 3) + "****" + user.PhoneNumber.Substring(7);
                         Records.Add(record);
                     }
                     #endregion

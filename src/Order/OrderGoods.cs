@@ -7,6 +7,8 @@ namespace QuaviNia.XTime.Shop.Order;
 /// </summary>
 public class OrderGoods : FullAuditedAggregateRoot<Guid>
 {
+    public Guid OrderId { get; set; }
+
     public Guid UserId { get; set; }
 
     public Guid GoodsId { get; set; }
@@ -16,6 +18,11 @@ public class OrderGoods : FullAuditedAggregateRoot<Guid>
     public Guid MarketingId { get; set; }
 
     public int Count { get; set; }
+
+    /// <summary>
+    /// What was paid for the line.
+    /// </summary>
+    public decimal ActualPrice { get; set; }
 
     /// <summary>
     /// The order's state; 1 is awaiting payment.

@@ -70,7 +70,7 @@ public class ShopGoodsPublicAppServiceTests
         var page = await _service.PageAsync(request);
 
         Assert.Equal(new[] { sku2, sku1 }, page.Items.Select(x => x.ShopGoodsSkuInfo.SkuId));
-        var listed = (MarketingInfo)page.Items[1].MarketingInfo;
+        var listed = (Marketing.MarketingInfo)page.Items[1].MarketingInfo;
         Assert.Equal((promotion.Id, 0.3M), (listed.MarketingId, listed.Progress));
         Assert.Equal("金卡", page.Items[0].ShopGoodsSkuInfo.EquityCardPrice.Single().Name);
 

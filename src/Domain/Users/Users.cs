@@ -9,6 +9,8 @@ public class Users : AggregateRoot<Guid>
 {
     public string Name { get; set; }
 
+    public string PhoneNumber { get; set; }
+
     protected Users()
     {
     }

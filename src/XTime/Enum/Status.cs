@@ -12,7 +12,18 @@ public enum Status
 
     Close = 2,
 
-    Available = Display
+    /// <summary>Done (a group solitaire whose sale is over and released).</summary>
+    Completed = 3,
+
+    Available = Display,
+
+    Normal = Display,
+
+    Disabled = Close,
+
+    启用 = Display,
+
+    撤销 = Close
 }
 
 /// <summary>

@@ -1,6 +1,6 @@
 using Volo.Abp.Domain.Entities;
 
-namespace QuaviNia.XTime.Shop.Orders;
+namespace QuaviNia.XTime.Shop.Order;
 
 /// <summary>
 /// An item of an order. The admin goods service holds its repository.

@@ -1,0 +1,19 @@
+using QuaviNia.XTime.Shop.Marketing.Dto;
+using Volo.Abp.Application.Dtos;
+using Volo.Abp.Application.Services;
+using AdminDto = QuaviNia.XTime.Shop.Marketing.Dto.Admin;
+using ShopDto = QuaviNia.XTime.Shop.Shop.Dto;
+
+namespace QuaviNia.XTime.Shop.Marketing;
+
+/// <summary>
+/// Lottery games for the signed-in player (not published remotely).
+/// </summary>
+public interface IProbabilityGamesAppService : IApplicationService
+{
+    Task<GetProbabilityGamesResponseDto> GetProbabilityGamesAsync(Guid id);
+
+    Task<PagedResultDto<GetProbabilityGamesUserRecordsResponseDto>> GetProbabilityGamesUserRecordsAsync(GetProbabilityGamesUserRecordsRequestDto input);
+
+    Task<PagedResultDto<GetInProgressProbabilityGamesResponseDto>> GetInProgressProbabilityGamesAsync(GetInProgressProbabilityGamesRequestDto input);
+}
