@@ -1,4 +1,3 @@
-using QuaviNia.XTime.Enum;
 using Volo.Abp.Domain.Entities.Auditing;
 
 namespace QuaviNia.XTime.Shop.Marketing;

@@ -1,7 +1,5 @@
-using QuaviNia.XTime.Shop.Marketing.Dto;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
-using AdminDto = QuaviNia.XTime.Shop.Marketing.Dto.Admin;
 using ShopDto = QuaviNia.XTime.Shop.Shop.Dto;
 
 namespace QuaviNia.XTime.Shop.Marketing;

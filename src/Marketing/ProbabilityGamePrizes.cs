@@ -1,4 +1,3 @@
-using QuaviNia.XTime.Enum;
 using QuaviNia.XTime.Shop.Enum;
 using Volo.Abp.Domain.Entities.Auditing;
 

@@ -160,35 +160,6 @@ public class SolitaireGoodsEquityCardPriceDto
 }
 
 /// <summary>
-/// A new group solitaire of mine: its SKUs must all exist.
-/// </summary>
-public class CreateShopGroupSolitaireRequestDto
-{
-    public string SiteCode { get; set; }
-
-    public string Title { get; set; }
-
-    public string Synopsis { get; set; }
-
-    public List<string> Images { get; set; }
-
-    public DateTime StartTime { get; set; }
-
-    public DateTime EndTime { get; set; }
-
-    public bool IsPublic { get; set; }
-
-    public List<Guid> SkuIds { get; set; }
-}
-
-public class CreateShopGroupSolitaireResponseDto
-{
-    public bool Result { get; set; }
-
-    public Guid Id { get; set; }
-}
-
-/// <summary>
 /// New content of an unpublished group solitaire of mine.
 /// </summary>
 public class UpdateShopGroupSolitaireRequestDto
@@ -206,6 +177,21 @@ public class UpdateShopGroupSolitaireRequestDto
     public bool IsPublic { get; set; }
 
     public List<Guid> SkuIds { get; set; }
+}
+
+/// <summary>
+/// A new group solitaire of mine: its SKUs must all exist.
+/// </summary>
+public class CreateShopGroupSolitaireRequestDto : UpdateShopGroupSolitaireRequestDto
+{
+    public string SiteCode { get; set; }
+}
+
+public class CreateShopGroupSolitaireResponseDto
+{
+    public bool Result { get; set; }
+
+    public Guid Id { get; set; }
 }
 
 public class UpdateShopGroupSolitaireResponseDto

@@ -31,5 +31,5 @@ public static class JsonHelper
     /// </summary>
     public static JsonNode ToJson(object value) => new JsonNode(value == null ? JValue.CreateNull() : JToken.FromObject(value));
 
-    public static T ToJsonObject<T>(string json) => JsonConvert.DeserializeObject<T>(json);
+    public static T ToJsonObject<T>(string json) => Deserialize<T>(json);
 }
