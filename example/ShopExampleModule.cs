@@ -29,6 +29,7 @@ public class ShopExampleModule : AbpModule
     public override void ConfigureServices(ServiceConfigurationContext context)
     {
         var configuration = context.Services.GetConfiguration();
+        context.Services.AddSingleton<IConnectionMultiplexer>(_ => ConnectionMultiplexer.Connect(configuration["Redis:Configuration"]));
         context.Services.AddStackExchangeRedisCache(options => options.Configuration = configuration["Redis:Configuration"]);
         context.Services.AddHttpContextAccessor();
         context.Services.AddSingleton<IDistributedLockFactory>(_ => RedLockFactory.Create(new List<RedLockMultiplexer> { ConnectionMultiplexer.Connect(configuration["Redis:Configuration"]) }));

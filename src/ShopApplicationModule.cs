@@ -4,6 +4,7 @@ using Volo.Abp.AutoMapper;
 using Volo.Abp.Domain;
 using Volo.Abp.Identity;
 using Volo.Abp.Modularity;
+using QuaviNia.XTime.Common.Helper;
 using QuaviNia.XTime.Site;
 
 namespace QuaviNia.XTime.Shop;
@@ -20,6 +21,7 @@ public class ShopApplicationModule : AbpModule
 {
     public override void ConfigureServices(ServiceConfigurationContext context)
     {
+        ConfigHelper.Configuration = context.Services.GetConfiguration();
         // Registers a mapper bound to this module's context; ShopAppService picks it via
         // ObjectMapperContext, so both must name the same type.
         context.Services.AddAutoMapperObjectMapper<ShopApplicationModule>();

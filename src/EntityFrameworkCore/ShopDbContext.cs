@@ -2,6 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using QuaviNia.XTime.Shop.Coupon;
 using QuaviNia.XTime.Shop.Customer;
 using QuaviNia.XTime.Shop.Goods;
+using QuaviNia.XTime.Shop.LinkedMall;
 using QuaviNia.XTime.Shop.Marketing;
 using QuaviNia.XTime.Shop.Order;
 using QuaviNia.XTime.Shop.RefundRecords;
@@ -9,6 +10,7 @@ using QuaviNia.XTime.Shop.ShopFreights;
 using QuaviNia.XTime.Shop.User;
 using QuaviNia.XTime.Shop.WriteOff;
 using QuaviNia.XTime.Site.Application;
+using QuaviNia.XTime.Site.Common;
 using QuaviNia.XTime.Site.Site;
 using QuaviNia.XTime.Site.Tag;
 using QuaviNia.XTime.Site.User;
@@ -131,6 +133,28 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
     public DbSet<SaasUserConfig> SaasUserConfig { get; set; }
 
     public DbSet<SaasPlatformPreset> SaasPlatformPreset { get; set; }
+
+    public DbSet<TotalOrders> TotalOrders { get; set; }
+
+    public DbSet<OrderLogistics> OrderLogistics { get; set; }
+
+    public DbSet<LogisticsCompanies> LogisticsCompanies { get; set; }
+
+    public DbSet<Regions> Regions { get; set; }
+
+    public DbSet<LinkedMallProcureGoods> LinkedMallProcureGoods { get; set; }
+
+    public DbSet<LinkedMallMainOrder> LinkedMallMainOrder { get; set; }
+
+    public DbSet<LinkedMallSubOrder> LinkedMallSubOrder { get; set; }
+
+    public DbSet<LinkedMallCallBackRecords> LinkedMallCallBackRecords { get; set; }
+
+    public DbSet<LinkedMallLogistics> LinkedMallLogistics { get; set; }
+
+    public DbSet<LinkedMallGoods> LinkedMallGoods { get; set; }
+
+    public DbSet<LinkedMallSubOrderAfterSale> LinkedMallSubOrderAfterSale { get; set; }
 
     public ShopDbContext(DbContextOptions<ShopDbContext> options) : base(options)
     {

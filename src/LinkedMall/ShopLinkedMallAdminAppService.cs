@@ -8,24 +8,16 @@ using Volo.Abp.Domain.Repositories;
 using Volo.Abp.MultiTenancy;
 using Volo.Abp.Uow;
 using QuaviNia.XTime.Caching.Extension;
-using QuaviNia.XTime.Common.Extensions;
 using QuaviNia.XTime.Common.Helper;
-using QuaviNia.XTime.Goods;
 using QuaviNia.XTime.Helper;
 using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Goods;
-using QuaviNia.XTime.Shop.Goods.Dto;
 using QuaviNia.XTime.Shop.Goods.Manager;
 using QuaviNia.XTime.Shop.LinkedMall.Dto.Admin;
 using QuaviNia.XTime.Shop.LinkedMall.Manager;
 using QuaviNia.XTime.Shop.Order;
-using QuaviNia.XTime.Shop.Order.Dto.Admin;
-using QuaviNia.XTime.Shop.Order.Dto.Applet;
 using QuaviNia.XTime.Shop.Order.Manager;
-using QuaviNia.XTime.Shop.Order.Query;
-using QuaviNia.XTime.Site.Domain.Site.Sites;
 using QuaviNia.XTime.Site.Site;
-using QuaviNia.XTime.Util;
 using GoodsSKU = QuaviNia.XTime.Shop.Goods.GoodsSKU;
 
 namespace QuaviNia.XTime.Shop.LinkedMall
@@ -848,6 +840,7 @@ namespace QuaviNia.XTime.Shop.LinkedMall
 
                     if (afterSaleStatusRequest != null)
                     {
+                        await _shopAfterSalesOrdersAdminAppService.AfterSaleStatusChangeAsync(shopLinkedMallSubOrderAfterSale.AfterSaleOrderId.GetValueOrDefault(), afterSaleStatusRequest);
                     }
                 }
                 response.code = "SUCCESS";

@@ -16,9 +16,8 @@ using QuaviNia.XTime.Shop.Order.Manager;
 using QuaviNia.XTime.Shop.Shop;
 using QuaviNia.XTime.Shop.Shop.Dto.LinkedMall;
 using QuaviNia.XTime.Shop.Shop.Dto.ShopAfterSalesOrder;
-using QuaviNia.XTime.Shop.Shop.Dto.ShopOrder;
 using QuaviNia.XTime.Site.Common;
-using QuaviNia.XTime.Site.User;
+using QuaviNia.XTime.Shop.User;
 using Volo.Abp;
 using Volo.Abp.Application.Services;
 using Volo.Abp.AutoMapper;
@@ -366,9 +365,15 @@ public class ShopLinkedMallAppService : ApplicationService, IShopLinkedMallAppSe
                 BuyerId = input.UserId.Value.ToString(),
                 ItemInfoLists = items
             };
-            // The mall's result is passed through unchanged. An exception or an unmatched address
-            // gives an empty string.
+            // The mall's result is passed through unchanged. An exception before the mall answers, or an
+            // unmatched address, gives an empty string.
             response = await LinkedMall.Create(_logger).ApplyCreateDistributionOrderAsync(request).ConfigureAwait(false);
+            // The trade is kept against the total order and its order, so that the mall's callbacks, confirm
+            // receipt and cancel find it by trade id.
+            var totalOrder = (await _totalOrdersRepository.GetQueryableAsync().ConfigureAwait(false)).First(x => x.TotalNo == input.TotalNo);
+            var order = (await _ordersRepository.GetQueryableAsync().ConfigureAwait(false)).Where(x => x.TotalOrderId == totalOrder.Id).OrderBy(x => x.No).First();
+            var procureGoods = await _linkedMallProcureGoodsManager.CreateAsync(totalOrder.SiteCode, totalOrder.ChannelCode, response, totalOrder.Id, totalOrder.TotalNo, order.Id, order.No).ConfigureAwait(false);
+            await _linkedMallProcureGoodsRepository.InsertAsync(procureGoods).ConfigureAwait(false);
         }
         catch (Exception e)
         {

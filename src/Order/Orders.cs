@@ -4,11 +4,22 @@ using Volo.Abp.Domain.Entities.Auditing;
 namespace QuaviNia.XTime.Shop.Order;
 
 /// <summary>
-/// An order: its number, the buyer (CreatorId), and whether and when it was paid.
+/// An order of a total order (one per supplier): its number, the buyer (CreatorId), its state, and whether and
+/// when it was paid and delivered.
 /// </summary>
 public class Orders : FullAuditedAggregateRoot<Guid>
 {
     public string No { get; set; }
+
+    public Guid TotalOrderId { get; set; }
+
+    public OrderCategory Category { get; set; }
+
+    public OrderStatus Status { get; set; }
+
+    public DeliveryStatus DeliveryStatus { get; set; }
+
+    public DateTime? DeliveryTime { get; set; }
 
     public PaymentStatus PaymentStatus { get; set; }
 

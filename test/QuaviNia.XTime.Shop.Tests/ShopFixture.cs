@@ -1,4 +1,5 @@
 using System.Security.Claims;
+using System.Security.Cryptography;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using QuaviNia.XTime.Shop.EntityFrameworkCore;
@@ -26,13 +27,21 @@ public sealed class ShopFixture : IAsyncLifetime
 
     public IServiceProvider Services => _application.ServiceProvider;
 
+    /// <summary>The key pair this run signs the mall's callbacks with; its public half is the PUBLIC_KEY setting.</summary>
+    public RSA LinkedMallKey { get; } = RSA.Create(2048);
+
     public async Task InitializeAsync()
     {
         Environment.SetEnvironmentVariable("Abp__Telemetry__IsEnabled", "false");
         var settings = new ConfigurationBuilder().SetBasePath(AppContext.BaseDirectory).AddJsonFile("appsettings.json").AddEnvironmentVariables().Build();
         var configuration = new ConfigurationBuilder()
             .AddConfiguration(settings)
-            .AddInMemoryCollection(new Dictionary<string, string> { ["ConnectionStrings:Default"] = settings.GetConnectionString("Test") })
+            .AddInMemoryCollection(new Dictionary<string, string>
+            {
+                ["ConnectionStrings:Default"] = settings.GetConnectionString("Test"),
+                ["LinkedMallConfig:Endpoint"] = "linkedmall.standin.test",
+                ["LinkedMallConfig:PUBLIC_KEY"] = Convert.ToBase64String(LinkedMallKey.ExportSubjectPublicKeyInfo())
+            })
             .Build();
         _application = await AbpApplicationFactory.CreateAsync<ShopExampleModule>(options => options.Services.ReplaceConfiguration(configuration));
         await _application.InitializeAsync();

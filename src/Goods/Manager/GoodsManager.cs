@@ -97,6 +97,13 @@ public class GoodsManager : DomainService
         return Task.CompletedTask;
     }
 
+    public Task UpdateNameThumbAsync(Goods goods, string name, string thumb)
+    {
+        goods.Name = name;
+        goods.Thumb = thumb;
+        return Task.CompletedTask;
+    }
+
     /// <summary>
     /// A goods or SKU code: the day and the first eight hex digits of its id.
     /// </summary>

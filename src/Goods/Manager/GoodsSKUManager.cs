@@ -107,4 +107,28 @@ public class GoodsSKUManager : DomainService
         sku.Stock += count;
         return sku;
     }
+
+    public Task UpdateSkuStockAsync(GoodsSKU sku, int stock)
+    {
+        sku.Stock = stock;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateCostPriceAsync(GoodsSKU sku, decimal costPrice)
+    {
+        sku.CostPrice = costPrice;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateTitleAsync(GoodsSKU sku, string title)
+    {
+        sku.Title = title;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateImagesAsync(GoodsSKU sku, string images)
+    {
+        sku.Images = images;
+        return Task.CompletedTask;
+    }
 }

@@ -42,7 +42,7 @@ namespace QuaviNia.XTime.Shop.LinkedMall.Admin
         private LinkedMall(ILogger logger)
         {
             // Credentials and endpoint are read at construction; absent keys give null values.
-            Config config = new Config
+            AlibabaCloud.OpenApiClient.Models.Config config = new AlibabaCloud.OpenApiClient.Models.Config
             {
                 AccessKeyId = ConfigHelper.Configuration["LinkedMallConfig:AccessKeyId"],
                 AccessKeySecret = ConfigHelper.Configuration["LinkedMallConfig:AccessKeySecret"],

@@ -1,0 +1,7 @@
+using Volo.Abp.Domain.Repositories;
+
+namespace QuaviNia.XTime.Site.Common;
+
+public interface IRegionsRepository : IRepository<Regions, int>
+{
+}

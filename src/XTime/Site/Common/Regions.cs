@@ -1,0 +1,10 @@
+using Volo.Abp.Domain.Entities;
+
+namespace QuaviNia.XTime.Site.Common;
+
+/// <summary>
+/// A province, city or county, by the number that addresses keep. The LinkedMall service holds its repository.
+/// </summary>
+public class Regions : AggregateRoot<int>
+{
+}
