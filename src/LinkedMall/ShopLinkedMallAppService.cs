@@ -368,8 +368,12 @@ public class ShopLinkedMallAppService : ApplicationService, IShopLinkedMallAppSe
             // The mall's result is passed through unchanged. An exception before the mall answers, or an
             // unmatched address, gives an empty string.
             response = await LinkedMall.Create(_logger).ApplyCreateDistributionOrderAsync(request).ConfigureAwait(false);
-            // The trade is kept against the total order and its order, so that the mall's callbacks, confirm
-            // receipt and cancel find it by trade id.
+            // The trade is kept once against the total order and its order, so that the mall's callbacks,
+            // confirm receipt and cancel find it by trade id; the mall answers a repeated request with the same trade.
+            if ((await _linkedMallProcureGoodsRepository.GetQueryableAsync().ConfigureAwait(false)).Any(x => x.DistributionTradeId == response))
+            {
+                return response;
+            }
             var totalOrder = (await _totalOrdersRepository.GetQueryableAsync().ConfigureAwait(false)).First(x => x.TotalNo == input.TotalNo);
             var order = (await _ordersRepository.GetQueryableAsync().ConfigureAwait(false)).Where(x => x.TotalOrderId == totalOrder.Id).OrderBy(x => x.No).First();
             var procureGoods = await _linkedMallProcureGoodsManager.CreateAsync(totalOrder.SiteCode, totalOrder.ChannelCode, response, totalOrder.Id, totalOrder.TotalNo, order.Id, order.No).ConfigureAwait(false);
