@@ -5,6 +5,7 @@ using Volo.Abp.Domain;
 using Volo.Abp.Identity;
 using Volo.Abp.Modularity;
 using QuaviNia.XTime.Common.Helper;
+using QuaviNia.XTime.Shop.Interceptor;
 using QuaviNia.XTime.Site;
 
 namespace QuaviNia.XTime.Shop;
@@ -19,6 +20,11 @@ namespace QuaviNia.XTime.Shop;
     )]
 public class ShopApplicationModule : AbpModule
 {
+    public override void PreConfigureServices(ServiceConfigurationContext context)
+    {
+        context.Services.OnRegistered(ShopOrderSignInterceptorRegistrar.RegisterIfNeeded);
+    }
+
     public override void ConfigureServices(ServiceConfigurationContext context)
     {
         ConfigHelper.Configuration = context.Services.GetConfiguration();

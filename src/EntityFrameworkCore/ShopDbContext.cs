@@ -1,11 +1,13 @@
 using Microsoft.EntityFrameworkCore;
 using QuaviNia.XTime.Shop.Coupon;
 using QuaviNia.XTime.Shop.Customer;
+using QuaviNia.XTime.Shop.Distribution;
 using QuaviNia.XTime.Shop.Goods;
 using QuaviNia.XTime.Shop.LinkedMall;
 using QuaviNia.XTime.Shop.Marketing;
 using QuaviNia.XTime.Shop.Order;
 using QuaviNia.XTime.Shop.RefundRecords;
+using QuaviNia.XTime.Shop.Service;
 using QuaviNia.XTime.Shop.ShopFreights;
 using QuaviNia.XTime.Shop.User;
 using QuaviNia.XTime.Shop.WriteOff;
@@ -155,6 +157,30 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
     public DbSet<LinkedMallGoods> LinkedMallGoods { get; set; }
 
     public DbSet<LinkedMallSubOrderAfterSale> LinkedMallSubOrderAfterSale { get; set; }
+
+    public DbSet<OrderAddresses> OrderAddresses { get; set; }
+
+    public DbSet<AfterSalesOrders> AfterSalesOrders { get; set; }
+
+    public DbSet<TotalOrderInvoices> TotalOrderInvoices { get; set; }
+
+    public DbSet<OrderGroupon> OrderGroupon { get; set; }
+
+    public DbSet<OrderPayments> OrderPayments { get; set; }
+
+    public DbSet<OrderUserPayBehaviorRecord> OrderUserPayBehaviorRecord { get; set; }
+
+    public DbSet<LinkedMallDistributionOrders> LinkedMallDistributionOrders { get; set; }
+
+    public DbSet<MysteryCodes> MysteryCodes { get; set; }
+
+    public DbSet<UserRelationships> UserRelationships { get; set; }
+
+    public DbSet<PointsMallActivityGoods> PointsMallActivityGoods { get; set; }
+
+    public DbSet<PointsMallActivityOrder> PointsMallActivityOrder { get; set; }
+
+    public DbSet<EquityCardRecords> EquityCardRecords { get; set; }
 
     public ShopDbContext(DbContextOptions<ShopDbContext> options) : base(options)
     {

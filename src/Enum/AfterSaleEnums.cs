@@ -13,9 +13,19 @@ public enum AfterSaleType
     [Description("退货退款")]
     ReturnAndRefund = 2,
 
+    [Description("换货")]
+    Exchange = 3,
+
+    [Description("补发商品")]
+    补发商品 = 4,
+
     OnlyRefund = RefundOnly,
 
-    ReturnOfGoodsThatNeedToBeFixed = ReturnAndRefund
+    ReturnOfGoodsThatNeedToBeFixed = ReturnAndRefund,
+
+    退货退款 = ReturnAndRefund,
+
+    换货 = Exchange
 }
 
 /// <summary>
@@ -36,15 +46,78 @@ public enum AfterSaleGoodsStatus
 }
 
 /// <summary>
-/// The state of an after-sale case, as the LinkedMall refund callback moves it.
+/// The state of an after-sale case (and of the goods and orders it touches); the names of several generations
+/// of the code are aliases of one value each. 0 is no case.
 /// </summary>
 public enum AfterSaleStatus
 {
+    NoRefund = 0,
+
+    /// <summary>Applied for, waiting for the shop.</summary>
+    AfterSaleApply = 1,
+
+    Refuse = 5,
+
+    /// <summary>Closed without a refund.</summary>
     INVALID = 11,
 
+    /// <summary>Withdrawn by the buyer.</summary>
     RETURNER_WITHDRAW = 12,
 
     WAITING_REFUND = 13,
 
-    PROCESSED = 14
+    PROCESSED = 14,
+
+    /// <summary>Goods taken back, not refunded.</summary>
+    进入商品未退款 = 15,
+
+    /// <summary>Refunded in full.</summary>
+    款项实际已全额退回 = 16,
+
+    /// <summary>Refunded without a return.</summary>
+    仅退款成功 = 17,
+
+    /// <summary>Accepted by the supermarket's after-sales.</summary>
+    SupermarketAfterSalesAccepted = 18,
+
+    /// <summary>An item whose after-sale window has passed (display only).</summary>
+    超时 = 30,
+
+    关闭 = INVALID,
+
+    Withdraw = RETURNER_WITHDRAW
+}
+
+/// <summary>
+/// AfterSaleStatus under the names of the order goods: a case applied for, none, or one no longer possible.
+/// </summary>
+public static class OrderAfterSaleStatus
+{
+    public const AfterSaleStatus 申请中 = AfterSaleStatus.AfterSaleApply;
+
+    public const AfterSaleStatus 正常 = AfterSaleStatus.NoRefund;
+
+    public const AfterSaleStatus 超时 = AfterSaleStatus.超时;
+
+    public const AfterSaleStatus Pending = AfterSaleStatus.AfterSaleApply;
+
+    public const AfterSaleStatus Completed = AfterSaleStatus.款项实际已全额退回;
+
+    public const AfterSaleStatus Refused = AfterSaleStatus.Refuse;
+
+    public const AfterSaleStatus Canceled = AfterSaleStatus.Withdraw;
+}
+
+/// <summary>
+/// AfterSaleStatus under the names of the supermarket after-sales.
+/// </summary>
+public static class ShopAfterSaleStatus
+{
+    public const AfterSaleStatus Null = AfterSaleStatus.NoRefund;
+
+    public const AfterSaleStatus Closed = AfterSaleStatus.关闭;
+
+    public const AfterSaleStatus SupermarketProcessingCompletion = AfterSaleStatus.PROCESSED;
+
+    public const AfterSaleStatus SupermarketAfterSalesAccepted = AfterSaleStatus.SupermarketAfterSalesAccepted;
 }

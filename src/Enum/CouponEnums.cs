@@ -59,4 +59,9 @@ public static class ShopMarketingStatus
     public const QuaviNia.XTime.Enum.Status InProgress = QuaviNia.XTime.Enum.Status.Display;
 
     public const QuaviNia.XTime.Enum.Status UpComing = QuaviNia.XTime.Enum.Status.Pending;
+
+    /// <summary>The order's and the extra-buy page's names of a shown promotion.</summary>
+    public const QuaviNia.XTime.Enum.Status Open = QuaviNia.XTime.Enum.Status.Display;
+
+    public const QuaviNia.XTime.Enum.Status Normal = QuaviNia.XTime.Enum.Status.Display;
 }

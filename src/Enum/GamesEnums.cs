@@ -69,7 +69,13 @@ public enum PrizeType
     余额 = 3,
 
     /// <summary>A coupon (RelateId, RelatedName).</summary>
-    优惠券 = 4
+    优惠券 = 4,
+
+    /// <summary>A goods to ship (RelateId is its SKU), ordered at no cost.</summary>
+    RealPrize = 5,
+
+    /// <summary>A virtual goods (RelateId is its SKU), ordered at no cost.</summary>
+    VirtualPrize = 6
 }
 
 /// <summary>
@@ -77,7 +83,11 @@ public enum PrizeType
 /// </summary>
 public enum PrizeReceiveStatus
 {
-    待领取 = 1
+    待领取 = 1,
+
+    已领取 = 2,
+
+    Received = 已领取
 }
 
 /// <summary>

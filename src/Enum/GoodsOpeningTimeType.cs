@@ -8,5 +8,7 @@ public enum GoodsOpeningTimeType
     /// <summary>At the goods' OpeningTime; the goods waits in the warehouse until then.</summary>
     指定时间开售 = 1,
 
-    AppointmentTimeOpening = 指定时间开售
+    AppointmentTimeOpening = 指定时间开售,
+
+    Appoint = 指定时间开售
 }

@@ -11,19 +11,28 @@ public enum ShopUserLevelType
 }
 
 /// <summary>
-/// Whether a promotion order or a group-buy order is paid; unset (0) is not yet.
-/// </summary>
-public enum ShopPaymentStatus
-{
-    Paid = 1
-}
-
-/// <summary>
-/// Whether a promotion's order is paid (MarketingActivityOrders.PaymentStatus).
+/// Whether an order, a promotion order or a group-buy order is paid.
 /// </summary>
 public enum PaymentStatus
 {
-    Paid = ShopPaymentStatus.Paid
+    Waitpayment = 0,
+
+    Paid = 1,
+
+    PayError = 2,
+
+    /// <summary>The payment service answered with a state it does not document.</summary>
+    Abnormal = 3,
+
+    已付款 = Paid
+}
+
+/// <summary>
+/// PaymentStatus under the group buy's name.
+/// </summary>
+public static class ShopPaymentStatus
+{
+    public const PaymentStatus Paid = PaymentStatus.Paid;
 }
 
 /// <summary>
@@ -46,7 +55,11 @@ public enum TimeLimitExceedBuyType
     AllActivePrice = 1,
 
     /// <summary>No more may be bought.</summary>
-    ExceedActivePrice = 2
+    ExceedActivePrice = 2,
+
+    允许超限购买 = AllActivePrice,
+
+    禁止超限购买 = ExceedActivePrice
 }
 
 /// <summary>
@@ -59,4 +72,15 @@ public enum ShopMarketingNthDiscountType
 
     /// <summary>The Nth item free.</summary>
     Free = 2
+}
+
+/// <summary>
+/// How a promotion goods row prices it (MarketingActivityGoods.DiscountType, an int): a discount in tenths, or a
+/// special price.
+/// </summary>
+public static class ShopMarketingDiscountType
+{
+    public const int Discount = 1;
+
+    public const int SpecialPrice = 2;
 }

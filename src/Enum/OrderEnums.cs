@@ -1,18 +1,74 @@
 namespace QuaviNia.XTime.Shop.Enum;
 
 /// <summary>
-/// An order's state; 1 is awaiting payment (order goods keep it as an int).
+/// An order's state, for total orders, orders and order goods alike. The names of several generations of the
+/// code are aliases of one value each: 1 awaiting payment, 2 cancelled or closed, 3 paid and awaiting shipment,
+/// 4 shipped, 5 signed for, 6 completed.
 /// </summary>
 public enum OrderStatus
 {
+    /// <summary>Placed and not paid.</summary>
+    WaitForPayment = 1,
+
+    /// <summary>Cancelled by the buyer, or closed unpaid.</summary>
+    Cancelled = 2,
+
     /// <summary>Paid and handed to the supplier, not yet shipped.</summary>
-    ISSUED = 3,
+    PendingDelivery = 3,
 
     /// <summary>Shipped, on its way to the buyer.</summary>
-    WAITING_RECEIVING = 4,
+    Shipped = 4,
 
     /// <summary>Signed for by the buyer.</summary>
-    WAITING_REVIEW = 5
+    Delivered = 5,
+
+    Completed = 6,
+
+    待付款 = WaitForPayment,
+
+    新建订单 = WaitForPayment,
+
+    待支付 = WaitForPayment,
+
+    Pending = WaitForPayment,
+
+    AwaitingPayment = WaitForPayment,
+
+    AwaitingFulfillment = WaitForPayment,
+
+    InReview = WaitForPayment,
+
+    Closed = Cancelled,
+
+    AwaitingShipment = PendingDelivery,
+
+    ISSUED = PendingDelivery,
+
+    WAITING_RECEIVING = Shipped,
+
+    WAITING_REVIEW = Delivered,
+
+    Received = Completed,
+
+    Fulfilled = Completed,
+
+    已完成 = Completed
+}
+
+/// <summary>
+/// OrderStatus under the names of the order goods code.
+/// </summary>
+public static class OrderStatusEnum
+{
+    public const OrderStatus Unpaid = OrderStatus.WaitForPayment;
+}
+
+/// <summary>
+/// OrderStatus under the names of the time-limit promotion.
+/// </summary>
+public static class ShopOrderStatus
+{
+    public const OrderStatus UnPaid = OrderStatus.WaitForPayment;
 }
 
 /// <summary>
@@ -31,4 +87,85 @@ public enum DeliveryStatus
 public enum OrderCategory
 {
     GENERAL = 0
+}
+
+/// <summary>
+/// Where an order comes from; OrderNormal is the shop's older name.
+/// </summary>
+public enum OrderSource
+{
+    Shop = 1,
+
+    PointMall = 2,
+
+    ProbabilityGame = 3,
+
+    PingTuanActivity = 4,
+
+    OrderNormal = Shop
+}
+
+/// <summary>
+/// How an order is made up.
+/// </summary>
+public enum OrderType
+{
+    Common = 0
+}
+
+/// <summary>
+/// How an order reaches the buyer.
+/// </summary>
+public enum DeliveryType
+{
+    Logistics = 1
+}
+
+/// <summary>
+/// How a total order is paid.
+/// </summary>
+public enum PayMethod
+{
+    WeChat = 1,
+
+    BaoFuWeChat = 2
+}
+
+/// <summary>
+/// Whether an order line is bought normally or as an extra-buy add-on.
+/// </summary>
+public enum OrderGoodsType
+{
+    Normal = 0,
+
+    加价购商品 = 1
+}
+
+/// <summary>
+/// OrderGoodsType under the order code's older name.
+/// </summary>
+public static class OrderGoodsTypeEnum
+{
+    public const OrderGoodsType Normal = OrderGoodsType.Normal;
+}
+
+/// <summary>
+/// Whether a bought item can be reviewed.
+/// </summary>
+public enum IsReview
+{
+    能点评 = 1,
+
+    不能点评 = 2,
+
+    已评价 = 3
+}
+
+/// <summary>
+/// Where a points record comes from.
+/// </summary>
+public enum IntegralDetailsSource
+{
+    /// <summary>Points spent on an exchange in the points mall.</summary>
+    PointsExchangeGoods = 1
 }

@@ -14,8 +14,14 @@ public enum ShopMarketingGoodType
     /// <summary>A whole goods takes part (its SkuId is the goods' index, GetGoodIndex).</summary>
     Goods = 3,
 
+    /// <summary>An add-on of an extra-buy promotion, sold at its present price with the goods bought.</summary>
+    ExtraBuy = 4,
+
     /// <summary>One SKU takes part.</summary>
-    Sku = Normal
+    Sku = Normal,
+
+    /// <summary>The order's name of a SKU bought at the promotion's terms.</summary>
+    Buy = Normal
 }
 
 /// <summary>

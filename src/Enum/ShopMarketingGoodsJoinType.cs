@@ -16,6 +16,8 @@ public enum ShopMarketingGoodsJoinType
 
     All = ShopGoodsAll,
 
+    AllGoods = ShopGoodsAll,
+
     Partial = ShopGoodsPart,
 
     Part = ShopGoodsPart,

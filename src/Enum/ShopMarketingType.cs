@@ -64,6 +64,11 @@ public enum ShopMarketingType
 
     Group = GroupBy,
 
+    GroupBuying = GroupBy,
+
+    /// <summary>The extra-buy page's name: buying an add-on in exchange.</summary>
+    Exchange = ExtraBuy,
+
     Seckill = LimitSecondKill,
 
     VipPrice = ShopMembership,

@@ -54,6 +54,12 @@ public class Goods : FullAuditedAggregateRoot<Guid>, IMultiTenant
 
     public int Stock { get; set; }
 
+    /// <summary>How many have been ordered.</summary>
+    public int SaleOut { get; set; }
+
+    /// <summary>The most one buyer may have in shop orders that are not closed; none or 0 is no cap.</summary>
+    public int? ValidVolume { get; set; }
+
     public int MinBuy { get; set; }
 
     /// <summary>

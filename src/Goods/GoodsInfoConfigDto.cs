@@ -1,3 +1,5 @@
+using QuaviNia.XTime.Shop.Shop.Dto;
+
 namespace QuaviNia.XTime.Shop.Goods;
 
 /// <summary>
@@ -9,9 +11,9 @@ public class GoodsInfoConfigDto
     public DeliveryConfigDto Delivery { get; set; }
 
     /// <summary>
-    /// How many one shopper may buy; 0 is no limit.
+    /// How many one shopper may buy in a period; none, or a LimitCount of 0, is no limit.
     /// </summary>
-    public int LimitsPurchases { get; set; }
+    public LimitPurchaseDto LimitsPurchases { get; set; }
 
     /// <summary>
     /// The gift goods (GetGiftPage) that come with it.
@@ -110,7 +112,7 @@ public class StockAndPurchaseLimitsDto
 
     public int MinBuy { get; set; }
 
-    public int LimitPurchase { get; set; }
+    public LimitPurchaseDto LimitPurchase { get; set; }
 }
 
 /// <summary>

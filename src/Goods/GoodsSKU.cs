@@ -47,6 +47,9 @@ public class GoodsSKU : FullAuditedAggregateRoot<Guid>
 
     public int Stock { get; set; }
 
+    /// <summary>How many have been ordered.</summary>
+    public int SaleOut { get; set; }
+
     public int MinBuy { get; set; }
 
     /// <summary>

@@ -21,3 +21,19 @@ public static class ShopGoodsStatus
 {
     public const int Normal = GoodsStatus.Release;
 }
+
+/// <summary>
+/// GoodsSKU.Status as the order code names it.
+/// </summary>
+public static class GoodStatus
+{
+    public const int Up = GoodsStatus.Release;
+}
+
+/// <summary>
+/// Goods.Status as the order code names it.
+/// </summary>
+public static class GoodsStateEnum
+{
+    public const int InSelling = GoodsStatus.Release;
+}

@@ -29,7 +29,7 @@ public partial class ShopGoodsPublicAppService : ApplicationService, IShopGoodsP
             {
                 Id = x.MarketingGoods.Id,
                 MarketingId = x.MarketingGoods.MarketingId,
-                Type = x.MarketingGoods.Type,
+                Type = (int)x.MarketingGoods.Type,
                 DiscountType = x.MarketingGoods.DiscountType,
                 GoodsId = x.MarketingGoods.GoodsId,
                 SkuId = x.MarketingGoods.SkuId,

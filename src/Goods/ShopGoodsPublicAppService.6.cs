@@ -36,7 +36,7 @@ namespace QuaviNia.XTime.Shop.Goods
 
                 // These are the current user's order lines for the requested SKUs, excluding
                 // status 1. They are read once and only used for the limited-offer BuyCount.
-                var orderGoods = await _orderGoodsRepository.GetListAsync(x => input.SkuIds.Contains(x.SKUId) && x.UserId == CurrentUser.Id && x.OrderStatus != 1);
+                var orderGoods = await _orderGoodsRepository.GetListAsync(x => input.SkuIds.Contains(x.SKUId) && x.UserId == CurrentUser.Id && (int)x.OrderStatus != 1);
                 var skuQueryable = await _goodsSkuRepository.GetQueryableAsync();
                 var shopGoodsQueryable = await _goodsRepository.GetQueryableAsync();
                 var skuGoodsEfa = skuQueryable.Join(shopGoodsQueryable, shopGoodsSKU => shopGoodsSKU.GoodsId, shopGoods => shopGoods.Id, (shopGoodsSKU, shopGoods) => new { ShopGoods = shopGoods, ShopGoodsSKU = shopGoodsSKU });

@@ -7,6 +7,8 @@ namespace QuaviNia.XTime.Shop.Marketing;
 /// </summary>
 public class GroupSolitaireOrder : FullAuditedAggregateRoot<Guid>
 {
+    public string SiteCode { get; set; }
+
     public Guid GroupSolitaireId { get; set; }
 
     public Guid OrderId { get; set; }

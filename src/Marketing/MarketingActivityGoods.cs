@@ -39,9 +39,9 @@ public class MarketingActivityGoods : FullAuditedAggregateRoot<Guid>
     public ShopMarketingGoodType GoodType { get; set; }
 
     /// <summary>
-    /// 1 is a goods that takes part.
+    /// The type of the promotion the row belongs to.
     /// </summary>
-    public int Type { get; set; }
+    public ShopMarketingType Type { get; set; }
 
     public decimal Discount { get; set; }
 

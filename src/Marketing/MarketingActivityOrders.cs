@@ -15,4 +15,6 @@ public class MarketingActivityOrders : FullAuditedAggregateRoot<Guid>
     public decimal TotalPayMoney { get; set; }
 
     public PaymentStatus PaymentStatus { get; set; }
+
+    public OrderStatus Status { get; set; }
 }

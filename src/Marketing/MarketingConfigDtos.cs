@@ -1,11 +1,18 @@
-namespace QuaviNia.XTime.Shop.Marketing;
+namespace QuaviNia.XTime.Shop;
 
 /// <summary>
-/// The Config of a limited-time purchase.
+/// The Config of a limited-time purchase (and of a seckill as orders read it): whether purchases are capped at
+/// LimitCount, what happens over it, and the minutes an order of it stays payable (0: the default).
 /// </summary>
 public class ShopMarketingTimeLimitConfigDto
 {
     public QuaviNia.XTime.Shop.Enum.TimeLimitExceedBuyType ExceedBuyType { get; set; }
+
+    public bool IsPurChase { get; set; }
+
+    public int LimitCount { get; set; }
+
+    public int OrderExpire { get; set; }
 }
 
 /// <summary>
@@ -25,10 +32,13 @@ public class ShopMarketingNthDiscountConfigDto
 }
 
 /// <summary>
-/// The Config of a package price.
+/// The Config of a package price: FullMuch units together cost TotalPrice.
 /// </summary>
 public class ShopMarketingPackagePriceConfigDto
 {
+    public int FullMuch { get; set; }
+
+    public decimal TotalPrice { get; set; }
 }
 
 /// <summary>
@@ -46,10 +56,13 @@ public class NthDiscountConfigDto
 }
 
 /// <summary>
-/// The Config of a group-buy promotion.
+/// The Config of a group-buy promotion: how many paid members complete a group, and the hours to gather them.
 /// </summary>
 public class GroupByConfigDto
 {
+    public int GroupNumber { get; set; }
+
+    public int GroupTimeLimit { get; set; }
 }
 
 /// <summary>

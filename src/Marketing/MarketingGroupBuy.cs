@@ -13,6 +13,16 @@ public class MarketingGroupBuy : FullAuditedAggregateRoot<Guid>
 
     public Guid SkuId { get; set; }
 
+    public Guid GoodsId { get; set; }
+
+    /// <summary>The total order of the one who opened it.</summary>
+    public Guid TotalOrderId { get; set; }
+
+    /// <summary>Hours to gather the members once the opener has paid.</summary>
+    public int GroupTimeLimit { get; set; }
+
+    public DateTime EndTime { get; set; }
+
     public Guid GroupUser { get; set; }
 
     public int GroupNumber { get; set; }

@@ -10,7 +10,13 @@ public class MarketingGroupBuyOrder : FullAuditedAggregateRoot<Guid>
 {
     public Guid GroupBuyId { get; set; }
 
+    public Guid TotalOrderId { get; set; }
+
+    public Guid GoodsId { get; set; }
+
+    public Guid SkuId { get; set; }
+
     public Guid UserId { get; set; }
 
-    public ShopPaymentStatus PaymentStatus { get; set; }
+    public PaymentStatus PaymentStatus { get; set; }
 }

@@ -11,5 +11,5 @@ public static class Marketing_Activity
     public const ShopMarketingGroupBuyStatus ShopMarketingGroupBuyInProgress = ShopMarketingGroupBuyStatus.NotCompleted;
 
     /// <summary>A paid group-buy order.</summary>
-    public const ShopPaymentStatus ShopMarketingGroupBuyOrderPaymentComplete = ShopPaymentStatus.Paid;
+    public const PaymentStatus ShopMarketingGroupBuyOrderPaymentComplete = ShopPaymentStatus.Paid;
 }

@@ -38,5 +38,9 @@ public class ProbabilityGameRecords : FullAuditedAggregateRoot<Guid>
 
     public PrizeReceiveStatus PrizeReceiveStatus { get; set; }
 
+    /// <summary>The order code's name of PrizeReceiveStatus.</summary>
+    [System.ComponentModel.DataAnnotations.Schema.NotMapped]
+    public PrizeReceiveStatus Status { get => PrizeReceiveStatus; set => PrizeReceiveStatus = value; }
+
     public DateTime CreateDate { get; set; }
 }

@@ -14,6 +14,12 @@ public class OrderGoodsReviews : AggregateRoot<Guid>
 
     public Guid SkuId { get; set; }
 
+    public Guid UserID { get; set; }
+
+    public Guid TotalOrderId { get; set; }
+
+    public Guid ShopOrderGoodsId { get; set; }
+
     public string UserName { get; set; }
 
     public bool IsAnonymous { get; set; }

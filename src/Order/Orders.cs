@@ -21,6 +21,32 @@ public class Orders : FullAuditedAggregateRoot<Guid>
 
     public DateTime? DeliveryTime { get; set; }
 
+    public OrderSource OrderSource { get; set; }
+
+    /// <summary>How it is delivered.</summary>
+    public DeliveryType Type { get; set; }
+
+    public AfterSaleStatus AfterSaleStatus { get; set; }
+
+    public string SiteCode { get; set; }
+
+    public string ChannelCode { get; set; }
+
+    public Guid SupplierId { get; set; }
+
+    public decimal TotalPayMoney { get; set; }
+
+    public int UsedPoints { get; set; }
+
+    /// <summary>The buyer's note.</summary>
+    public string Message { get; set; }
+
+    public string Remark { get; set; }
+
+    public DateTime SignTime { get; set; }
+
+    public DateTime FinishTime { get; set; }
+
     public PaymentStatus PaymentStatus { get; set; }
 
     public DateTime? PayDate { get; set; }

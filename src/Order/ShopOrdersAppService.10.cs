@@ -17,11 +17,9 @@ using QuaviNia.XTime.Shop.Order;
 using QuaviNia.XTime.Shop.Marketing;
 using QuaviNia.XTime.Site.Common;
 using QuaviNia.XTime.Site.User;
-using QuaviNia.XTime.Shop.Live;
 using QuaviNia.XTime.Shop.Distribution;
 using QuaviNia.XTime.Site.Site;
 using QuaviNia.XTime.Shop.Goods;
-using QuaviNia.XTime.Shop.Shop.Order;
 
 namespace QuaviNia.XTime.Shop.Order
 {

@@ -6,46 +6,15 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using RedLockNet;
 using Volo.Abp.Application.Services;
-using QuaviNia.BaoFu.Common;
-using QuaviNia.BaoFu.Common.Enums;
 using QuaviNia.BaoFu.Payment;
 using QuaviNia.XTime.Helper;
-using QuaviNia.XTime.Shop.AfterSaleOrder;
-using QuaviNia.XTime.Shop.Cart;
-using QuaviNia.XTime.Shop.CloseOrder;
-using QuaviNia.XTime.Shop.Dto;
 using QuaviNia.XTime.Shop.Enum;
-using QuaviNia.XTime.Shop.Facturing;
-using QuaviNia.XTime.Shop.GoodsSku;
-using QuaviNia.XTime.Shop.Logistics;
 using QuaviNia.XTime.Shop.Marketing;
-using QuaviNia.XTime.Shop.OrgManage;
-using QuaviNia.XTime.Shop.RefundOrder;
-using QuaviNia.XTime.Shop.RefundOrderPlatform;
-using QuaviNia.XTime.Shop.Sellout;
-using QuaviNia.XTime.Shop.ServiceRecord;
 using QuaviNia.XTime.Shop.Shop;
 using QuaviNia.XTime.Shop.Shop.Dto;
-using QuaviNia.XTime.Shop.Shop.Dto.Goods;
-using QuaviNia.XTime.Shop.Shop.Dto.GoodSales;
-using QuaviNia.XTime.Shop.Shop.Dto.GoodSkuStock;
-using QuaviNia.XTime.Shop.Shop.Dto.GoodsStock;
-using QuaviNia.XTime.Shop.Shop.Dto.OrderGoodsLogistics;
 using QuaviNia.XTime.Shop.Shop.Dto.ShopMarketing;
 using QuaviNia.XTime.Shop.Shop.Dto.ShopOrder;
-using QuaviNia.XTime.Site.Application.Contracts.Banner;
-using QuaviNia.XTime.Site.Application.Contracts.GraphicCode;
-using QuaviNia.XTime.Site.Application.Contracts.Membership;
-using QuaviNia.XTime.Site.Application.Contracts.Spm;
-using QuaviNia.XTime.Site.Application.Contracts.UserAsset;
-using QuaviNia.XTime.Site.Application.Contracts.Virtual.VirtualSku;
-using QuaviNia.XTime.Site.Domain.Shared.Consts;
-using QuaviNia.XTime.Site.Domain.Shared.Utils;
-using QuaviNia.XTime.Site.Jinpan.Application.Contracts;
-using QuaviNia.XTime.Site.Jinpan.Application.Contracts.Dto;
 using QuaviNia.XTime.Site.User;
-using static QuaviNia.XTime.Shop.Enum.UserMemberLevelRightsType;
-using static QuaviNia.XTime.Site.Domain.Shared.Consts.RedisCacheConst;
 
 namespace QuaviNia.XTime.Shop.Order
 {
@@ -220,6 +189,12 @@ namespace QuaviNia.XTime.Shop.Order
                                         ShopOrderGoodsMarketings.OldShopOrderGoodsMarketing.Add(OldShopOrderGoodsMarketing);
                                     }
                                     string MarketingResult = await DoMarketing(ShopOrderGoodsMarketings);
+                                    // A promotion that refuses its lines refuses the order.
+                                    if (MarketingResult != "ok")
+                                    {
+                                        return response;
+                                    }
+                                    NewOrderGoods.AddRange(ShopOrderGoodsMarketings.NewShopOrderGoodsDto);
                                 }
                             }
                         }

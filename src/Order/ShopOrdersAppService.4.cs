@@ -19,24 +19,16 @@ using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Uow;
 using QuaviNia.BaoFu.Payment;
 using QuaviNia.BaoFu.Payment.Dtos;
-using QuaviNia.BaoFu.Payment.Enums;
 using QuaviNia.XTime.Helper;
-using QuaviNia.XTime.Shop.Admin.Shop.Dto.ShopDashboard;
 using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Goods;
-using QuaviNia.XTime.Shop.GoodsCategory.Dto;
 using QuaviNia.XTime.Shop.Marketing;
-using QuaviNia.XTime.Shop.Marketing.Dtos.Coupon;
-using QuaviNia.XTime.Shop.Marketing.Interface;
 using QuaviNia.XTime.Shop.Shop;
 using QuaviNia.XTime.Shop.Shop.Dto;
 using QuaviNia.XTime.Shop.Shop.Dto.LinkedMall;
 using QuaviNia.XTime.Shop.Shop.Dto.ShopOrder;
-using QuaviNia.XTime.Shop.Shopping.Dto;
-using QuaviNia.XTime.Shop.Statistic.Dto;
 using QuaviNia.XTime.Shop.User;
 using QuaviNia.XTime.Site.Application;
-using QuaviNia.XTime.Site.Application.App.Dtos;
 using QuaviNia.XTime.Site.Site;
 using QuaviNia.XTime.Site.User;
 
@@ -55,7 +47,7 @@ namespace QuaviNia.XTime.Shop.Order
         {
             // Returns an empty string on success; any other value is a message for the buyer.
             // Every check below returns before the repositories are written.
-            var shopGoodsSkuCodes = SkuListInfo.Select(x => x.GoodsCode).Distinct().ToList();
+            var shopGoodsSkuCodes = SkuListInfo.Select(x => x.SkuCode).Distinct().ToList();
 
             if (!shopGoodsSkuCodes.Any() || !SkuListInfo.Any())
             {
@@ -114,7 +106,7 @@ namespace QuaviNia.XTime.Shop.Order
 
                         var soldCount = soldOrderGoodsList.Sum(x => x.Count);
                         // Only the first request line for this goods supplies the requested count.
-                        var count = SkuListInfo.Where(x => x.GoodsId == goods.goodsId).Select(x => x.GoodsCount).FirstOrDefault();
+                        var count = SkuListInfo.Where(x => x.GoodsId == goods.goodsId).Select(x => x.SkuCount).FirstOrDefault();
 
                         // The cap is per buyer. With validVolume 5, 3 already sold in this user's
                         // non-closed shop orders and 3 requested, 5 - 3 - 3 = -1, so the order is
@@ -138,7 +130,7 @@ namespace QuaviNia.XTime.Shop.Order
                     {
                         GoodsId = g.Key.GoodsId,
                         SkuId = g.Key.SkuId,
-                        GoodsCount = g.Sum(x => x.GoodsCount)
+                        GoodsCount = g.Sum(x => x.SkuCount)
                     })
                     .ToList();
 
@@ -151,20 +143,20 @@ namespace QuaviNia.XTime.Shop.Order
 
             foreach (var skuInfo in SkuListInfo)
             {
-                var skuInfoModel = shopGoodsSkus.FirstOrDefault(x => x.Code == skuInfo.GoodsCode);
+                var skuInfoModel = shopGoodsSkus.FirstOrDefault(x => x.Code == skuInfo.SkuCode);
 
-                if (skuInfoModel == null || skuInfoModel.Stock < skuInfo.GoodsCount)
+                if (skuInfoModel == null || skuInfoModel.Stock < skuInfo.SkuCount)
                 {
                     _logger.LogInformation(
-                        $"-----ShopGoodsStockOutFunctionAsync，下单商品出库失败！下单商品库存不足，出库失败，SKU编码：{skuInfo.GoodsCode}，用户Id：{base.CurrentUser.Id}！");
+                        $"-----ShopGoodsStockOutFunctionAsync，下单商品出库失败！下单商品库存不足，出库失败，SKU编码：{skuInfo.SkuCode}，用户Id：{base.CurrentUser.Id}！");
 
                     return "商品库存不足";
                 }
 
                 // Stock goes down and SaleOut goes up by the same count, so Stock plus SaleOut
                 // stays the same for the SKU and, below, for the goods.
-                skuInfoModel.Stock -= skuInfo.GoodsCount;
-                skuInfoModel.SaleOut += skuInfo.GoodsCount;
+                skuInfoModel.Stock -= skuInfo.SkuCount;
+                skuInfoModel.SaleOut += skuInfo.SkuCount;
 
                 shopGoodsSkuList.Add(skuInfoModel);
 
@@ -179,23 +171,17 @@ namespace QuaviNia.XTime.Shop.Order
                     return "商品信息错误";
                 }
 
-                shopGoodsModel.Stock -= skuInfo.GoodsCount;
-                shopGoodsModel.SaleOut += skuInfo.GoodsCount;
+                shopGoodsModel.Stock -= skuInfo.SkuCount;
+                shopGoodsModel.SaleOut += skuInfo.SkuCount;
 
                 shopGoodsList.Add(shopGoodsModel);
             }
 
             if (shopGoodsList.Any())
             {
-                // Reduces the list to one entry per goods Id before the batch update.
-                shopGoodsList = (shopGoodsList
-                    .GroupBy(g => g.Id)
-                    .Select(group => new Goods.Goods
-                    {
-                        Id = group.Key,
-                        Stock = group.Sum(x => x.Stock),
-                        SaleOut = group.Sum(x => x.SaleOut)
-                    })).ToList();
+                // The same goods appears once per SKU line, as one tracked entity that already holds every
+                // line's change, so the list is reduced to one entry per goods before the batch update.
+                shopGoodsList = shopGoodsList.DistinctBy(g => g.Id).ToList();
             }
 
             // A failed save is logged and reported to the caller as insufficient stock rather than

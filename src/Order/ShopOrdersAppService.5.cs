@@ -11,8 +11,6 @@ using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Goods;
 using QuaviNia.XTime.Shop.LinkedMall;
 using QuaviNia.XTime.Shop.Marketing;
-using QuaviNia.XTime.Shop.Service;
-using QuaviNia.XTime.Shop.Service.Manager;
 using QuaviNia.XTime.Shop.Shop;
 using QuaviNia.XTime.Shop.Shop.Dto;
 using QuaviNia.XTime.Shop.Shop.Dto.LinkedMall;

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using QuaviNia.XTime.Common.Enum.Invoice;
 using QuaviNia.XTime.Shop.Enum;
+using QuaviNia.XTime.Shop.Goods.Public.Dto;
 using QuaviNia.XTime.Shop.Exceptions;
 using QuaviNia.XTime.Shop.Marketing;
 using QuaviNia.XTime.Shop.Order.Manager;

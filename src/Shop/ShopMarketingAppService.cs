@@ -4,14 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Logging;
-using QuaviNia.XTime.Shop.Application.Extensions;
 using QuaviNia.XTime.Shop.Goods;
-using QuaviNia.XTime.Shop.Common.Utils;
-using QuaviNia.XTime.Shop.Extensions;
 using QuaviNia.XTime.Shop.Shop.Dto;
-using QuaviNia.XTime.Shop.Shop.Dto.Extensions;
-using QuaviNia.XTime.Shop.Shop.Dto.XAccounts;
-using QuaviNia.XTime.Site.IServices;
 using Volo.Abp;
 using Volo.Abp.Application.Services;
 using Volo.Abp.MultiTenancy;
@@ -21,16 +15,10 @@ using QuaviNia.XTime.Shop.Shop.Dto.ShopMarketing;
 using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Marketing;
 using Volo.Abp.Domain.Repositories;
-using QuaviNia.XTime.Shop.Enum.Marketing;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.DependencyInjection;
 using Newtonsoft.Json;
-using QuaviNia.XTime.Shop.Shop.Jobs;
 using QuaviNia.XTime.Shop.Domain;
-using QuaviNia.XTime.Shop.Shop.Dto.ShopOrders;
-using QuaviNia.XTime.Common.Utils;
-using QuaviNia.XTime.Shop.Common.Helpers;
-using QuaviNia.XTime.Site.Application.Contracts.Extensions;
 
 
 namespace QuaviNia.XTime.Shop.Shop
@@ -95,7 +83,7 @@ namespace QuaviNia.XTime.Shop.Shop
         /// <param name="CheckGoodSkus"></param>
         /// <param name="MarketingList"></param>
         /// <returns></returns>
-        private async Task<List<(Guid SkuId, Guid MarketingId)>> MarketingGoods(List<GoodSkuInfoDto> CheckGoodSkus, List<Marketing> MarketingList)
+        private async Task<List<(Guid SkuId, Guid MarketingId)>> MarketingGoods(List<GoodSkuInfoDto> CheckGoodSkus, List<Marketing.Marketing> MarketingList)
         {
             List<(Guid SkuId, Guid MarketingId)> response = new List<(Guid SkuId, Guid MarketingId)>();
             try
@@ -144,7 +132,7 @@ namespace QuaviNia.XTime.Shop.Shop
         /// <summary>
         /// 换购活动所属商品
         /// </summary>
-        private List<ShopMarketingExtraBuyGoodsDto> MarketingsExtraBuyGoods(List<(Guid SkuId, Guid MarketingId)> CheckMarketingExtraBuyGoods, List<Marketing> MarketingList,
+        private List<ShopMarketingExtraBuyGoodsDto> MarketingsExtraBuyGoods(List<(Guid SkuId, Guid MarketingId)> CheckMarketingExtraBuyGoods, List<Marketing.Marketing> MarketingList,
             List<GoodSkuInfoDto> CheckGoodSkus)
         {
             List<ShopMarketingExtraBuyGoodsDto> response = new List<ShopMarketingExtraBuyGoodsDto>();

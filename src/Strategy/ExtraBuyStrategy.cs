@@ -1,16 +1,10 @@
-using ERP.Enum;
-using QuaviNia.XTime.Equity.Share.Dto.EquityCard;
 using QuaviNia.XTime.Helper;
 using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Goods;
 using QuaviNia.XTime.Shop.Marketing;
 using QuaviNia.XTime.Shop.Order;
-using QuaviNia.XTime.Shop.OrderEnum;
 using QuaviNia.XTime.Shop.Shop.Dto.ShopMarketing;
 using QuaviNia.XTime.Shop.Shop.Dto.ShopOrder;
-using QuaviNia.XTime.Shop.ShopBase;
-using QuaviNia.XTime.Shop.ShopMarketing;
-using QuaviNia.XTime.Shop.ShopOrder;
 using Volo.Abp.Users;
 
 namespace QuaviNia.XTime.Shop.Strategy;

@@ -7,7 +7,6 @@ using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Shop.Dto.ShopMarketing;
 using QuaviNia.XTime.Shop.Shop.Dto.ShopOrder;
 using QuaviNia.XTime.Shop.Shop.Strategy;
-using QuaviNia.XTime.Site.Domain.Shared.Dtos;
 
 namespace QuaviNia.XTime.Shop.Strategy
 {

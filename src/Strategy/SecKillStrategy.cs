@@ -7,7 +7,6 @@ using QuaviNia.XTime.Shop.Order;
 using QuaviNia.XTime.Shop.Shop.Dto.ShopMarketing;
 using QuaviNia.XTime.Shop.Shop.Dto.ShopOrder;
 using QuaviNia.XTime.Shop.Shop.Strategy;
-using QuaviNia.XTime.Site.Dtos;
 using Volo.Abp.Users; 
 
 namespace QuaviNia.XTime.Shop.Strategy

@@ -1,11 +1,9 @@
 using System.Linq;
-using QuaviNia.XTime.Shop.Domain.Shared.Enum.ShopOrder;
 using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Order;
 using QuaviNia.XTime.Shop.Shop;
 using QuaviNia.XTime.Shop.Shop.Dto.ShopMarketing;
 using QuaviNia.XTime.Shop.Shop.Dto.ShopOrder;
-using QuaviNia.XTime.Shop.Shop.ShopMarketings;
 using TimeLimitShopOrderGoodsMarketingDto = System.Collections.Generic.List<QuaviNia.XTime.Shop.Shop.Dto.ShopMarketing.OldShopOrderGoodsMarketing>;
 using Volo.Abp.Users;
 using QuaviNia.XTime.Helper;

@@ -2,6 +2,7 @@ using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Goods;
 using QuaviNia.XTime.Shop.Goods.Admin.Dto;
 using QuaviNia.XTime.Shop.Marketing;
+using QuaviNia.XTime.Shop.Shop.Dto;
 using QuaviNia.XTime.Site.Enum;
 using QuaviNia.XTime.Site.Site;
 using QuaviNia.XTime.Site.Tag;
@@ -58,7 +59,7 @@ public sealed class GoodsSeed
             EquityCardPrice = new() { new EquityCardPriceDto { Id = CardId, Price = 8M } }
         },
         GoodsSkus = skus.ToList(),
-        StockAndPurchaseLimits = new StockAndPurchaseLimitsDto { MinBuy = 1, LimitPurchase = 3 },
+        StockAndPurchaseLimits = new StockAndPurchaseLimitsDto { MinBuy = 1, LimitPurchase = new LimitPurchaseDto { Type = LimitPurchaseType.LimitAll, LimitCount = 3 } },
         DistributionConfig = new DistributionConfigDto { IsDistribution = true, PercentLv1 = -5M, PercentLv2 = 10M },
         DeliveryConfigs = new DeliveryConfigDto(),
         GoodsInfoIntroduce = "<p>好吃</p>"
@@ -90,7 +91,7 @@ public sealed class GoodsSeed
         {
             await _fixture.InsertAsync(new MarketingActivityGoods
             {
-                MarketingId = marketing.Id, GoodsId = goodsId, SkuId = skuId, GoodType = ShopMarketingGoodType.Normal, Type = 1,
+                MarketingId = marketing.Id, GoodsId = goodsId, SkuId = skuId, GoodType = ShopMarketingGoodType.Normal, Type = ShopMarketingType.LimitedTimeDiscount,
                 PresentPrice = 9M, Stock = stock, Status = MarketingStatus.Enabled
             });
         }

@@ -35,7 +35,7 @@ public class ShopGoodsAdminAppServiceTests
         Assert.Equal(seed.Tag, Assert.Single(await _fixture.ListAsync<GoodsTags>(x => x.GoodsId == goods.Id)).TagName);
         Assert.Equal(seed.CategoryA, Assert.Single(await _fixture.ListAsync<GoodsCategories>(x => x.GoodsId == goods.Id)).CategoryId);
         var config = JObject.Parse(Assert.Single(await _fixture.ListAsync<GoodsInfo>(x => x.GoodsId == goods.Id)).Config);
-        Assert.Equal((0M, 10M, 3), (config["Distribution"]!["PercentLv1"]!.Value<decimal>(), config["Distribution"]!["PercentLv2"]!.Value<decimal>(), config["LimitsPurchases"]!.Value<int>()));
+        Assert.Equal((0M, 10M, 3), (config["Distribution"]!["PercentLv1"]!.Value<decimal>(), config["Distribution"]!["PercentLv2"]!.Value<decimal>(), config["LimitsPurchases"]!["LimitCount"]!.Value<int>()));
     }
 
     [Fact]

@@ -28,7 +28,7 @@ public class ShopGoodsAppServiceTests
         Assert.Equal(("苹果", seed.Tag, seed.CategoryA), (detail.GoodsBasicInfo.Name, Assert.Single(detail.GoodsBasicInfo.TagNames), Assert.Single(detail.GoodsBasicInfo.CategoryIds).Id));
         Assert.Equal(new[] { "a.jpg", "b.jpg" }, detail.GoodsBasicInfo.Thumbs);
         Assert.Equal(new[] { "1kg", "2kg" }, detail.GoodsSkus.Select(x => x.Name));
-        Assert.Equal((1, 3), (detail.StockAndPurchaseLimits.MinBuy, detail.StockAndPurchaseLimits.LimitPurchase));
+        Assert.Equal((1, 3), (detail.StockAndPurchaseLimits.MinBuy, detail.StockAndPurchaseLimits.LimitPurchase.LimitCount));
         Assert.Null((await _service.GetAppGoodsFunctionAsync(Guid.NewGuid())).GoodsBasicInfo);
     }
 

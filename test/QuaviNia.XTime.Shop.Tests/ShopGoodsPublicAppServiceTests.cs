@@ -38,7 +38,7 @@ public class ShopGoodsPublicAppServiceTests
     }
 
     private Task SoldAsync(Guid goodsId, Guid skuId, Guid marketingId, Guid userId, params int[] counts) =>
-        _fixture.InsertAsync(counts.Select(count => new OrderGoods { UserId = userId, GoodsId = goodsId, SKUId = skuId, MarketingId = marketingId, Count = count, OrderStatus = 3 }).ToArray());
+        _fixture.InsertAsync(counts.Select(count => new OrderGoods { UserId = userId, GoodsId = goodsId, SKUId = skuId, MarketingId = marketingId, Count = count, OrderStatus = OrderStatus.PendingDelivery }).ToArray());
 
     [Fact]
     public async Task Sku_reviews_page_with_tab_counts_and_anonymous_names_masked()
@@ -129,7 +129,7 @@ public class ShopGoodsPublicAppServiceTests
         Assert.Equal(new[] { sku2, sku1, sku2 }, info.SKUGoods.Select(x => x.SKUId));
         Assert.Equal((3, promotion.Id), (info.SKUGoods[1].BuyCount, info.SKUGoods[1].MarketingInfo.Id));
         Assert.Null(info.SKUGoods[0].MarketingInfo);
-        Assert.Equal(3, info.SKUGoods[0].GoodsInfo.Config.LimitsPurchases);
+        Assert.Equal(3, info.SKUGoods[0].GoodsInfo.Config.LimitsPurchases.LimitCount);
         Assert.Equal(new[] { "a.jpg", "b.jpg" }, info.SKUGoods[0].GoodsInfo.Thumb);
         Assert.Null((await _service.ShopGoodsBySKUAsync(new ShopGoodsBySKURequestDto())).SKUGoods);
     }

@@ -11,6 +11,13 @@ public class Users : AggregateRoot<Guid>
 
     public string PhoneNumber { get; set; }
 
+    /// <summary>The salesperson the user was first bound to; empty for none.</summary>
+    public Guid FirstDistributionUserId { get; set; }
+
+    public int SubordinateNumber { get; set; }
+
+    public decimal CommissionableMoney { get; set; }
+
     protected Users()
     {
     }

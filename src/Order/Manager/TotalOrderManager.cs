@@ -8,9 +8,16 @@ namespace QuaviNia.XTime.Shop.Order.Manager;
 /// </summary>
 public class TotalOrderManager : DomainService
 {
+    /// <summary>
+    /// Sets the state; an order that becomes completed is finished now, unless it already was.
+    /// </summary>
     public Task UpdateShopOrderStatus(Orders order, OrderStatus status)
     {
         order.Status = status;
+        if (status == OrderStatus.Completed && order.FinishTime == DateTime.MinValue)
+        {
+            order.FinishTime = DateTime.Now;
+        }
         return Task.CompletedTask;
     }
 
@@ -26,9 +33,16 @@ public class TotalOrderManager : DomainService
         return Task.CompletedTask;
     }
 
+    /// <summary>
+    /// Sets the state; a total order that becomes completed is finished now, unless it already was.
+    /// </summary>
     public Task UpdateShopTotalOrderStatus(TotalOrders totalOrder, OrderStatus status)
     {
         totalOrder.Status = status;
+        if (status == OrderStatus.Completed && totalOrder.FinishTime == DateTime.MinValue)
+        {
+            totalOrder.FinishTime = DateTime.Now;
+        }
         return Task.CompletedTask;
     }
 
@@ -52,7 +66,67 @@ public class TotalOrderManager : DomainService
 
     public Task UpdateShopOrderGoodsOrderStatus(OrderGoods orderGoods, OrderStatus status)
     {
-        orderGoods.OrderStatus = (int)status;
+        orderGoods.OrderStatus = status;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopOrderSignTime(Orders order, DateTime signTime)
+    {
+        order.SignTime = signTime;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopOrderFinishTime(Orders order, DateTime finishTime)
+    {
+        order.FinishTime = finishTime;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopOrderPayDate(Orders order, DateTime? payDate)
+    {
+        order.PayDate = payDate;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopOrderPaymentStatus(Orders order, PaymentStatus paymentStatus)
+    {
+        order.PaymentStatus = paymentStatus;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopTotalOrderSignTime(TotalOrders totalOrder, DateTime signTime)
+    {
+        totalOrder.SignTime = signTime;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopTotalOrderPayDate(TotalOrders totalOrder, DateTime payDate)
+    {
+        totalOrder.PayDate = payDate;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopTotalOrderPaymentStatus(TotalOrders totalOrder, PaymentStatus paymentStatus)
+    {
+        totalOrder.PaymentStatus = paymentStatus;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopOrderGoodsFirstDistributionUserId(OrderGoods orderGoods, Guid userId)
+    {
+        orderGoods.FirstDistributionUserId = userId;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopOrderGoodsSecondDistributionUserId(OrderGoods orderGoods, Guid userId)
+    {
+        orderGoods.SecondDistributionUserId = userId;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopOrderGoodsIsDistribution(OrderGoods orderGoods, bool isDistribution)
+    {
+        orderGoods.IsDistribution = isDistribution;
         return Task.CompletedTask;
     }
 }

@@ -105,7 +105,7 @@ public class ShopGroupSolitaireGoodsDto
 
     public DateTime? PublishDate { get; set; }
 
-    public int? LimitsPurchases { get; set; }
+    public LimitPurchaseDto LimitsPurchases { get; set; }
 
     public List<ShopGroupSolitaireGoodsSkuDto> ShopGroupSolitaireGoodsSku { get; set; }
 }

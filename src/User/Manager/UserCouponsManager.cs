@@ -27,4 +27,10 @@ public class UserCouponsManager : DomainService
             ShopGoodsCouponsType = shopGoodsCouponsType,
             CreateTime = DateTime.Now
         });
+
+    public Task UpdateIsUsedAsync(UserCoupons userCoupons, bool isUsed)
+    {
+        userCoupons.IsUsed = isUsed;
+        return Task.CompletedTask;
+    }
 }

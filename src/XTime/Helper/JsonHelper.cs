@@ -24,7 +24,10 @@ public static class JsonHelper
 
     public static string SerializeObject(object value) => JsonConvert.SerializeObject(value);
 
-    public static T Deserialize<T>(string json) => JsonConvert.DeserializeObject<T>(json);
+    /// <summary>The object the JSON holds; the default for null or empty text.</summary>
+    public static T Deserialize<T>(string json) => string.IsNullOrEmpty(json) ? default : JsonConvert.DeserializeObject<T>(json);
+
+    public static Dictionary<TKey, TValue> DeserializeStringToDictionary<TKey, TValue>(string json) => Deserialize<Dictionary<TKey, TValue>>(json);
 
     /// <summary>
     /// The value as a JSON node.

@@ -9,6 +9,11 @@ public class ApplicationClients : AggregateRoot<Guid>
 {
     public Guid ApplicationId { get; set; }
 
+    public string Code { get; set; }
+
+    /// <summary>JSON of ApplicationClientConfigDto (the platform's app id).</summary>
+    public string Config { get; set; }
+
     protected ApplicationClients()
     {
     }

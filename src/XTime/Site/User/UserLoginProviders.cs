@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using Volo.Abp.Domain.Entities;
 
 namespace QuaviNia.XTime.Site.User;
@@ -12,6 +13,14 @@ public class UserLoginProviders : AggregateRoot<Guid>
     public string UnionId { get; set; }
 
     public string Openid { get; set; }
+
+    public Guid UserId { get; set; }
+
+    public DateTime SubscribeTime { get; set; }
+
+    /// <summary>The order code's name of Openid.</summary>
+    [NotMapped]
+    public string OpenId { get => Openid; set => Openid = value; }
 
     protected UserLoginProviders()
     {

@@ -1,0 +1,7 @@
+using Volo.Abp.Domain.Repositories;
+
+namespace QuaviNia.XTime.Shop.LinkedMall;
+
+public interface ILinkedMallDistributionOrdersRepository : IRepository<LinkedMallDistributionOrders, Guid>
+{
+}

@@ -1,0 +1,20 @@
+using QuaviNia.XTime.Shop.Enum;
+using Volo.Abp.Domain.Entities.Auditing;
+
+namespace QuaviNia.XTime.Shop.Order;
+
+/// <summary>
+/// An after-sale case the buyer (CreatorId) opened on a bought item.
+/// </summary>
+public class AfterSalesOrders : FullAuditedAggregateRoot<Guid>
+{
+    public Guid TotalOrderId { get; set; }
+
+    public Guid ShopOrderGoodsId { get; set; }
+
+    public AfterSaleStatus AfterSaleStatus { get; set; }
+
+    public AfterSaleType AfterSaleType { get; set; }
+
+    public decimal RefundMoney { get; set; }
+}
