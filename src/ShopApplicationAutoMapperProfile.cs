@@ -47,6 +47,12 @@ public class ShopApplicationAutoMapperProfile : Profile
         CreateMap<ProbabilityGamePrizes, GamePrizesDto>();
         CreateMap<ProbabilityGameRecords, GetProbabilityGameRecordsPageResponseDto>();
         CreateMap<ProbabilityGameRecords, GetProbabilityGamesUserRecordsResponseDto>();
+        CreateMap<Order.TotalOrders, Shop.Dto.ShopTotalOrderInfo>();
+        CreateMap<Order.Orders, Shop.Dto.ShopOrderInfo>();
+        CreateMap<Order.OrderGoods, Shop.Dto.ShopOrderGoodsDto>();
+        CreateMap<Order.OrderAddresses, Shop.Dto.ShopOrderAddress>();
+        CreateMap<UserCoupons, Shop.Dto.OrderCoupons>();
+        CreateMap<Marketing.Marketing, Shop.Dto.ShopMarketing.ShopOrderGoodsMarketingDto>();
         // Member-card prices are kept as a JSON array.
         CreateMap<string, List<EquityCardPriceDto>>().ConvertUsing(json => string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<List<EquityCardPriceDto>>(json));
     }

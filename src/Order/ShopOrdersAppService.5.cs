@@ -134,9 +134,9 @@ public partial class ShopOrdersAppService : ApplicationService, IShopOrdersAppSe
                     UserId = totalOrders.CreatorId
                 };
                 var applyCreateDistributionOrder = await _shopLinkedMallAppService.ApplyCreateDistributionOrderAsync(createDistributionOrderRequest);
-                // The request and the supplier response are stored only when the supplier call
-                // returns a non-null result.
-                if (applyCreateDistributionOrder != null)
+                // The request and the supplier response are stored only when the supplier made the
+                // purchase order; a failure comes back as an empty string.
+                if (!string.IsNullOrEmpty(applyCreateDistributionOrder))
                 {
                     _logger.LogInformation($"-----App：LMDistributionOrder，分销采购订单创建，" +
                         $"Request：{Newtonsoft.Json.JsonConvert.SerializeObject(createDistributionOrderRequest)}，" +

@@ -196,6 +196,7 @@ namespace QuaviNia.XTime.Shop.Order
 
                 // When the requested status equals the current one, nothing changes and Result is
                 // still true.
+                var previousStatus = totalOrder.Status;
                 if (input.OrderStatus != totalOrder.Status)
                 {
                     switch (input.OrderStatus)
@@ -264,8 +265,9 @@ namespace QuaviNia.XTime.Shop.Order
                     {
                         foreach (var order in orders)
                         {
-                            if (input.OrderStatus == OrderStatus.Cancelled && totalOrder.Status == OrderStatus.AwaitingFulfillment)
+                            if (input.OrderStatus == OrderStatus.Cancelled && previousStatus == OrderStatus.AwaitingFulfillment)
                             {
+                                await UpdateShopGoodsStockFunctionAsync(order.Id).ConfigureAwait(false);
                                 _logger.LogInformation($"-----App：UpdateTotalOrderStatusFunctionAsync，取消订单订单商品还原库存完成，OrderId：{order.Id}");
                             }
                             else if (input.OrderStatus == OrderStatus.Completed)

@@ -182,6 +182,25 @@ namespace QuaviNia.XTime.Shop.Order
             UpdateShopGoodsStockResponseDto response = new UpdateShopGoodsStockResponseDto();
             try
             {
+                // The order's goods go back into the stock of their SKUs and goods, undoing the stock-out.
+                List<OrderGoods> orderGoods = await _orderGoodsRepository.GetListAsync(x => x.OrderId == orderId).ConfigureAwait(false);
+                foreach (OrderGoods item in orderGoods)
+                {
+                    GoodsSKU sku = await _goodsSkuRepository.FindAsync(x => x.Id == item.SKUId).ConfigureAwait(false);
+                    Goods.Goods goods = await _goodsRepository.FindAsync(x => x.Id == item.GoodsId).ConfigureAwait(false);
+                    if (sku != null)
+                    {
+                        sku.Stock += item.Count;
+                        sku.SaleOut -= item.Count;
+                        await _goodsSkuRepository.UpdateAsync(sku).ConfigureAwait(false);
+                    }
+                    if (goods != null)
+                    {
+                        goods.Stock += item.Count;
+                        goods.SaleOut -= item.Count;
+                        await _goodsRepository.UpdateAsync(goods).ConfigureAwait(false);
+                    }
+                }
                 response = new UpdateShopGoodsStockResponseDto
                 {
                     Result = true

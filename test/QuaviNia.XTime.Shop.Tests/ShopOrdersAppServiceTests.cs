@@ -1,0 +1,253 @@
+using Microsoft.AspNetCore.Http;
+using QuaviNia.BaoFu.Payment.Dtos;
+using QuaviNia.XTime.Shop.Enum;
+using QuaviNia.XTime.Shop.Exceptions;
+using QuaviNia.XTime.Shop.Marketing;
+using QuaviNia.XTime.Shop.Order;
+using QuaviNia.XTime.Shop.Shop;
+using QuaviNia.XTime.Shop.Shop.Dto;
+using QuaviNia.XTime.Shop.Shop.Dto.ShopOrder;
+using QuaviNia.XTime.Shop.User;
+using QuaviNia.XTime.Site.Application;
+using QuaviNia.XTime.Site.User;
+using Volo.Abp;
+
+namespace QuaviNia.XTime.Shop.Tests;
+
+/// <summary>
+/// The buyer's orders, placed through the order sign as the host places them. Each test has goods of its own
+/// (SKU 1kg at 10, stock 5, at most 3 a buyer) and a buyer with an address.
+/// </summary>
+[Collection(nameof(ShopCollection))]
+public class ShopOrdersAppServiceTests
+{
+    private readonly ShopFixture _fixture;
+    private readonly IShopOrdersAppService _service;
+
+    public ShopOrdersAppServiceTests(ShopFixture fixture)
+    {
+        _fixture = fixture;
+        _service = fixture.Get<IShopOrdersAppService>();
+    }
+
+    private sealed record Buyer(GoodsSeed Seed, Guid GoodsId, Guid SkuId, Guid UserId, Guid AddressId);
+
+    private async Task<Buyer> BuyerAsync()
+    {
+        var seed = await GoodsSeed.CreateAsync(_fixture);
+        var goods = await seed.CreateAsync(seed.Request("苹果", GoodsSeed.Sku("1kg", 10M, 5)));
+        var userId = Guid.NewGuid();
+        var address = new UserAddresses(Guid.NewGuid()) { SiteCode = seed.Site, UserId = userId, ProvinceName = "北京市", CityName = "北京市", CountyName = "朝阳区", Address = "建国路1号", UserName = "张三", Mobile = "13800000000" };
+        await _fixture.InsertAsync(address);
+        return new Buyer(seed, goods.GoodsId, goods.SkuInfoDtos[0].SkuId, userId, address.Id);
+    }
+
+    private static CreateShopOrderRequestDto Order(Buyer buyer, int count, Guid? userCouponId = null) => new()
+    {
+        SiteCode = buyer.Seed.Site, ChannelCode = buyer.Seed.Channel, OrderSource = OrderSource.Shop, DeliveryType = DeliveryType.Logistics,
+        ShopOrder = new CreateShopOrderDto
+        {
+            ShopOrderGoodsSkuDto = new() { new ShopOrderGoodsSkuDto { SkuId = buyer.SkuId, SkuGoodsCount = count } },
+            UserAddressesId = buyer.AddressId, UserCouponId = userCouponId
+        }
+    };
+
+    /// <summary>Places the order as the buyer, with the given header sign or a fresh one.</summary>
+    private async Task<CreateShopOrderResponseDto> PlaceAsync(Buyer buyer, CreateShopOrderRequestDto input, string sign = null)
+    {
+        using var _ = _fixture.SignIn(buyer.UserId);
+        sign ??= await _service.OrderSignGenerateFunctionAsync(new ShopOrderSignGenerateRequestDto { SkuIds = new() { buyer.SkuId } });
+        var httpContext = new DefaultHttpContext();
+        httpContext.Request.Headers["__sosign"] = sign;
+        _fixture.Get<IHttpContextAccessor>().HttpContext = httpContext;
+        return await _service.CreateOrderFunctionAsync(input);
+    }
+
+    /// <summary>Pays the total order through BaoFu and the payment service's notice.</summary>
+    private async Task PayAsync(Buyer buyer, Guid totalOrderId)
+    {
+        var clientCode = "client-" + Guid.NewGuid().ToString("N")[..8];
+        var client = new ApplicationClients(Guid.NewGuid()) { Code = clientCode, Config = "{\"PlatformAppId\":\"wx-app\"}" };
+        await _fixture.InsertAsync(client);
+        await _fixture.InsertAsync(new UserLoginProviders(Guid.NewGuid()) { ApplicationClientId = client.Id, UserId = buyer.UserId, Openid = "o-" + buyer.UserId, SubscribeTime = DateTime.Now });
+        using var _ = _fixture.SignIn(buyer.UserId);
+        var pay = await _service.ShopOrderPayFunctionAsync(new ShopOrderPayRequestDto
+        {
+            TotalOrderRequestDto = new TotalOrderRequestDto { SiteCode = buyer.Seed.Site, TotalOrderId = totalOrderId, ClientId = clientCode },
+            PayMethod = PayMethod.BaoFuWeChat, UnifiedOrderCreateRequestDto = new UnifiedOrderCreateRequestDto()
+        });
+        Assert.Equal("wx-app", ((Dictionary<string, string>)pay.Data)["AppId"]);
+        var totalNo = (await _fixture.ListAsync<TotalOrders>(x => x.Id == totalOrderId)).Single().TotalNo;
+        var record = (await _fixture.ListAsync<OrderUserPayBehaviorRecord>(x => x.BusinessNo == totalNo)).Single();
+        var paid = await _service.OrderPayCallbackBaoFuFunctionAsync(new ShopOrderPayBfCallBackRequestDto { OutTradeNo = record.OutTradeNumber, TxnState = "SUCCESS", TradeNo = "BF-" + totalNo, SuccAmt = "2000" });
+        Assert.Equal(totalOrderId, paid.TotalOrderId);
+    }
+
+    [Fact]
+    public async Task An_order_is_placed_once_with_the_sign_and_takes_the_stock()
+    {
+        var buyer = await BuyerAsync();
+        string sign;
+        using (_fixture.SignIn(buyer.UserId))
+        {
+            sign = await _service.OrderSignGenerateFunctionAsync(new ShopOrderSignGenerateRequestDto { SkuIds = new() { buyer.SkuId } });
+            Assert.Matches("^[0-9a-f]{32}$", sign);
+            Assert.Equal(sign, await _service.OrderSignGenerateFunctionAsync(new ShopOrderSignGenerateRequestDto { SkuIds = new() { buyer.SkuId } }));
+        }
+
+        await Assert.ThrowsAsync<BusinessException>(() => PlaceAsync(buyer, Order(buyer, 2), "0123"));
+        var placed = await PlaceAsync(buyer, Order(buyer, 2), sign);
+        Assert.Equal(20M, placed.TotalPayMoney);
+        await Assert.ThrowsAsync<BusinessException>(() => PlaceAsync(buyer, Order(buyer, 1), sign));
+
+        var order = (await _fixture.ListAsync<Orders>(x => x.TotalOrderId == placed.TotalOrderId)).Single();
+        var line = (await _fixture.ListAsync<OrderGoods>(x => x.OrderId == order.Id)).Single();
+        Assert.Equal((OrderStatus.WaitForPayment, buyer.Seed.SupplierId, 2, 20M), (order.Status, order.SupplierId, line.Count, line.ActualPrice));
+        Assert.Equal("建国路1号", (await _fixture.ListAsync<OrderAddresses>(x => x.OrderId == order.Id)).Single().Address);
+        Assert.Equal(3, (await _fixture.ListAsync<Goods.GoodsSKU>(x => x.Id == buyer.SkuId)).Single().Stock);
+    }
+
+    [Fact]
+    public async Task A_running_promotion_prices_its_lines_and_a_coupon_comes_off_the_rest()
+    {
+        var buyer = await BuyerAsync();
+        var promotion = new Marketing.Marketing
+        {
+            Name = "限时折扣", Title = "8折", Type = ShopMarketingType.LimitedTimeDiscount, Status = MarketingStatus.Enabled, GoodsJoinType = ShopMarketingGoodsJoinType.Part,
+            StartTime = DateTime.Now.AddDays(-1), EndTime = DateTime.Now.AddDays(1), Config = "{\"IsPurChase\":false}", LevelIds = "", UseCoupon = true
+        };
+        await _fixture.InsertAsync(promotion);
+        await _fixture.InsertAsync(new MarketingActivityGoods
+        {
+            MarketingId = promotion.Id, GoodsId = buyer.GoodsId, SkuId = buyer.SkuId, GoodType = ShopMarketingGoodType.Normal, Type = ShopMarketingType.LimitedTimeDiscount,
+            DiscountType = ShopMarketingDiscountType.Discount, Discount = 8M, Stock = 10, Status = MarketingStatus.Enabled
+        });
+        var coupon = new UserCoupons
+        {
+            SiteCode = buyer.Seed.Site, UserId = buyer.UserId, CouponsId = Guid.NewGuid(), Name = "满10减3", CouponsParam = 3M, CouponsCondition = 10M,
+            ValidityStartTime = DateTime.Now.AddDays(-1), ValidityEndTime = DateTime.Now.AddDays(1), ShopGoodsCouponsType = ShopGoodsCouponsType.All
+        };
+        await _fixture.InsertAsync(coupon);
+
+        var placed = await PlaceAsync(buyer, Order(buyer, 2, coupon.Id));
+
+        Assert.Equal(13M, placed.TotalPayMoney);
+        var line = (await _fixture.ListAsync<OrderGoods>(x => x.SKUId == buyer.SkuId)).Single();
+        Assert.Equal((16M, 4M, (Guid?)promotion.Id), (line.ActualPrice, line.PromotionMoney, line.MarketingId));
+        Assert.Single(await _fixture.ListAsync<MarketingActivityOrders>(x => x.TotalOrderId == placed.TotalOrderId && x.MarketingId == promotion.Id));
+        Assert.True((await _fixture.ListAsync<UserCoupons>(x => x.Id == coupon.Id)).Single().IsUsed);
+    }
+
+    [Fact]
+    public async Task Paid_orders_count_toward_the_purchase_limit()
+    {
+        var buyer = await BuyerAsync();
+        var first = await PlaceAsync(buyer, Order(buyer, 2));
+        await PayAsync(buyer, first.TotalOrderId);
+
+        var refused = await PlaceAsync(buyer, Order(buyer, 2));
+
+        Assert.Equal(Guid.Empty, refused.TotalOrderId);
+        Assert.Equal((buyer.GoodsId, 1), (refused.ShopOrderGoodsLimit.Single().GoodsId, refused.ShopOrderGoodsLimit.Single().Count));
+        Assert.Equal(10M, (await PlaceAsync(buyer, Order(buyer, 1))).TotalPayMoney);
+    }
+
+    [Fact]
+    public async Task My_total_order_is_shown_in_full_in_summary_and_in_my_list()
+    {
+        var buyer = await BuyerAsync();
+        var placed = await PlaceAsync(buyer, Order(buyer, 2));
+
+        using (_fixture.SignIn(buyer.UserId))
+        {
+            var detail = await _service.GetTotalOrderFunctionAsync(placed.TotalOrderId);
+            Assert.Equal(20M, detail.ShopTotalOrderInfo.TotalPayMoney);
+            Assert.Equal("1kg", detail.ShopOrderInfo.Single().ShopOrderGoods.Single().SKUName);
+            Assert.Equal("张三", detail.ShopOrderAddress.UserName);
+            var summary = await _service.GetTotalOrderFunctionAsync(new GetTotalOrderRequestDto { SiteCode = buyer.Seed.Site, TotalOrderId = placed.TotalOrderId });
+            Assert.Equal((placed.TotalNo, OrderStatus.WaitForPayment), (summary.TotalNo, summary.Status));
+            var status = await _service.GetTotalOrderPaymentStatusFunctionAsync(new GetTotalOrderPaymentStatusRequestDto { SiteCode = buyer.Seed.Site, TotalOrderId = placed.TotalOrderId });
+            Assert.Equal(PaymentStatus.Waitpayment, status.PaymentStatus);
+            Assert.Equal(20M, (await _service.CreateTotalOrderPayFunctionAsync(new CreateOrderListPayRequestDto { SiteCode = buyer.Seed.Site, ChannelCode = buyer.Seed.Channel, TotalOrderId = placed.TotalOrderId })).TotalPayMoney);
+            var page = await _service.GetShopOrderPageListAsync(new TotalOrdersPageRequestDto { SiteCode = buyer.Seed.Site, ChannelCode = buyer.Seed.Channel, PageIndex = 1, PageSize = 10 });
+            Assert.Equal(placed.TotalOrderId, page.Items.Single().Id);
+        }
+
+        using (_fixture.SignIn(Guid.NewGuid()))
+        {
+            await Assert.ThrowsAsync<DataNotExistsErrorException>(() => _service.GetTotalOrderFunctionAsync(placed.TotalOrderId));
+            Assert.Null((await _service.GetTotalOrderFunctionAsync(new GetTotalOrderRequestDto { SiteCode = buyer.Seed.Site, TotalOrderId = placed.TotalOrderId })).TotalNo);
+        }
+    }
+
+    [Fact]
+    public async Task My_order_gets_a_new_address_and_only_an_unpaid_or_finished_one_is_deleted()
+    {
+        var buyer = await BuyerAsync();
+        var unpaid = await PlaceAsync(buyer, Order(buyer, 1));
+        var paid = await PlaceAsync(buyer, Order(buyer, 1));
+        await PayAsync(buyer, paid.TotalOrderId);
+
+        using var _ = _fixture.SignIn(buyer.UserId);
+        await _service.UpdateTotalOrderAddressFunctionAsync(unpaid.TotalOrderId, new UpdateOrderAddressAppRequestDto { UserName = "李四", Mobile = "13900000000", ProvinceName = "上海", CityName = "上海市", CountyName = "浦东新区", Address = "世纪大道1号" });
+        var orderId = (await _fixture.ListAsync<Orders>(x => x.TotalOrderId == unpaid.TotalOrderId)).Single().Id;
+        Assert.Equal(("李四", "世纪大道1号"), (await _fixture.ListAsync<OrderAddresses>(x => x.OrderId == orderId)).Select(x => (x.UserName, x.Address)).Single());
+
+        await Assert.ThrowsAsync<StatusErrorException>(() => _service.DeleteTotalOrdersFunctionAsync(paid.TotalOrderId));
+        await _service.DeleteTotalOrdersFunctionAsync(unpaid.TotalOrderId);
+        Assert.Empty(await _fixture.ListAsync<TotalOrders>(x => x.Id == unpaid.TotalOrderId));
+        Assert.Empty(await _fixture.ListAsync<Orders>(x => x.TotalOrderId == unpaid.TotalOrderId));
+    }
+
+    [Fact]
+    public async Task Cancelling_returns_the_coupon_and_the_stock_and_receipt_is_confirmed_once_shipped()
+    {
+        var buyer = await BuyerAsync();
+        var coupon = new UserCoupons
+        {
+            SiteCode = buyer.Seed.Site, UserId = buyer.UserId, CouponsId = Guid.NewGuid(), Name = "减2", CouponsParam = 2M,
+            ValidityStartTime = DateTime.Now.AddDays(-1), ValidityEndTime = DateTime.Now.AddDays(1), ShopGoodsCouponsType = ShopGoodsCouponsType.All
+        };
+        await _fixture.InsertAsync(coupon);
+        var cancelled = await PlaceAsync(buyer, Order(buyer, 2, coupon.Id));
+        var received = await PlaceAsync(buyer, Order(buyer, 1));
+        await PayAsync(buyer, received.TotalOrderId);
+
+        using var _ = _fixture.SignIn(buyer.UserId);
+        Assert.True((await _service.UpdateTotalOrderStatusFunctionAsync(cancelled.TotalOrderId, new UpdateShopOrderStatusRequestDto { OrderStatus = OrderStatus.Cancelled })).Result);
+        Assert.False((await _fixture.ListAsync<UserCoupons>(x => x.Id == coupon.Id)).Single().IsUsed);
+        Assert.Equal(4, (await _fixture.ListAsync<Goods.GoodsSKU>(x => x.Id == buyer.SkuId)).Single().Stock);
+        Assert.False((await _service.UpdateTotalOrderStatusFunctionAsync(received.TotalOrderId, new UpdateShopOrderStatusRequestDto { OrderStatus = OrderStatus.Cancelled })).Result);
+
+        Assert.False((await _service.UpdateTotalOrderStatusFunctionAsync(received.TotalOrderId, new UpdateShopOrderStatusRequestDto { OrderStatus = OrderStatus.Completed })).Result);
+        var order = (await _fixture.ListAsync<Orders>(x => x.TotalOrderId == received.TotalOrderId)).Single();
+        Assert.True((await _service.UpdateOrderStatusFunctionAsync(order.Id, new UpdateShopOrderStatusRequestDto { OrderStatus = OrderStatus.Received })).Result);
+        var total = (await _fixture.ListAsync<TotalOrders>(x => x.Id == received.TotalOrderId)).Single();
+        Assert.Equal(OrderStatus.Completed, total.Status);
+        Assert.NotEqual(DateTime.MinValue, total.FinishTime);
+        Assert.Equal(OrderStatus.Completed, (await _fixture.ListAsync<OrderGoods>(x => x.OrderId == order.Id)).Single().OrderStatus);
+    }
+
+    [Fact]
+    public async Task A_BaoFu_payment_notice_marks_the_order_paid_once()
+    {
+        var buyer = await BuyerAsync();
+        var placed = await PlaceAsync(buyer, Order(buyer, 2));
+
+        await PayAsync(buyer, placed.TotalOrderId);
+
+        var total = (await _fixture.ListAsync<TotalOrders>(x => x.Id == placed.TotalOrderId)).Single();
+        Assert.Equal((PaymentStatus.Paid, OrderStatus.PendingDelivery), (total.PaymentStatus, total.Status));
+        Assert.Equal(2000, (await _fixture.ListAsync<OrderPayments>(x => x.TotalOrderId == placed.TotalOrderId)).Single().Amount);
+        var record = (await _fixture.ListAsync<OrderUserPayBehaviorRecord>(x => x.BusinessNo == placed.TotalNo)).Single();
+        Assert.Equal(PaymentStatus.Paid, record.Status);
+        var again = await _service.OrderPayCallbackBaoFuFunctionAsync(new ShopOrderPayBfCallBackRequestDto { OutTradeNo = record.OutTradeNumber, TxnState = "SUCCESS", TradeNo = "BF-2", SuccAmt = "2000" });
+        Assert.Equal(Guid.Empty, again.TotalOrderId);
+        using var _ = _fixture.SignIn(buyer.UserId);
+        Assert.Null((await _service.ShopOrderPayFunctionAsync(new ShopOrderPayRequestDto
+        {
+            TotalOrderRequestDto = new TotalOrderRequestDto { SiteCode = buyer.Seed.Site, TotalOrderId = placed.TotalOrderId, ClientId = "no-such-client" },
+            PayMethod = PayMethod.BaoFuWeChat, UnifiedOrderCreateRequestDto = new UnifiedOrderCreateRequestDto()
+        })).Data);
+    }
+}
