@@ -32,6 +32,7 @@ public class ShopExampleModule : AbpModule
         context.Services.AddSingleton<IConnectionMultiplexer>(_ => ConnectionMultiplexer.Connect(configuration["Redis:Configuration"]));
         context.Services.AddStackExchangeRedisCache(options => options.Configuration = configuration["Redis:Configuration"]);
         context.Services.AddHttpContextAccessor();
+        context.Services.AddHttpClient();
         context.Services.AddSingleton<IDistributedLockFactory>(_ => RedLockFactory.Create(new List<RedLockMultiplexer> { ConnectionMultiplexer.Connect(configuration["Redis:Configuration"]) }));
         context.Services.AddSingleton<IDistributedLockProvider>(_ => new RedisDistributedSynchronizationProvider(ConnectionMultiplexer.Connect(configuration["Redis:Configuration"]).GetDatabase()));
         context.Services.AddSingleton<ITransferClient, StandInTransferClient>();

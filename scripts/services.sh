@@ -37,4 +37,9 @@ GRANT ALL PRIVILEGES ON `shop`.* TO 'shop'@'localhost';
 GRANT ALL PRIVILEGES ON `shop_test`.* TO 'shop'@'localhost';
 FLUSH PRIVILEGES;
 SQL
-echo "services: MariaDB on 127.0.0.1:3306, Redis on 127.0.0.1:6379"
+# The courier tracking stand-in (stubs/Courier) on 127.0.0.1:18089, as example/appsettings.json's LogisticConfig names it.
+if ! curl -s -o /dev/null "http://127.0.0.1:18089/" 2>/dev/null; then
+  nohup python3 "$(dirname "$0")/../stubs/Courier/courier.py" --port 18089 >/tmp/courier-standin.log 2>&1 &
+  for _ in $(seq 1 20); do curl -s -o /dev/null "http://127.0.0.1:18089/" && break; sleep 0.25; done
+fi
+echo "services: MariaDB on 127.0.0.1:3306, Redis on 127.0.0.1:6379, courier tracking stand-in on 127.0.0.1:18089"

@@ -53,6 +53,16 @@ public class ShopApplicationAutoMapperProfile : Profile
         CreateMap<Order.OrderAddresses, Shop.Dto.ShopOrderAddress>();
         CreateMap<UserCoupons, Shop.Dto.OrderCoupons>();
         CreateMap<Marketing.Marketing, Shop.Dto.ShopMarketing.ShopOrderGoodsMarketingDto>();
+        CreateMap<Order.OrderGoodsReviews, Shop.Dto.ShopOrderGoodsReviews.ShopOrderGoodsReviewsPageResponseDto>();
+        CreateMap<Order.OrderGoodsReviews, Shop.Dto.ShopOrderGoodsReviews.ShopOrderGoodsReviewsResponseDto>();
+        CreateMap<Order.OrderGoods, Shop.Dto.ShopOrderGoodsReviews.ShopOrderGoodsNotReviewsPageResponseDto>();
+        CreateMap<Order.OrderGoods, Order.Dto.Admin.ShopOrderGoodsReviewsResponseDto>().ForMember(x => x.ShopOrderGoodsReviews, o => o.Ignore());
+        CreateMap<Order.OrderGoodsReviews, Order.Dto.Admin.ShopOrderGoodsReviewsDto>();
+        CreateMap<QuaviNia.XTime.Site.Common.LogisticsCompanies, Shop.Dto.Logistic.GetLogisticsPageResponseDto>();
+        CreateMap<Order.TotalOrderInvoices, Shop.Dto.ShopTotalOrderInvoice.ShopTotalOrderInvoicePageResponseDto>();
+        CreateMap<Order.TotalOrderInvoices, Shop.Dto.ShopTotalOrderInvoice.ShopTotalOrderInvoiceInfoResponseDto>();
+        CreateMap<Order.TotalOrderInvoices, Order.Dto.Admin.ShopTotalOrderInvoicePageResponseDto>();
+        CreateMap<Order.TotalOrderInvoices, Order.Dto.Admin.ShopTotalOrderInvoiceResponseDto>();
         // Member-card prices are kept as a JSON array.
         CreateMap<string, List<EquityCardPriceDto>>().ConvertUsing(json => string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<List<EquityCardPriceDto>>(json));
     }

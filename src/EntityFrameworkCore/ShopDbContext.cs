@@ -182,6 +182,8 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
 
     public DbSet<EquityCardRecords> EquityCardRecords { get; set; }
 
+    public DbSet<AfterSalesOrderRecords> AfterSalesOrderRecords { get; set; }
+
     public ShopDbContext(DbContextOptions<ShopDbContext> options) : base(options)
     {
     }

@@ -19,6 +19,9 @@ public enum AfterSaleType
     [Description("补发商品")]
     补发商品 = 4,
 
+    [Description("无理由退款")]
+    NoReasonRefund = 5,
+
     OnlyRefund = RefundOnly,
 
     ReturnOfGoodsThatNeedToBeFixed = ReturnAndRefund,
@@ -80,12 +83,26 @@ public enum AfterSaleStatus
     /// <summary>Accepted by the supermarket's after-sales.</summary>
     SupermarketAfterSalesAccepted = 18,
 
+    /// <summary>Goods on their way back to the shop (the buyer's parcel).</summary>
+    Invalid = 19,
+
+    /// <summary>Goods on their way to the buyer again (the shop's parcel).</summary>
+    End = 20,
+
     /// <summary>An item whose after-sale window has passed (display only).</summary>
     超时 = 30,
 
     关闭 = INVALID,
 
-    Withdraw = RETURNER_WITHDRAW
+    Closed = INVALID,
+
+    Withdraw = RETURNER_WITHDRAW,
+
+    Revoked = RETURNER_WITHDRAW,
+
+    Applied = AfterSaleApply,
+
+    Refused = Refuse
 }
 
 /// <summary>

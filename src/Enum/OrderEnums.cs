@@ -50,6 +50,13 @@ public enum OrderStatus
 
     Received = Completed,
 
+    Complete = Completed,
+
+    /// <summary>The admin's name of a completed order.</summary>
+    Finish = Completed,
+
+    WaitForReceiveGoods = Shipped,
+
     Fulfilled = Completed,
 
     已完成 = Completed
@@ -168,4 +175,14 @@ public enum IntegralDetailsSource
 {
     /// <summary>Points spent on an exchange in the points mall.</summary>
     PointsExchangeGoods = 1
+}
+
+/// <summary>
+/// Whether an order's address is the delivery address or one an after-sale case sends to.
+/// </summary>
+public enum SaleStatus
+{
+    Normal = 0,
+
+    Aftersale = 1
 }

@@ -8,3 +8,12 @@ public enum TaxInvoiceType
     Ordinary = 1,
     Special = 2
 }
+
+/// <summary>
+/// How an invoice is issued.
+/// </summary>
+public enum InvoiceType
+{
+    Electronic = 1,
+    Paper = 2
+}

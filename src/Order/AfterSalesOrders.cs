@@ -8,7 +8,13 @@ namespace QuaviNia.XTime.Shop.Order;
 /// </summary>
 public class AfterSalesOrders : FullAuditedAggregateRoot<Guid>
 {
+    public string SiteCode { get; set; }
+
+    public string ChannelCode { get; set; }
+
     public Guid TotalOrderId { get; set; }
+
+    public Guid OrderId { get; set; }
 
     public Guid ShopOrderGoodsId { get; set; }
 

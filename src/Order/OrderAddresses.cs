@@ -1,3 +1,4 @@
+using QuaviNia.XTime.Shop.Enum;
 using Volo.Abp.Domain.Entities.Auditing;
 
 namespace QuaviNia.XTime.Shop.Order;
@@ -8,6 +9,9 @@ namespace QuaviNia.XTime.Shop.Order;
 public class OrderAddresses : FullAuditedAggregateRoot<Guid>
 {
     public Guid OrderId { get; set; }
+
+    /// <summary>Normal for the delivery address.</summary>
+    public SaleStatus SaleStatus { get; set; }
 
     public string UserName { get; set; }
 

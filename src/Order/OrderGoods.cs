@@ -96,4 +96,8 @@ public class OrderGoods : FullAuditedAggregateRoot<Guid>
 
     /// <summary>The commission the line can pay back.</summary>
     public decimal ReturnableMoney { get; set; }
+
+    /// <summary>The review code's name of CreationTime.</summary>
+    [System.ComponentModel.DataAnnotations.Schema.NotMapped]
+    public DateTime CreateTime => CreationTime;
 }

@@ -20,4 +20,7 @@ public class OrderLogistics : FullAuditedAggregateRoot<Guid>
     public string LogisticsCode { get; set; }
 
     public string LogisticsNo { get; set; }
+
+    /// <summary>The last tracking the courier gave, as JSON.</summary>
+    public string LogisticsInfo { get; set; }
 }

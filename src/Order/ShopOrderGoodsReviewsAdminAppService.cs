@@ -49,9 +49,10 @@ namespace QuaviNia.XTime.Shop.Order
                 {
                     var shopOrderGoodsIds = shopOrderGoods.Select(x => x.Id).ToList();
                     // This stays a deferred query. Each FirstOrDefault below runs it again, and
-                    // only the first review per item is used.
+                    // only the first review per item is used; the items are read first, since the
+                    // database serves one open query at a time.
                     var shopOrderGoodsReviewList = (await _orderGoodsReviewsRepository.GetQueryableAsync()).Where(x => shopOrderGoodsIds.Contains(x.ShopOrderGoodsId));
-                    foreach (var item in shopOrderGoods)
+                    foreach (var item in shopOrderGoods.ToList())
                     {
                         var shopOrderGoodsReviews = ObjectMapper.Map<OrderGoods, ShopOrderGoodsReviewsResponseDto>(item);
                         var shopOrderGoodsReview = shopOrderGoodsReviewList.FirstOrDefault(x => x.ShopOrderGoodsId == item.Id);
@@ -95,7 +96,7 @@ namespace QuaviNia.XTime.Shop.Order
                 {
                    // Status changes only from NotShow. A change requested from any other status is
                    // silently skipped, yet the call still returns Result true.
-                   if(shopOrderGoodsReviews.Status == Enum.Status.NotShow)
+                   if(shopOrderGoodsReviews.Status == XTime.Enum.Status.NotShow)
                     {
                         await _orderGoodsReviewsManager.UpdateStatus(shopOrderGoodsReviews, input.Status.Value);
                     }

@@ -189,6 +189,11 @@ namespace QuaviNia.XTime.Shop.Order
                                     };
                                     var logisticInfo = await GetShopOrderLogistic(logisticRequest);
                                     logistics.Logistic = AnalysisLogistic(logisticInfo);
+                                    // The tracking is kept, so that the parcel still shows once the order moves on.
+                                    if (logisticInfo.success)
+                                    {
+                                        item.LogisticsInfo = JsonHelper.SerializeObject(logisticInfo);
+                                    }
                                 }
                                 else
                                 {

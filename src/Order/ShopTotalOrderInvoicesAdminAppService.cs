@@ -7,7 +7,6 @@ using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.Uow;
-using QuaviNia.XTime.CodeHelper;
 using QuaviNia.XTime.Common.Enum.Invoice;
 using QuaviNia.XTime.Shop.Order.Dto.Admin;
 using QuaviNia.XTime.Shop.Order.Manager;

@@ -122,7 +122,7 @@ namespace QuaviNia.XTime.Shop.Order
                 // blocks a second request.
                 var shopTotalOrderInvoices = (await _totalOrderInvoicesRepository.GetQueryableAsync())
                     .FirstOrDefault(x => x.UserId == CurrentUser.Id
-                    && x.TotalOrderId == shopTotalOrder.Id && x.InvoiceStatus != Common.Enum.Invoice.InvoiceStatus.Rejected);
+                    && x.TotalOrderId == shopTotalOrder.Id && x.InvoiceStatus != XTime.Common.Enum.Invoice.InvoiceStatus.Rejected);
 
                 if (shopTotalOrderInvoices is not null)
                 {
@@ -154,7 +154,7 @@ namespace QuaviNia.XTime.Shop.Order
                                     shopTotalOrder.TotalNo,
                                     shopTotalOrder.TotalPayMoney,
                                     input.InvoiceAmount,
-                                    Common.Enum.Invoice.InvoiceStatus.Processing,
+                                    XTime.Common.Enum.Invoice.InvoiceStatus.Processing,
                                     input.InvoiceType,
                                     input.TaxInvoiceType,
                                     input.InvoiceTitleType,
@@ -289,8 +289,8 @@ namespace QuaviNia.XTime.Shop.Order
 
                 // Details can only be edited while the request is Processing or Rejected. Requests
                 // in any other status are left unchanged.
-                if (shopTotalOrderInvoices.InvoiceStatus != Common.Enum.Invoice.InvoiceStatus.Processing
-                    && shopTotalOrderInvoices.InvoiceStatus != Common.Enum.Invoice.InvoiceStatus.Rejected)
+                if (shopTotalOrderInvoices.InvoiceStatus != XTime.Common.Enum.Invoice.InvoiceStatus.Processing
+                    && shopTotalOrderInvoices.InvoiceStatus != XTime.Common.Enum.Invoice.InvoiceStatus.Rejected)
                 {
                     return response;
                 }
@@ -345,8 +345,8 @@ namespace QuaviNia.XTime.Shop.Order
                 {
                     // Customers can only move a request to Processing or Rejected. Any other
                     // target status is refused.
-                    if (input.InvoiceStatus != Common.Enum.Invoice.InvoiceStatus.Processing
-                                        && input.InvoiceStatus != Common.Enum.Invoice.InvoiceStatus.Rejected)
+                    if (input.InvoiceStatus != XTime.Common.Enum.Invoice.InvoiceStatus.Processing
+                                        && input.InvoiceStatus != XTime.Common.Enum.Invoice.InvoiceStatus.Rejected)
                     {
                         return response;
                     }

@@ -19,6 +19,9 @@ public enum Status
 
     Normal = Display,
 
+    /// <summary>Not shown yet (a review waiting for the shop).</summary>
+    NotShow = Pending,
+
     Disabled = Close,
 
     启用 = Display,

@@ -10,6 +10,7 @@ namespace Volo.Abp.Security.Claims
     {
         public const string UserId = ClaimTypes.NameIdentifier;
         public const string TenantId = "tenantid";
+        public const string Name = "given_name";
     }
 
     public interface ICurrentPrincipalAccessor
@@ -51,6 +52,8 @@ namespace Volo.Abp.Users
     {
         bool IsAuthenticated { get; }
         Guid? Id { get; }
+        /// <summary>The user's given name, or null when the principal carries none.</summary>
+        string Name { get; }
     }
 
     public class CurrentUser : ICurrentUser, ITransientDependency
@@ -65,5 +68,7 @@ namespace Volo.Abp.Users
         public bool IsAuthenticated => Id.HasValue;
 
         public Guid? Id => _principalAccessor.Principal.FindGuid(AbpClaimTypes.UserId);
+
+        public string Name => _principalAccessor.Principal?.FindFirst(AbpClaimTypes.Name)?.Value;
     }
 }

@@ -1,10 +1,10 @@
 namespace QuaviNia.XTime.Shop.Domain.Shared.Enum;
 
 /// <summary>
-/// The review state of a goods review (OrderGoodsReviews.Status).
+/// OrderGoodsReviews.Status (the Status enum) as the goods' review list names it.
 /// </summary>
-public enum GoodsReviewsStatus
+public static class GoodsReviewsStatus
 {
     /// <summary>Shown to shoppers.</summary>
-    Passed = 1
+    public const QuaviNia.XTime.Enum.Status Passed = QuaviNia.XTime.Enum.Status.Normal;
 }

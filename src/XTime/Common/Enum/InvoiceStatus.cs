@@ -5,5 +5,15 @@ namespace QuaviNia.XTime.Common.Enum.Invoice;
 /// </summary>
 public enum InvoiceStatus
 {
+    NotApply = 0,
+
+    /// <summary>Asked for, waiting for the shop.</summary>
+    Processing = 1,
+
+    Rejected = 2,
+
+    /// <summary>Issued.</summary>
+    Success = 3,
+
     红冲 = 4
 }

@@ -7,5 +7,9 @@ namespace QuaviNia.XTime.Site.Common;
 /// </summary>
 public class LogisticsCompanies : AggregateRoot<Guid>
 {
+    public string Name { get; set; }
+
     public string Code { get; set; }
+
+    public int Sort { get; set; }
 }

@@ -1,0 +1,70 @@
+using QuaviNia.XTime.Shop.Enum;
+using QuaviNia.XTime.Shop.Order;
+using QuaviNia.XTime.Shop.Shop;
+using QuaviNia.XTime.Shop.Shop.Dto.Logistic;
+using QuaviNia.XTime.Site.Common;
+
+namespace QuaviNia.XTime.Shop.Tests;
+
+/// <summary>
+/// Parcel tracking through the courier tracking stand-in (stubs/Courier, started by scripts/services.sh), whose
+/// parcel SF1000000001 goes to a phone ending 0000, and the couriers.
+/// </summary>
+[Collection(nameof(ShopCollection))]
+public class ShopOrderLogisticAppServiceTests
+{
+    private readonly ShopFixture _fixture;
+    private readonly IShopOrderLogisticAppService _service;
+
+    public ShopOrderLogisticAppServiceTests(ShopFixture fixture)
+    {
+        _fixture = fixture;
+        _service = fixture.Get<IShopOrderLogisticAppService>();
+    }
+
+    [Fact]
+    public async Task A_shipped_parcel_is_tracked_newest_step_first_and_kept_for_later()
+    {
+        var seed = await OrderSeed.CreateAsync(_fixture, OrderStatus.WaitForReceiveGoods, DateTime.MinValue);
+        await _fixture.InsertAsync(new OrderAddresses { OrderId = seed.Order.Id, UserName = "张三", Mobile = "13800000000", SaleStatus = SaleStatus.Normal });
+        await _fixture.InsertAsync(new OrderLogistics { OrderId = seed.Order.Id, LogisticsName = "顺丰速运", LogisticsCode = "SF", LogisticsNo = "SF1000000001" });
+        using var _ = _fixture.SignIn(seed.UserId);
+
+        Assert.False((await _service.GetShopOrderLogistic(new GetLogisticRequestDto { Number = "SF1000000001", Mobile = "1234" })).success);
+        var parcel = (await _service.GetTotalOrderLogisticAsync(seed.TotalOrder.Id)).Single();
+
+        Assert.Equal(("SF1000000001", "顺丰速运"), (parcel.LogisticsNo, parcel.Logistic.LogisticsCompanyName));
+        Assert.Equal(new[] { "已签收，签收人：本人", "快件到达北京转运中心", "快件已揽收" }, parcel.Logistic.LogisticsTraceInfo.Select(x => x.Desc));
+        Assert.Contains("SF1000000001", (await _fixture.ListAsync<OrderLogistics>(x => x.OrderId == seed.Order.Id)).Single().LogisticsInfo);
+    }
+
+    [Fact]
+    public async Task An_after_sale_parcel_is_tracked_only_for_its_own_case_in_a_parcel_state()
+    {
+        var seed = await OrderSeed.CreateAsync(_fixture, OrderStatus.Completed, DateTime.Now);
+        var afterSale = new AfterSalesOrders { TotalOrderId = seed.TotalOrder.Id, OrderId = seed.Order.Id, ShopOrderGoodsId = seed.Goods.Id, AfterSaleStatus = AfterSaleStatus.Invalid };
+        using var _ = _fixture.SignIn(seed.UserId);
+        await _fixture.InsertAsync(afterSale);
+        var sentBack = new AfterSalesOrderRecords { AfterSalesOrderId = afterSale.Id, AfterSaleStatus = AfterSaleStatus.Invalid, LogisticsNo = "YT2000000002", Mobile = "13900000000" };
+        var applied = new AfterSalesOrderRecords { AfterSalesOrderId = afterSale.Id, AfterSaleStatus = AfterSaleStatus.AfterSaleApply, LogisticsNo = "YT2000000002" };
+        await _fixture.InsertAsync(sentBack, applied);
+
+        var tracked = await _service.GetAfterSaleOrderLogisticAsync(new GetAfterSaleOrderLogisticRequestDto { AfterSaleOrderId = afterSale.Id, AfterSaleOrderRecordId = sentBack.Id });
+        Assert.Equal(("YT2000000002", "运输中"), (tracked.LogisticsNo, tracked.Logistic.LogisticsStatusDesc));
+        Assert.Null((await _service.GetAfterSaleOrderLogisticAsync(new GetAfterSaleOrderLogisticRequestDto { AfterSaleOrderId = afterSale.Id, AfterSaleOrderRecordId = applied.Id })).LogisticsNo);
+    }
+
+    [Fact]
+    public async Task The_couriers_are_listed_by_name_in_their_order()
+    {
+        var site = await _fixture.CreateSiteAsync();
+        var name = "速运" + Guid.NewGuid().ToString("N")[..6];
+        await _fixture.InsertAsync(new LogisticsCompanies { Name = name + "B", Code = "B", Sort = 2 }, new LogisticsCompanies { Name = name + "A", Code = "A", Sort = 1 });
+        using var _ = _fixture.SignIn(Guid.NewGuid());
+
+        var page = await _service.GetLogisticsPageAsync(new GetLogisticsPageRequestDto { SiteCode = site, Keyword = name, PageIndex = 1, PageSize = 10 });
+
+        Assert.Equal(new[] { "A", "B" }, page.Items.Select(x => x.Code));
+        Assert.Empty((await _service.GetLogisticsPageAsync(new GetLogisticsPageRequestDto { SiteCode = "no-such-site", Keyword = name, PageIndex = 1, PageSize = 10 })).Items);
+    }
+}
