@@ -30,6 +30,9 @@ public sealed class ShopFixture : IAsyncLifetime
     /// <summary>The key pair this run signs the mall's callbacks with; its public half is the PUBLIC_KEY setting.</summary>
     public RSA LinkedMallKey { get; } = RSA.Create(2048);
 
+    /// <summary>The stand-in mall of this run (a mall's stock and trades outlive a run otherwise).</summary>
+    private readonly string _linkedMallEndpoint = "linkedmall.standin.test-" + Guid.NewGuid().ToString("N")[..12];
+
     public async Task InitializeAsync()
     {
         Environment.SetEnvironmentVariable("Abp__Telemetry__IsEnabled", "false");
@@ -39,7 +42,7 @@ public sealed class ShopFixture : IAsyncLifetime
             .AddInMemoryCollection(new Dictionary<string, string>
             {
                 ["ConnectionStrings:Default"] = settings.GetConnectionString("Test"),
-                ["LinkedMallConfig:Endpoint"] = "linkedmall.standin.test",
+                ["LinkedMallConfig:Endpoint"] = _linkedMallEndpoint,
                 ["LinkedMallConfig:PUBLIC_KEY"] = Convert.ToBase64String(LinkedMallKey.ExportSubjectPublicKeyInfo())
             })
             .Build();
@@ -53,6 +56,7 @@ public sealed class ShopFixture : IAsyncLifetime
 
     public async Task DisposeAsync()
     {
+        File.Delete(Path.Combine(Path.GetTempPath(), "linkedmall-standin", _linkedMallEndpoint + ".json"));
         await _application.ShutdownAsync();
         _application.Dispose();
     }
