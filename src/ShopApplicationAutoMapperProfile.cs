@@ -63,6 +63,23 @@ public class ShopApplicationAutoMapperProfile : Profile
         CreateMap<Order.TotalOrderInvoices, Shop.Dto.ShopTotalOrderInvoice.ShopTotalOrderInvoiceInfoResponseDto>();
         CreateMap<Order.TotalOrderInvoices, Order.Dto.Admin.ShopTotalOrderInvoicePageResponseDto>();
         CreateMap<Order.TotalOrderInvoices, Order.Dto.Admin.ShopTotalOrderInvoiceResponseDto>();
+        CreateMap<Order.OrderGoods, Order.Dto.Admin.ShopOrderGoodsDto>();
+        CreateMap<Marketing.Marketing, Order.Dto.Admin.MarketingInfoDto>().IncludeBase<Marketing.Marketing, Goods.Public.Dto.MarketingInfoDto>();
+        CreateMap<Order.AfterSalesOrders, Order.Dto.Admin.AfterSalesOrderInfo>();
+        CreateMap<Order.OrderAddresses, Order.Dto.Admin.OrderAddressesDto>();
+        CreateMap<Order.OrderLogistics, Order.Dto.Admin.OrderLogisticsDto>();
+        CreateMap<Order.AfterSalesOrders, Shop.Dto.ShopAfterSalesOrder.AfterSalesOrderPageResponseDto>().ForMember(x => x.CreateTime, o => o.MapFrom(m => m.CreationTime));
+        CreateMap<Order.AfterSalesOrders, Shop.Dto.ShopAfterSalesOrder.AfterSalesOrderResponseDto>().ForMember(x => x.CreateTime, o => o.MapFrom(m => m.CreationTime));
+        CreateMap<Order.AfterSalesOrderGoods, Shop.Dto.ShopAfterSalesOrder.AfterSalesOrderGood>();
+        CreateMap<Order.AfterSalesOrderRecords, Shop.Dto.ShopAfterSalesOrder.AfterSalesOrderRecords>();
+        CreateMap<Supplier.Supplier, Shop.Dto.ShopAfterSalesOrder.SupplierResponseDto>();
+        CreateMap<Order.AfterSalesOrders, Order.Dto.Admin.AfterSalesOrderPageResponseDto>().ForMember(x => x.CreateTime, o => o.MapFrom(m => m.CreationTime));
+        CreateMap<Order.AfterSalesOrders, Order.Dto.Admin.AfterSalesOrderResponseDto>().ForMember(x => x.CreateTime, o => o.MapFrom(m => m.CreationTime));
+        CreateMap<Order.AfterSalesOrderGoods, Order.Dto.Admin.AfterSalesOrderGood>();
+        CreateMap<Order.AfterSalesOrderRecords, Order.Dto.Admin.AfterSalesOrderRecords>();
+        CreateMap<Supplier.Supplier, Order.Dto.Admin.SupplierResponseDto>();
+        CreateMap<Order.OrderAddresses, Order.Dto.Admin.ShopOrderAddress>();
+        CreateMap<Order.AfterSalesOrderRefund, Order.Dto.Admin.AfterSalesOrderRefund>();
         // Member-card prices are kept as a JSON array.
         CreateMap<string, List<EquityCardPriceDto>>().ConvertUsing(json => string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<List<EquityCardPriceDto>>(json));
     }

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Volo.Abp;
 using Volo.Abp.Application.Services;
 using Volo.Abp.Uow;
-using QuaviNia.BaoFu.Common;
 using QuaviNia.BaoFu.Payment;
 using QuaviNia.XTime.Caching.Extension;
 using QuaviNia.XTime.Common.Helper;

@@ -184,6 +184,26 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
 
     public DbSet<AfterSalesOrderRecords> AfterSalesOrderRecords { get; set; }
 
+    public DbSet<AfterSalesOrderGoods> AfterSalesOrderGoods { get; set; }
+
+    public DbSet<AfterSalesOrderRefund> AfterSalesOrderRefund { get; set; }
+
+    public DbSet<OrderPaySplitRefundApply> OrderPaySplitRefundApply { get; set; }
+
+    public DbSet<OrderPaySplitRecords> OrderPaySplitRecords { get; set; }
+
+    public DbSet<OrderPaySplitRefundRecords> OrderPaySplitRefundRecords { get; set; }
+
+    public DbSet<OrderAdjustPriceLog> OrderAdjustPriceLog { get; set; }
+
+    public DbSet<OrderInvoices> OrderInvoices { get; set; }
+
+    public DbSet<UserLogins> UserLogins { get; set; }
+
+    public DbSet<EquityCardDistributionUserRelationship> EquityCardDistributionUserRelationship { get; set; }
+
+    public DbSet<DistributionCommission> DistributionCommission { get; set; }
+
     public ShopDbContext(DbContextOptions<ShopDbContext> options) : base(options)
     {
     }
@@ -206,5 +226,17 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
             siteIds => string.Join(';', siteIds),
             column => column.Split(';', StringSplitOptions.RemoveEmptyEntries).ToList(),
             new Microsoft.EntityFrameworkCore.ChangeTracking.ValueComparer<List<string>>((a, b) => a.SequenceEqual(b), x => x.Aggregate(0, (hash, item) => HashCode.Combine(hash, item.GetHashCode())), x => x.ToList()));
+        // A name that older code reads for another column is that column, computed, so that queries can use it.
+        modelBuilder.Entity<Orders>().Property(x => x.UserId).HasComputedColumnSql("IFNULL(`CreatorId`, '00000000-0000-0000-0000-000000000000')");
+        modelBuilder.Entity<Orders>().Property(x => x.Channel).HasComputedColumnSql("`ChannelCode`");
+        modelBuilder.Entity<Orders>().Property(x => x.PayTime).HasComputedColumnSql("`PayDate`");
+        modelBuilder.Entity<Orders>().Property(x => x.DeliveryType).HasComputedColumnSql("`Type`");
+        modelBuilder.Entity<Orders>().Property(x => x.Points).HasComputedColumnSql("`UsedPoints`");
+        modelBuilder.Entity<TotalOrders>().Property(x => x.No).HasComputedColumnSql("`TotalNo`");
+        modelBuilder.Entity<OrderPayments>().Property(x => x.OrderId).HasComputedColumnSql("`TotalOrderId`");
+        modelBuilder.Entity<Channels>().Property(x => x.SitesId).HasComputedColumnSql("`SiteId`");
+        modelBuilder.Entity<Domain.Users.Users>().Property(x => x.NickName).HasComputedColumnSql("`Name`");
+        modelBuilder.Entity<Domain.Users.Users>().Property(x => x.Mobile).HasComputedColumnSql("`PhoneNumber`");
+        modelBuilder.Entity<Domain.Users.Users>().Navigation(x => x.UserProfile).IsRequired();
     }
 }

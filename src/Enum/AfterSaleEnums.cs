@@ -28,7 +28,16 @@ public enum AfterSaleType
 
     退货退款 = ReturnAndRefund,
 
-    换货 = Exchange
+    换货 = Exchange,
+
+    Refund = RefundOnly,
+
+    SalesReturn = ReturnAndRefund,
+
+    Retreatment = ReturnAndRefund,
+
+    /// <summary>The admin's name of an exchange.</summary>
+    RefundCertificate = Exchange
 }
 
 /// <summary>
@@ -45,7 +54,14 @@ public enum AfterSaleGoodsStatus
     [Description("运输中")]
     InTransit = 3,
 
-    Delivered = Received
+    [Description("收货异常")]
+    AbnormalReceipt = 4,
+
+    Delivered = Received,
+
+    NotSend = NotReceived,
+
+    NoReceived = NotReceived
 }
 
 /// <summary>
@@ -58,6 +74,12 @@ public enum AfterSaleStatus
 
     /// <summary>Applied for, waiting for the shop.</summary>
     AfterSaleApply = 1,
+
+    /// <summary>Turned down by the shop's first check.</summary>
+    Rejected = 2,
+
+    /// <summary>Waiting for the supplier's check.</summary>
+    WaitSJAudited = 3,
 
     Refuse = 5,
 
@@ -83,14 +105,62 @@ public enum AfterSaleStatus
     /// <summary>Accepted by the supermarket's after-sales.</summary>
     SupermarketAfterSalesAccepted = 18,
 
+    /// <summary>The shop has the returned goods.</summary>
+    WaitGetGood = 8,
+
+    /// <summary>The buyer has the exchanged goods.</summary>
+    Delivered = 9,
+
     /// <summary>Goods on their way back to the shop (the buyer's parcel).</summary>
     Invalid = 19,
 
     /// <summary>Goods on their way to the buyer again (the shop's parcel).</summary>
     End = 20,
 
+    /// <summary>Closed by the system.</summary>
+    SystemClose = 21,
+
+    /// <summary>The refund was turned down or failed.</summary>
+    AuditRejected = 22,
+
     /// <summary>An item whose after-sale window has passed (display only).</summary>
     超时 = 30,
+
+    Normal = NoRefund,
+
+    WaitAudited = AfterSaleApply,
+
+    RefundApply = AfterSaleApply,
+
+    ReturnGoodApply = AfterSaleApply,
+
+    Exchange = AfterSaleApply,
+
+    NoApply = AfterSaleApply,
+
+    ReturnGoodlogistics = Invalid,
+
+    WaitSendGood = Invalid,
+
+    Exchanging = End,
+
+    WaitVerification = End,
+
+    RefundClose = INVALID,
+
+    Cancel = RETURNER_WITHDRAW,
+
+    PrepareRefund = WAITING_REFUND,
+
+    FinishRefund = 款项实际已全额退回,
+
+    Completed = 款项实际已全额退回,
+
+    RefundSuccessed = 款项实际已全额退回,
+
+    NotApproved = SystemClose,
+
+    RefundFailed = AuditRejected,
 
     关闭 = INVALID,
 
@@ -137,4 +207,98 @@ public static class ShopAfterSaleStatus
     public const AfterSaleStatus SupermarketProcessingCompletion = AfterSaleStatus.PROCESSED;
 
     public const AfterSaleStatus SupermarketAfterSalesAccepted = AfterSaleStatus.SupermarketAfterSalesAccepted;
+}
+
+/// <summary>
+/// Whether the money of an after-sale case has gone back; Not and Awaiting are the names of a case just opened,
+/// Closed the callback's name of a refund done.
+/// </summary>
+public enum RefundStatus
+{
+    NotRefund = 0,
+
+    Refunding = 1,
+
+    Refunded = 2,
+
+    Fail = 3,
+
+    Not = NotRefund,
+
+    Awaiting = NotRefund,
+
+    Closed = Refunded
+}
+
+/// <summary>
+/// Who moved an after-sale case.
+/// </summary>
+public enum OperatorType
+{
+    Customer = 1,
+
+    System = 2,
+
+    Administrators = 3,
+
+    LinkedMall = 4
+}
+
+/// <summary>
+/// The tabs of the admin after-sales list.
+/// </summary>
+public enum AdminAfterSaleOrderStatus
+{
+    ALL = 0,
+
+    WaitAudited = 1,
+
+    WaitSendGood = 2,
+
+    WaitGetGood = 3,
+
+    FinishRefund = 4,
+
+    RefundClose = 5,
+
+    SystemClose = 6,
+
+    WaitVerification = 7
+}
+
+/// <summary>
+/// The tabs of the buyer's after-sales list.
+/// </summary>
+public enum AfterSaleOrderListStatus
+{
+    Ongoing = 1,
+
+    Completed = 2,
+
+    Cancel = 3
+}
+
+/// <summary>
+/// A BaoFu split-refund application: applied for, sent, refunded, failed or cancelled; the callback's names are
+/// aliases.
+/// </summary>
+public enum OrderPaySplitRefundApplyStatus
+{
+    Pending = 0,
+
+    Processing = 1,
+
+    Successful = 2,
+
+    Failed = 3,
+
+    Canceled = 4,
+
+    RefundApply = Pending,
+
+    RefundSendMq = Processing,
+
+    RefundSuccess = Successful,
+
+    RefundFail = Failed
 }

@@ -57,7 +57,13 @@ public enum LogisticsStatus
 
     SHIPPED = 2,
 
-    SIGNED = 3
+    SIGNED = 3,
+
+    NotShip = NOT_SHIPPED,
+
+    Chinaebsigningordering = SHIPPED,
+
+    NoticeSigning = SIGNED
 }
 
 /// <summary>

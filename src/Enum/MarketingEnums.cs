@@ -24,7 +24,13 @@ public enum PaymentStatus
     /// <summary>The payment service answered with a state it does not document.</summary>
     Abnormal = 3,
 
-    已付款 = Paid
+    已付款 = Paid,
+
+    Pay = Paid,
+
+    Payment = Paid,
+
+    Deducted = Paid
 }
 
 /// <summary>

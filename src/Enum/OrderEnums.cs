@@ -59,6 +59,14 @@ public enum OrderStatus
 
     Fulfilled = Completed,
 
+    Pay = WaitForPayment,
+
+    Ship = PendingDelivery,
+
+    Cancel = Cancelled,
+
+    Canceled = Cancelled,
+
     已完成 = Completed
 }
 
@@ -85,7 +93,17 @@ public enum DeliveryStatus
 {
     NON_DELIVERY = 0,
 
-    DELIVERED = 1
+    DELIVERED = 1,
+
+    /// <summary>The admin list's filter for orders still to ship.</summary>
+    DeliveryWaiting = 2,
+
+    /// <summary>Picked up by the buyer.</summary>
+    DeliveryExtractGood = 3,
+
+    Normal = NON_DELIVERY,
+
+    DeliveryParent = DELIVERED
 }
 
 /// <summary>
@@ -93,7 +111,14 @@ public enum DeliveryStatus
 /// </summary>
 public enum OrderCategory
 {
-    GENERAL = 0
+    GENERAL = 0,
+
+    AgencyOrderManagement = 1,
+
+    /// <summary>An order of a distributor, listed under its agency.</summary>
+    ChildOrder = 2,
+
+    Normal = GENERAL
 }
 
 /// <summary>
@@ -117,7 +142,11 @@ public enum OrderSource
 /// </summary>
 public enum OrderType
 {
-    Common = 0
+    Common = 0,
+
+    GrouponJoin = 1,
+
+    GrouponParent = 2
 }
 
 /// <summary>
@@ -185,4 +214,44 @@ public enum SaleStatus
     Normal = 0,
 
     Aftersale = 1
+}
+
+/// <summary>
+/// SaleStatus under the admin after-sales' name.
+/// </summary>
+public static class OrderAddressSaleStatus
+{
+    public const SaleStatus IsAfterSale = SaleStatus.Aftersale;
+}
+
+/// <summary>
+/// Whether the stock of a group-buy line went back when the group buy failed.
+/// </summary>
+public enum MarketingFailRestockStatus
+{
+    NotRestock = 0,
+
+    Restock = 1
+}
+
+/// <summary>
+/// A buyer's group buy: running, made up, or cancelled.
+/// </summary>
+public enum GrouponStatus
+{
+    Ongoing = 0,
+
+    Succeeded = 1,
+
+    Cancel = 2
+}
+
+/// <summary>
+/// Whether an order's parcel row stands or was cancelled.
+/// </summary>
+public enum OrderLogisticsStatus
+{
+    Normal = 0,
+
+    Cancel = 1
 }

@@ -20,4 +20,37 @@ public class AfterSalesOrderRecords : FullAuditedAggregateRoot<Guid>
     public string LogisticsInfo { get; set; }
 
     public DateTime CreateTime { get; set; }
+
+    public AfterSaleType AfterSaleType { get; set; }
+
+    public string SiteCode { get; set; }
+
+    public string ChannelCode { get; set; }
+
+    public string AfterSalesOrderNo { get; set; }
+
+    public string CustomerMessage { get; set; }
+
+    public string BusinessMessage { get; set; }
+
+    public string SystemMessage { get; set; }
+
+    public Guid LogisticsId { get; set; }
+
+    public string LogisticsName { get; set; }
+
+    public string LogisticsCode { get; set; }
+
+    public string Images { get; set; }
+
+    public string Remark { get; set; }
+
+    public OperatorType OperatorType { get; set; }
+
+    public string OperatorName { get; set; }
+
+    public string ErrorMsg { get; set; }
+
+    /// <summary>The step as the negotiation history shows it.</summary>
+    public string NegotiationHistory { get; set; }
 }

@@ -23,4 +23,35 @@ public class AfterSalesOrders : FullAuditedAggregateRoot<Guid>
     public AfterSaleType AfterSaleType { get; set; }
 
     public decimal RefundMoney { get; set; }
+
+    public string No { get; set; }
+
+    public string TotalNo { get; set; }
+
+    public string OrderNo { get; set; }
+
+    public RefundStatus RefundStatus { get; set; }
+
+    public AfterSaleGoodsStatus AfterSaleGoodsStatus { get; set; }
+
+    public string AfterSaleReason { get; set; }
+
+    public string Message { get; set; }
+
+    /// <summary>The proof images, ','-separated.</summary>
+    public string Images { get; set; }
+
+    public int SkuCount { get; set; }
+
+    public OperatorType OperatorType { get; set; }
+
+    public DateTime? FinishTime { get; set; }
+
+    public AfterSalesOrders()
+    {
+    }
+
+    public AfterSalesOrders(Guid id) : base(id)
+    {
+    }
 }

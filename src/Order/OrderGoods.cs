@@ -100,4 +100,24 @@ public class OrderGoods : FullAuditedAggregateRoot<Guid>
     /// <summary>The review code's name of CreationTime.</summary>
     [System.ComponentModel.DataAnnotations.Schema.NotMapped]
     public DateTime CreateTime => CreationTime;
+
+    public Guid SupplierId { get; set; }
+
+    public decimal CouponPrice { get; set; }
+
+    /// <summary>The line's share of the order before the admin changed the order's price.</summary>
+    public decimal AdjustBeforeMoney { get; set; }
+
+    /// <summary>The promotion part of the line before the admin changed the order's price.</summary>
+    public decimal MarketingBeforeAmount { get; set; }
+
+    /// <summary>Whether the stock of a failed group buy went back.</summary>
+    public MarketingFailRestockStatus RestockStatus { get; set; }
+
+    [System.ComponentModel.DataAnnotations.Schema.NotMapped]
+    public int OrderGoodsSkuCount { get => Count; set => Count = value; }
+
+    /// <summary>Stock left, shown on the admin's order detail.</summary>
+    [System.ComponentModel.DataAnnotations.Schema.NotMapped]
+    public int StockQuantity { get; set; }
 }

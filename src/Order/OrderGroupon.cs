@@ -1,3 +1,4 @@
+using QuaviNia.XTime.Shop.Enum;
 using Volo.Abp.Domain.Entities.Auditing;
 
 namespace QuaviNia.XTime.Shop.Order;
@@ -15,4 +16,13 @@ public class OrderGroupon : FullAuditedAggregateRoot<Guid>
 
     /// <summary>What the coupon took off.</summary>
     public decimal CouponPrice { get; set; }
+
+    public Guid OrderId { get; set; }
+
+    /// <summary>Whether the buyer started the group buy.</summary>
+    public bool? IsCreator { get; set; }
+
+    public GrouponStatus Status { get; set; }
+
+    public DateTime? EndTime { get; set; }
 }

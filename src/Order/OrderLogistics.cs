@@ -1,3 +1,4 @@
+using QuaviNia.XTime.Shop.Enum;
 using Volo.Abp.Domain.Entities.Auditing;
 
 namespace QuaviNia.XTime.Shop.Order;
@@ -23,4 +24,6 @@ public class OrderLogistics : FullAuditedAggregateRoot<Guid>
 
     /// <summary>The last tracking the courier gave, as JSON.</summary>
     public string LogisticsInfo { get; set; }
+
+    public OrderLogisticsStatus Status { get; set; }
 }

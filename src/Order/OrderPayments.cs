@@ -17,4 +17,11 @@ public class OrderPayments : FullAuditedAggregateRoot<Guid>
     public PaymentStatus Status { get; set; }
 
     public DateTime PayTime { get; set; }
+
+    /// <summary>TotalOrderId under the after-sales' name (computed column).</summary>
+    public Guid OrderId { get; set; }
+
+    public string PrepayId { get; set; }
+
+    public string CodeUrl { get; set; }
 }

@@ -19,17 +19,13 @@ using Volo.Abp.MultiTenancy;
 using QuaviNia.BaoFu.Payment;
 using QuaviNia.BaoFu.Payment.Dtos;
 using QuaviNia.XTime.Caching.Extension;
-using QuaviNia.XTime.Common.Extensions;
 using QuaviNia.XTime.Common.Helper;
-using QuaviNia.XTime.Common.Helper.CommonHelper;
 using QuaviNia.XTime.Common.Helper.IdHelp;
 using QuaviNia.XTime.Shop.Distribution;
 using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Goods;
 using QuaviNia.XTime.Shop.LinkedMall;
 using QuaviNia.XTime.Shop.Order.Dto.Admin;
-using QuaviNia.XTime.Shop.Order.Dto.Applet;
-using QuaviNia.XTime.Shop.Order.Dto.Django;
 using QuaviNia.XTime.Shop.Order.Manager;
 using QuaviNia.XTime.Shop.Supplier;
 using QuaviNia.XTime.Shop.User;
@@ -37,8 +33,6 @@ using QuaviNia.XTime.Shop.User.Manager;
 using QuaviNia.XTime.Site.Application;
 using QuaviNia.XTime.Site.Common;
 using QuaviNia.XTime.Site.Site;
-using static QuaviNia.XTime.Common.Enmu.Enmu;
-using QuaviNia.BaoFu.Common;
 
 namespace QuaviNia.XTime.Shop.Order
 {

@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Volo.Abp;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
+using Volo.Abp.DependencyInjection;
 using Volo.Abp.Uow;
 using QuaviNia.XTime.Common.Helper;
 using QuaviNia.XTime.Common.Helper.Net;
@@ -22,7 +23,8 @@ using QuaviNia.XTime.Shop.Shop.Dto.Logistic;
 namespace QuaviNia.XTime.Shop.Order
 {
     [Authorize]
-    public class ShopOrderLogisticAppService : ApplicationService, IShopOrderLogisticAppService
+    [ExposeServices(typeof(IShopOrderLogisticAdminAppService), IncludeDefaults = true, IncludeSelf = true)]
+    public class ShopOrderLogisticAppService : ApplicationService, IShopOrderLogisticAppService, IShopOrderLogisticAdminAppService
     {
         private readonly IHttpClientFactory _httpClientFactory;
         private readonly Microsoft.Extensions.Logging.ILogger<ShopOrderLogisticAppService> _logger;

@@ -21,7 +21,6 @@ using QuaviNia.XTime.Shop.Goods.Admin.Dto;
 using QuaviNia.XTime.Shop.LinkedMall;
 using QuaviNia.XTime.Shop.Marketing;
 using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
-using QuaviNia.XTime.Shop.Marketing.Interface;
 using QuaviNia.XTime.Shop.Marketing.Manager;
 using QuaviNia.XTime.Shop.Order.Dto.Admin;
 using QuaviNia.XTime.Shop.Order.Manager;
@@ -30,6 +29,7 @@ using QuaviNia.XTime.Shop.User;
 using QuaviNia.XTime.Site.Common;
 using QuaviNia.XTime.Site.Site;
 using QuaviNia.XTime.Site.User;
+using MarketingType = QuaviNia.XTime.Shop.Marketing.Enum.MarketingType;
 
 namespace QuaviNia.XTime.Shop.Order
 {
@@ -257,7 +257,7 @@ namespace QuaviNia.XTime.Shop.Order
             var query = from goods in await _orderGoodsRepository.GetQueryableAsync()
                         join supplier in await _supplierRepository.GetQueryableAsync() on goods.SupplierId equals supplier.Id into supp
                         from supplier in supp.DefaultIfEmpty()
-                        join marketing in await _marketingRepository.GetQueryableAsync() on goods.MarketingId equals marketing.Id
+                        join marketing in await _marketingRepository.GetQueryableAsync() on goods.MarketingId equals (Guid?)marketing.Id
                         where orderIds.Contains(goods.OrderId)
                     && (input.MarketingId == null || (marketing.Id == input.MarketingId && goods.MarketingId == input.MarketingId))
                         select new { Goods = goods, supplier, Marketings = marketing };
@@ -697,9 +697,9 @@ namespace QuaviNia.XTime.Shop.Order
                                            join order in await _ordersRepository.GetQueryableAsync() on goods.OrderId equals order.Id
                                            join user in await _usersRepository.GetQueryableAsync() on order.UserId equals user.Id
                                            join address in await _orderAddressesRepository.GetQueryableAsync() on order.Id equals address.OrderId
-                                           join payment in await _orderPaymentsRepository.GetQueryableAsync() on order.Id equals payment.OrderId
+                                           join payment in await _orderPaymentsRepository.GetQueryableAsync() on order.TotalOrderId equals payment.OrderId
                                            join totalOrder in await _totalOrdersRepository.GetQueryableAsync() on order.TotalOrderId equals totalOrder.Id
-                                           join marketing in await _marketingRepository.GetQueryableAsync() on goods.MarketingId equals marketing.Id into market
+                                           join marketing in await _marketingRepository.GetQueryableAsync() on goods.MarketingId equals (Guid?)marketing.Id into market
                                            from marketing in market.DefaultIfEmpty()
                                            where order.Id == orderId
                                            select new
@@ -713,11 +713,11 @@ namespace QuaviNia.XTime.Shop.Order
                                                marketings = marketing,
                                            };
 
-                var goodsOrserViewDto = await AsyncExecuter.ToListAsync(queryableOrdersGoods);
+                var goodsOrserViewDto = await AsyncExecuter.ToListAsync(queryableOrdersGoods.AsNoTracking());
 
                 var userName = "";
 
-                var orderPayments = (await _orderPaymentsRepository.GetListAsync(x => x.OrderId == orderDto.Id)).FirstOrDefault();
+                var orderPayments = (await _orderPaymentsRepository.GetListAsync(x => x.OrderId == orderDto.TotalOrderId)).FirstOrDefault();
 
                 //售后单信息
                 var shopAfterSalesOrderList = await _afterSalesOrdersRepository.GetListAsync(x => x.OrderId == orderId, false);
@@ -1032,7 +1032,6 @@ namespace QuaviNia.XTime.Shop.Order
             };
 
             var queryable = from orders in await _ordersRepository.GetQueryableAsync()
-                            join orderGoods in await _orderGoodsRepository.GetQueryableAsync() on orders.Id equals orderGoods.OrderId
                             join orderAddresses in await _orderAddressesRepository.GetQueryableAsync() on orders.Id equals orderAddresses.OrderId
                             join users in await _usersRepository.GetQueryableAsync() on orders.UserId equals users.Id
                             where (orders.Category == OrderCategory.Normal
@@ -1065,23 +1064,23 @@ namespace QuaviNia.XTime.Shop.Order
                             };
 
             //数量
-            var count = AsyncExecuter.CountAsync(queryable);
-            var orders = await AsyncExecuter.ToListAsync(queryable.OrderByDescending(x => x.CreationTime).
+            var count = await AsyncExecuter.CountAsync(queryable);
+            var orderList = await AsyncExecuter.ToListAsync(queryable.OrderByDescending(x => x.CreationTime).
                 Skip(input.SkipCount).Take(input.MaxResultCount));
 
             //获取所有订单商品（不包含售后的订单商品）
             var goodsList = await _orderGoodsRepository.GetListAsync(s => s.SiteCode == siteCode);
 
             //数据处理
-            orders?.ForEach(x =>
+            orderList?.ForEach(x =>
             {
                 var goods = goodsList.Where(s => s.OrderId == x.OrderId).ToList();
                 x.ShopOrderGoodsDtos = ObjectMapper.Map<List<OrderGoods>, List<ShopOrderGoodsDto>>(goods);
                 x.ShopOrderGoodsDtos.ForEach(s => s.RealPayMoney = s.Price - s.PromotionMoney - s.AdjustMoney - s.PointsDeductionMoney);
             });
 
-            response.Items = orders;
-            response.TotalCount = count.Result;
+            response.Items = orderList;
+            response.TotalCount = count;
             return response;
         }
     }

@@ -48,4 +48,9 @@ public class TotalOrders : FullAuditedAggregateRoot<Guid>, IMultiTenant
     public DateTime? PayDate { get; set; }
 
     public DateTime SignTime { get; set; }
+
+    /// <summary>TotalNo under the admin list's name (computed column).</summary>
+    public string No { get; set; }
+
+    public decimal AdjustMoney { get; set; }
 }

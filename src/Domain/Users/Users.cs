@@ -25,4 +25,12 @@ public class Users : AggregateRoot<Guid>
     public Users(Guid id) : base(id)
     {
     }
+
+    /// <summary>Name under the admin list's name (computed column).</summary>
+    public string NickName { get; set; }
+
+    /// <summary>PhoneNumber under the admin list's name (computed column).</summary>
+    public string Mobile { get; set; }
+
+    public UserProfile UserProfile { get; set; } = new();
 }

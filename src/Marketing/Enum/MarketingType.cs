@@ -11,6 +11,8 @@ public static class MarketingType
 
     public const ShopMarketingType GroupPurchase = ShopMarketingType.GroupBy;
 
+    public const ShopMarketingType Groupon = ShopMarketingType.GroupBy;
+
     public const ShopMarketingType OrderClearingDiscount = ShopMarketingType.FullDiscount;
 
     public const ShopMarketingType BuyGift = ShopMarketingType.FullGift;

@@ -7,7 +7,8 @@ namespace QuaviNia.XTime.Shop.Order.Manager;
 /// </summary>
 public class OrderLogisticsManager : DomainService
 {
-    public Task<OrderLogistics> CreateAsync(string siteCode, Guid orderId, string no, Guid logisticsId, string logisticsName, string logisticsCode, string logisticsNo) =>
+    public Task<OrderLogistics> CreateAsync(string siteCode, Guid orderId, string no, Guid logisticsId, string logisticsName, string logisticsCode, string logisticsNo,
+        string logisticsInfo = "") =>
         Task.FromResult(new OrderLogistics
         {
             SiteCode = siteCode,
@@ -16,6 +17,7 @@ public class OrderLogisticsManager : DomainService
             LogisticsId = logisticsId,
             LogisticsName = logisticsName,
             LogisticsCode = logisticsCode,
-            LogisticsNo = logisticsNo
+            LogisticsNo = logisticsNo,
+            LogisticsInfo = logisticsInfo
         });
 }

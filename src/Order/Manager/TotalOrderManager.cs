@@ -129,4 +129,58 @@ public class TotalOrderManager : DomainService
         orderGoods.IsDistribution = isDistribution;
         return Task.CompletedTask;
     }
+
+    public Task UpdateShopOrderRemark(Orders order, string remark)
+    {
+        order.Remark = remark;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopOrderTotalPayMoney(Orders order, decimal totalPayMoney)
+    {
+        order.TotalPayMoney = totalPayMoney;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopOrderAdjustMoney(Orders order, decimal adjustMoney)
+    {
+        order.AdjustMoney = adjustMoney;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopTotalOrderTotalPayMoney(TotalOrders totalOrder, decimal totalPayMoney)
+    {
+        totalOrder.TotalPayMoney = totalPayMoney;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopTotalOrderAdjustMoney(TotalOrders totalOrder, decimal adjustMoney)
+    {
+        totalOrder.AdjustMoney = adjustMoney;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopOrderGoodsActualPrice(OrderGoods orderGoods, decimal actualPrice)
+    {
+        orderGoods.ActualPrice = actualPrice;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopOrderGoodsMarketingAmount(OrderGoods orderGoods, decimal marketingAmount)
+    {
+        orderGoods.MarketingAmount = marketingAmount;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopOrderGoodsNormalAmount(OrderGoods orderGoods, decimal normalAmount)
+    {
+        orderGoods.NormalAmount = normalAmount;
+        return Task.CompletedTask;
+    }
+
+    public Task UpdateShopOrderGoodsAfterSaleStatus(OrderGoods orderGoods, AfterSaleStatus afterSaleStatus)
+    {
+        orderGoods.AfterSaleStatus = afterSaleStatus;
+        return Task.CompletedTask;
+    }
 }

@@ -18,6 +18,15 @@ public class UserCommissionsManager : DomainService
         _userCommissionsRepository.FindAsync(x => x.UserId == userId && x.SiteCode == siteCode);
 
     /// <summary>
+    /// Adds the amount (negative to take it off) to the commission pending settlement; the caller saves.
+    /// </summary>
+    public Task<UserCommissions> UpdatePendingSettlementNoSaveAsync(UserCommissions userCommissions, decimal amount)
+    {
+        userCommissions.PendingSettlement += amount;
+        return Task.FromResult(userCommissions);
+    }
+
+    /// <summary>
     /// Adds the amount (negative to take it off) to the part pending withdrawal review; the caller saves.
     /// </summary>
     public Task UpdatePendingAuditingWithdrawNoSaveAsync(UserCommissions userCommissions, decimal amount)
@@ -27,4 +36,6 @@ public class UserCommissionsManager : DomainService
     }
 
     public Task UpdateAsync(UserCommissions userCommissions) => _userCommissionsRepository.UpdateAsync(userCommissions, autoSave: true);
+
+    public Task UpdateManyAsync(IEnumerable<UserCommissions> userCommissions) => _userCommissionsRepository.UpdateManyAsync(userCommissions, autoSave: true);
 }

@@ -7,6 +7,7 @@ using Volo.Abp.AutoMapper;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.Domain;
 using Volo.Abp.Guids;
+using Volo.Abp.Linq;
 using Volo.Abp.Modularity;
 using Volo.Abp.MultiTenancy;
 using Volo.Abp.ObjectMapping;
@@ -43,6 +44,8 @@ namespace Volo.Abp.Application.Services
         protected ICurrentTenant CurrentTenant => LazyServiceProvider.LazyGetRequiredService<ICurrentTenant>();
 
         protected IGuidGenerator GuidGenerator => LazyServiceProvider.LazyGetRequiredService<IGuidGenerator>();
+
+        protected IAsyncQueryableExecuter AsyncExecuter => LazyServiceProvider.LazyGetRequiredService<IAsyncQueryableExecuter>();
 
         protected IObjectMapper ObjectMapper => ObjectMapperContext == null
             ? LazyServiceProvider.LazyGetRequiredService<IObjectMapper>()

@@ -106,7 +106,7 @@ namespace Volo.Abp.EntityFrameworkCore
                         if (entry.Entity is ICreationAuditedObject created)
                         {
                             created.CreationTime = now;
-                            created.CreatorId = userId;
+                            created.CreatorId ??= userId;
                         }
 
                         break;

@@ -14,4 +14,7 @@ public class Applications : AggregateRoot<Guid>
     public Applications(Guid id) : base(id)
     {
     }
+
+    /// <summary>The code the application's payment settings name it by.</summary>
+    public string Code { get; set; }
 }

@@ -7,4 +7,6 @@ namespace QuaviNia.XTime.Site.Common;
 /// </summary>
 public class Regions : AggregateRoot<int>
 {
+
+    public string Name { get; set; }
 }

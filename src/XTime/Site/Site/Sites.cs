@@ -8,4 +8,10 @@ namespace QuaviNia.XTime.Site.Site;
 public class Sites : AggregateRoot<Guid>
 {
     public string Code { get; set; }
+
+    /// <summary>Whether the site's devices share one mall; null for a site without devices.</summary>
+    public bool? UseSharingMall { get; set; }
+
+    /// <summary>The channel the site's orders come in on.</summary>
+    public string Channel { get; set; }
 }

@@ -1,0 +1,7 @@
+using Volo.Abp.Domain.Repositories;
+
+namespace QuaviNia.XTime.Shop.Order;
+
+public interface IOrderInvoicesRepository : IRepository<OrderInvoices, Guid>
+{
+}

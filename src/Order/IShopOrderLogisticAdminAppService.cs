@@ -1,0 +1,12 @@
+using QuaviNia.XTime.Shop.Shop.Dto.Logistic;
+using Volo.Abp.Application.Services;
+
+namespace QuaviNia.XTime.Shop.Order;
+
+/// <summary>
+/// Parcel tracking as the admin's after-sale cases read it: a stored tracking answer made into the parcel shown.
+/// </summary>
+public interface IShopOrderLogisticAdminAppService : IApplicationService
+{
+    Dto.Logistic.Logistic AnalysisLogistic(GetLogisticResponseDto logisticInfo);
+}

@@ -1,0 +1,7 @@
+using Volo.Abp.Domain.Repositories;
+
+namespace QuaviNia.XTime.Shop.Supplier;
+
+public interface ISupplierRepository : IRepository<Supplier, Guid>
+{
+}
