@@ -69,6 +69,9 @@ var method = serviceType.GetMethods().Concat(serviceType.GetInterfaces().SelectM
     .Where(m => m.Name == positional[1] || m.Name == positional[1] + "Async")
     .Where(m => arguments.Properties().All(p => m.GetParameters().Any(x => string.Equals(x.Name, p.Name, StringComparison.OrdinalIgnoreCase))))
     .OrderByDescending(m => m.GetParameters().Length)
+    // Overloads with the same parameter names: the one whose argument types have the JSON objects' fields.
+    .ThenByDescending(m => m.GetParameters().Sum(x => arguments.GetValue(x.Name!, StringComparison.OrdinalIgnoreCase) is JObject value
+        ? value.Properties().Count(p => x.ParameterType.GetProperty(p.Name, BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance) != null) : 0))
     .FirstOrDefault();
 if (method == null)
 {

@@ -81,6 +81,9 @@ public enum AfterSaleStatus
     /// <summary>Waiting for the supplier's check.</summary>
     WaitSJAudited = 3,
 
+    /// <summary>A refund, return or exchange asked for, waiting for the shop's check.</summary>
+    WaitAudited = 4,
+
     Refuse = 5,
 
     /// <summary>Closed without a refund.</summary>
@@ -105,6 +108,9 @@ public enum AfterSaleStatus
     /// <summary>Accepted by the supermarket's after-sales.</summary>
     SupermarketAfterSalesAccepted = 18,
 
+    /// <summary>Accepted, waiting for the buyer to send the goods back.</summary>
+    WaitSendGood = 6,
+
     /// <summary>The shop has the returned goods.</summary>
     WaitGetGood = 8,
 
@@ -128,19 +134,15 @@ public enum AfterSaleStatus
 
     Normal = NoRefund,
 
-    WaitAudited = AfterSaleApply,
+    RefundApply = WaitAudited,
 
-    RefundApply = AfterSaleApply,
+    ReturnGoodApply = WaitAudited,
 
-    ReturnGoodApply = AfterSaleApply,
+    Exchange = WaitAudited,
 
-    Exchange = AfterSaleApply,
-
-    NoApply = AfterSaleApply,
+    NoApply = WaitAudited,
 
     ReturnGoodlogistics = Invalid,
-
-    WaitSendGood = Invalid,
 
     Exchanging = End,
 

@@ -396,6 +396,11 @@ namespace QuaviNia.XTime.Shop.Order
                         SkuId = input.SkuId
                     };
                     var checkRefundMoney = await OrderGoodRefundMoneyAsync(orderGoodRefundMoney).ConfigureAwait(false);
+                    if (input.RefundMoney > checkRefundMoney.RefundMoney)
+                    {
+                        //退款金额超过可退金额
+                        return response;
+                    }
 
                     #endregion
                 }
@@ -1404,6 +1409,11 @@ namespace QuaviNia.XTime.Shop.Order
                         SkuId = input.AfterSalesOrderRequestDto.SkuId
                     };
                     var checkRefundMoney = await OrderGoodRefundMoneyAsync(orderGoodRefundMoney).ConfigureAwait(false);
+                    if (input.AfterSalesOrderRequestDto.RefundMoney > checkRefundMoney.RefundMoney)
+                    {
+                        //退款金额超过可退金额
+                        return response;
+                    }
 
                     #endregion
                 }
@@ -1496,6 +1506,25 @@ namespace QuaviNia.XTime.Shop.Order
                 await _afterSalesOrderGoodsRepository.InsertAsync(shopAfterSalesOrderGoods).ConfigureAwait(false);
                 await _afterSalesOrderRecordsRepository.InsertAsync(shopAfterSalesOrderRecords).ConfigureAwait(false);
                 await _orderGoodsRepository.UpdateAsync(ordersGoods).ConfigureAwait(false);
+
+                //退款、退货退款向宝付申请分账退款，待后台确认
+                if (input.AfterSalesOrderRequestDto.AfterSaleType is AfterSaleType.RefundOnly or AfterSaleType.ReturnAndRefund && totalOrder is not null)
+                {
+                    var payment = await LazyServiceProvider.LazyGetRequiredService<IOrderPaymentsRepository>().FindAsync(x => x.OrderId == totalOrder.Id).ConfigureAwait(false);
+                    refundResponse = await BfRefundApplyAsync(new RealTimeIndependentAccountRefundApplyRequestDto()
+                    {
+                        RefundTradeId = shopAfterSalesOrders.No,
+                        OriginTradeNo = payment?.TradeNo,
+                        RefundAmt = (int)(shopAfterSalesOrders.RefundMoney * 100),
+                        RefundReason = shopAfterSalesOrders.AfterSaleReason
+                    }).ConfigureAwait(false);
+                    if (!string.IsNullOrEmpty(refundResponse.RefundOrderId))
+                    {
+                        var refundApply = await _orderPaySplitRefundApplyManager.CreateAsync(totalOrder.Id, shopAfterSalesOrders.Id, refundResponse.RefundTradeId,
+                            refundResponse.RefundOrderId, shopAfterSalesOrders.AfterSaleReason, shopAfterSalesOrders.RefundMoney).ConfigureAwait(false);
+                        await _orderPaySplitRefundApplyRepository.InsertAsync(refundApply).ConfigureAwait(false);
+                    }
+                }
 
                 response = new CreateShopAfterSalesOrderResponseDto()
                 {

@@ -257,7 +257,8 @@ namespace QuaviNia.XTime.Shop.Order
             var query = from goods in await _orderGoodsRepository.GetQueryableAsync()
                         join supplier in await _supplierRepository.GetQueryableAsync() on goods.SupplierId equals supplier.Id into supp
                         from supplier in supp.DefaultIfEmpty()
-                        join marketing in await _marketingRepository.GetQueryableAsync() on goods.MarketingId equals (Guid?)marketing.Id
+                        join marketing in await _marketingRepository.GetQueryableAsync() on goods.MarketingId equals (Guid?)marketing.Id into market
+                        from marketing in market.DefaultIfEmpty()
                         where orderIds.Contains(goods.OrderId)
                     && (input.MarketingId == null || (marketing.Id == input.MarketingId && goods.MarketingId == input.MarketingId))
                         select new { Goods = goods, supplier, Marketings = marketing };

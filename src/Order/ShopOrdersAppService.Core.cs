@@ -215,6 +215,7 @@ namespace QuaviNia.XTime.Shop.Order
                     Status = OrderStatus.WaitForPayment,
                     PaymentStatus = PaymentStatus.Waitpayment,
                     TotalPayMoney = orderPayMoney,
+                    AdjustBeforeMoney = orderPayMoney,
                     Message = shopOrder.Message,
                     SignTime = DateTime.MinValue,
                     FinishTime = DateTime.MinValue
@@ -226,6 +227,7 @@ namespace QuaviNia.XTime.Shop.Order
                     OrderId = order.Id,
                     OrderNo = order.No,
                     SiteCode = input.SiteCode,
+                    SupplierId = supplierLines.Key,
                     UserId = CurrentUser.Id.Value,
                     GoodsId = line.GoodsId,
                     GoodsCode = line.GoodsCode,
@@ -251,6 +253,8 @@ namespace QuaviNia.XTime.Shop.Order
                     ActualPrice = line.ActualPrice,
                     NormalAmount = line.NormalAmount,
                     MarketingAmount = line.MarketingAmount,
+                    AdjustBeforeMoney = line.ActualPrice,
+                    MarketingBeforeAmount = line.MarketingAmount,
                     PromotionMoney = line.TimeLimitAmount + line.GroupBuyDiscountAmount + line.PackageDiscountAmount + line.ExtraBuyAmount
                         + line.NthDiscountAmount + line.FullMuchDiscountAmount + line.SecKillAmount,
                     OrderStatus = OrderStatus.WaitForPayment
