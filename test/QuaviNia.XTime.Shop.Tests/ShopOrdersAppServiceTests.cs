@@ -103,6 +103,7 @@ public class ShopOrdersAppServiceTests
         var order = (await _fixture.ListAsync<Orders>(x => x.TotalOrderId == placed.TotalOrderId)).Single();
         var line = (await _fixture.ListAsync<OrderGoods>(x => x.OrderId == order.Id)).Single();
         Assert.Equal((OrderStatus.WaitForPayment, buyer.Seed.SupplierId, 2, 20M), (order.Status, order.SupplierId, line.Count, line.ActualPrice));
+        Assert.Equal((20M, buyer.Seed.SupplierId, 20M), (order.AdjustBeforeMoney, line.SupplierId, line.AdjustBeforeMoney));
         Assert.Equal("建国路1号", (await _fixture.ListAsync<OrderAddresses>(x => x.OrderId == order.Id)).Single().Address);
         Assert.Equal(3, (await _fixture.ListAsync<Goods.GoodsSKU>(x => x.Id == buyer.SkuId)).Single().Stock);
     }
