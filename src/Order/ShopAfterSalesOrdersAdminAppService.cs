@@ -296,6 +296,7 @@ namespace QuaviNia.XTime.Shop.Order
                                     Number = item.LogisticsNo,
                                     Mobile = mobile
                                 };
+                                afterSalesOrderRecord.Logistic = _shopOrderLogisticAdminAppService.AnalysisLogistic(await _shopOrderLogisticAdminAppService.GetShopOrderLogistic(logisticRequest));
                             }
                             else
                             {

@@ -778,6 +778,7 @@ namespace QuaviNia.XTime.Shop.Order
                                     Number = item.LogisticsNo,
                                     Mobile = mobile
                                 };
+                                afterSalesOrderRecord.Logistic = _shopOrderLogisticAppService.AnalysisLogistic(await _shopOrderLogisticAppService.GetShopOrderLogistic(logisticRequest).ConfigureAwait(false));
                             }
                             else
                             {
@@ -1252,6 +1253,7 @@ namespace QuaviNia.XTime.Shop.Order
                         AfterSaleType = input.AfterSaleType,
                         AfterSaleGoodsStatus = input.AfterSaleGoodsStatus
                     }).ConfigureAwait(false);
+                    result = initApplyRefund;
                 }
                 else
                 {
