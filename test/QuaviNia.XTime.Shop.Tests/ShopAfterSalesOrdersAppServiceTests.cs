@@ -338,4 +338,58 @@ public class ShopAfterSalesOrdersAppServiceTests
         Assert.Contains(bill.Items, line => line.Contains(tradeId));
         Assert.Empty((await mall.QueryDistributionBillDetailAsync(new DistributionBillDetailRequestDto { BillPeriod = "200001", PageIndex = 1, PageSize = 100 })).Items);
     }
+
+    [Fact]
+    public async Task The_mall_s_signed_sub_orders_and_signed_for_parcel_deliver_the_shop_order_and_a_tampered_copy_changes_nothing()
+    {
+        var tenantId = Guid.Parse(_fixture.Get<IConfiguration>()["LinkedMallConfig:TenantId"]);
+        OrderSeed seed;
+        string tradeId;
+        using (_fixture.Get<ICurrentTenant>().Change(tenantId))
+        {
+            seed = await OrderSeed.CreateAsync(_fixture, OrderStatus.PendingDelivery, DateTime.MinValue);
+            await _fixture.InsertAsync(new GoodsSKU(seed.Goods.SKUId) { GoodsId = seed.Goods.GoodsId, LMSkuId = 600011 });
+            tradeId = await BuyAtMallAsync(seed);
+        }
+
+        // The text LinkedMall.Verify checks: the non-null fields but signature and signatureMethod, keys sorted, k=v joined with &.
+        string Sign(object callback) => Convert.ToBase64String(_fixture.LinkedMallKey.SignData(Encoding.UTF8.GetBytes(string.Join("&",
+            Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(Newtonsoft.Json.JsonConvert.SerializeObject(callback))
+                .Where(x => x.Value != null && x.Key is not ("signature" or "signatureMethod")).OrderBy(x => x.Key).Select(x => $"{x.Key}={x.Value}"))),
+            HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+        var (main, sub, mailNo) = ("M1" + Guid.NewGuid().ToString("N")[..10], "S1" + Guid.NewGuid().ToString("N")[..10], "SF" + Guid.NewGuid().ToString("N")[..10]);
+        var mall = _fixture.Get<IShopLinkedMallAdminAppService>();
+        using var _ = Admin();
+
+        var created = new SyncDistributionStatusRequestDto
+        {
+            requestId = "r-c-" + tradeId, distributionTradeId = tradeId, distributionTradeStatus = "CREATED", signatureMethod = "RSA2",
+            subDistributionOrderInfoList = $$"""[{"mainDistributionOrderId":"{{main}}","logisticsStatus":"1","orderAmount":1999,"orderStatus":"1","subOrderList":[{"subDistributionOrderId":"{{sub}}","itemId":"60001","number":1,"skuId":"600011","orderStatus":"1","logisticsStatus":"1"}]}]"""
+        };
+        created.signature = Sign(created);
+        Assert.Equal("SUCCESS", (await mall.SyncDistributionStatusAsync(created)).code);
+        var mainOrder = Assert.Single(await _fixture.ListAsync<LinkedMallMainOrder>(x => x.DistributionTradeId == tradeId));
+        Assert.Equal((main, LinkedMallOrderStatus.WAIT_SELLER_SEND, LogisticsStatus.NOT_SHIPPED, (long?)1999, seed.Order.Id),
+            (mainOrder.MainDistributionOrderId, mainOrder.OrderStatus, mainOrder.LogisticsStatus, mainOrder.OrderAmount, mainOrder.OrderId));
+        var subOrder = Assert.Single(await _fixture.ListAsync<LinkedMallSubOrder>(x => x.DistributionTradeId == tradeId));
+        Assert.Equal((sub, main, "600011", LogisticsStatus.NOT_SHIPPED, seed.Goods.Id), (subOrder.SubDistributionOrderId, subOrder.MainDistributionOrderId, subOrder.SkuId, subOrder.LogisticsStatus, subOrder.ShopOrderGoodsId));
+
+        var parcel = new SyncDistributionLogisticsInfoRequestDto
+        {
+            requestId = "r-l-" + tradeId, mainDistributionOrderId = main, subDistributionOrderId = sub, logisticsStatus = "SIGNED",
+            mailNo = mailNo, logisticsCompanyName = "顺丰速运", companyCode = "SF", signatureMethod = "RSA2"
+        };
+        parcel.signature = Sign(parcel);
+        Assert.Equal("SUCCESS", (await mall.SyncDistributionLogisticsInfoAsync(parcel)).code);
+        Assert.Equal(LogisticsStatus.SIGNED, Assert.Single(await _fixture.ListAsync<LinkedMallSubOrder>(x => x.Id == subOrder.Id)).LogisticsStatus);
+        var order = Assert.Single(await _fixture.ListAsync<Orders>(x => x.Id == seed.Order.Id));
+        Assert.Equal((OrderStatus.Delivered, DeliveryStatus.DELIVERED), (order.Status, order.DeliveryStatus));
+        var logistics = Assert.Single(await _fixture.ListAsync<OrderLogistics>(x => x.OrderId == seed.Order.Id));
+        Assert.Equal((mailNo, "顺丰速运", "SF"), (logistics.LogisticsNo, logistics.LogisticsName, logistics.LogisticsCode));
+
+        var forged = Newtonsoft.Json.JsonConvert.DeserializeObject<SyncDistributionLogisticsInfoRequestDto>(Newtonsoft.Json.JsonConvert.SerializeObject(parcel));
+        forged.mailNo = "SF-forged";
+        Assert.Equal("SUCCESS", (await mall.SyncDistributionLogisticsInfoAsync(forged)).code);
+        Assert.Equal(mailNo, Assert.Single(await _fixture.ListAsync<OrderLogistics>(x => x.OrderId == seed.Order.Id)).LogisticsNo);
+    }
 }
