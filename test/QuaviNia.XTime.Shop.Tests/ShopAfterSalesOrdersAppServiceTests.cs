@@ -15,9 +15,7 @@ using QuaviNia.XTime.Shop.Shop;
 using QuaviNia.XTime.Shop.Shop.Dto.LinkedMall;
 using QuaviNia.XTime.Shop.Shop.Dto.ShopAfterSalesOrder;
 using QuaviNia.XTime.Site.Application;
-using Volo.Abp.Domain.Repositories;
 using Volo.Abp.MultiTenancy;
-using Volo.Abp.Uow;
 using AdminDto = QuaviNia.XTime.Shop.Order.Dto.Admin;
 using Records = QuaviNia.XTime.Shop.Order.AfterSalesOrderRecords;
 
@@ -67,15 +65,13 @@ public class ShopAfterSalesOrdersAppServiceTests
     private async Task<AfterSalesOrders> CaseAsync(OrderSeed seed) => Assert.Single(await _fixture.ListAsync<AfterSalesOrders>(x => x.OrderId == seed.Order.Id));
 
     /// <summary>
-    /// Saves a seeded row changed: the seed's line leaves NormalAmount at 0, where the order job writes a line
-    /// without a promotion with NormalAmount = ActualPrice (and the refund share is taken from it).
+    /// Signs a mall callback with the run's key over the text LinkedMall.Verify checks: the non-null fields but
+    /// signature and signatureMethod, keys sorted, k=v joined with &amp;.
     /// </summary>
-    private async Task UpdateAsync<TEntity>(TEntity entity) where TEntity : class
-    {
-        using var unitOfWork = _fixture.Get<IUnitOfWorkManager>().Begin();
-        await _fixture.Get<IRepository<TEntity>>().UpdateAsync(entity);
-        await unitOfWork.CompleteAsync();
-    }
+    private string Sign(object callback) => Convert.ToBase64String(_fixture.LinkedMallKey.SignData(Encoding.UTF8.GetBytes(string.Join("&",
+        Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(Newtonsoft.Json.JsonConvert.SerializeObject(callback))
+            .Where(x => x.Value != null && x.Key is not ("signature" or "signatureMethod")).OrderBy(x => x.Key).Select(x => $"{x.Key}={x.Value}"))),
+        HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
 
     private IDisposable Admin() => _fixture.SignIn(Guid.NewGuid());
 
@@ -97,8 +93,9 @@ public class ShopAfterSalesOrdersAppServiceTests
     public async Task An_item_offers_the_after_sales_of_its_order_state_and_a_part_refund_is_its_share()
     {
         var pending = await OrderSeed.CreateAsync(_fixture, OrderStatus.PendingDelivery, DateTime.MinValue);
+        // As the order job writes a line without a promotion (the refund share is taken from NormalAmount).
         pending.Goods.NormalAmount = pending.Goods.ActualPrice;
-        await UpdateAsync(pending.Goods);
+        await _fixture.UpdateAsync(pending.Goods);
         var delivered = await OrderSeed.CreateAsync(_fixture, OrderStatus.Delivered, DateTime.MinValue);
 
         using (_fixture.SignIn(pending.UserId))
@@ -287,8 +284,7 @@ public class ShopAfterSalesOrdersAppServiceTests
         }
 
         var callback = new SyncDistributionStatusRequestDto { requestId = "r-" + tradeId, distributionTradeId = tradeId, distributionTradeStatus = "NORMAL_CLOSE", signatureMethod = "RSA2" };
-        var text = $"distributionTradeId={tradeId}&distributionTradeStatus=NORMAL_CLOSE&requestId={callback.requestId}";
-        callback.signature = Convert.ToBase64String(_fixture.LinkedMallKey.SignData(Encoding.UTF8.GetBytes(text), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+        callback.signature = Sign(callback);
         using (Admin())
         {
             Assert.Equal("SUCCESS", (await _fixture.Get<IShopLinkedMallAdminAppService>().SyncDistributionStatusAsync(callback)).code);
@@ -352,11 +348,6 @@ public class ShopAfterSalesOrdersAppServiceTests
             tradeId = await BuyAtMallAsync(seed);
         }
 
-        // The text LinkedMall.Verify checks: the non-null fields but signature and signatureMethod, keys sorted, k=v joined with &.
-        string Sign(object callback) => Convert.ToBase64String(_fixture.LinkedMallKey.SignData(Encoding.UTF8.GetBytes(string.Join("&",
-            Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(Newtonsoft.Json.JsonConvert.SerializeObject(callback))
-                .Where(x => x.Value != null && x.Key is not ("signature" or "signatureMethod")).OrderBy(x => x.Key).Select(x => $"{x.Key}={x.Value}"))),
-            HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
         var (main, sub, mailNo) = ("M1" + Guid.NewGuid().ToString("N")[..10], "S1" + Guid.NewGuid().ToString("N")[..10], "SF" + Guid.NewGuid().ToString("N")[..10]);
         var mall = _fixture.Get<IShopLinkedMallAdminAppService>();
         using var _ = Admin();

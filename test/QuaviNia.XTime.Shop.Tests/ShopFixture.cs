@@ -93,6 +93,14 @@ public sealed class ShopFixture : IAsyncLifetime
         await unitOfWork.CompleteAsync();
     }
 
+    /// <summary>Saves a seeded row the test changed, through its repository.</summary>
+    public async Task UpdateAsync<TEntity>(TEntity entity) where TEntity : class
+    {
+        using var unitOfWork = Get<IUnitOfWorkManager>().Begin();
+        await Get<IRepository<TEntity>>().UpdateAsync(entity);
+        await unitOfWork.CompleteAsync();
+    }
+
     /// <summary>
     /// A user of a WeChat app client (identity login, openid, balance, commission) who asks to withdraw 50 of
     /// their commission through the app; the withdrawal's id.

@@ -5,8 +5,6 @@ using QuaviNia.XTime.Shop.Order;
 using QuaviNia.XTime.Shop.Order.Dto.Admin;
 using QuaviNia.XTime.Site.Common;
 using QuaviNia.XTime.Site.Site;
-using Volo.Abp.Domain.Repositories;
-using Volo.Abp.Uow;
 
 namespace QuaviNia.XTime.Shop.Tests;
 
@@ -31,7 +29,7 @@ public class ShopOrdersAdminAppServiceTests
     {
         var seed = await OrderSeed.CreateAsync(_fixture, status, DateTime.MinValue);
         seed.Order.PaymentStatus = paymentStatus;
-        await UpdateAsync(seed.Order);
+        await _fixture.UpdateAsync(seed.Order);
         await _fixture.InsertAsync(new Users(seed.UserId) { Name = "张三", PhoneNumber = "13800000000" });
         await _fixture.InsertAsync(new OrderAddresses { OrderId = seed.Order.Id, UserName = "张三", Mobile = "13800000000", Address = "建国路1号", SaleStatus = SaleStatus.Normal });
         return seed;
@@ -44,13 +42,6 @@ public class ShopOrdersAdminAppServiceTests
         httpContext.Request.Headers["SiteCode"] = site;
         _fixture.Get<IHttpContextAccessor>().HttpContext = httpContext;
         return _fixture.SignIn(Guid.NewGuid());
-    }
-
-    private async Task UpdateAsync<TEntity>(TEntity entity) where TEntity : class
-    {
-        using var unitOfWork = _fixture.Get<IUnitOfWorkManager>().Begin();
-        await _fixture.Get<IRepository<TEntity>>().UpdateAsync(entity);
-        await unitOfWork.CompleteAsync();
     }
 
     [Fact]
@@ -106,10 +97,10 @@ public class ShopOrdersAdminAppServiceTests
         var seed = await OrderAsync(OrderStatus.Pay, PaymentStatus.Waitpayment);
         using var _ = AsAdmin(seed.Site);
         seed.Order.AdjustBeforeMoney = 20M;
-        await UpdateAsync(seed.Order);
+        await _fixture.UpdateAsync(seed.Order);
         var second = new OrderGoods { OrderId = seed.Order.Id, SiteCode = seed.Site, GoodsName = "梨", Count = 1, ActualPrice = 15M, AdjustBeforeMoney = 15M, MarketingBeforeAmount = 5M };
         seed.Goods.AdjustBeforeMoney = 5M;
-        await UpdateAsync(seed.Goods);
+        await _fixture.UpdateAsync(seed.Goods);
         await _fixture.InsertAsync(second);
 
         Assert.True((await _service.UpdateOrderPriceAsync(seed.Order.Id, new UpdateOrderPriceRequestDto { TotalPayMoney = 10M })).Result);
