@@ -80,6 +80,13 @@ public class ShopApplicationAutoMapperProfile : Profile
         CreateMap<Supplier.Supplier, Order.Dto.Admin.SupplierResponseDto>();
         CreateMap<Order.OrderAddresses, Order.Dto.Admin.ShopOrderAddress>();
         CreateMap<Order.AfterSalesOrderRefund, Order.Dto.Admin.AfterSalesOrderRefund>();
+        CreateMap<Distribution.DistributionUserGroups, Distribution.DistributionGroupsUserDto>();
+        CreateMap<Distribution.DistributionLevels, Distribution.Dto.Admin.GetDistributionLevelPageResponseDto>();
+        // A level's rules are kept as JSON.
+        CreateMap<Distribution.DistributionLevels, Distribution.Dto.Admin.GetDistributionLevelResponseDto>().ForMember(x => x.Config, o => o.MapFrom(m => JsonConvert.DeserializeObject(m.Config)));
+        CreateMap<Distribution.DistributionUserCodes, Marketing.CacheItems.DistributionUserCodesCacheItems>();
+        CreateMap<Marketing.CacheItems.DistributionUserCodesCacheItems, Distribution.Dto.DistributionUserCodesDto>();
+        CreateMap<Distribution.DistributionUserRelationship, Distribution.Dto.DistributionUserRelationshipDto>();
         // Member-card prices are kept as a JSON array.
         CreateMap<string, List<EquityCardPriceDto>>().ConvertUsing(json => string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<List<EquityCardPriceDto>>(json));
     }

@@ -52,7 +52,7 @@ namespace QuaviNia.XTime.Shop.Distribution
             };
 
             var query = await _distributionLevelsRepository.GetQueryableAsync().ConfigureAwait(false);
-            query = query.WhereIf(!string.IsNullOrEmpty(input.Keyword), x => x.Name.Contains(input.Keyword!));
+            query = query.Where(x => x.SiteCode == input.SiteCode).WhereIf(!string.IsNullOrEmpty(input.Keyword), x => x.Name.Contains(input.Keyword!));
 
             var count = query.Count();
 
@@ -101,7 +101,7 @@ namespace QuaviNia.XTime.Shop.Distribution
 
             if (input.IsDefault)
             {
-                var distributionLevels = await _distributionLevelsRepository.GetListAsync(x => x.Id != distributionLevelModel.Id).ConfigureAwait(false);
+                var distributionLevels = await _distributionLevelsRepository.GetListAsync(x => x.Id != distributionLevelModel.Id && x.SiteCode == distributionLevelModel.SiteCode).ConfigureAwait(false);
                 if (distributionLevels.Any())
                 {
                     foreach (var item in distributionLevels)
@@ -148,7 +148,7 @@ namespace QuaviNia.XTime.Shop.Distribution
             await _distributionLevelsRepository.UpdateAsync(distributionLevel).ConfigureAwait(false);
             if (input.IsDefault)
             {
-                var distributionLevels_2 = await _distributionLevelsRepository.GetListAsync(x => x.Id != distributionLevel.Id).ConfigureAwait(false);
+                var distributionLevels_2 = await _distributionLevelsRepository.GetListAsync(x => x.Id != distributionLevel.Id && x.SiteCode == distributionLevel.SiteCode).ConfigureAwait(false);
                 if (distributionLevels_2.Any())
                 {
                     foreach (var item in distributionLevels_2)

@@ -114,12 +114,12 @@ namespace QuaviNia.XTime.Shop.Distribution
             };
 
             List<DistributionUserRelationship> distributionUserRelationships =
-                await _distributionUserRelationshipRepository.GetListAsync(x => x.UserId == userId && x.Layer == 1);
+                await _distributionUserRelationshipRepository.GetListAsync(x => x.InviterId == userId && x.Layer == 1);
             if (distributionUserRelationships!=null & distributionUserRelationships.Any())
             {
                 // This counts relationship rows, not distinct sub-users.
                 response.FirstDistributionNum = distributionUserRelationships.Count;
-                var userIdList = distributionUserRelationships.Select(x => x.SubUserId).Distinct().ToList();
+                var userIdList = distributionUserRelationships.Select(x => x.UserId).Distinct().ToList();
                 var firstDistributionOrderIds = (await _orderGoodsRepository.GetListAsync(x=>x.FirstDistributionUserId==userId)).Select(x=>x.OrderId).ToList();
                 // An order placed by a direct member that also has an item referred by this user
                 // is matched once, because the query returns each order row once.
@@ -129,7 +129,7 @@ namespace QuaviNia.XTime.Shop.Distribution
             }
 
             List<DistributionUserRelationship> secondDistributionUserRelationships =
-                await _distributionUserRelationshipRepository.GetListAsync(x => x.UserId == userId && x.Layer == 2);
+                await _distributionUserRelationshipRepository.GetListAsync(x => x.InviterId == userId && x.Layer == 2);
             // Layer 2 returns only a count, with no transaction total.
             response.SecondDistributionNum = secondDistributionUserRelationships.Count;
             return response;
@@ -225,7 +225,7 @@ namespace QuaviNia.XTime.Shop.Distribution
                 GoodsSkuName = x.OrderGood.GoodsName,
                 GoodsCostPrice = x.OrderGood.CostPrice,
                 GoodsRetailPrice = x.OrderGood.RetailPrice,
-                GoodsSalePrice = x.OrderGood.RefundAmount,
+                GoodsSalePrice = x.OrderGood.ActualPrice,
                 GoodsSpecificationValues = x.OrderGood.SpecificationValues,
                 OrderTotalDistributionMoney = x.DistributionCommission.Commission,
             })
@@ -261,9 +261,9 @@ namespace QuaviNia.XTime.Shop.Distribution
             //分销会员列表
             var query = (from a in distributionUserRelationshipQueryable
                          join b in identityUserQueryable
-                         on a.SubUserId equals b.Id
+                         on a.UserId equals b.Id
                          join c in userExtendsQueryable on b.Id equals c.UserId
-                         where a.UserId == userId && a.Layer == 1
+                         where a.InviterId == userId
                          select new
                          {
                              DistributionUserRelationship = a,
@@ -317,7 +317,8 @@ namespace QuaviNia.XTime.Shop.Distribution
                     PageIndex = pageIndex,
                     PageSize = 100,
                     BeginSearchTime = beginSearchTime,
-                    EndSearchTime = endSearchTime
+                    EndSearchTime = endSearchTime,
+                    SiteCode = siteCode
                 };
                 var pageResponse = await GetCommissionCalcOrderPageFunctionAsync(pageRequestDto).ConfigureAwait(false);
                 if (pageResponse != null)
@@ -478,12 +479,13 @@ namespace QuaviNia.XTime.Shop.Distribution
                 SkipCount = (input.PageIndex - 1) * input.PageSize > 0 ? (input.PageIndex - 1) * input.PageSize : 0,
             };
             IQueryable<Orders> orderQueryable = await _ordersRepository.GetQueryableAsync().ConfigureAwait(false);
-            // For finished, paid orders FinishTime is compared with begin inclusive and end
-            // exclusive, so windows laid end to end do not overlap.
-            IQueryable<Orders> query = orderQueryable.Where(x =>
+            // Finished, paid orders of the site whose FinishTime is in the window, begin inclusive and end
+            // exclusive, so windows laid end to end do not overlap; an order that may still be refunded
+            // only when it has no after-sale case.
+            IQueryable<Orders> query = orderQueryable.Where(x => x.SiteCode == input.SiteCode &&
                 (int)x.Status == (int)OrderStatus.Finish && (int)x.PaymentStatus == (int)PaymentStatus.HasPaid &&
-                x.FinishTime >= input.BeginSearchTime && x.FinishTime < input.EndSearchTime && x.IsEnableRefund == false
-                || x.IsEnableRefund == true && (int)x.AfterSaleStatus == (int)AfterSaleStatus.NoAfterSale);
+                x.FinishTime >= input.BeginSearchTime && x.FinishTime < input.EndSearchTime && (x.IsEnableRefund == false
+                || x.IsEnableRefund == true && (int)x.AfterSaleStatus == (int)AfterSaleStatus.NoAfterSale));
 
             var list = query.PageBy(requestDto).ToList();
             // The count runs as a second query; the caller reads only Items.

@@ -204,6 +204,20 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
 
     public DbSet<DistributionCommission> DistributionCommission { get; set; }
 
+    public DbSet<DistributionGroups> DistributionGroups { get; set; }
+
+    public DbSet<DistributionUserGroups> DistributionUserGroups { get; set; }
+
+    public DbSet<DistributionUserStatisticsInfo> DistributionUserStatisticsInfo { get; set; }
+
+    public DbSet<DistributionLevels> DistributionLevels { get; set; }
+
+    public DbSet<DistributionUserCodes> DistributionUserCodes { get; set; }
+
+    public DbSet<DistributionUserRelationship> DistributionUserRelationship { get; set; }
+
+    public DbSet<DistributionCommissionCalcLogs> DistributionCommissionCalcLogs { get; set; }
+
     public ShopDbContext(DbContextOptions<ShopDbContext> options) : base(options)
     {
     }
@@ -237,6 +251,7 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
         modelBuilder.Entity<Channels>().Property(x => x.SitesId).HasComputedColumnSql("`SiteId`");
         modelBuilder.Entity<Domain.Users.Users>().Property(x => x.NickName).HasComputedColumnSql("`Name`");
         modelBuilder.Entity<Domain.Users.Users>().Property(x => x.Mobile).HasComputedColumnSql("`PhoneNumber`");
+        modelBuilder.Entity<OrderGoods>().Property(x => x.GoodsSKUId).HasComputedColumnSql("`SKUId`");
         modelBuilder.Entity<Domain.Users.Users>().Navigation(x => x.UserProfile).IsRequired();
     }
 }

@@ -134,6 +134,8 @@ public enum AfterSaleStatus
 
     Normal = NoRefund,
 
+    NoAfterSale = NoRefund,
+
     RefundApply = WaitAudited,
 
     ReturnGoodApply = WaitAudited,

@@ -30,7 +30,9 @@ public enum PaymentStatus
 
     Payment = Paid,
 
-    Deducted = Paid
+    Deducted = Paid,
+
+    HasPaid = Paid
 }
 
 /// <summary>

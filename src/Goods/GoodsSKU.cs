@@ -63,6 +63,10 @@ public class GoodsSKU : FullAuditedAggregateRoot<Guid>
 
     public string Images { get; set; }
 
+    /// <summary>Images under the salesperson page's name.</summary>
+    [System.ComponentModel.DataAnnotations.Schema.NotMapped]
+    public string Image { get => Images; set => Images = value; }
+
     public int Type { get; set; }
 
     public Guid DeliveryTemplateId { get; set; }

@@ -120,4 +120,16 @@ public class OrderGoods : FullAuditedAggregateRoot<Guid>
     /// <summary>Stock left, shown on the admin's order detail.</summary>
     [System.ComponentModel.DataAnnotations.Schema.NotMapped]
     public int StockQuantity { get; set; }
+
+    /// <summary>SKUId under the salesperson page's name (computed column).</summary>
+    public Guid GoodsSKUId { get; set; }
+
+    [System.ComponentModel.DataAnnotations.Schema.NotMapped]
+    public int Quantity { get => Count; set => Count = value; }
+
+    [System.ComponentModel.DataAnnotations.Schema.NotMapped]
+    public string SpecificationValues { get => Specifications; set => Specifications = value; }
+
+    [System.ComponentModel.DataAnnotations.Schema.NotMapped]
+    public decimal RetailPrice { get => Price; set => Price = value; }
 }

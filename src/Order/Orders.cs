@@ -11,6 +11,13 @@ public class Orders : FullAuditedAggregateRoot<Guid>
 {
     public string No { get; set; }
 
+    /// <summary>No under the salesperson page's name.</summary>
+    [System.ComponentModel.DataAnnotations.Schema.NotMapped]
+    public string OrderNo { get => No; set => No = value; }
+
+    /// <summary>Whether the order may still be refunded; the commission settlement then waits for no after-sale case.</summary>
+    public bool IsEnableRefund { get; set; }
+
     public Guid TotalOrderId { get; set; }
 
     public OrderCategory Category { get; set; }

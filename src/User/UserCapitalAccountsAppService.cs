@@ -407,8 +407,10 @@ public class UserCapitalAccountsAppService : ApplicationService, IUserCapitalAcc
     }
     /// <summary>
     /// 用户资金变动: books capital income (a distribution commission, say) into the user's capital account,
-    /// its frozen part as not withdrawable, and writes the bill row; a user without an account gets one.
+    /// its frozen part as not withdrawable, and writes the bill row; a user without an account gets one. The
+    /// commission settlement calls it with no one signed in.
     /// </summary>
+    [AllowAnonymous]
     [UnitOfWork]
     [RemoteService(false)]
     public async virtual Task<UserCapitalAccountsMovableResponseDto> UserCapitalAccountsMovableFunctionAsync(UserCapitalAccountsMovableRequestDto input)

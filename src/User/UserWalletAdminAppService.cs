@@ -161,7 +161,7 @@ namespace QuaviNia.XTime.Shop.User
                             await _userCommissionsRepository.UpdateAsync(commission);
                         }
                     }
-                    await _userWithdrawalManager.UpdateStatus(withdrawal, Enum.UserWithdrawalStatus.Reviewed);
+                    await _userWithdrawalManager.UpdateStatus(withdrawal, XTime.Shop.Enum.UserWithdrawalStatus.Reviewed);
                 }
                
                 response = new UserWithdrawalExamineResponseDto { Result = true };

@@ -18,6 +18,14 @@ public class DistributionCommission : FullAuditedAggregateRoot<Guid>
 
     public ShopCommissionStatus Status { get; set; }
 
+    /// <summary>Whether the commission was taken off again because the order was cancelled.</summary>
+    public bool DelDistributionComputingForCancel { get; set; }
+
+    public DateTime? SettlementTime { get; set; }
+
+    /// <summary>The days after the order's finish before the commission is settled.</summary>
+    public int SettlementDays { get; set; }
+
     public void SetStatus(ShopCommissionStatus status)
     {
         Status = status;

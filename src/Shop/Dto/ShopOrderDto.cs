@@ -323,6 +323,8 @@ public class ShopOrderGoodsDto
 
     public Guid? AfterSalesOrderId { get; set; }
 
+    public Guid? FirstDistributionUserId { get; set; }
+
     /// <summary>OrderAfterSaleStatus: a case applied for, none, or too late for one.</summary>
     public AfterSaleStatus? OrderAfterSaleStatus { get; set; }
 

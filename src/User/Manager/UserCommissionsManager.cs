@@ -27,6 +27,29 @@ public class UserCommissionsManager : DomainService
     }
 
     /// <summary>
+    /// Adds the amount (negative to take it off) to the commission settled so far; the caller saves.
+    /// </summary>
+    public Task<UserCommissions> UpdateTotalNoSaveAsync(UserCommissions userCommissions, decimal amount)
+    {
+        userCommissions.TotalEarnings += amount;
+        return Task.FromResult(userCommissions);
+    }
+
+    /// <summary>
+    /// A new commission row of the user on the site; the caller saves.
+    /// </summary>
+    public Task<UserCommissions> CreateNoSaveAsync(Guid userId, string siteCode, decimal totalEarnings, decimal pendingSettlement, decimal withdrawCash, decimal pendingAuditingWithdraw) =>
+        Task.FromResult(new UserCommissions
+        {
+            UserId = userId,
+            SiteCode = siteCode,
+            TotalEarnings = totalEarnings,
+            PendingSettlement = pendingSettlement,
+            WithdrawCash = withdrawCash,
+            PendingAuditingWithdraw = pendingAuditingWithdraw
+        });
+
+    /// <summary>
     /// Adds the amount (negative to take it off) to the part pending withdrawal review; the caller saves.
     /// </summary>
     public Task UpdatePendingAuditingWithdrawNoSaveAsync(UserCommissions userCommissions, decimal amount)

@@ -7,7 +7,7 @@ namespace QuaviNia.XTime.Shop.User.Manager;
 /// </summary>
 public class UserExtendsManager : DomainService
 {
-    public Task<UserExtends> CreateAsync(Guid userId) => Task.FromResult(new UserExtends { UserId = userId });
+    public Task<UserExtends> CreateAsync(Guid userId) => Task.FromResult(new UserExtends { UserId = userId, CreationTime = DateTime.Now });
 
     /// <summary>
     /// Adds to the capital; the frozen part of it also counts as not withdrawable.

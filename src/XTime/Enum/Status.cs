@@ -24,6 +24,8 @@ public enum Status
 
     Disabled = Close,
 
+    Enabled = Display,
+
     启用 = Display,
 
     撤销 = Close

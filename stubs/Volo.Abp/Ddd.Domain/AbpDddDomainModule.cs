@@ -1,11 +1,12 @@
 // Stand-in for ABP's Volo.Abp.Ddd.Domain module and DomainService (package not served).
+using Volo.Abp.Caching;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.Modularity;
 using Volo.Abp.Uow;
 
 namespace Volo.Abp.Domain
 {
-    [DependsOn(typeof(AbpUnitOfWorkModule))]
+    [DependsOn(typeof(AbpUnitOfWorkModule), typeof(AbpCachingModule))]
     public class AbpDddDomainModule : AbpModule
     {
     }

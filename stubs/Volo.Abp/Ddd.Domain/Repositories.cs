@@ -46,5 +46,8 @@ namespace Volo.Abp.Domain.Repositories
         Task<TEntity> GetAsync(TKey id, bool includeDetails = true, CancellationToken cancellationToken = default);
 
         Task<TEntity> FindAsync(TKey id, bool includeDetails = true, CancellationToken cancellationToken = default);
+
+        /// <summary>Deletes the entity with the id; nothing happens when there is none.</summary>
+        Task DeleteAsync(TKey id, bool autoSave = false, CancellationToken cancellationToken = default);
     }
 }

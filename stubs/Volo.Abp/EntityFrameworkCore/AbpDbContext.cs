@@ -242,6 +242,15 @@ namespace Volo.Abp.Domain.Repositories.EntityFrameworkCore
             await SaveIfAsync(dbContext, autoSave, cancellationToken);
         }
 
+        public async Task DeleteAsync(TKey id, bool autoSave = false, CancellationToken cancellationToken = default)
+        {
+            var entity = await FindAsync(id, false, cancellationToken);
+            if (entity != null)
+            {
+                await DeleteAsync(entity, autoSave, cancellationToken);
+            }
+        }
+
         public async Task<TEntity> GetAsync(Expression<Func<TEntity, bool>> predicate, bool includeDetails = true, CancellationToken cancellationToken = default) =>
             await FindAsync(predicate, includeDetails, cancellationToken) ?? throw new EntityNotFoundException(typeof(TEntity));
 

@@ -71,4 +71,10 @@ namespace Volo.Abp.Users
 
         public string Name => _principalAccessor.Principal?.FindFirst(AbpClaimTypes.Name)?.Value;
     }
+
+    public static class CurrentUserExtensions
+    {
+        /// <summary>The signed-in user's id; throws AbpException when no one is signed in.</summary>
+        public static Guid GetId(this ICurrentUser currentUser) => currentUser.Id ?? throw new AbpException("No user is signed in.");
+    }
 }
