@@ -39,27 +39,9 @@ public class GetDistributionLevelPageResponseDto
 /// <summary>
 /// A new distribution level; Config is stored as JSON.
 /// </summary>
-public class CreateDistributionLevelRequestDto
+public class CreateDistributionLevelRequestDto : UpdateDistributionLevelRequestDto
 {
     public string SiteCode { get; set; }
-
-    public string Name { get; set; }
-
-    public string Synopsis { get; set; }
-
-    public bool IsDefault { get; set; }
-
-    public string ICO { get; set; }
-
-    public string CardBackGroundColor { get; set; }
-
-    public string CardBackGroundImage { get; set; }
-
-    public object Config { get; set; }
-
-    public int Sort { get; set; }
-
-    public Status Status { get; set; }
 }
 
 public class CreateDistributionLevelResponseDto
@@ -94,29 +76,9 @@ public class UpdateDistributionLevelRequestDto
 /// <summary>
 /// One distribution level with its rules.
 /// </summary>
-public class GetDistributionLevelResponseDto
+public class GetDistributionLevelResponseDto : GetDistributionLevelPageResponseDto
 {
-    public Guid Id { get; set; }
-
-    public string SiteCode { get; set; }
-
-    public string Name { get; set; }
-
-    public string Synopsis { get; set; }
-
-    public bool IsDefault { get; set; }
-
-    public string ICO { get; set; }
-
-    public string CardBackGroundColor { get; set; }
-
-    public string CardBackGroundImage { get; set; }
-
     public object Config { get; set; }
-
-    public int Sort { get; set; }
-
-    public Status Status { get; set; }
 }
 
 /// <summary>
