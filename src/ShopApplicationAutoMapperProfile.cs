@@ -1,5 +1,6 @@
 using AutoMapper;
 using Newtonsoft.Json;
+using QuaviNia.XTime.Helper;
 using QuaviNia.XTime.Shop.Coupon;
 using QuaviNia.XTime.Shop.Coupon.Dto.Admin;
 using QuaviNia.XTime.Shop.Goods;
@@ -87,6 +88,31 @@ public class ShopApplicationAutoMapperProfile : Profile
         CreateMap<Distribution.DistributionUserCodes, Marketing.CacheItems.DistributionUserCodesCacheItems>();
         CreateMap<Marketing.CacheItems.DistributionUserCodesCacheItems, Distribution.Dto.DistributionUserCodesDto>();
         CreateMap<Distribution.DistributionUserRelationship, Distribution.Dto.DistributionUserRelationshipDto>();
+        CreateMap<Marketing.CacheItems.Admin.EquityCardCacheItems, Marketing.Dto.Home.EquityCardsDto>();
+        CreateMap<Marketing.Dto.Home.EquityCardsDto, Marketing.EquityCards>()
+            .ForMember(x => x.Config, o => o.MapFrom(m => m.Config == null ? null : JsonConvert.SerializeObject(m.Config)));
+        CreateMap<Marketing.Dto.Admin.DistributionLevelConfigDto, Marketing.Config.DistributionLevelConfig>();
+        CreateMap<Marketing.Dto.Admin.DistributionLevelCommissionConfigDto, Marketing.Config.DistributionLevelCommissionConfig>();
+        CreateMap<Marketing.Dto.Admin.DistributionLevelConditionDto, Marketing.Config.DistributionLevelCondition>();
+        CreateMap<Marketing.EquityCardDistributionGroups, Marketing.Dto.Admin.EquityCardDistributionGroupsResponseDto>();
+        CreateMap<Marketing.EquityCardDistributionLevels, Marketing.Dto.EquityCardDistributionLevelDto>();
+        // A card distributor level's rules are kept as JSON.
+        CreateMap<Marketing.EquityCardDistributionLevels, Marketing.Dto.Admin.EquityCardDistributionLevelResponseDto>()
+            .ForMember(x => x.Config, o => o.MapFrom(m => JsonHelper.Deserialize<Marketing.Dto.Admin.DistributionLevelConfigDto>(m.Config)));
+        CreateMap<Marketing.EquityCardDistributionLevels, Marketing.Dto.Admin.EquityCardDistributionLevelsPageResponseDto>();
+        CreateMap<Marketing.EquityCardDistributionUserCodes, Marketing.CacheItems.Admin.EquityCardDistributionUserCodesCacheItems>();
+        CreateMap<Marketing.EquityCardDistributionUserCodes, Marketing.Dto.EquityCardDistributionUserCodesDto>();
+        CreateMap<Marketing.CacheItems.Admin.EquityCardDistributionUserCodesCacheItems, Marketing.Dto.EquityCardDistributionUserCodesDto>();
+        CreateMap<Marketing.EquityCardDistributionUserCodes, Marketing.Dto.Admin.EquityCardDistributionUserCodesDto>();
+        CreateMap<Marketing.CacheItems.Admin.EquityCardDistributionUserCodesCacheItems, Marketing.Dto.Admin.EquityCardDistributionUserCodesDto>();
+        CreateMap<Marketing.EquityCardDistributionUserGroups, Marketing.Dto.Admin.EquityCardDistributionUserGroupsDto>();
+        CreateMap<Marketing.EquityCardDistributionUserLevels, Marketing.Dto.EquityCardDistributionUserLevelsDto>();
+        CreateMap<Marketing.Dto.Admin.EquityCardExchangeDto, Marketing.EquityCardExchange>();
+        // What a card holder filled in is kept as JSON.
+        CreateMap<Marketing.EquityCardRecords, Marketing.EquityCardRecordsDto>()
+            .ForMember(x => x.Config, o => o.MapFrom(m => JsonHelper.Deserialize<Marketing.EquityCardConfigDto>(m.Config)));
+        CreateMap<Marketing.EquityCardUserStatisticsInfo, Marketing.Dto.EquityCardUserStatisticsInfoDto>();
+        CreateMap<Marketing.EquityCardDistributionUserRelationship, Marketing.Dto.EquityCardDistributionUserRelationshipDto>();
         // Member-card prices are kept as a JSON array.
         CreateMap<string, List<EquityCardPriceDto>>().ConvertUsing(json => string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<List<EquityCardPriceDto>>(json));
     }

@@ -218,6 +218,26 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
 
     public DbSet<DistributionCommissionCalcLogs> DistributionCommissionCalcLogs { get; set; }
 
+    public DbSet<Consultant.Consultant> Consultant { get; set; }
+
+    public DbSet<Consultant.ConsultantUser> ConsultantUser { get; set; }
+
+    public DbSet<EquityCardExchange> EquityCardExchange { get; set; }
+
+    public DbSet<EquityCardDistributionLevels> EquityCardDistributionLevels { get; set; }
+
+    public DbSet<EquityCardDistributionUserLevels> EquityCardDistributionUserLevels { get; set; }
+
+    public DbSet<EquityCardDistributionGroups> EquityCardDistributionGroups { get; set; }
+
+    public DbSet<EquityCardDistributionUserGroups> EquityCardDistributionUserGroups { get; set; }
+
+    public DbSet<EquityCardDistributionUserCodes> EquityCardDistributionUserCodes { get; set; }
+
+    public DbSet<EquityCardUserStatisticsInfo> EquityCardUserStatisticsInfo { get; set; }
+
+    public DbSet<EquityCardRecordStatisticsInfo> EquityCardRecordStatisticsInfo { get; set; }
+
     public ShopDbContext(DbContextOptions<ShopDbContext> options) : base(options)
     {
     }
@@ -252,6 +272,7 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
         modelBuilder.Entity<Domain.Users.Users>().Property(x => x.NickName).HasComputedColumnSql("`Name`");
         modelBuilder.Entity<Domain.Users.Users>().Property(x => x.Mobile).HasComputedColumnSql("`PhoneNumber`");
         modelBuilder.Entity<OrderGoods>().Property(x => x.GoodsSKUId).HasComputedColumnSql("`SKUId`");
+        modelBuilder.Entity<UserExtends>().Property(x => x.AvatarUrl).HasComputedColumnSql("`Avatar`");
         modelBuilder.Entity<Domain.Users.Users>().Navigation(x => x.UserProfile).IsRequired();
     }
 }

@@ -32,7 +32,9 @@ public enum PaymentStatus
 
     Deducted = Paid,
 
-    HasPaid = Paid
+    HasPaid = Paid,
+
+    PayingUnpaid = Waitpayment
 }
 
 /// <summary>

@@ -22,7 +22,6 @@ using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
 using QuaviNia.XTime.Shop.Marketing.Dto.Home;
 using QuaviNia.XTime.Shop.Marketing.Interface;
 using QuaviNia.XTime.Shop.Marketing.Manager;
-using QuaviNia.XTime.Shop.Payment.Dto.Home;
 using QuaviNia.XTime.Site.Site;
 
 namespace QuaviNia.XTime.Shop.Marketing

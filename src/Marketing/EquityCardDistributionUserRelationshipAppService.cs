@@ -208,7 +208,7 @@ namespace QuaviNia.XTime.Shop.Marketing
                      })
                 .GroupJoin(userExtendQueryable,
                             temp => temp.user.Id,
-                            userExtend => userExtend.Id,
+                            userExtend => userExtend.UserId,
                             (temp,userExtend) => new 
                             {
                                  relationship = temp.relationship,
@@ -238,7 +238,7 @@ namespace QuaviNia.XTime.Shop.Marketing
                      })
                 .GroupJoin(userExtendQueryable,
                             temp => temp.user.Id,
-                            userExtend => userExtend.Id,
+                            userExtend => userExtend.UserId,
                             (temp, userExtend) => new
                             {
                                 relationship = temp.relationship,
@@ -306,7 +306,7 @@ namespace QuaviNia.XTime.Shop.Marketing
                      })
                 .GroupJoin(userExtendQueryable,
                             temp => temp.user.Id,
-                            userExtend => userExtend.Id,
+                            userExtend => userExtend.UserId,
                             (temp,userExtend) => new 
                             {
                                  relationship = temp.relationship,
@@ -336,7 +336,7 @@ namespace QuaviNia.XTime.Shop.Marketing
                      })
                 .GroupJoin(userExtendQueryable,
                             temp => temp.user.Id,
-                            userExtend => userExtend.Id,
+                            userExtend => userExtend.UserId,
                             (temp, userExtend) => new
                             {
                                 relationship = temp.relationship,

@@ -21,6 +21,7 @@ using QuaviNia.XTime.Shop.Consultant;
 using QuaviNia.XTime.Shop.Consultant.Interface;
 using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
+using QuaviNia.XTime.Shop.Marketing.Enum;
 using QuaviNia.XTime.Shop.Marketing.Interface;
 using QuaviNia.XTime.Shop.Marketing.Manager;
 using QuaviNia.XTime.Shop.Order;
@@ -40,7 +41,7 @@ namespace QuaviNia.XTime.Shop.Marketing
         private readonly RedLockNet.IDistributedLockFactory _distributedLockFactory;
         private readonly OrderManager _orderManager;
         private readonly IOrdersRepository _ordersRepository;
-        private readonly QuaviNia.XTime.Shop.Marketing.Interface.IEquityCardsRepository _equityCardsRepository;
+        private readonly QuaviNia.XTime.Shop.Marketing.IEquityCardsRepository _equityCardsRepository;
         private readonly QuaviNia.XTime.Shop.Order.Manager.OrderGoodsManager _orderGoodsManager;
         private readonly QuaviNia.XTime.Site.Site.ISitesRepository _sitesRepository;
         private readonly QuaviNia.XTime.Shop.User.IUsersRepository _usersRepository;
@@ -62,7 +63,7 @@ namespace QuaviNia.XTime.Shop.Marketing
                                                RedLockNet.IDistributedLockFactory distributedLockFactory,
                                                OrderManager orderManager,
                                                IOrdersRepository ordersRepository,
-                                               QuaviNia.XTime.Shop.Marketing.Interface.IEquityCardsRepository equityCardsRepository,
+                                               QuaviNia.XTime.Shop.Marketing.IEquityCardsRepository equityCardsRepository,
                                                OrderGoodsManager orderGoodsManager,
                                                QuaviNia.XTime.Site.Site.ISitesRepository sitesRepository,
                                                QuaviNia.XTime.Shop.User.IUsersRepository usersRepository,
@@ -124,6 +125,7 @@ namespace QuaviNia.XTime.Shop.Marketing
             // order, user, relationship or extension row. A user with several consultant-user,
             // relationship or extension rows yields one row per combination, and each of those
             // rows counts toward the total.
+            var sites = await _sitesRepository.GetQueryableAsync().ConfigureAwait(false);
             var query = from a in await _equityCardRecordsRepository.GetQueryableAsync().ConfigureAwait(false)
                         join e in await _exchangeRepository.GetQueryableAsync().ConfigureAwait(false) on a.OrderNo equals e.OrderNo into _
                         from e in _.DefaultIfEmpty()
@@ -131,7 +133,7 @@ namespace QuaviNia.XTime.Shop.Marketing
                         from c in _1.DefaultIfEmpty()
                         join o in await _consultantRepository.GetQueryableAsync().ConfigureAwait(false) on c.ConsultantId equals o.Id into _2
                         from o in _2.DefaultIfEmpty()
-                        join order in await _ordersRepository.GetQueryableAsync().ConfigureAwait(false) on a.OrderNo equals order.OrderNo into _3
+                        join order in await _ordersRepository.GetQueryableAsync().ConfigureAwait(false) on a.OrderNo equals order.No into _3
                         from order in _3.DefaultIfEmpty()
                         join u in await _usersRepository.GetQueryableAsync().ConfigureAwait(false) on a.UserId equals u.Id into _4
                         from u in _4.DefaultIfEmpty()
@@ -142,7 +144,7 @@ namespace QuaviNia.XTime.Shop.Marketing
                         where input.UserId == null || a.UserId == input.UserId
                         where input.UserName == null || a.UserName.Contains(input.UserName)
                         where input.IsRelease == null || a.IsRelease == input.IsRelease
-                        where input.SiteId == null || a.SiteId == input.SiteId
+                        where input.SiteId == null || sites.Any(s => s.Id == input.SiteId && s.Code == a.SiteCode)
                         where input.Status == null || e.Status == input.Status
                         where input.MinPrice == null || ((e != null && e.PayAmount >= input.MinPrice) || order.TotalPayMoney >= input.MinPrice)
                         where input.MaxPrice == null || ((e != null && e.PayAmount <= input.MaxPrice) || order.TotalPayMoney <= input.MaxPrice)
@@ -202,6 +204,7 @@ namespace QuaviNia.XTime.Shop.Marketing
             try
             {
                 var recordData = await SelectFunctionAdminAsync(id).ConfigureAwait(false);
+                response = recordData;
                 return response;
             }
             catch (Exception e)

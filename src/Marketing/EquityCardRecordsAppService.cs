@@ -362,6 +362,7 @@ _orderGoodsRepository = orderGoodsRepository;
 
                 var config = JsonHelper.Deserialize<EquityCardPriceCalculateConfigDto>(input.Config.AdditionalInformation);
                 var data = GetEquityCardPrice(config, input.IsSignatureImgEmpty);
+                response.CalculatePrice = (decimal)data;
                 return response;
             }
             catch (Exception e)
@@ -521,10 +522,10 @@ _orderGoodsRepository = orderGoodsRepository;
         {
             var response = new OrderPayResponseDto();
 
-            var applicationData = await _applicationsRepository.FindAsync(input.SiteCode);
+            var applicationData = await _applicationsRepository.FindAsync(x => x.Code == input.SiteCode);
             if (applicationData == null) return response;
 
-            var siteData = await _sitesRepository.FindAsync(input.SiteCode);
+            var siteData = await _sitesRepository.FindAsync(x => x.Code == input.SiteCode);
             if (siteData == null) return response;
 
             var card = await _equityCardsRepository.FindAsync(input.EquityCardId);
@@ -544,7 +545,7 @@ _orderGoodsRepository = orderGoodsRepository;
             await _orderManager.ValidationCheckCreateEquityCardOrderCreateAsync(input);
 
 
-            await using var distributedLock = await _distributedLockFactory.CreateLockAsync($"User_Lock_Key_{CurrentUser.Id}");
+            await using var distributedLock = await _distributedLockFactory.CreateLockAsync($"User_Lock_Key_{CurrentUser.Id}", TimeSpan.FromSeconds(10));
 
             #region 订单
 
@@ -593,8 +594,8 @@ _orderGoodsRepository = orderGoodsRepository;
 
                 OrderNo = orderNo,
 
-                Subject = card.Title,
-                EquityCardName = card.Title
+                Subject = card.Name,
+                EquityCardName = card.Name
             };
 
             #region 支付

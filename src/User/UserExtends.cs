@@ -37,4 +37,11 @@ public class UserExtends : AggregateRoot<Guid>
 
     [NotMapped]
     public string AvatarFileId { get => Avatar; set => Avatar = value; }
+
+    /// <summary>Avatar under the card pages' name (computed column).</summary>
+    public string AvatarUrl { get; set; }
+
+    public string UnionId { get; set; }
+
+    public string WeChatNickName { get; set; }
 }

@@ -138,6 +138,16 @@ public class OrderPayResponseDto
     public int JumpType { get; set; }
 
     public string Data { get; set; }
+
+    public string AppId { get; set; }
+
+    public string BeUsedOrderNo { get; set; }
+
+    public decimal BeUsedMoney { get; set; }
+
+    public string BeUsedMoneyCompare { get; set; }
+
+    public bool IsTotalOrder { get; set; }
 }
 
 public class OrderPayCallbackResponseDto

@@ -26,6 +26,8 @@ public enum Status
 
     Enabled = Display,
 
+    Default = Display,
+
     启用 = Display,
 
     撤销 = Close

@@ -19,6 +19,8 @@ namespace Volo.Abp.Caching
     {
         /// <summary>The cached item of the key, or the factory's item, cached under the key unless it is null.</summary>
         Task<TCacheItem> GetOrAddAsync(string key, Func<Task<TCacheItem>> factory, Func<DistributedCacheEntryOptions> optionsFactory = null);
+
+        Task RemoveAsync(string key);
     }
 
     /// <summary>Keys are prefixed with the item type's name, so two item types never share a key.</summary>
@@ -33,7 +35,7 @@ namespace Volo.Abp.Caching
 
         public async Task<TCacheItem> GetOrAddAsync(string key, Func<Task<TCacheItem>> factory, Func<DistributedCacheEntryOptions> optionsFactory = null)
         {
-            var fullKey = $"c:{typeof(TCacheItem).FullName},k:{key}";
+            var fullKey = FullKey(key);
             var cached = await _cache.GetAsync(fullKey).ConfigureAwait(false);
             if (cached != null)
             {
@@ -48,5 +50,9 @@ namespace Volo.Abp.Caching
 
             return item;
         }
+
+        public Task RemoveAsync(string key) => _cache.RemoveAsync(FullKey(key));
+
+        private static string FullKey(string key) => $"c:{typeof(TCacheItem).FullName},k:{key}";
     }
 }

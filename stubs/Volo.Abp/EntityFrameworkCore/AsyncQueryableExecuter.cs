@@ -10,6 +10,12 @@ namespace Volo.Abp.Linq
         Task<List<T>> ToListAsync<T>(IQueryable<T> queryable, CancellationToken cancellationToken = default);
 
         Task<int> CountAsync<T>(IQueryable<T> queryable, CancellationToken cancellationToken = default);
+
+        Task<long> LongCountAsync<T>(IQueryable<T> queryable, CancellationToken cancellationToken = default);
+
+        Task<T> FirstOrDefaultAsync<T>(IQueryable<T> queryable, CancellationToken cancellationToken = default);
+
+        Task<T> SingleOrDefaultAsync<T>(IQueryable<T> queryable, CancellationToken cancellationToken = default);
     }
 
     public class EfCoreAsyncQueryableExecuter : IAsyncQueryableExecuter, ISingletonDependency
@@ -19,5 +25,14 @@ namespace Volo.Abp.Linq
 
         public Task<int> CountAsync<T>(IQueryable<T> queryable, CancellationToken cancellationToken = default) =>
             EntityFrameworkQueryableExtensions.CountAsync(queryable, cancellationToken);
+
+        public Task<long> LongCountAsync<T>(IQueryable<T> queryable, CancellationToken cancellationToken = default) =>
+            EntityFrameworkQueryableExtensions.LongCountAsync(queryable, cancellationToken);
+
+        public Task<T> FirstOrDefaultAsync<T>(IQueryable<T> queryable, CancellationToken cancellationToken = default) =>
+            EntityFrameworkQueryableExtensions.FirstOrDefaultAsync(queryable, cancellationToken);
+
+        public Task<T> SingleOrDefaultAsync<T>(IQueryable<T> queryable, CancellationToken cancellationToken = default) =>
+            EntityFrameworkQueryableExtensions.SingleOrDefaultAsync(queryable, cancellationToken);
     }
 }

@@ -17,4 +17,7 @@ public class Applications : AggregateRoot<Guid>
 
     /// <summary>The code the application's payment settings name it by.</summary>
     public string Code { get; set; }
+
+    /// <summary>The tenant the application's payments are made for.</summary>
+    public Guid? TenantId { get; set; }
 }

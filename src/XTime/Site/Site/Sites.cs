@@ -9,6 +9,8 @@ public class Sites : AggregateRoot<Guid>
 {
     public string Code { get; set; }
 
+    public string Name { get; set; }
+
     /// <summary>Whether the site's devices share one mall; null for a site without devices.</summary>
     public bool? UseSharingMall { get; set; }
 

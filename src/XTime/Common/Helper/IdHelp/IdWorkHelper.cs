@@ -58,6 +58,9 @@ public sealed class IdWorkHelper
     /// A business number (refund numbers and the like) in the shop's serial form: the id, the local time to the
     /// millisecond and six random digits.
     /// </summary>
+    /// <summary>A payment's out-trade number for the order number: the number and a new id.</summary>
+    public static string CreateOutTradeNumber(string orderNo) => orderNo + Create().NextId();
+
     public static string CreateBusinessNo(string id)
     {
         ArgumentException.ThrowIfNullOrEmpty(id);

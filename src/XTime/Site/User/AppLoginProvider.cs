@@ -1,6 +1,6 @@
 using Volo.Abp.DependencyInjection;
 
-namespace QuaviNia.XTime.Common;
+namespace QuaviNia.XTime.Site.User;
 
 /// <summary>
 /// The app sign-in provider registered for IAppLoginProvider.

@@ -1,0 +1,55 @@
+using QuaviNia.XTime.PagingBase.AbpPaging;
+
+namespace QuaviNia.XTime.Shop.Marketing.Dto;
+
+/// <summary>
+/// A card holder's invitations and earnings for one card.
+/// </summary>
+public class EquityCardUserStatisticsInfoDto
+{
+    public Guid Id { get; set; }
+
+    public string SiteCode { get; set; }
+
+    public Guid UserId { get; set; }
+
+    public Guid EquityCardId { get; set; }
+
+    public string UserName { get; set; }
+
+    public string UserPhone { get; set; }
+
+    public int TotalInvitedCount { get; set; }
+
+    public int TotalSuccessInvitedCount { get; set; }
+
+    public decimal TotalCommission { get; set; }
+
+    public decimal TotalInvitedBonus { get; set; }
+
+    public decimal TotalLevelBonus { get; set; }
+
+    public decimal TotalIncome { get; set; }
+
+    public DateTime CreateDate { get; set; }
+}
+
+/// <summary>
+/// A page of card holders' invitation statistics, newest first.
+/// </summary>
+public class EquityCardUserStatisticsInfoPageRequestDto : PagedRequestDto
+{
+}
+
+public class EquityCardUserStatisticsInfoPageResponseDto
+{
+    public Guid Id { get; set; }
+
+    public Guid UserId { get; set; }
+
+    public string UserPhone { get; set; }
+
+    public string UserName { get; set; }
+
+    public string AvatarUrl { get; set; }
+}
