@@ -68,10 +68,14 @@ var arguments = positional.Count == 3 ? JObject.Parse(positional[2]) : new JObje
 var method = serviceType.GetMethods().Concat(serviceType.GetInterfaces().SelectMany(i => i.GetMethods()))
     .Where(m => m.Name == positional[1] || m.Name == positional[1] + "Async")
     .Where(m => arguments.Properties().All(p => m.GetParameters().Any(x => string.Equals(x.Name, p.Name, StringComparison.OrdinalIgnoreCase))))
-    .OrderByDescending(m => m.GetParameters().Length)
+    // The overload that needs no argument the JSON leaves out, then the one that takes the most.
+    .OrderBy(m => m.GetParameters().Count(x => !x.HasDefaultValue && arguments.GetValue(x.Name!, StringComparison.OrdinalIgnoreCase) == null))
+    .ThenByDescending(m => m.GetParameters().Length)
     // Overloads with the same parameter names: the one whose argument types have the JSON objects' fields.
     .ThenByDescending(m => m.GetParameters().Sum(x => arguments.GetValue(x.Name!, StringComparison.OrdinalIgnoreCase) is JObject value
         ? value.Properties().Count(p => x.ParameterType.GetProperty(p.Name, BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance) != null) : 0))
+    // Still tied (every field fits both): the argument types with the fewest fields, the closest fit.
+    .ThenBy(m => m.GetParameters().Sum(x => arguments.GetValue(x.Name!, StringComparison.OrdinalIgnoreCase) is JObject ? x.ParameterType.GetProperties().Length : 0))
     .FirstOrDefault();
 if (method == null)
 {
