@@ -350,7 +350,6 @@ namespace QuaviNia.XTime.Shop.Marketing
                 var query =
                     exchangeQueryable.GroupJoin(recordQueryable, exchange => exchange.RecordId, record => record.Id, (exchange, r) => new { exchange, r = r.DefaultIfEmpty() })
                         .SelectMany(rm => rm.r, (rm, r) => new { Exchange = rm.exchange, Record = r })   
-                        .Where(x => x.Exchange.SiteCode == input.SiteCode)
                         .OrderByDescending(x => x.Exchange.CreateTime)
                         .WhereIf(!input.Keyword.IsNullOrEmpty(), x => x.Exchange.Mobile.Contains(input.Keyword))
                         .WhereIf(input.StartDate.HasValue && input.EndDate.HasValue, x => x.Exchange.BuyDate >= input.StartDate && x.Exchange.BuyDate <= input.EndDate)
@@ -412,7 +411,6 @@ namespace QuaviNia.XTime.Shop.Marketing
                 var query =
                     exchangeQueryable.GroupJoin(recordQueryable, exchange => exchange.RecordId, record => record.Id, (exchange, r) => new { exchange, r = r.DefaultIfEmpty() })
                         .SelectMany(rm => rm.r, (rm, r) => new { Exchange = rm.exchange, Record = r })
-                        .Where(x => x.Exchange.SiteCode == input.SiteCode)
                         .OrderByDescending(x => x.Exchange.CreateTime)
                         .WhereIf(!input.Keyword.IsNullOrEmpty(), x => x.Exchange.Mobile.Contains(input.Keyword))
                         .WhereIf(input.StartDate.HasValue && input.EndDate.HasValue, x => x.Exchange.BuyDate >= input.StartDate && x.Exchange.BuyDate <= input.EndDate)

@@ -737,7 +737,7 @@ _orderGoodsRepository = orderGoodsRepository;
             var userLevel = await _equityCardDistributionUserLevelsRepository.FindAsync(x => x.UserId == userId);
             if (userLevel == null)
             {
-                var level = await _equityCardDistributionLevelsRepository.FindAsync(x => x.Name == "LV.0");
+                var level = await _equityCardDistributionLevelsRepository.FindAsync(x => x.Name == "LV.0" && x.SiteCode == siteCode);
                 if (level != null)
                 {
                     var userLevelCreate = await _equityCardDistributionUserLevelsManager.CreateAsync(siteCode, userId, level.Id);
