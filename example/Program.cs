@@ -10,18 +10,19 @@ using QuaviNia.XTime.Shop.Example;
 using Volo.Abp;
 using Volo.Abp.Security.Claims;
 
-// dotnet run --project example -- <ServiceInterface> <Method> ['<json of the arguments>'] [--user <guid>] [--tenant <guid>] [--header name=value]
-const string Usage = "usage: <ServiceInterface> <Method> ['<json of the arguments>'] [--user <guid>] [--tenant <guid>] [--header name=value]...";
+// dotnet run --project example -- <ServiceInterface> <Method> ['<json of the arguments>'] [--user <guid>] [--tenant <guid>] [--header name=value] [--form name=value]
+const string Usage = "usage: <ServiceInterface> <Method> ['<json of the arguments>'] [--user <guid>] [--tenant <guid>] [--header name=value]... [--form name=value]...";
 
 Environment.SetEnvironmentVariable("Abp__Telemetry__IsEnabled", "false");
 
 var positional = new List<string>();
 var claims = new List<Claim>();
 var headers = new List<(string Name, string Value)>();
+var form = new Dictionary<string, Microsoft.Extensions.Primitives.StringValues>();
 for (var i = 0; i < args.Length; i++)
 {
     var option = args[i];
-    if (option is "--user" or "--tenant" or "--header" && i + 1 < args.Length)
+    if (option is "--user" or "--tenant" or "--header" or "--form" && i + 1 < args.Length)
     {
         var value = args[++i];
         switch (option)
@@ -36,11 +37,18 @@ for (var i = 0; i < args.Length; i++)
                 var equals = value.IndexOf('=');
                 if (equals <= 0)
                 {
-                    Console.Error.WriteLine($"--header takes name=value, not '{value}'");
+                    Console.Error.WriteLine($"{option} takes name=value, not '{value}'");
                     return 2;
                 }
 
-                headers.Add((value[..equals], value[(equals + 1)..]));
+                if (option == "--form")
+                {
+                    form[value[..equals]] = value[(equals + 1)..];
+                }
+                else
+                {
+                    headers.Add((value[..equals], value[(equals + 1)..]));
+                }
                 break;
         }
     }
@@ -98,6 +106,16 @@ foreach (var (name, value) in headers)
     httpContext.Request.Headers[name] = value;
 }
 
+if (form.Count > 0)
+{
+    // A posted form (a payment service's notify).
+    httpContext.Request.ContentType = "application/x-www-form-urlencoded";
+    httpContext.Request.Form = new FormCollection(form);
+}
+
+var responseBody = new MemoryStream();
+httpContext.Response.Body = responseBody;
+
 scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = httpContext;
 
 try
@@ -123,6 +141,12 @@ try
     }
 
     Console.WriteLine(JsonConvert.SerializeObject(result, Formatting.Indented, new StringEnumConverter()));
+    if (responseBody.Length > 0)
+    {
+        // What the service wrote to the HTTP response itself (a notify's answer).
+        Console.WriteLine($"HTTP {httpContext.Response.StatusCode}: {System.Text.Encoding.UTF8.GetString(responseBody.ToArray())}");
+    }
+
     return 0;
 }
 catch (Exception exception)

@@ -113,6 +113,14 @@ public class ShopApplicationAutoMapperProfile : Profile
             .ForMember(x => x.Config, o => o.MapFrom(m => JsonHelper.Deserialize<Marketing.EquityCardConfigDto>(m.Config)));
         CreateMap<Marketing.EquityCardUserStatisticsInfo, Marketing.Dto.EquityCardUserStatisticsInfoDto>();
         CreateMap<Marketing.EquityCardDistributionUserRelationship, Marketing.Dto.EquityCardDistributionUserRelationshipDto>();
+        CreateMap<Goods.GoodsInfo, Shop.Dto.PointsMall.GoodsInfoDto>().IncludeBase<Goods.GoodsInfo, Goods.Public.Dto.GoodsInfoDto>();
+        CreateMap<Service.PointsMallActivity, Service.Dto.Admin.GetShopPointsMallActivityPageResponseDto>();
+        CreateMap<Service.PointsMallActivity, Service.Dto.Admin.GetShopPointsMallActivityResponseDto>();
+        CreateMap<Shop.SignInPrize, Shop.Dto.ShopSignIn.ShopSignInResponseDto>();
+        // A sign-in rule's prizes are kept as JSON.
+        CreateMap<Shop.SignInRules, Shop.Dto.ShopSignIn.SignInRules>()
+            .ForMember(x => x.SignInPrizeConfig, o => o.MapFrom(m => JsonConvert.DeserializeObject<Config.SignInPrizeConfig>(m.SignInPrizeConfig)));
+        CreateMap<Shop.SignInRules, Shop.Dto.ShopSignIn.GetSignInRulesResponseDto>().IncludeBase<Shop.SignInRules, Shop.Dto.ShopSignIn.SignInRules>();
         // Member-card prices are kept as a JSON array.
         CreateMap<string, List<EquityCardPriceDto>>().ConvertUsing(json => string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<List<EquityCardPriceDto>>(json));
     }

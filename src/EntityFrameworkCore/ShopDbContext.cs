@@ -176,6 +176,12 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
 
     public DbSet<UserRelationships> UserRelationships { get; set; }
 
+    public DbSet<PointsMallActivity> PointsMallActivity { get; set; }
+
+    public DbSet<BfMerchantRegister> BfMerchantRegister { get; set; }
+
+    public DbSet<BfAccountConfig> BfAccountConfig { get; set; }
+
     public DbSet<PointsMallActivityGoods> PointsMallActivityGoods { get; set; }
 
     public DbSet<PointsMallActivityOrder> PointsMallActivityOrder { get; set; }
@@ -217,6 +223,12 @@ public class ShopDbContext : AbpDbContext<ShopDbContext>
     public DbSet<DistributionUserRelationship> DistributionUserRelationship { get; set; }
 
     public DbSet<DistributionCommissionCalcLogs> DistributionCommissionCalcLogs { get; set; }
+
+    public DbSet<Shop.SignIn> SignIn { get; set; }
+
+    public DbSet<Shop.SignInPrize> SignInPrize { get; set; }
+
+    public DbSet<Shop.SignInRules> SignInRules { get; set; }
 
     public DbSet<Consultant.Consultant> Consultant { get; set; }
 

@@ -43,7 +43,24 @@ public enum ProbabilityGamesType
 
     已结束 = 3,
 
-    已撤销 = 4
+    已撤销 = 4,
+
+    /// <summary>The points-mall admin's and storefront's names of the same tabs.</summary>
+    active = 进行中,
+
+    Ongoing = 进行中,
+
+    unstart = 未开始,
+
+    NotStarted = 未开始,
+
+    Ended = 已结束,
+
+    Expired = 已结束,
+
+    revoke = 已撤销,
+
+    End = 已撤销
 }
 
 /// <summary>

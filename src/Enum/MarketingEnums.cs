@@ -94,3 +94,11 @@ public static class ShopMarketingDiscountType
 
     public const int SpecialPrice = 2;
 }
+
+/// <summary>
+/// PaymentStatus under the points-mall statistics' names.
+/// </summary>
+public static class PaymentStatusType
+{
+    public const PaymentStatus 支付成功 = PaymentStatus.Paid;
+}

@@ -124,7 +124,8 @@ namespace QuaviNia.XTime.Shop.Service
                    
                     Logger.LogInformation("宝付开户成功,开始记录开户信息");
                     //记录开户信息
-                    await _bfMerchantRegisterManager.CreateAsync(registerId, input.MemberId, input.TerminalId, input.AccType, openResult.ContractNo, openResult.TransSerialNo, openResult.LoginNo, input.Email, accInfo.SelfEmployed, input.CustomerName, input.AliasName, input.CertificateNo, input.CertificateType, input.CorporateName, input.CorporateCertType, input.CorporateCertId, input.CorporateMobile, input.IndustryId, input.ContactName, input.ContactMobile, input.CardNo, input.BankName, input.DepositBankProvince, input.DepositBankCity, input.DepositBankName, input.RegisterCapital, input.CardUserName,input.PlatformNo,input.PlatformTerminalId).ConfigureAwait(false);
+                    var bfMerchantRegister = await _bfMerchantRegisterManager.CreateAsync(registerId, input.MemberId, input.TerminalId, input.AccType, openResult.ContractNo, openResult.TransSerialNo, openResult.LoginNo, input.Email, accInfo.SelfEmployed, input.CustomerName, input.AliasName, input.CertificateNo, input.CertificateType, input.CorporateName, input.CorporateCertType, input.CorporateCertId, input.CorporateMobile, input.IndustryId, input.ContactName, input.ContactMobile, input.CardNo, input.BankName, input.DepositBankProvince, input.DepositBankCity, input.DepositBankName, input.RegisterCapital, input.CardUserName,input.PlatformNo,input.PlatformTerminalId).ConfigureAwait(false);
+                    await _bfMerchantRegisterRepository.InsertAsync(bfMerchantRegister).ConfigureAwait(false);
                     Logger.LogInformation("宝付开户信息记录成功");
                     response = new BfAccountCreateResponseDto()
                     {

@@ -14,7 +14,6 @@ using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Goods;
 using QuaviNia.XTime.Shop.Order;
 using QuaviNia.XTime.Shop.Service.Dto.Admin;
-using QuaviNia.XTime.Shop.Service.Helps;
 using QuaviNia.XTime.Shop.Service.Manager;
 using QuaviNia.XTime.Site.Site;
 

@@ -9,5 +9,7 @@ public class PointsMallActivityOrder : FullAuditedAggregateRoot<Guid>
 {
     public Guid OrderId { get; set; }
 
+    public Guid ActivityId { get; set; }
+
     public Guid ActivityGoodsId { get; set; }
 }

@@ -30,7 +30,17 @@ public enum Status
 
     启用 = Display,
 
-    撤销 = Close
+    撤销 = Close,
+
+    /// <summary>A points-mall activity in force (the admin's name) or released (the storefront's).</summary>
+    NOMAL = Display,
+
+    Released = Display,
+
+    /// <summary>A revoked points-mall activity (the admin's name; the storefront reads it as Actived).</summary>
+    REVOKE = Close,
+
+    Actived = Close
 }
 
 /// <summary>

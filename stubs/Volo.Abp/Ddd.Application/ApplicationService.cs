@@ -1,6 +1,7 @@
 // Stand-in for ABP's Volo.Abp.Ddd.Application and its contracts (packages not served): the application
 // service base and the DTOs the project uses.
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Authorization;
 using Volo.Abp.AutoMapper;
@@ -44,6 +45,9 @@ namespace Volo.Abp.Application.Services
         protected ICurrentTenant CurrentTenant => LazyServiceProvider.LazyGetRequiredService<ICurrentTenant>();
 
         protected IGuidGenerator GuidGenerator => LazyServiceProvider.LazyGetRequiredService<IGuidGenerator>();
+
+        /// <summary>The service's logger, named after its class.</summary>
+        protected ILogger Logger => LazyServiceProvider.LazyGetRequiredService<ILoggerFactory>().CreateLogger(GetType().FullName);
 
         protected IAsyncQueryableExecuter AsyncExecuter => LazyServiceProvider.LazyGetRequiredService<IAsyncQueryableExecuter>();
 

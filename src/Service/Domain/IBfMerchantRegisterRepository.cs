@@ -1,0 +1,11 @@
+using Volo.Abp.Domain.Repositories;
+
+namespace QuaviNia.XTime.Shop.Service;
+
+public interface IBfMerchantRegisterRepository : IRepository<BfMerchantRegister, Guid>
+{
+}
+
+public interface IBfAccountConfigRepository : IRepository<BfAccountConfig, Guid>
+{
+}

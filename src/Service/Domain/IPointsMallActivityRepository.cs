@@ -1,0 +1,7 @@
+using Volo.Abp.Domain.Repositories;
+
+namespace QuaviNia.XTime.Shop.Service;
+
+public interface IPointsMallActivityRepository : IRepository<PointsMallActivity, Guid>
+{
+}
