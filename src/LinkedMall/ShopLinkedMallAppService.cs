@@ -320,6 +320,7 @@ public class ShopLinkedMallAppService : ApplicationService, IShopLinkedMallAppSe
     /// <returns>返回分销采购订单创建请求结果</returns>
     [UnitOfWork]
     [RemoteService(false)]
+    [AllowAnonymous]
     public async Task<string> ApplyCreateDistributionOrderAsync(CreateDistributionOrderRequestDto input)
     {
         string response = string.Empty;

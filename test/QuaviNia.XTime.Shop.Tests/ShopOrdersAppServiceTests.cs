@@ -32,10 +32,17 @@ public class ShopOrdersAppServiceTests
 
     private sealed record Buyer(GoodsSeed Seed, Guid GoodsId, Guid SkuId, Guid UserId, Guid AddressId);
 
-    private async Task<Buyer> BuyerAsync()
+    /// <summary>A buyer of goods of their own; a mall goods is the mall's item 60001 and its SKU 600011 at its cost 19.99.</summary>
+    private async Task<Buyer> BuyerAsync(bool mallGoods = false)
     {
         var seed = await GoodsSeed.CreateAsync(_fixture);
-        var goods = await seed.CreateAsync(seed.Request("苹果", GoodsSeed.Sku("1kg", 10M, 5)));
+        var request = seed.Request("苹果", GoodsSeed.Sku("1kg", 10M, 5));
+        if (mallGoods)
+        {
+            (request.GoodsBasicInfo.ItemId, request.GoodsBasicInfo.LMItemId, request.GoodsSkus[0].LMSkuId, request.GoodsSkus[0].CostPrice) = (60001, "60001", 600011, 19.99M);
+        }
+
+        var goods = await seed.CreateAsync(request);
         var userId = Guid.NewGuid();
         var address = new UserAddresses(Guid.NewGuid()) { SiteCode = seed.Site, UserId = userId, ProvinceName = "北京市", CityName = "北京市", CountyName = "朝阳区", Address = "建国路1号", UserName = "张三", Mobile = "13800000000" };
         await _fixture.InsertAsync(address);
@@ -70,13 +77,17 @@ public class ShopOrdersAppServiceTests
         var client = new ApplicationClients(Guid.NewGuid()) { Code = clientCode, Config = "{\"PlatformAppId\":\"wx-app\"}" };
         await _fixture.InsertAsync(client);
         await _fixture.InsertAsync(new UserLoginProviders(Guid.NewGuid()) { ApplicationClientId = client.Id, UserId = buyer.UserId, Openid = "o-" + buyer.UserId, SubscribeTime = DateTime.Now });
-        using var _ = _fixture.SignIn(buyer.UserId);
-        var pay = await _service.ShopOrderPayFunctionAsync(new ShopOrderPayRequestDto
+        using (_fixture.SignIn(buyer.UserId))
         {
-            TotalOrderRequestDto = new TotalOrderRequestDto { SiteCode = buyer.Seed.Site, TotalOrderId = totalOrderId, ClientId = clientCode },
-            PayMethod = PayMethod.BaoFuWeChat, UnifiedOrderCreateRequestDto = new UnifiedOrderCreateRequestDto()
-        });
-        Assert.Equal("wx-app", ((Dictionary<string, string>)pay.Data)["AppId"]);
+            var pay = await _service.ShopOrderPayFunctionAsync(new ShopOrderPayRequestDto
+            {
+                TotalOrderRequestDto = new TotalOrderRequestDto { SiteCode = buyer.Seed.Site, TotalOrderId = totalOrderId, ClientId = clientCode },
+                PayMethod = PayMethod.BaoFuWeChat, UnifiedOrderCreateRequestDto = new UnifiedOrderCreateRequestDto()
+            });
+            Assert.Equal("wx-app", ((Dictionary<string, string>)pay.Data)["AppId"]);
+        }
+
+        // BaoFu sends its notice with no one signed in.
         var totalNo = (await _fixture.ListAsync<TotalOrders>(x => x.Id == totalOrderId)).Single().TotalNo;
         var record = (await _fixture.ListAsync<OrderUserPayBehaviorRecord>(x => x.BusinessNo == totalNo)).Single();
         var paid = await _service.OrderPayCallbackBaoFuFunctionAsync(new ShopOrderPayBfCallBackRequestDto { OutTradeNo = record.OutTradeNumber, TxnState = "SUCCESS", TradeNo = "BF-" + totalNo, SuccAmt = "2000" });
@@ -250,5 +261,21 @@ public class ShopOrdersAppServiceTests
             TotalOrderRequestDto = new TotalOrderRequestDto { SiteCode = buyer.Seed.Site, TotalOrderId = placed.TotalOrderId, ClientId = "no-such-client" },
             PayMethod = PayMethod.BaoFuWeChat, UnifiedOrderCreateRequestDto = new UnifiedOrderCreateRequestDto()
         })).Data);
+    }
+
+    [Fact]
+    public async Task The_BaoFu_notice_of_a_paid_mall_goods_order_makes_the_mall_purchase_once()
+    {
+        var buyer = await BuyerAsync(mallGoods: true);
+        var placed = await PlaceAsync(buyer, Order(buyer, 2));
+
+        await PayAsync(buyer, placed.TotalOrderId);
+
+        var procure = Assert.Single(await _fixture.ListAsync<LinkedMall.LinkedMallProcureGoods>(x => x.TotalOrderId == placed.TotalOrderId));
+        Assert.False(string.IsNullOrEmpty(procure.DistributionTradeId));
+        Assert.Single(await _fixture.ListAsync<LinkedMall.LinkedMallDistributionOrders>(x => x.TotalOrderId == placed.TotalOrderId));
+        var record = (await _fixture.ListAsync<OrderUserPayBehaviorRecord>(x => x.BusinessNo == placed.TotalNo)).Single();
+        await _service.OrderPayCallbackBaoFuFunctionAsync(new ShopOrderPayBfCallBackRequestDto { OutTradeNo = record.OutTradeNumber, TxnState = "SUCCESS", TradeNo = "BF-2", SuccAmt = "2000" });
+        Assert.Single(await _fixture.ListAsync<LinkedMall.LinkedMallProcureGoods>(x => x.TotalOrderId == placed.TotalOrderId));
     }
 }
