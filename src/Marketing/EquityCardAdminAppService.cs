@@ -473,9 +473,9 @@ namespace QuaviNia.XTime.Shop.Marketing
                 // before the card is deleted.
                 var equityCardsData = await SelectFunctionAdminAsync(equityCardId).ConfigureAwait(false);
 
-                // Deletion goes ahead only when the lookup gave a value and no issue record
+                // Deletion goes ahead only when the lookup found the card and no issue record
                 // exists.
-                if (equityCardsData == null)
+                if (equityCardsData == null || equityCardsData.Id == Guid.Empty)
                 {
                     return response;
                 }
@@ -528,7 +528,7 @@ namespace QuaviNia.XTime.Shop.Marketing
                 // every field except Status.
                 var equityCardsData = await SelectFunctionAdminAsync(input.EquityCardsId).ConfigureAwait(false);
 
-                if (equityCardsData == null)
+                if (equityCardsData == null || equityCardsData.Id == Guid.Empty)
                 {
                     return response;
                 }

@@ -9,6 +9,14 @@ namespace QuaviNia.XTime.Shop.Order;
 /// </summary>
 public class Orders : FullAuditedAggregateRoot<Guid>
 {
+    public Orders()
+    {
+    }
+
+    public Orders(Guid id) : base(id)
+    {
+    }
+
     public string No { get; set; }
 
     /// <summary>No under the salesperson page's name.</summary>

@@ -80,6 +80,10 @@ public class EquityCardAppServiceTests
         Assert.Equal("Gold+", (await admin.SelectFunctionAdminAsync(cardId)).Name);
         Assert.True((await admin.UpdateEquityCardStatusFunctionAdminAsync(new EquityCardsUpdateStatusRequestDto { EquityCardsId = cardId, Status = 2 })).Result);
         Assert.Equal(2, (await _fixture.ListAsync<EquityCards>(x => x.Id == cardId)).Single().Status);
+        var unknown = Guid.NewGuid();
+        Assert.False((await admin.UpdateEquityCardStatusFunctionAdminAsync(new EquityCardsUpdateStatusRequestDto { EquityCardsId = unknown, Status = 2 })).Result);
+        Assert.False((await admin.DeleteFunctionAdminAsync(unknown)).Result);
+        Assert.Empty(await _fixture.ListAsync<EquityCards>(x => x.Id == unknown || x.Id == Guid.Empty));
 
         await RecordAsync(site, await UserAsync(site, "Holder"), cardId, 30);
         Assert.False((await admin.DeleteFunctionAdminAsync(cardId)).Result);
@@ -262,7 +266,7 @@ public class EquityCardAppServiceTests
         accessor.HttpContext = null;
         var order = (await _fixture.ListAsync<Orders>(x => x.SiteCode == site)).Single();
         Assert.Equal((OrderStatus.Canceled, 199M), (order.Status, order.TotalPayMoney));
-        Assert.Equal("Gold", (await _fixture.ListAsync<OrderGoods>(x => x.OrderNo == order.No)).Single().GoodsName);
+        Assert.Equal("Gold", (await _fixture.ListAsync<OrderGoods>(x => x.OrderId == order.Id)).Single().GoodsName);
 
         var recordId = await RecordAsync(site, holder, cardId, 0, order.No);
         await records.RegisterYjyFunctionAsync(recordId);

@@ -4,6 +4,7 @@ using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Exceptions;
 using QuaviNia.XTime.Shop.Marketing.Dto;
 using Volo.Abp.Domain.Services;
+using Volo.Abp.Guids;
 
 namespace QuaviNia.XTime.Shop.Order.Manager;
 
@@ -15,11 +16,13 @@ public class OrderManager : DomainService
 {
     private readonly IOrdersRepository _ordersRepository;
     private readonly ILogger<OrderManager> _logger;
+    private readonly IGuidGenerator _guidGenerator;
 
-    public OrderManager(IOrdersRepository ordersRepository, ILogger<OrderManager> logger)
+    public OrderManager(IOrdersRepository ordersRepository, ILogger<OrderManager> logger, IGuidGenerator guidGenerator)
     {
         _ordersRepository = ordersRepository;
         _logger = logger;
+        _guidGenerator = guidGenerator;
     }
 
     /// <summary>A card order needs its site, card and buyer.</summary>
@@ -56,14 +59,14 @@ public class OrderManager : DomainService
     }
 
     /// <summary>
-    /// A new order of the buyer, waiting for payment; the buyer's names, member id and union id are not kept on
+    /// A new order of the buyer with its id, waiting for payment; the buyer's names, member id and union id are not kept on
     /// the order. The caller saves.
     /// </summary>
     public Task<Orders> CreateEquityCardOrderAsync(string orderNo, string siteCode, string userName, Guid userId, int usedPoints, string couponIds,
         string userRealName, string memberId, string userPhone, decimal freight, DeliveryType deliveryType, decimal couponPrice,
         decimal pointDeductionMoney, decimal adjustMoney, decimal totalMoney, decimal totalPayMoney, int payType, string message, string remark,
         string EquityCardUnionId = null) =>
-        Task.FromResult(new Orders
+        Task.FromResult(new Orders(_guidGenerator.Create())
         {
             No = orderNo,
             SiteCode = siteCode,
