@@ -6,8 +6,8 @@ using Volo.Abp.Auditing;
 namespace QuaviNia.XTime.Shop.User;
 
 /// <summary>
-/// A user's money in the shop. Two models stand side by side: Balance and BalanceFrozen (payouts, freezing)
-/// and Capital with its non-withdrawable part CapitalNonWithdrawal (commission income, withdrawal requests);
+/// A user's money in the shop: Balance is withdrawable, BalanceFrozen not (payouts, freezing); the shop side
+/// reads the same wallet as Capital (both together) and CapitalNonWithdrawal (the frozen part);
 /// and the user's site, nickname and mobile as the salesperson's member list shows them.
 /// </summary>
 public class UserExtends : AggregateRoot<Guid>
@@ -18,9 +18,11 @@ public class UserExtends : AggregateRoot<Guid>
 
     public decimal BalanceFrozen { get; set; }
 
-    public decimal Capital { get; set; }
+    [NotMapped]
+    public decimal Capital => Balance + BalanceFrozen;
 
-    public decimal CapitalNonWithdrawal { get; set; }
+    [NotMapped]
+    public decimal CapitalNonWithdrawal => BalanceFrozen;
 
     public string Avatar { get; set; }
 

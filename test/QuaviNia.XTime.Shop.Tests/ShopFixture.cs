@@ -102,8 +102,8 @@ public sealed class ShopFixture : IAsyncLifetime
     }
 
     /// <summary>
-    /// A user of a WeChat app client (identity login, openid, balance, commission) who asks to withdraw 50 of
-    /// their commission through the app; the withdrawal's id.
+    /// A user of a WeChat app client (identity login, openid, commission) with an income of 100 who asks to withdraw 50
+    /// of their commission through the app; the withdrawal's id.
     /// </summary>
     public async Task<(Guid UserId, string Site, Guid WithdrawalId)> RequestWithdrawalAsync(string openid)
     {
@@ -116,11 +116,11 @@ public sealed class ShopFixture : IAsyncLifetime
         var identityUser = new IdentityUser(userId);
         identityUser.Logins.Add(new IdentityUserLogin { UserId = userId, LoginProvider = clientId.ToString(), ProviderKey = loginId.ToString() });
         await InsertAsync(identityUser);
-        await InsertAsync(new UserExtends { UserId = userId, Capital = 100M, Balance = 100M });
         await InsertAsync(new UserCommissions { UserId = userId, SiteCode = site });
 
         using var _ = SignIn(userId);
         var app = Get<IUserCapitalAccountsAppService>();
+        await app.UserCapitalAccountsMovableFunctionAsync(new UserCapitalAccountsMovableRequestDto { UserId = userId, SiteCode = site, Capital = 100M });
         Assert.True((await app.UserWithdrawalAsync(new UserWithdrawalRequestDto { Amount = 50M, ClientId = clientId, SiteCode = site, WithdrawalType = WithdrawalType.Commission })).Result);
         var withdrawal = (await ListAsync<UserWithdrawal>(x => x.UserId == userId)).Single();
         return (userId, site, withdrawal.Id);

@@ -23,11 +23,13 @@ public class UserCapitalAccountsAdminServiceTests
         _service = fixture.Get<IUserCapitalAccountsAdminService>();
     }
 
-    private async Task<Guid> WalletAsync(decimal balance)
+    private async Task<Guid> WalletAsync(decimal income, decimal frozen = 0M)
     {
         var userId = Guid.NewGuid();
         await _fixture.InsertAsync(new IdentityUser(userId));
-        await _fixture.InsertAsync(new UserExtends { UserId = userId, Balance = balance });
+        await _fixture.InsertAsync(new Domain.Users.Users(userId) { Name = "张三" });
+        await _fixture.Get<IUserCapitalAccountsAppService>().UserCapitalAccountsMovableFunctionAsync(
+            new UserCapitalAccountsMovableRequestDto { UserId = userId, SiteCode = "s", Capital = income, FrozenCapital = frozen });
         return userId;
     }
 
@@ -99,19 +101,19 @@ public class UserCapitalAccountsAdminServiceTests
     }
 
     [Fact]
-    public async Task Freeze_and_unfreeze_balance()
+    public async Task Freeze_and_unfreeze_the_income_booked_by_the_shop()
     {
-        var userId = await WalletAsync(100M);
+        var userId = await WalletAsync(120M, frozen: 20M);
         using var _ = _fixture.SignIn(userId);
         UserCapitalAccountsMovableRequestDto Move(UserCapitalAccountsMovableEnum movable, decimal amount) =>
             new() { UserId = userId, UserCapitalAccountsMovable = movable, AmountPermitted = amount };
 
         Assert.Equal(70M, (await _service.UserCapitalAccountsMovableFunctionAsync(Move(UserCapitalAccountsMovableEnum.Frozen, 30M))).UserCapitalAccountsAmountPermitted);
         Assert.Equal(80M, (await _service.UserCapitalAccountsMovableFunctionAsync(Move(UserCapitalAccountsMovableEnum.Movable, 10M))).UserCapitalAccountsAmountPermitted);
-        var wallet = (await _fixture.ListAsync<UserExtends>(x => x.UserId == userId)).Single();
-        Assert.Equal((80M, 20M), (wallet.Balance, wallet.BalanceFrozen));
+        var account = await _fixture.Get<IUserCapitalAccountsAppService>().GetUserCapitalAccountsFunctionAsync();
+        Assert.Equal((120M, 40M, 80M), (account.Capital, account.CapitalNonWithdrawal, account.CapitalWithdrawal));
 
-        Assert.Equal(XTimeErrorCodes.UserWithdrawalInsufficientBalance, await FailsWithAsync(() => _service.UserCapitalAccountsMovableFunctionAsync(Move(UserCapitalAccountsMovableEnum.Movable, 21M))));
+        Assert.Equal(XTimeErrorCodes.UserWithdrawalInsufficientBalance, await FailsWithAsync(() => _service.UserCapitalAccountsMovableFunctionAsync(Move(UserCapitalAccountsMovableEnum.Movable, 41M))));
         Assert.Equal(XTimeErrorCodes.UserWithdrawalInsufficientBalance, await FailsWithAsync(() => _service.UserCapitalAccountsMovableFunctionAsync(Move(UserCapitalAccountsMovableEnum.Frozen, 81M))));
     }
 }

@@ -10,12 +10,12 @@ public class UserExtendsManager : DomainService
     public Task<UserExtends> CreateAsync(Guid userId) => Task.FromResult(new UserExtends { UserId = userId, CreationTime = DateTime.Now });
 
     /// <summary>
-    /// Adds to the capital; the frozen part of it also counts as not withdrawable.
+    /// Adds to the capital: its frozen part to the frozen balance, the rest to the withdrawable balance.
     /// </summary>
     public Task AddCapitalAsync(UserExtends userExtends, decimal capital, decimal frozenCapital)
     {
-        userExtends.Capital += capital;
-        userExtends.CapitalNonWithdrawal += frozenCapital;
+        userExtends.Balance += capital - frozenCapital;
+        userExtends.BalanceFrozen += frozenCapital;
         return Task.CompletedTask;
     }
 }
