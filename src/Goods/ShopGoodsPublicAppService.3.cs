@@ -262,6 +262,7 @@ public partial class ShopGoodsPublicAppService : ApplicationService, IShopGoodsP
                                     var marketingInfo = newMarketingList
                                         .Where(x => x.Id == item.MarketingId && x.GoodsJoinType == ShopMarketingGoodsJoinType.ShopGoodsPart)
                                         .FirstOrDefault();
+                                    if (marketingInfo == null) continue;
                                     MarketingInfo ef = new MarketingInfo()
                                     {
                                         MarketingId = marketingInfo.Id,
@@ -379,7 +380,7 @@ public partial class ShopGoodsPublicAppService : ApplicationService, IShopGoodsP
                                         // sold / (sold + remaining). For example, 30 sold with 70
                                         // left gives 0.30. It is rounded to two decimals.
                                         itemDto.MarketingInfo.Progress =
-                                            Math.Round((decimal)count1 / (count1 + skuModel.Stock), 2);
+                                            Math.Round((decimal)count1 / Math.Max(count1 + skuModel.Stock, 1), 2);
                                     }
                                     else
                                     {
@@ -387,7 +388,7 @@ public partial class ShopGoodsPublicAppService : ApplicationService, IShopGoodsP
                                         // general stock instead. For example, 5 sold with 15 in
                                         // stock gives 0.25.
                                         itemDto.MarketingInfo.Progress =
-                                            Math.Round((decimal)count1 / (count1 + item.GoodsSku.Stock), 2);
+                                            Math.Round((decimal)count1 / Math.Max(count1 + item.GoodsSku.Stock, 1), 2);
                                     }
 
                                     // These fields are copied only when the SKU is among the
@@ -429,12 +430,12 @@ public partial class ShopGoodsPublicAppService : ApplicationService, IShopGoodsP
                                         // reads the promotion type, goods type and stock from the
                                         // MarketingInfo built for this SKU.
                                         itemDto.MarketingInfo.Progress =
-                                            Math.Round((decimal)count1 / (count1 + marketingInfo.Stock), 2);
+                                            Math.Round((decimal)count1 / Math.Max(count1 + marketingInfo.Stock, 1), 2);
                                     }
                                     else
                                     {
                                         itemDto.MarketingInfo.Progress =
-                                            Math.Round((decimal)count1 / (count1 + item.GoodsSku.Stock), 2);
+                                            Math.Round((decimal)count1 / Math.Max(count1 + item.GoodsSku.Stock, 1), 2);
                                     }
                                 }
                             }

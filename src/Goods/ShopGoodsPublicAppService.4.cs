@@ -45,9 +45,8 @@ public partial class ShopGoodsPublicAppService : ApplicationService, IShopGoodsP
                 x => x.m.DefaultIfEmpty(),
                 (x, marketing) => new { Marketing = marketing, MarketingGoods = x.marketingGoods })
             .Where(x =>
-                (x.Marketing.GoodsJoinType == GoodsJoinType.Specified || 
                 // 按SKU过滤
-                skuIds.Contains(x.MarketingGoods.SkuId)) && 
+                skuIds.Contains(x.MarketingGoods.SkuId) && 
                 x.MarketingGoods.GoodType == GoodType.Normal &&
                 x.Marketing.Status == MarketingStatus.InProgress && // 进行中
                 x.Marketing.StartTime <= DateTime.Now && x.Marketing.EndTime >= DateTime.Now);

@@ -234,7 +234,7 @@ namespace QuaviNia.XTime.Shop.Goods
             var queryableGoodsSkus = await _goodsSkuRepository.GetQueryableAsync();
             // One query loads the SKUs of every goods on the page. They are then picked out in
             // memory per goods instead of being queried once per goods.
-            var allGoodsSkus = queryableGoodsSkus.Where(x => ids.Contains(x.GoodsId)).ToList();
+            var allGoodsSkus = queryableGoodsSkus.AsNoTracking().Where(x => ids.Contains(x.GoodsId)).ToList();
 
             // Inside this block repository queries run as the host, with no current tenant, so
             // ABP's multi-tenant filter matches host-level rows. The SKUs were already loaded
@@ -258,6 +258,7 @@ namespace QuaviNia.XTime.Shop.Goods
                             {
                                 if (input.GoodsSkuIds.Any(x=>x == skuItem.Id))
                                 {
+                                    goodsSkuSingle = new GoodSkuPageResponseDto { Goods = item };
                                     Guid? guidMarketingId1 = null;
                                     if (guidMarketingId != Guid.Empty)
                                     {
@@ -282,6 +283,7 @@ namespace QuaviNia.XTime.Shop.Goods
                             {
                                 if (skuItem.IsDefault)
                                 {
+                                    goodsSkuSingle = new GoodSkuPageResponseDto { Goods = item };
                                     Guid? guidMarketingId1 = null;
                                     if (guidMarketingId != Guid.Empty)
                                     {
