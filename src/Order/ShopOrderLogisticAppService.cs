@@ -171,10 +171,10 @@ namespace QuaviNia.XTime.Shop.Order
                             // tracking number.
                             if (orderModel != null)
                             {
-                                // Only orders waiting for receipt query the courier service live;
-                                // every other status reads the JSON snapshot stored in
-                                // LogisticsInfo, so no outbound call is made for them.
-                                if (orderModel.Status == Enum.OrderStatus.WaitForReceiveGoods)
+                                // Orders waiting for receipt, and parcels with no stored tracking yet,
+                                // query the courier service live; the others read the JSON snapshot
+                                // stored in LogisticsInfo, so no outbound call is made for them.
+                                if (orderModel.Status == Enum.OrderStatus.WaitForReceiveGoods || string.IsNullOrEmpty(item.LogisticsInfo))
                                 {
                                     var mobile = string.Empty;
                                     var orderAddress = orderAddressList.FirstOrDefault(x => x.OrderId == item.OrderId);

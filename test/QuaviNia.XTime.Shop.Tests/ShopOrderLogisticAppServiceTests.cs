@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Http;
 using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Order;
 using QuaviNia.XTime.Shop.Shop;
@@ -22,20 +23,49 @@ public class ShopOrderLogisticAppServiceTests
         _service = fixture.Get<IShopOrderLogisticAppService>();
     }
 
-    [Fact]
-    public async Task A_shipped_parcel_is_tracked_newest_step_first_and_kept_for_later()
+    /// <summary>A buyer (with the phone given) whose order of 2 is placed, paid and shipped by the shop's admin job.</summary>
+    private async Task<(Guid UserId, Guid TotalOrderId)> ShippedAsync(string mobile)
     {
-        var seed = await OrderSeed.CreateAsync(_fixture, OrderStatus.WaitForReceiveGoods, DateTime.MinValue);
-        await _fixture.InsertAsync(new OrderAddresses { OrderId = seed.Order.Id, UserName = "张三", Mobile = "13800000000", SaleStatus = SaleStatus.Normal });
-        await _fixture.InsertAsync(new OrderLogistics { OrderId = seed.Order.Id, LogisticsName = "顺丰速运", LogisticsCode = "SF", LogisticsNo = "SF1000000001" });
-        using var _ = _fixture.SignIn(seed.UserId);
+        var flow = new OrderFlow(_fixture);
+        var buyer = await flow.BuyerAsync(mobile: mobile);
+        var placed = await flow.PlaceAsync(buyer, OrderFlow.Order(buyer, 2));
+        await flow.PayAsync(buyer, placed.TotalOrderId);
+        var courier = new LogisticsCompanies { Name = "顺丰速运", Code = "SF" };
+        await _fixture.InsertAsync(courier);
+        var httpContext = new DefaultHttpContext();
+        httpContext.Request.Headers["SiteCode"] = buyer.Seed.Site;
+        _fixture.Get<IHttpContextAccessor>().HttpContext = httpContext;
+        var orderId = (await _fixture.ListAsync<Orders>(x => x.TotalOrderId == placed.TotalOrderId)).Single().Id;
+        using (_fixture.SignIn(Guid.NewGuid()))
+        {
+            var parcel = new Order.Dto.Admin.OrderLogisticsRequestDto { LogisticsId = courier.Id, LogisticsNo = "SF1000000001" };
+            Assert.True((await _fixture.Get<IShopOrdersAdminAppService>().UpdateOrderStatusAsync(orderId, new Order.Dto.Admin.UpdateOrderStatusRequestDto { OrderStatus = OrderStatus.Finish, OrderLogistics = new() { parcel } })).Result);
+        }
 
-        Assert.False((await _service.GetShopOrderLogistic(new GetLogisticRequestDto { Number = "SF1000000001", Mobile = "1234" })).success);
-        var parcel = (await _service.GetTotalOrderLogisticAsync(seed.TotalOrder.Id)).Single();
+        return (buyer.UserId, placed.TotalOrderId);
+    }
 
-        Assert.Equal(("SF1000000001", "顺丰速运"), (parcel.LogisticsNo, parcel.Logistic.LogisticsCompanyName));
-        Assert.Equal(new[] { "已签收，签收人：本人", "快件到达北京转运中心", "快件已揽收" }, parcel.Logistic.LogisticsTraceInfo.Select(x => x.Desc));
-        Assert.Contains("SF1000000001", (await _fixture.ListAsync<OrderLogistics>(x => x.OrderId == seed.Order.Id)).Single().LogisticsInfo);
+    [Fact]
+    public async Task A_parcel_the_shop_shipped_is_tracked_newest_step_first_and_kept_and_only_for_its_buyer()
+    {
+        var (userId, totalOrderId) = await ShippedAsync("13800000000");
+        var (refusedUserId, refusedTotalOrderId) = await ShippedAsync("13900001234");
+
+        using (_fixture.SignIn(userId))
+        {
+            Assert.False((await _service.GetShopOrderLogistic(new GetLogisticRequestDto { Number = "SF1000000001", Mobile = "1234" })).success);
+            var parcel = (await _service.GetTotalOrderLogisticAsync(totalOrderId)).Single();
+            Assert.Equal(("SF1000000001", "顺丰速运"), (parcel.LogisticsNo, parcel.Logistic.LogisticsCompanyName));
+            Assert.Equal(new[] { "已签收，签收人：本人", "快件到达北京转运中心", "快件已揽收" }, parcel.Logistic.LogisticsTraceInfo.Select(x => x.Desc));
+            Assert.Empty(await _service.GetTotalOrderLogisticAsync(refusedTotalOrderId));
+        }
+
+        var orderId = (await _fixture.ListAsync<Orders>(x => x.TotalOrderId == totalOrderId)).Single().Id;
+        Assert.Contains("SF1000000001", (await _fixture.ListAsync<OrderLogistics>(x => x.OrderId == orderId)).Single().LogisticsInfo);
+        using (_fixture.SignIn(refusedUserId))
+        {
+            Assert.Empty((await _service.GetTotalOrderLogisticAsync(refusedTotalOrderId)).Single().Logistic.LogisticsTraceInfo);
+        }
     }
 
     [Fact]
