@@ -1,4 +1,3 @@
-using Microsoft.AspNetCore.Http;
 using QuaviNia.BaoFu.Payment.Dtos;
 using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Exceptions;
@@ -8,8 +7,6 @@ using QuaviNia.XTime.Shop.Shop;
 using QuaviNia.XTime.Shop.Shop.Dto;
 using QuaviNia.XTime.Shop.Shop.Dto.ShopOrder;
 using QuaviNia.XTime.Shop.User;
-using QuaviNia.XTime.Site.Application;
-using QuaviNia.XTime.Site.User;
 using Volo.Abp;
 
 namespace QuaviNia.XTime.Shop.Tests;
