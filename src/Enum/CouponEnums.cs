@@ -64,4 +64,7 @@ public static class ShopMarketingStatus
     public const QuaviNia.XTime.Enum.Status Open = QuaviNia.XTime.Enum.Status.Display;
 
     public const QuaviNia.XTime.Enum.Status Normal = QuaviNia.XTime.Enum.Status.Display;
+
+    /// <summary>The promotion admin's name of a shown promotion.</summary>
+    public const QuaviNia.XTime.Enum.Status Enable = QuaviNia.XTime.Enum.Status.Display;
 }

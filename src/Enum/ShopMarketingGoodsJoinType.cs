@@ -22,5 +22,13 @@ public enum ShopMarketingGoodsJoinType
 
     Part = ShopGoodsPart,
 
-    Goods = ShopGoodsPart
+    Goods = ShopGoodsPart,
+
+    part = ShopGoodsPart,
+
+    all = ShopGoodsAll,
+
+    活动商品选择 = ShopGoodsPart,
+
+    全部商品参加 = ShopGoodsAll
 }

@@ -62,6 +62,12 @@ public enum ShopMarketingType
     /// <summary>组合套装, a price for a set of goods.</summary>
     PackagePrice = 18,
 
+    /// <summary>积分兑换</summary>
+    RedeemPoints = 19,
+
+    /// <summary>收藏有礼</summary>
+    收藏有礼 = 20,
+
     Group = GroupBy,
 
     GroupBuying = GroupBy,
@@ -75,5 +81,27 @@ public enum ShopMarketingType
 
     Gift = FullGift,
 
-    Discount = LimitedTimeDiscount
+    Discount = LimitedTimeDiscount,
+
+    Limit = LimitedTimePurchase,
+
+    FullAmountGift = FullGift,
+
+    CombinationBuy = PackagePrice,
+
+    SeckillActivity = LimitSecondKill,
+
+    FullAmountReduce = FullDiscount,
+
+    组合折扣 = PackagePrice,
+
+    订单满增 = FullGift,
+
+    订单满减 = FullDiscount,
+
+    限时折扣 = LimitedTimeDiscount,
+
+    团购活动 = GroupBy,
+
+    满优惠活动 = FullTermDiscount
 }

@@ -17,6 +17,10 @@ public interface IShopMarketingAdminAppService : IApplicationService
 
     Task<ShopMarketingCreateUpdateResponseDto> UpdateMarketingFunctionAsync(Guid id, ShopMarketingUpdateDto input);
 
+    Task<ShopMarketingCreateUpdateResponseDto> CreateAsync(ShopMarketingCreateDto input);
+
+    Task<ShopMarketingCreateUpdateResponseDto> UpdateMarketingAsync(Guid id, ShopMarketingUpdateDto input);
+
     Task<ShopMarketingCreateUpdateResponseDto> UpdateMarketingStatusFunctionAsync(Guid id, ShopMarketingStatusUpdateDto input);
 
     Task<GetMarketingDataResponseDto> GetMarketingDataAsync(Guid id);

@@ -33,6 +33,29 @@ public class Marketing : FullAuditedAggregateRoot<Guid>, IMultiTenant
     public string ChannelCode { get; set; }
 
     /// <summary>
+    /// The site and channel of SiteCode and ChannelCode, and the session it runs in (the older admin's model).
+    /// </summary>
+    public Guid SiteId { get; set; }
+
+    public Guid ChannelId { get; set; }
+
+    public Guid? MarketingSessionId { get; set; }
+
+    public string ImgUrl { get; set; }
+
+    /// <summary>
+    /// Minutes an unpaid order of it stays open.
+    /// </summary>
+    public int OrderExpire { get; set; }
+
+    /// <summary>
+    /// Whether order reductions and points may be used with it.
+    /// </summary>
+    public bool UseReduction { get; set; }
+
+    public bool UseRedeemPoints { get; set; }
+
+    /// <summary>
     /// The config template (MarketingConfig) it was made from.
     /// </summary>
     public Guid ConfigId { get; set; }
@@ -54,8 +77,6 @@ public class Marketing : FullAuditedAggregateRoot<Guid>, IMultiTenant
     /// The goods it lists.
     /// </summary>
     public List<MarketingActivityGoods> MarketingActivityGoods { get; set; } = new List<MarketingActivityGoods>();
-
-    public string Name { get; set; }
 
     public string Title { get; set; }
 
@@ -121,4 +142,10 @@ public class Marketing : FullAuditedAggregateRoot<Guid>, IMultiTenant
     /// </summary>
     [NotMapped]
     public DateTime BeginTime { get => StartTime; set => StartTime = value; }
+
+    /// <summary>
+    /// The older name of Title.
+    /// </summary>
+    [NotMapped]
+    public string Name { get => Title; set => Title = value; }
 }

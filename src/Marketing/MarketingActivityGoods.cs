@@ -25,6 +25,28 @@ public class MarketingActivityGoods : FullAuditedAggregateRoot<Guid>
 
     public Guid MarketingId { get; set; }
 
+    /// <summary>
+    /// The promotion's site, channel and session, as the older admin writes them.
+    /// </summary>
+    public Guid SiteId { get; set; }
+
+    public string SiteCode { get; set; }
+
+    public Guid ChannelId { get; set; }
+
+    public string ChannelCode { get; set; }
+
+    public Guid? MarketingSessionId { get; set; }
+
+    /// <summary>
+    /// The amount taken off, the goods' page and its place in the promotion's list.
+    /// </summary>
+    public decimal ReduceMoney { get; set; }
+
+    public string HtmlUrl { get; set; }
+
+    public int Sort { get; set; }
+
     public Marketing Marketing { get; set; }
 
     /// <summary>

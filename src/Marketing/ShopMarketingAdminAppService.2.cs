@@ -144,8 +144,8 @@ namespace QuaviNia.XTime.Shop.Marketing
             var goodsSku = await _repository_goodsSku.GetListAsync(x => x.ShopId == input.ShopId && x.DataStatus != DataStatus.Delete && x.Stock > 0);
             // Each row pairs one campaign of the shop with one in-stock SKU. A SKU therefore
             // appears once for every campaign the shop has.
-            var marketingdataList = await (await _marketingRepository
-                    .GetQueryableAsync())
+            var marketingdataList = (await _marketingRepository
+                    .GetListAsync(x => x.ShopId == input.ShopId))
                     .Join(goodsSku, x => x.ShopId, c => c.ShopId, (x, c) => new
                     {
                         marketing = x,
@@ -158,7 +158,7 @@ namespace QuaviNia.XTime.Shop.Marketing
                         shopGoods = c
                     })
                     .WhereIf(input.Search != null, x => x.shopGoodsSku.Title.Contains(input.Search) || x.shopGoodsSku.Name.Contains(input.Search) || x.shopGoods.Name.Contains(input.Search))
-                    .ToListAsync();
+                    .ToList();
 
             //过滤所属营销
             var InProgressMarketingIds = new List<Guid>();

@@ -645,7 +645,7 @@ public partial class ShopMarketingAdminAppService : ApplicationService,
                         }
                         else
                         {
-                            var listSku = _marketingActivityGoodsRepository.Where(x => x.SkuId != default!).Select(x => new { marketingId=x.MarketingId,x.SkuId}).ToList();
+                            var listSku = _marketingActivityGoodsRepository.Where(x => x.SkuId != default! && x.MarketingId != marketing.Id).Select(x => new { marketingId=x.MarketingId,x.SkuId}).ToList();
                             if(listSku != null && listSku.Count > 0)
                             {
                                 // Throws when a SKU row belongs to a promotion that has not ended
@@ -669,9 +669,7 @@ public partial class ShopMarketingAdminAppService : ApplicationService,
                                 var mj = allSku.Where(x => existMarketingGoodsSKuIds.Contains(x));
                                 if (mj != default && mj.Any())
                                 {
-                                    // The promotion is reached through the first row's Marketing
-                                    // navigation.
-                                    var closeMarketing = item.First().Marketing;
+                                    var closeMarketing = await _marketingRepository.GetAsync(item.Key);
                                     await _marketingManager.UpdateStatusAsync(closeMarketing, Status.Close).ConfigureAwait(false);
                                     await _marketingRepository.UpdateAsync(closeMarketing);
                                 }

@@ -1,5 +1,7 @@
 using QuaviNia.XTime.Enum;
 using QuaviNia.XTime.Shop.Enum;
+using QuaviNia.XTime.Site.Site;
+using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Domain.Services;
 using Volo.Abp.Guids;
 
@@ -13,11 +15,54 @@ public class MarketingManager : DomainService
 {
     private readonly IMarketingActivityGoodsRepository _marketingActivityGoodsRepository;
     private readonly IGuidGenerator _guidGenerator;
+    private readonly ISitesRepository _sitesRepository;
+    private readonly IChannelsRepository _channelsRepository;
 
-    public MarketingManager(IMarketingActivityGoodsRepository marketingActivityGoodsRepository, IGuidGenerator guidGenerator)
+    public MarketingManager(IMarketingActivityGoodsRepository marketingActivityGoodsRepository, IGuidGenerator guidGenerator, ISitesRepository sitesRepository,
+        IChannelsRepository channelsRepository)
     {
         _marketingActivityGoodsRepository = marketingActivityGoodsRepository;
         _guidGenerator = guidGenerator;
+        _sitesRepository = sitesRepository;
+        _channelsRepository = channelsRepository;
+    }
+
+    /// <summary>
+    /// A new promotion of the site and channel (the older admin's form), with its id; config is the form's config JSON,
+    /// jsonConfig the one its type gives, kept when the form sends none.
+    /// </summary>
+    public async Task<Marketing> CreateAsync(string siteCode, string channelCode, Guid? marketingSessionId, string title, string imgUrl, string tag, int orderExpire,
+        ShopMarketingType type, string introduce, string levelIds, DateTime startTime, DateTime endTime, bool useCoupon, bool useReduction, bool useRedeemPoints,
+        ShopMarketingGoodsJoinType goodsJoinType, string jsonConfig, string config, bool isRecommend)
+    {
+        var site = await _sitesRepository.GetAsync(x => x.Code == siteCode);
+        var channel = await _channelsRepository.GetAsync(x => x.Code == channelCode && x.SiteId == site.Id);
+        var marketing = new Marketing(_guidGenerator.Create()) { SiteId = site.Id, SiteCode = siteCode, ChannelId = channel.Id, ChannelCode = channelCode, Type = type };
+        await UpdateAsync(marketing, marketingSessionId, title, imgUrl, tag, orderExpire, introduce, levelIds, startTime, endTime, useCoupon, useReduction, useRedeemPoints,
+            goodsJoinType, jsonConfig, config, isRecommend);
+        return marketing;
+    }
+
+    public Task UpdateAsync(Marketing marketing, Guid? marketingSessionId, string title, string imgUrl, string tag, int orderExpire, string introduce, string levelIds,
+        DateTime startTime, DateTime endTime, bool useCoupon, bool useReduction, bool useRedeemPoints, ShopMarketingGoodsJoinType goodsJoinType, string jsonConfig,
+        string config, bool isRecommend)
+    {
+        marketing.MarketingSessionId = marketingSessionId;
+        marketing.Title = title;
+        marketing.ImgUrl = imgUrl;
+        marketing.Tag = tag;
+        marketing.OrderExpire = orderExpire;
+        marketing.Introduce = introduce;
+        marketing.LevelIds = levelIds;
+        marketing.StartTime = startTime;
+        marketing.EndTime = endTime;
+        marketing.UseCoupon = useCoupon;
+        marketing.UseReduction = useReduction;
+        marketing.UseRedeemPoints = useRedeemPoints;
+        marketing.GoodsJoinType = goodsJoinType;
+        marketing.Config = string.IsNullOrEmpty(config) ? jsonConfig : config;
+        marketing.IsRecommend = isRecommend;
+        return Task.CompletedTask;
     }
 
     /// <summary>

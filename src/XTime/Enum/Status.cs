@@ -15,6 +15,9 @@ public enum Status
     /// <summary>Done (a group solitaire whose sale is over and released).</summary>
     Completed = 3,
 
+    /// <summary>A deleted promotion (the older admin's name).</summary>
+    DELETED = 4,
+
     Available = Display,
 
     Normal = Display,
@@ -25,6 +28,8 @@ public enum Status
     Disabled = Close,
 
     Enabled = Display,
+
+    ENABLE = Display,
 
     Default = Display,
 

@@ -61,6 +61,66 @@ public class ShopMarketingCreateDto
     public string Config { get; set; }
 
     public List<(ShopMarketingGoodType goodType, Guid putGoodId, Guid skuId, int goodsLimitNum)> MarketingGoodsSku { get; set; }
+
+    /// <summary>
+    /// The older admin's form (CreateAsync, UpdateMarketingAsync): the site and channel, the member levels it is for,
+    /// the SKUs at their promotion terms (GoodsList) and a full-reduction's qualifying SKUs (ReachStanderGoodsList).
+    /// </summary>
+    public string SiteCode { get; set; }
+
+    public string ChannelCode { get; set; }
+
+    public Guid? marketingSessionId { get; set; }
+
+    public string ImgUrl { get; set; }
+
+    public string Tag { get; set; }
+
+    public int OrderExpire { get; set; }
+
+    public string Introduce { get; set; }
+
+    public List<Guid> LevelIds { get; set; } = new List<Guid>();
+
+    public bool UseCoupon { get; set; }
+
+    public bool UseReduction { get; set; }
+
+    public bool UseRedeemPoints { get; set; }
+
+    public bool IsRecommend { get; set; }
+
+    public List<ShopMarketingActivityGoodsDto> GoodsList { get; set; }
+
+    public List<ShopMarketingActivityGoodsDto> ReachStanderGoodsList { get; set; }
+}
+
+/// <summary>
+/// A SKU of a promotion at its terms: present price or discount (DiscountType, ShopMarketingDiscountType), stock.
+/// </summary>
+public class ShopMarketingActivityGoodsDto
+{
+    public Guid GoodsId { get; set; }
+
+    public Guid SkuId { get; set; }
+
+    public ShopMarketingGoodType GoodType { get; set; }
+
+    public int DiscountType { get; set; }
+
+    public decimal Discount { get; set; }
+
+    public decimal ReduceMoney { get; set; }
+
+    public decimal PresentPrice { get; set; }
+
+    public int Stock { get; set; }
+
+    public string HtmlUrl { get; set; }
+
+    public int Sort { get; set; }
+
+    public int DiscountLevel { get; set; }
 }
 
 /// <summary>
