@@ -1,7 +1,9 @@
+using QuaviNia.XTime.Enum;
 using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Goods;
 using QuaviNia.XTime.Shop.Goods.Admin.Dto;
 using QuaviNia.XTime.Shop.Marketing;
+using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
 using QuaviNia.XTime.Shop.Shop.Dto;
 using QuaviNia.XTime.Site.Enum;
 using QuaviNia.XTime.Site.Site;
@@ -78,24 +80,21 @@ public sealed class GoodsSeed
         return await _fixture.Get<IShopGoodsAdminAppService>().CreateGoodsAsync(request);
     }
 
-    /// <summary>A promotion running now (or in the window given) that lists the SKUs.</summary>
+    /// <summary>A promotion made and shown by the admin's jobs, running now (or in the window given, shown only if now is in it), listing the SKUs at 9.</summary>
     public async Task<Marketing.Marketing> PromotionAsync(ShopMarketingType type, ShopMarketingGoodsJoinType joinType, DateTime? start, DateTime? end, params (Guid GoodsId, Guid SkuId, int Stock)[] skus)
     {
-        var marketing = new Marketing.Marketing
+        using var _ = _fixture.SignIn(Guid.NewGuid());
+        var admin = _fixture.Get<IShopMarketingAdminAppService>();
+        var title = "活动" + Guid.NewGuid().ToString("N")[..8];
+        Assert.True((await admin.CreateAsync(new ShopMarketingCreateDto
         {
-            Name = "活动", Title = "活动标题", Tag = "抢", Type = type, Status = MarketingStatus.Enabled, GoodsJoinType = joinType,
-            StartTime = start ?? DateTime.Now.AddDays(-1), EndTime = end ?? DateTime.Now.AddDays(1), Config = "{}", LevelIds = ""
-        };
-        await _fixture.InsertAsync(marketing);
-        foreach (var (goodsId, skuId, stock) in skus)
-        {
-            await _fixture.InsertAsync(new MarketingActivityGoods
-            {
-                MarketingId = marketing.Id, GoodsId = goodsId, SkuId = skuId, GoodType = ShopMarketingGoodType.Normal, Type = ShopMarketingType.LimitedTimeDiscount,
-                PresentPrice = 9M, Stock = stock, Status = MarketingStatus.Enabled
-            });
-        }
-
+            SiteCode = Site, ChannelCode = Channel, Title = title, Tag = "抢", Type = type, GoodsJoinType = joinType,
+            StartTime = start ?? DateTime.Now.AddDays(-1), EndTime = end ?? DateTime.Now.AddDays(1), Config = "{}",
+            GoodsList = skus.Select(x => new ShopMarketingActivityGoodsDto { GoodsId = x.GoodsId, SkuId = x.SkuId, GoodType = ShopMarketingGoodType.Normal, PresentPrice = 9M, Stock = x.Stock }).ToList()
+        })).Result);
+        var marketing = (await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == title)).Single();
+        var shown = await admin.UpdateMarketingStatusFunctionAsync(marketing.Id, new ShopMarketingStatusUpdateDto { Status = Status.Display });
+        Assert.Equal(marketing.StartTime <= DateTime.Now && marketing.EndTime >= DateTime.Now, shown.Result);
         return marketing;
     }
 }

@@ -96,7 +96,7 @@ public class ShopGoodsPublicAppServiceTests
         {
             Assert.Equal(("苹果", "<p>好吃</p>", "金卡"), (dto.Name, dto.Info.Content, dto.EquityCardPrice.Single().Name));
             Assert.Equal(new[] { "2kg", "1kg" }, dto.SKUList.Select(x => x.Name));
-            Assert.Equal(promotion.Id, Assert.Single(dto.MarketingInfo).MarketingId);
+            Assert.Equal((promotion.Id, promotion.Title), (Assert.Single(dto.MarketingInfo).MarketingId, dto.MarketingInfo[0].MarketingName));
         }
         Assert.Null((await _service.GetAsync(Guid.NewGuid(), new ShopGoodsDetailRequestDto())).Name);
         await Assert.ThrowsAsync<EntityNotFoundException>(() => _service.GetAsync(goods.GoodsId, new ShopGoodsDetailRequestDto { MarketingId = Guid.NewGuid() }));
@@ -138,7 +138,7 @@ public class ShopGoodsPublicAppServiceTests
     public async Task Activity_lookups_by_sku_by_promotion_row_and_by_goods_only_while_running()
     {
         var (seed, goods, sku1, sku2) = await GoodsAsync();
-        var running = await seed.PromotionAsync(ShopMarketingType.FlashSale, ShopMarketingGoodsJoinType.ShopGoodsPart, null, null, (goods.GoodsId, sku1, 70));
+        var running = await seed.PromotionAsync(ShopMarketingType.LimitedTimeDiscount, ShopMarketingGoodsJoinType.ShopGoodsPart, null, null, (goods.GoodsId, sku1, 70));
         await seed.PromotionAsync(ShopMarketingType.FlashSale, ShopMarketingGoodsJoinType.ShopGoodsPart, DateTime.Now.AddDays(-3), DateTime.Now.AddDays(-2), (goods.GoodsId, sku2, 70));
         var row = (await _fixture.ListAsync<Marketing.MarketingActivityGoods>(x => x.MarketingId == running.Id)).Single();
 

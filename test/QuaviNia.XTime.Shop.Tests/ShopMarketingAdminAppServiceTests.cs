@@ -96,6 +96,56 @@ public class ShopMarketingAdminAppServiceTests
         await _service.UpdateMarketingStatusFunctionAsync(running, new ShopMarketingStatusUpdateDto { Status = Status.Close });
     }
 
+    /// <summary>The older admin's form of a seckill of the SKU at 7, stock 5, for the seed's site and channel.</summary>
+    private static ShopMarketingUpdateDto Seckill(GoodsSeed seed, GoodsSKU sku, DateTime start, DateTime end) => new()
+    {
+        SiteCode = seed.Site, ChannelCode = seed.Channel, Title = "秒杀-" + Guid.NewGuid(), Type = ShopMarketingType.SeckillActivity, GoodsJoinType = ShopMarketingGoodsJoinType.part,
+        StartTime = start, EndTime = end, Config = "{}",
+        GoodsList = new() { new ShopMarketingActivityGoodsDto { GoodsId = sku.GoodsId, SkuId = sku.Id, GoodType = ShopMarketingGoodType.Normal, PresentPrice = 7M, Stock = 5 } }
+    };
+
+    [Fact]
+    public async Task Create_for_a_site_channel_writes_the_sku_terms_and_refuses_a_sku_of_a_running_promotion()
+    {
+        var seed = await GoodsSeed.CreateAsync(_fixture);
+        var goods = await seed.CreateAsync(seed.Request("苹果", GoodsSeed.Sku("1kg", 10M, 10)));
+        var sku = (await _fixture.ListAsync<GoodsSKU>(x => x.GoodsId == goods.GoodsId)).Single();
+        var request = Seckill(seed, sku, DateTime.Now.AddHours(-1), DateTime.Now.AddHours(2));
+        using var _ = _fixture.SignIn(Guid.NewGuid());
+
+        Assert.True((await _service.CreateAsync(request)).Result);
+
+        var marketing = (await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == request.Title)).Single();
+        Assert.Equal((seed.Site, seed.ChannelId, ShopMarketingType.Seckill, Status.Pending), (marketing.SiteCode, marketing.ChannelId, marketing.Type, marketing.Status));
+        var row = Assert.Single(await _fixture.ListAsync<MarketingActivityGoods>(x => x.MarketingId == marketing.Id));
+        Assert.Equal((sku.Id, ShopMarketingType.Seckill, 7M, 5, true), (row.SkuId, row.Type, row.PresentPrice, row.Stock, row.IsDefault));
+        Assert.True((await _service.UpdateMarketingStatusFunctionAsync(marketing.Id, new ShopMarketingStatusUpdateDto { Status = Status.Display })).Result);
+        Assert.False((await _service.CreateAsync(Seckill(seed, sku, DateTime.Now, DateTime.Now.AddHours(1)))).Result);
+        Assert.False((await _service.UpdateMarketingAsync(marketing.Id, Seckill(seed, sku, request.StartTime, request.EndTime))).Result);
+        request.SiteCode = "nope";
+        Assert.False((await _service.CreateAsync(request)).Result);
+        await _service.UpdateMarketingStatusFunctionAsync(marketing.Id, new ShopMarketingStatusUpdateDto { Status = Status.Close });
+    }
+
+    [Fact]
+    public async Task Update_of_a_promotion_not_running_replaces_its_sku_terms()
+    {
+        var seed = await GoodsSeed.CreateAsync(_fixture);
+        var goods = await seed.CreateAsync(seed.Request("苹果", GoodsSeed.Sku("1kg", 10M, 10)));
+        var sku = (await _fixture.ListAsync<GoodsSKU>(x => x.GoodsId == goods.GoodsId)).Single();
+        var request = Seckill(seed, sku, DateTime.Now.AddDays(500), DateTime.Now.AddDays(501));
+        using var _ = _fixture.SignIn(Guid.NewGuid());
+        await _service.CreateAsync(request);
+        var id = (await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == request.Title)).Single().Id;
+        (request.GoodsList[0].PresentPrice, request.GoodsList[0].Stock) = (6M, 3);
+
+        Assert.True((await _service.UpdateMarketingAsync(id, request)).Result);
+
+        var row = Assert.Single(await _fixture.ListAsync<MarketingActivityGoods>(x => x.MarketingId == id));
+        Assert.Equal((6M, 3), (row.PresentPrice, row.Stock));
+        Assert.False((await _service.UpdateMarketingAsync(Guid.NewGuid(), request)).Result);
+    }
+
     [Fact]
     public async Task Promotion_stats_count_paid_orders_only()
     {

@@ -1,14 +1,15 @@
 using QuaviNia.XTime.Enum;
 using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Marketing;
+using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
 using QuaviNia.XTime.Shop.Marketing.Dto.Public;
 using QuaviNia.XTime.Shop.User;
 
 namespace QuaviNia.XTime.Shop.Tests;
 
 /// <summary>
-/// The shopper's promotions and group buys. The list reads a site channel's promotions (SiteCode, ChannelCode), which no
-/// admin job writes, so they are seeded; they list their goods, since a promotion of all goods would meet every other test.
+/// The shopper's promotions and group buys. The list reads a site channel's promotions (SiteCode, ChannelCode), made by the
+/// admin's jobs; they list their goods, since a promotion of all goods would meet every other test.
 /// </summary>
 [Collection(nameof(ShopCollection))]
 public class ShopMarketingPublicAppServiceTests
@@ -26,17 +27,35 @@ public class ShopMarketingPublicAppServiceTests
     public async Task Promotions_running_and_to_come_with_their_member_levels()
     {
         var seed = await GoodsSeed.CreateAsync(_fixture);
-        var goods = await seed.CreateAsync(seed.Request("苹果", GoodsSeed.Sku("1kg", 10M, 5)));
+        var goods = await seed.CreateAsync(seed.Request("苹果", GoodsSeed.Sku("1kg", 10M, 5), GoodsSeed.Sku("2kg", 20M, 5), GoodsSeed.Sku("3kg", 30M, 5)));
         var level = new UserLevels { Name = "金牌", Type = ShopUserLevelType.Level2, Status = Status.Display };
         await _fixture.InsertAsync(level);
-        Marketing.Marketing Promotion(string title, int startDays, int endDays, Status status) => new()
+        using var signIn = _fixture.SignIn(Guid.NewGuid());
+        var admin = _fixture.Get<IShopMarketingAdminAppService>();
+        var display = new ShopMarketingStatusUpdateDto { Status = Status.Display };
+        async Task<Guid> Promotion(string title, int startDays, int endDays, int sku)
         {
-            SiteCode = seed.Site, ChannelCode = seed.Channel, Title = title, Type = ShopMarketingType.Seckill, Status = status, GoodsJoinType = ShopMarketingGoodsJoinType.Goods,
-            StartTime = DateTime.Now.AddDays(startDays), EndTime = DateTime.Now.AddDays(endDays), LevelIds = level.Id.ToString(), UseCoupon = true
-        };
-        var promotions = new[] { Promotion("进行中", -1, 1, Status.Display), Promotion("预告", 2, 3, Status.Display), Promotion("已结束", -3, -2, Status.Display), Promotion("关闭", -1, 1, Status.Close), Promotion("无商品", -1, 1, Status.Display) };
-        await _fixture.InsertAsync(promotions);
-        await _fixture.InsertAsync(promotions.Take(4).Select(x => new MarketingActivityGoods { MarketingId = x.Id, GoodsId = goods.GoodsId, SkuId = goods.SkuInfoDtos[0].SkuId, GoodType = ShopMarketingGoodType.Sku }).ToArray());
+            await admin.CreateAsync(new ShopMarketingCreateDto
+            {
+                SiteCode = seed.Site, ChannelCode = seed.Channel, Title = title, Type = ShopMarketingType.SeckillActivity, GoodsJoinType = ShopMarketingGoodsJoinType.part,
+                StartTime = DateTime.Now.AddDays(startDays), EndTime = DateTime.Now.AddDays(endDays), LevelIds = new() { level.Id }, UseCoupon = true, Config = "{}",
+                GoodsList = new() { new ShopMarketingActivityGoodsDto { GoodsId = goods.GoodsId, SkuId = goods.SkuInfoDtos[sku].SkuId, GoodType = ShopMarketingGoodType.Normal, PresentPrice = 5M, Stock = 5 } }
+            });
+            return (await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == title && x.SiteCode == seed.Site)).Single().Id;
+        }
+        // The admin shows a promotion to come, or one without goods, by updating it with the status Display.
+        async Task ShowByUpdate(Guid id, string title, int startDays, int endDays, int? sku) => Assert.True((await admin.UpdateMarketingFunctionAsync(id, new ShopMarketingUpdateDto
+        {
+            Title = title, Type = ShopMarketingType.Seckill, GoodsJoinType = ShopMarketingGoodsJoinType.Part, Config = "{}", Status = Status.Display,
+            StartTime = DateTime.Now.AddDays(startDays), EndTime = DateTime.Now.AddDays(endDays),
+            MarketingGoodsSku = sku == null ? null : new() { (ShopMarketingGoodType.Sku, goods.GoodsId, goods.SkuInfoDtos[sku.Value].SkuId, 0) }
+        })).Result);
+        await admin.UpdateMarketingStatusFunctionAsync(await Promotion("进行中", -1, 1, 0), display);
+        await ShowByUpdate(await Promotion("预告", 2, 3, 1), "预告", 2, 3, 1);
+        var closed = await Promotion("关闭", -1, 1, 2);
+        await admin.UpdateMarketingStatusFunctionAsync(closed, display);
+        await admin.UpdateMarketingStatusFunctionAsync(closed, new ShopMarketingStatusUpdateDto { Status = Status.Close });
+        await ShowByUpdate(await Promotion("无商品", 5, 6, 2), "无商品", 5, 6, null);
         var request = new GetShopMarketingListRequestDto { SiteCode = seed.Site, ChannelCode = seed.Channel };
 
         var list = await _service.GetShopMarketingListAsync(request);

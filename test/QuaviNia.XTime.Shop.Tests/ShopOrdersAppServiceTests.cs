@@ -3,6 +3,7 @@ using QuaviNia.BaoFu.Payment.Dtos;
 using QuaviNia.XTime.Shop.Enum;
 using QuaviNia.XTime.Shop.Exceptions;
 using QuaviNia.XTime.Shop.Marketing;
+using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
 using QuaviNia.XTime.Shop.Order;
 using QuaviNia.XTime.Shop.Shop;
 using QuaviNia.XTime.Shop.Shop.Dto;
@@ -51,6 +52,22 @@ public class ShopOrdersAppServiceTests
             UserAddressesId = buyer.AddressId, UserCouponId = userCouponId
         }
     };
+
+    /// <summary>A promotion of the buyer's site made and shown by the admin's jobs, running now, for coupons too; its id.</summary>
+    private async Task<Guid> PromotionAsync(Buyer buyer, ShopMarketingType type, ShopMarketingActivityGoodsDto goods)
+    {
+        using var _ = _fixture.SignIn(Guid.NewGuid());
+        var admin = _fixture.Get<IShopMarketingAdminAppService>();
+        var title = "活动" + Guid.NewGuid().ToString("N")[..8];
+        Assert.True((await admin.CreateAsync(new ShopMarketingCreateDto
+        {
+            SiteCode = buyer.Seed.Site, ChannelCode = buyer.Seed.Channel, Title = title, Type = type, GoodsJoinType = ShopMarketingGoodsJoinType.part,
+            StartTime = DateTime.Now.AddDays(-1), EndTime = DateTime.Now.AddDays(1), Config = "{\"IsPurChase\":false}", UseCoupon = true, GoodsList = new() { goods }
+        })).Result);
+        var id = (await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == title)).Single().Id;
+        Assert.True((await admin.UpdateMarketingStatusFunctionAsync(id, new ShopMarketingStatusUpdateDto { Status = QuaviNia.XTime.Enum.Status.Display })).Result);
+        return id;
+    }
 
     /// <summary>Places the order as the buyer, with the given header sign or a fresh one.</summary>
     private async Task<CreateShopOrderResponseDto> PlaceAsync(Buyer buyer, CreateShopOrderRequestDto input, string sign = null)
@@ -112,16 +129,9 @@ public class ShopOrdersAppServiceTests
     public async Task A_running_promotion_prices_its_lines_and_a_coupon_comes_off_the_rest()
     {
         var buyer = await BuyerAsync();
-        var promotion = new Marketing.Marketing
+        var promotion = await PromotionAsync(buyer, ShopMarketingType.Discount, new ShopMarketingActivityGoodsDto
         {
-            Name = "限时折扣", Title = "8折", Type = ShopMarketingType.LimitedTimeDiscount, Status = MarketingStatus.Enabled, GoodsJoinType = ShopMarketingGoodsJoinType.Part,
-            StartTime = DateTime.Now.AddDays(-1), EndTime = DateTime.Now.AddDays(1), Config = "{\"IsPurChase\":false}", LevelIds = "", UseCoupon = true
-        };
-        await _fixture.InsertAsync(promotion);
-        await _fixture.InsertAsync(new MarketingActivityGoods
-        {
-            MarketingId = promotion.Id, GoodsId = buyer.GoodsId, SkuId = buyer.SkuId, GoodType = ShopMarketingGoodType.Normal, Type = ShopMarketingType.LimitedTimeDiscount,
-            DiscountType = ShopMarketingDiscountType.Discount, Discount = 8M, Stock = 10, Status = MarketingStatus.Enabled
+            GoodsId = buyer.GoodsId, SkuId = buyer.SkuId, GoodType = ShopMarketingGoodType.Normal, DiscountType = ShopMarketingDiscountType.Discount, Discount = 8M, Stock = 10
         });
         var coupon = new UserCoupons
         {
@@ -134,9 +144,19 @@ public class ShopOrdersAppServiceTests
 
         Assert.Equal(13M, placed.TotalPayMoney);
         var line = (await _fixture.ListAsync<OrderGoods>(x => x.SKUId == buyer.SkuId)).Single();
-        Assert.Equal((16M, 4M, (Guid?)promotion.Id), (line.ActualPrice, line.PromotionMoney, line.MarketingId));
-        Assert.Single(await _fixture.ListAsync<MarketingActivityOrders>(x => x.TotalOrderId == placed.TotalOrderId && x.MarketingId == promotion.Id));
+        Assert.Equal((16M, 4M, (Guid?)promotion), (line.ActualPrice, line.PromotionMoney, line.MarketingId));
+        Assert.Single(await _fixture.ListAsync<MarketingActivityOrders>(x => x.TotalOrderId == placed.TotalOrderId && x.MarketingId == promotion));
         Assert.True((await _fixture.ListAsync<UserCoupons>(x => x.Id == coupon.Id)).Single().IsUsed);
+    }
+
+    [Fact]
+    public async Task A_seckill_sells_at_its_price_and_no_more_than_its_stock()
+    {
+        var buyer = await BuyerAsync();
+        await PromotionAsync(buyer, ShopMarketingType.SeckillActivity, new ShopMarketingActivityGoodsDto { GoodsId = buyer.GoodsId, SkuId = buyer.SkuId, GoodType = ShopMarketingGoodType.Normal, PresentPrice = 7M, Stock = 2 });
+
+        Assert.Equal(Guid.Empty, (await PlaceAsync(buyer, Order(buyer, 3))).TotalOrderId);
+        Assert.Equal(14M, (await PlaceAsync(buyer, Order(buyer, 2))).TotalPayMoney);
     }
 
     [Fact]
