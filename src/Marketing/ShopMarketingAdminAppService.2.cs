@@ -139,13 +139,13 @@ namespace QuaviNia.XTime.Shop.Marketing
                 levelIdList = input.DiscountLevelId != null ? arr_id.Select(o => System.Guid.Parse(o)).ToList() : new List<Guid>();
             }
             //商品
-            var goods = await _repository_shopGoods.GetListAsync(x => x.ShopId == input.ShopId && x.DataStatus != DataStatus.Delete && x.IsOutOfStock == false && x.Name.Trim().Contains(input.Search));
+            var goods = (await _repository_shopGoods.GetQueryableAsync()).Where(x => x.ShopId == input.ShopId && x.DataStatus != DataStatus.Delete && x.IsOutOfStock == false && x.Name.Trim().Contains(input.Search));
             //商品Skus
-            var goodsSku = await _repository_goodsSku.GetListAsync(x => x.ShopId == input.ShopId && x.DataStatus != DataStatus.Delete && x.Stock > 0);
+            var goodsSku = (await _repository_goodsSku.GetQueryableAsync()).Where(x => x.ShopId == input.ShopId && x.DataStatus != DataStatus.Delete && x.Stock > 0);
             // Each row pairs one campaign of the shop with one in-stock SKU. A SKU therefore
             // appears once for every campaign the shop has.
-            var marketingdataList = (await _marketingRepository
-                    .GetListAsync(x => x.ShopId == input.ShopId))
+            var marketingdataList = await (await _marketingRepository
+                    .GetQueryableAsync())
                     .Join(goodsSku, x => x.ShopId, c => c.ShopId, (x, c) => new
                     {
                         marketing = x,
@@ -158,7 +158,7 @@ namespace QuaviNia.XTime.Shop.Marketing
                         shopGoods = c
                     })
                     .WhereIf(input.Search != null, x => x.shopGoodsSku.Title.Contains(input.Search) || x.shopGoodsSku.Name.Contains(input.Search) || x.shopGoods.Name.Contains(input.Search))
-                    .ToList();
+                    .ToListAsync();
 
             //过滤所属营销
             var InProgressMarketingIds = new List<Guid>();

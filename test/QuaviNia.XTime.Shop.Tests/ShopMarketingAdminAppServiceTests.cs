@@ -179,4 +179,20 @@ public class ShopMarketingAdminAppServiceTests
         Assert.Equal((title + "2", "{\"a\":1}"), (detail.Title, detail.Config));
         Assert.Null((await _service.GetMarketingConfigDetailFunctionAsync(Guid.NewGuid())).Title);
     }
+
+    [Fact]
+    public async Task The_sku_picker_lists_the_searched_skus_in_no_running_promotion()
+    {
+        var seed = await GoodsSeed.CreateAsync(_fixture);
+        var name = "梨-" + seed.Site;
+        var goods = await seed.CreateAsync(seed.Request(name, GoodsSeed.Sku("1kg", 10M, 10), GoodsSeed.Sku("2kg", 20M, 5)));
+        var skus = await _fixture.ListAsync<GoodsSKU>(x => x.GoodsId == goods.GoodsId);
+        using var _ = _fixture.SignIn(Guid.NewGuid());
+        Assert.True((await _service.AddMarketingFunctionAsync(Promotion("秒杀-" + seed.Site, DateTime.Now.AddHours(-1), DateTime.Now.AddDays(1), (goods.GoodsId, skus.Single(x => x.Name == "1kg").Id, 2)))).Result);
+
+        var page = await _service.MarketingGoodsAsync(new MarketingGoodsPageRequestDto { Type = ShopMarketingType.LimitedTimeDiscount, Search = name });
+
+        Assert.NotEmpty(page.Items);
+        Assert.All(page.Items, x => Assert.Equal((skus.Single(x => x.Name == "2kg").Id, name), (x.SkuId, x.GoodsInfo.Name)));
+    }
 }
