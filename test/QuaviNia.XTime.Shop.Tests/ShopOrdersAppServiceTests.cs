@@ -39,20 +39,8 @@ public class ShopOrdersAppServiceTests
     private Task PayAsync(Buyer buyer, Guid totalOrderId) => _flow.PayAsync(buyer, totalOrderId);
 
     /// <summary>A promotion of the buyer's site made and shown by the admin's jobs, running now, for coupons too; its id.</summary>
-    private async Task<Guid> PromotionAsync(Buyer buyer, ShopMarketingType type, ShopMarketingActivityGoodsDto goods)
-    {
-        using var _ = _fixture.SignIn(Guid.NewGuid());
-        var admin = _fixture.Get<IShopMarketingAdminAppService>();
-        var title = "活动" + Guid.NewGuid().ToString("N")[..8];
-        Assert.True((await admin.CreateAsync(new ShopMarketingCreateDto
-        {
-            SiteCode = buyer.Seed.Site, ChannelCode = buyer.Seed.Channel, Title = title, Type = type, GoodsJoinType = ShopMarketingGoodsJoinType.part,
-            StartTime = DateTime.Now.AddDays(-1), EndTime = DateTime.Now.AddDays(1), Config = "{\"IsPurChase\":false}", UseCoupon = true, GoodsList = new() { goods }
-        })).Result);
-        var id = (await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == title)).Single().Id;
-        Assert.True((await admin.UpdateMarketingStatusFunctionAsync(id, new ShopMarketingStatusUpdateDto { Status = QuaviNia.XTime.Enum.Status.Display })).Result);
-        return id;
-    }
+    private async Task<Guid> PromotionAsync(Buyer buyer, ShopMarketingType type, ShopMarketingActivityGoodsDto goods) =>
+        (await buyer.Seed.PromotionAsync(type, ShopMarketingGoodsJoinType.part, null, null, true, goods)).Id;
 
     [Fact]
     public async Task An_order_is_placed_once_with_the_sign_and_takes_the_stock()
