@@ -271,7 +271,13 @@ namespace QuaviNia.XTime.Shop.Marketing
             try
             {
                 var exchangeData = await SelectFunctionAdminAsync(id);
-
+                if (exchangeData == null || exchangeData.Id == Guid.Empty)
+                {
+                    return response;
+                }
+                await _exchangeRepository.DeleteAsync(id);
+                await _equityCardExchangeCache.RemoveAsync($"Equity_Cards_Exchange_{id}");
+                response = new EquityCardExchangeCreateUpdateResponseDto { Result = true };
                 return response;
             }
             catch (Exception e)

@@ -205,6 +205,9 @@ public class EquityCardAppServiceTests
         Assert.Equal("13900000008", page.Items.Single().Mobile);
         Assert.Empty((await exchanges.GetEquityCardExchangePageFunctionAsync(new EquityCardExchangePageRequestDto { SiteCode = "nosite", PageIndex = 1, PageSize = 10 })).Items);
         Assert.IsType<JsonResult>(await exchanges.EquityCardExchangeExportFunctionAsync(new EquityCardExchangeExportRequestDto { SiteCode = site }));
+        Assert.True((await exchanges.DeleteEquityCardExchangeFunctionAsync(id)).Result);
+        Assert.False((await exchanges.DeleteEquityCardExchangeFunctionAsync(id)).Result);
+        Assert.Empty(await _fixture.ListAsync<EquityCardExchange>(x => x.SiteCode == site));
     }
 
     [Fact]
