@@ -5,6 +5,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Payments.Transfer;
 using QuaviNia.XTime.Shop.EntityFrameworkCore;
+using QuaviNia.XTime.Shop.Shop;
 using RedLockNet;
 using RedLockNet.SERedis;
 using RedLockNet.SERedis.Configuration;
@@ -17,7 +18,7 @@ namespace QuaviNia.XTime.Shop.Example;
 
 /// <summary>
 /// The host's part: the shop with its database, Redis as the distributed cache and for RedLock locks, the
-/// request's HttpContext, the payment transfer stand-in, and interception of service calls; the schema is made from the model at start.
+/// request's HttpContext, the payment transfer and user platform points stand-ins, and interception of service calls; the schema is made from the model at start.
 /// </summary>
 [DependsOn(
     typeof(ShopApplicationModule),
@@ -36,6 +37,7 @@ public class ShopExampleModule : AbpModule
         context.Services.AddSingleton<IDistributedLockFactory>(_ => RedLockFactory.Create(new List<RedLockMultiplexer> { ConnectionMultiplexer.Connect(configuration["Redis:Configuration"]) }));
         context.Services.AddSingleton<IDistributedLockProvider>(_ => new RedisDistributedSynchronizationProvider(ConnectionMultiplexer.Connect(configuration["Redis:Configuration"]).GetDatabase()));
         context.Services.AddSingleton<ITransferClient, StandInTransferClient>();
+        context.Services.AddSingleton<IExtensionIntegralDetailsService, StandInExtensionIntegralDetailsService>();
     }
 
     public override void OnApplicationInitialization(ApplicationInitializationContext context)

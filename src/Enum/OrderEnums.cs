@@ -198,15 +198,6 @@ public enum IsReview
 }
 
 /// <summary>
-/// Where a points record comes from.
-/// </summary>
-public enum IntegralDetailsSource
-{
-    /// <summary>Points spent on an exchange in the points mall.</summary>
-    PointsExchangeGoods = 1
-}
-
-/// <summary>
 /// Whether an order's address is the delivery address or one an after-sale case sends to.
 /// </summary>
 public enum SaleStatus

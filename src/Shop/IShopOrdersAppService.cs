@@ -70,11 +70,3 @@ public interface IPingTuanActivityAppService : IApplicationService
 {
     Task CheckPingTuanActivityStockStatusAsync(List<OrderPingTuanActivityStockOutInput> input);
 }
-
-/// <summary>
-/// The points records of the user platform: a user's records of a source for an order.
-/// </summary>
-public interface IExtensionIntegralDetailsService : IApplicationService
-{
-    Task<GetExtensionIntegralDetailsRecordCodeListResponseDto> GetExtensionIntegralDetailsRecordCodeAsync(GetExtensionIntegralDetailsRecordCodeListRequestDto input);
-}

@@ -4,6 +4,7 @@ using QuaviNia.XTime.Shop.Exceptions;
 using QuaviNia.XTime.Shop.Marketing;
 using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
 using QuaviNia.XTime.Shop.Order;
+using QuaviNia.XTime.Shop.Service;
 using QuaviNia.XTime.Shop.Shop;
 using QuaviNia.XTime.Shop.Shop.Dto;
 using QuaviNia.XTime.Shop.Shop.Dto.ShopOrder;
@@ -228,5 +229,34 @@ public class ShopOrdersAppServiceTests
         var record = (await _fixture.ListAsync<OrderUserPayBehaviorRecord>(x => x.BusinessNo == placed.TotalNo)).Single();
         await _service.OrderPayCallbackBaoFuFunctionAsync(new ShopOrderPayBfCallBackRequestDto { OutTradeNo = record.OutTradeNumber, TxnState = "SUCCESS", TradeNo = "BF-2", SuccAmt = "2000" });
         Assert.Single(await _fixture.ListAsync<LinkedMall.LinkedMallProcureGoods>(x => x.TotalOrderId == placed.TotalOrderId));
+    }
+
+    [Fact]
+    public async Task A_points_mall_order_with_the_buyers_points_record_is_paid_and_takes_the_activity_goods()
+    {
+        var buyer = await BuyerAsync();
+        using (_fixture.SignIn(Guid.NewGuid()))
+        {
+            Assert.True((await _fixture.Get<IShopPointsMallActivityAdminAppService>().CreateShopPointsMallActivityAsync(ShopPointsMallAppServiceTests.Activity(buyer.Seed.Site, "春", DateTime.Now.AddHours(-1), buyer.SkuId, 100))).Result);
+        }
+
+        // What the user platform makes on an exchange: the total order and its order awaiting payment, the activity order.
+        var goods = (await _fixture.ListAsync<PointsMallActivityGoods>(x => x.SkuId == buyer.SkuId)).Single();
+        var total = new TotalOrders { TotalNo = "T" + buyer.UserId.ToString("N"), SiteCode = buyer.Seed.Site, ChannelCode = buyer.Seed.Channel, CreatorId = buyer.UserId, Status = OrderStatus.WaitForPayment, TotalAmount = 5M, TotalPayMoney = 5M, CloseTime = DateTime.Now.AddMinutes(30) };
+        await _fixture.InsertAsync(total);
+        var order = new Orders(Guid.NewGuid()) { No = total.TotalNo + "-1", TotalOrderId = total.Id, SiteCode = buyer.Seed.Site, OrderSource = OrderSource.PointMall, CreatorId = buyer.UserId, Status = OrderStatus.WaitForPayment, TotalPayMoney = 5M };
+        await _fixture.InsertAsync(order);
+        await _fixture.InsertAsync(new PointsMallActivityOrder { OrderId = order.Id, ActivityId = goods.ActivityId, ActivityGoodsId = goods.Id });
+        var input = new CreateShopOrderRequestDto { SiteCode = buyer.Seed.Site, ChannelCode = buyer.Seed.Channel, OrderSource = OrderSource.PointMall, PointMallOrder = new(), TotalOrderId = total.Id, TotalNo = total.TotalNo };
+        var record = new IntegralDetailsRecord { RecordCode = "R1", ChargeObject = Guid.NewGuid(), SiteCode = buyer.Seed.Site, IntegralDetailsSource = IntegralDetailsSource.PointsExchangeGoods, OrderNo = total.TotalNo };
+        StandInExtensionIntegralDetailsService.Give(record);
+        Assert.Equal(Guid.Empty, (await PlaceAsync(buyer, input)).TotalOrderId);
+
+        StandInExtensionIntegralDetailsService.Give(new IntegralDetailsRecord { RecordCode = "R2", ChargeObject = buyer.UserId, SiteCode = record.SiteCode, IntegralDetailsSource = record.IntegralDetailsSource, OrderNo = record.OrderNo });
+        var placed = await PlaceAsync(buyer, input);
+        Assert.Equal((total.Id, total.TotalNo, 5M), (placed.TotalOrderId, placed.TotalNo, placed.TotalPayMoney));
+        await PayAsync(buyer, total.Id);
+        Assert.Equal(PaymentStatus.Paid, (await _fixture.ListAsync<TotalOrders>(x => x.Id == total.Id)).Single().PaymentStatus);
+        Assert.Equal(9, (await _fixture.ListAsync<PointsMallActivityGoods>(x => x.Id == goods.Id)).Single().RemainderCount);
     }
 }

@@ -19,7 +19,7 @@ public class ShopPointsMallAppServiceTests
         _fixture = fixture;
     }
 
-    private static CreateShopPointsMallActivityRequestDto Activity(string site, string name, DateTime start, Guid skuId, int points) => new()
+    internal static CreateShopPointsMallActivityRequestDto Activity(string site, string name, DateTime start, Guid skuId, int points) => new()
     {
         SiteCode = site, Name = name, StartTime = start, EndTime = start.AddDays(10), LimitCount = 2, Status = XTime.Enum.Status.NOMAL,
         ShopGoodSku = { new ShopGoodSkuDto { SkuId = skuId, ReleaseCount = 10, Points = points, Money = 5M } }

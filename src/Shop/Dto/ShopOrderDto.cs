@@ -385,30 +385,3 @@ public class OrderPingTuanActivityStockOutInput
 
     public int GoodsCount { get; set; }
 }
-
-/// <summary>
-/// Which points records to find: the user's (ChargeObject) on a site, of a source, for an order number, cancelled
-/// or not.
-/// </summary>
-public class GetExtensionIntegralDetailsRecordCodeListRequestDto
-{
-    public Guid? ChargeObject { get; set; }
-
-    public string SiteCode { get; set; }
-
-    public IntegralDetailsSource IntegralDetailsSource { get; set; }
-
-    public string OrderNo { get; set; }
-
-    public bool IsCancelReceive { get; set; }
-}
-
-/// <summary>
-/// The points records found: how many, and their record codes.
-/// </summary>
-public class GetExtensionIntegralDetailsRecordCodeListResponseDto
-{
-    public int ItemCount { get; set; }
-
-    public List<string> Items { get; set; } = new();
-}
