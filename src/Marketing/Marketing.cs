@@ -127,13 +127,13 @@ public class Marketing : FullAuditedAggregateRoot<Guid>, IMultiTenant
     public void SetGoodsJoinType(ShopMarketingGoodsJoinType goodsJoinType) => GoodsJoinType = goodsJoinType;
 
     /// <summary>
-    /// Lists the goods or SKUs (with their purchase limit) in the promotion; they are saved with it.
+    /// Lists the goods or SKUs (with their purchase limit) in the promotion, rows of its type; they are saved with it.
     /// </summary>
     public void MarketingActivityGoodsJoin(List<(ShopMarketingGoodType goodType, Guid putGoodId, Guid skuId, int goodsLimitNum)> goods)
     {
         foreach (var (goodType, putGoodId, skuId, goodsLimitNum) in goods)
         {
-            MarketingActivityGoods.Add(new MarketingActivityGoods(Id, putGoodId, goodType, skuId, goodsLimitNum));
+            MarketingActivityGoods.Add(new MarketingActivityGoods(Id, putGoodId, goodType, skuId, goodsLimitNum) { Type = Type });
         }
     }
 

@@ -422,8 +422,10 @@ namespace QuaviNia.XTime.Shop.Order
 
         /// <summary>
         /// Prices a promotion's lines with the strategy of its type: time-limited discount or purchase, seckill,
-        /// package price, extra-buy. A promotion type without a pricing strategy keeps the lines' prices and claims
-        /// them. "ok" when priced; "" when the promotion refuses the lines.
+        /// package price, extra-buy. A group buy prices a line at its goods row (Discount tenths for DiscountType 1, else
+        /// the present price), the saving in GroupBuyDiscountAmount; another promotion type without a pricing strategy,
+        /// or a line without a row, keeps the price. Both claim the lines. "ok" when priced; "" when the promotion
+        /// refuses the lines.
         /// </summary>
         private async Task<string> DoMarketing(ShopOrderGoodsMarketingDto shopOrderGoodsMarketing)
         {
@@ -443,6 +445,11 @@ namespace QuaviNia.XTime.Shop.Order
                     JsonHelper.CopyProperties(line, newLine);
                     newLine.MarketingId = shopOrderGoodsMarketing.Id;
                     newLine.MarketingType = shopOrderGoodsMarketing.Type;
+                    if (shopOrderGoodsMarketing.Type == ShopMarketingType.GroupBuying && line.MarketingDiscountType != null)
+                    {
+                        newLine.ActualPrice = line.MarketingDiscountType == ShopMarketingDiscountType.Discount ? line.ActualPrice * line.MarketingDiscount / 10 : line.MarketingPrice * line.SkuCount;
+                        newLine.GroupBuyDiscountAmount = line.ActualPrice - newLine.ActualPrice;
+                    }
                     shopOrderGoodsMarketing.NewShopOrderGoodsDto.Add(newLine);
                 }
                 return "ok";

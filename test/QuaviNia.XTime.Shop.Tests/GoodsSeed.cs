@@ -84,7 +84,7 @@ public sealed class GoodsSeed
     public Task<Marketing.Marketing> PromotionAsync(ShopMarketingType type, ShopMarketingGoodsJoinType joinType, DateTime? start, DateTime? end, params (Guid GoodsId, Guid SkuId, int Stock)[] skus) =>
         PromotionAsync(type, joinType, start, end, false, skus.Select(x => new ShopMarketingActivityGoodsDto { GoodsId = x.GoodsId, SkuId = x.SkuId, GoodType = ShopMarketingGoodType.Normal, PresentPrice = 9M, Stock = x.Stock }).ToArray());
 
-    /// <summary>A promotion made and shown by the admin's jobs, with the goods rows given (and coupons allowed or not).</summary>
+    /// <summary>A promotion made and shown by the admin's jobs, with the goods rows given (and coupons allowed or not); no purchase cap, a group buy of two.</summary>
     public async Task<Marketing.Marketing> PromotionAsync(ShopMarketingType type, ShopMarketingGoodsJoinType joinType, DateTime? start, DateTime? end, bool useCoupon, params ShopMarketingActivityGoodsDto[] goods)
     {
         using var _ = _fixture.SignIn(Guid.NewGuid());
@@ -93,7 +93,7 @@ public sealed class GoodsSeed
         Assert.True((await admin.CreateAsync(new ShopMarketingCreateDto
         {
             SiteCode = Site, ChannelCode = Channel, Title = title, Tag = "抢", Type = type, GoodsJoinType = joinType,
-            StartTime = start ?? DateTime.Now.AddDays(-1), EndTime = end ?? DateTime.Now.AddDays(1), Config = "{\"IsPurChase\":false}", UseCoupon = useCoupon, GoodsList = goods.ToList()
+            StartTime = start ?? DateTime.Now.AddDays(-1), EndTime = end ?? DateTime.Now.AddDays(1), Config = "{\"IsPurChase\":false,\"GroupNumber\":2,\"GroupTimeLimit\":24}", UseCoupon = useCoupon, GoodsList = goods.ToList()
         })).Result);
         var marketing = (await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == title)).Single();
         var shown = await admin.UpdateMarketingStatusFunctionAsync(marketing.Id, new ShopMarketingStatusUpdateDto { Status = Status.Display });

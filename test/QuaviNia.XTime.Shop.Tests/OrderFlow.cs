@@ -37,19 +37,24 @@ public sealed class OrderFlow
         }
 
         var goods = await seed.CreateAsync(request);
-        var userId = Guid.NewGuid();
-        var address = new UserAddresses(Guid.NewGuid()) { SiteCode = seed.Site, UserId = userId, ProvinceName = "北京市", CityName = "北京市", CountyName = "朝阳区", Address = "建国路1号", UserName = "张三", Mobile = mobile };
-        await _fixture.InsertAsync(address);
-        return new Buyer(seed, goods.GoodsId, goods.SkuInfoDtos[0].SkuId, userId, address.Id);
+        return await BuyerOfAsync(new Buyer(seed, goods.GoodsId, goods.SkuInfoDtos[0].SkuId, default, default), mobile);
     }
 
-    public static CreateShopOrderRequestDto Order(Buyer buyer, int count, Guid? userCouponId = null) => new()
+    /// <summary>Another buyer, with an address, of the given buyer's goods.</summary>
+    public async Task<Buyer> BuyerOfAsync(Buyer buyer, string mobile = "13800000000")
+    {
+        var address = new UserAddresses(Guid.NewGuid()) { SiteCode = buyer.Seed.Site, UserId = Guid.NewGuid(), ProvinceName = "北京市", CityName = "北京市", CountyName = "朝阳区", Address = "建国路1号", UserName = "张三", Mobile = mobile };
+        await _fixture.InsertAsync(address);
+        return buyer with { UserId = address.UserId, AddressId = address.Id };
+    }
+
+    public static CreateShopOrderRequestDto Order(Buyer buyer, int count, Guid? userCouponId = null, Guid? groupBuyId = null) => new()
     {
         SiteCode = buyer.Seed.Site, ChannelCode = buyer.Seed.Channel, OrderSource = OrderSource.Shop, DeliveryType = DeliveryType.Logistics,
         ShopOrder = new CreateShopOrderDto
         {
             ShopOrderGoodsSkuDto = new() { new ShopOrderGoodsSkuDto { SkuId = buyer.SkuId, SkuGoodsCount = count } },
-            UserAddressesId = buyer.AddressId, UserCouponId = userCouponId
+            UserAddressesId = buyer.AddressId, UserCouponId = userCouponId, GroupBuyId = groupBuyId
         }
     };
 

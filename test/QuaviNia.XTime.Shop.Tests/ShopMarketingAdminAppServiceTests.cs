@@ -55,6 +55,7 @@ public class ShopMarketingAdminAppServiceTests
         Assert.Equal((true, request.EndTime.Date.AddDays(1).AddSeconds(-1)), (detail.Result, detail.Marketing.EndTime));
         Assert.Equal("s1;s2", JObject.Parse(detail.Marketing.Config)["SiteIds"]!.Value<string>());
         Assert.Equal(2, JObject.Parse((await _fixture.ListAsync<GoodsSKU>(x => x.Id == sku1.Id)).Single().AdditionalInfo)[GoodsConsts.CommonGoods.SecKillGoodsLimit]!.Value<int>());
+        Assert.Equal(ShopMarketingType.Seckill, (await _fixture.ListAsync<MarketingActivityGoods>(x => x.MarketingId == id)).Single().Type);
 
         Assert.False((await _service.GetMarketingDetailFunctionAsync(Guid.NewGuid())).Result);
         Assert.False((await _service.AddMarketingFunctionAsync(Promotion("倒置", request.EndTime, request.StartTime))).Result);
@@ -73,7 +74,7 @@ public class ShopMarketingAdminAppServiceTests
         var update = Promotion(request.Title + "2", request.StartTime, request.EndTime, (sku2.GoodsId, sku2.Id, 3));
         Assert.True((await _service.UpdateMarketingFunctionAsync(id, update)).Result);
         var row = Assert.Single(await _fixture.ListAsync<MarketingActivityGoods>(x => x.MarketingId == id));
-        Assert.Equal((sku2.Id, 3), (row.SkuId, row.GoodsLimit));
+        Assert.Equal((sku2.Id, 3, ShopMarketingType.Seckill), (row.SkuId, row.GoodsLimit, row.Type));
         Assert.False((await _service.UpdateMarketingFunctionAsync(Guid.NewGuid(), update)).Result);
     }
 
@@ -120,6 +121,7 @@ public class ShopMarketingAdminAppServiceTests
         var row = Assert.Single(await _fixture.ListAsync<MarketingActivityGoods>(x => x.MarketingId == marketing.Id));
         Assert.Equal((sku.Id, ShopMarketingType.Seckill, 7M, 5, true), (row.SkuId, row.Type, row.PresentPrice, row.Stock, row.IsDefault));
         Assert.True((await _service.UpdateMarketingStatusFunctionAsync(marketing.Id, new ShopMarketingStatusUpdateDto { Status = Status.Display })).Result);
+        Assert.Empty((await _service.GetMarketingDetailFunctionAsync(marketing.Id)).Marketing.LevelIds);
         Assert.False((await _service.CreateAsync(Seckill(seed, sku, DateTime.Now, DateTime.Now.AddHours(1)))).Result);
         Assert.False((await _service.UpdateMarketingAsync(marketing.Id, Seckill(seed, sku, request.StartTime, request.EndTime))).Result);
         request.SiteCode = "nope";
@@ -149,16 +151,16 @@ public class ShopMarketingAdminAppServiceTests
     [Fact]
     public async Task Promotion_stats_count_paid_orders_only()
     {
-        var (_, _, id, _) = await CreateAsync(DateTime.Now.AddDays(400), DateTime.Now.AddDays(401));
-        await _fixture.InsertAsync(
-            new MarketingActivityOrders { MarketingId = id, TotalOrderId = Guid.NewGuid(), TotalPayMoney = 30M, PaymentStatus = PaymentStatus.Paid },
-            new MarketingActivityOrders { MarketingId = id, TotalOrderId = Guid.NewGuid(), TotalPayMoney = 20M, PaymentStatus = PaymentStatus.Paid },
-            new MarketingActivityOrders { MarketingId = id, TotalOrderId = Guid.NewGuid(), TotalPayMoney = 99M });
+        var flow = new OrderFlow(_fixture);
+        var buyer = await flow.BuyerAsync();
+        var id = (await buyer.Seed.PromotionAsync(ShopMarketingType.SeckillActivity, ShopMarketingGoodsJoinType.part, null, null, (buyer.GoodsId, buyer.SkuId, 5))).Id;
+        await flow.PayAsync(buyer, (await flow.PlaceAsync(buyer, OrderFlow.Order(buyer, 2))).TotalOrderId);
+        await flow.PlaceAsync(buyer, OrderFlow.Order(buyer, 1));
         using var _ = _fixture.SignIn(Guid.NewGuid());
 
         var stats = await _service.GetMarketingDataAsync(id);
 
-        Assert.Equal((id, 2, 50M), (stats.Id, stats.TotalOrder, stats.TotalOrderMoney));
+        Assert.Equal((id, 1, 18M), (stats.Id, stats.TotalOrder, stats.TotalOrderMoney));
         Assert.Equal(Guid.Empty, (await _service.GetMarketingDataAsync(Guid.NewGuid())).Id);
     }
 

@@ -1,8 +1,10 @@
 using QuaviNia.XTime.Enum;
 using QuaviNia.XTime.Shop.Enum;
+using QuaviNia.XTime.Shop.Exceptions;
 using QuaviNia.XTime.Shop.Marketing;
 using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
 using QuaviNia.XTime.Shop.Marketing.Dto.Public;
+using QuaviNia.XTime.Shop.Order;
 using QuaviNia.XTime.Shop.User;
 
 namespace QuaviNia.XTime.Shop.Tests;
@@ -63,6 +65,7 @@ public class ShopMarketingPublicAppServiceTests
         Assert.Equal(new[] { "进行中", "预告" }, list.Select(x => x.Title));
         Assert.Equal((ShopMarketingStatus.InProgress, ShopMarketingStatus.UpComing), (list[0].ShopMarketingStatus, list[1].ShopMarketingStatus));
         Assert.Equal("金牌", Assert.Single(list[0].LevelInfos).Name);
+        Assert.Equal(level.Id, Assert.Single((await admin.GetMarketingDetailFunctionAsync(list[0].Id)).Marketing.LevelIds));
         request.ShopMarketingStatus = ShopMarketingStatus.UpComing;
         Assert.Equal("预告", Assert.Single(await _service.GetShopMarketingListAsync(request)).Title);
         request.ChannelCode = "nope";
@@ -70,27 +73,28 @@ public class ShopMarketingPublicAppServiceTests
     }
 
     [Fact]
-    public async Task Open_group_buys_of_a_sku_and_one_group_buy_with_its_paid_members()
+    public async Task A_group_buy_sells_at_its_price_lists_open_groups_and_completes_on_the_second_payment()
     {
-        var seed = await GoodsSeed.CreateAsync(_fixture);
-        var (leader, member) = (new Domain.Users.Users(Guid.NewGuid()) { Name = "团长" }, new Domain.Users.Users(Guid.NewGuid()) { Name = "团员" });
-        await _fixture.InsertAsync(leader, member);
-        await _fixture.InsertAsync(new UserExtends { UserId = leader.Id, Avatar = "a.png" });
-        var skuId = Guid.NewGuid();
-        var open = new MarketingGroupBuy { SkuId = skuId, GroupUser = leader.Id, GroupNumber = 3, Status = ShopMarketingGroupBuyStatus.NotCompleted, CreateTime = DateTime.Now };
-        await _fixture.InsertAsync(open, new MarketingGroupBuy { SkuId = skuId, GroupUser = leader.Id, GroupNumber = 2, Status = ShopMarketingGroupBuyStatus.Completed });
-        await _fixture.InsertAsync(
-            new MarketingGroupBuyOrder { GroupBuyId = open.Id, UserId = leader.Id, PaymentStatus = ShopPaymentStatus.Paid },
-            new MarketingGroupBuyOrder { GroupBuyId = open.Id, UserId = member.Id, PaymentStatus = ShopPaymentStatus.Paid },
-            new MarketingGroupBuyOrder { GroupBuyId = open.Id, UserId = Guid.NewGuid() });
+        var flow = new OrderFlow(_fixture);
+        var leader = await flow.BuyerAsync();
+        var member = await flow.BuyerOfAsync(leader);
+        await _fixture.InsertAsync(new Domain.Users.Users(leader.UserId) { Name = "团长" }, new Domain.Users.Users(member.UserId) { Name = "团员" });
+        await _fixture.InsertAsync(new UserExtends { UserId = leader.UserId, Avatar = "a.png" });
+        await leader.Seed.PromotionAsync(ShopMarketingType.GroupBuying, ShopMarketingGoodsJoinType.part, null, null, (leader.GoodsId, leader.SkuId, 10));
+        var opened = await flow.PlaceAsync(leader, OrderFlow.Order(leader, 2));
+        await flow.PayAsync(leader, opened.TotalOrderId);
+        var request = new GetShopMarketingGroupBuyPageRequestDto { SiteCode = leader.Seed.Site, ChannelCode = leader.Seed.Channel, SkuId = leader.SkuId, PageIndex = 1, PageSize = 10 };
 
-        var page = await _service.GetShopMarketingGroupBuyPageAsync(new GetShopMarketingGroupBuyPageRequestDto { SiteCode = seed.Site, ChannelCode = seed.Channel, SkuId = skuId, PageIndex = 1, PageSize = 10 });
-        var detail = await _service.GetShopMarketingGroupBuyAsync(open.Id);
+        var listed = Assert.Single((await _service.GetShopMarketingGroupBuyPageAsync(request)).Items);
 
-        var listed = Assert.Single(page.Items);
-        Assert.Equal((open.Id, 1, "a.png"), (listed.Id, listed.RemainderNumber, listed.Avatar));
-        Assert.Equal((1, "a.png"), (detail.RemainderNumber, detail.Avatar));
+        Assert.Equal((18M, 1, "a.png"), (opened.TotalPayMoney, listed.RemainderNumber, listed.Avatar));
+        await Assert.ThrowsAsync<DataNotExistsErrorException>(() => flow.PlaceAsync(member, OrderFlow.Order(member, 1, groupBuyId: Guid.NewGuid())));
+        var joined = await flow.PlaceAsync(member, OrderFlow.Order(member, 1, groupBuyId: listed.Id));
+        await flow.PayAsync(member, joined.TotalOrderId);
+        var detail = await _service.GetShopMarketingGroupBuyAsync(listed.Id);
+        Assert.Equal((9M, 0, OrderStatus.AwaitingShipment), (joined.TotalPayMoney, detail.RemainderNumber, (await _fixture.ListAsync<TotalOrders>(x => x.Id == opened.TotalOrderId)).Single().Status));
         Assert.Equal(new[] { "团员", "团长" }, detail.GroupBuyOrders.Select(x => x.UserName).Order());
+        Assert.Empty((await _service.GetShopMarketingGroupBuyPageAsync(request)).Items);
         Assert.Equal(Guid.Empty, (await _service.GetShopMarketingGroupBuyAsync(Guid.NewGuid())).Id);
     }
 }

@@ -99,11 +99,11 @@ public class MarketingManager : DomainService
     }
 
     /// <summary>
-    /// Replaces the promotion's goods rows by the goods or SKUs given (none: no rows).
+    /// Replaces the promotion's goods rows by the goods or SKUs given (none: no rows), rows of the promotion's type.
     /// </summary>
     public async Task UpdateMarketingGoodsSkuAsync(Guid marketingId, ShopMarketingType type, List<(ShopMarketingGoodType goodType, Guid putGoodId, Guid skuId, int goodsLimitNum)> goods)
     {
         await _marketingActivityGoodsRepository.DeleteAsync(x => x.MarketingId == marketingId);
-        await _marketingActivityGoodsRepository.InsertManyAsync((goods ?? new()).Select(x => new MarketingActivityGoods(marketingId, x.putGoodId, x.goodType, x.skuId, x.goodsLimitNum)));
+        await _marketingActivityGoodsRepository.InsertManyAsync((goods ?? new()).Select(x => new MarketingActivityGoods(marketingId, x.putGoodId, x.goodType, x.skuId, x.goodsLimitNum) { Type = type }));
     }
 }
