@@ -423,8 +423,8 @@ namespace QuaviNia.XTime.Shop.Order
         /// <summary>
         /// Prices a promotion's lines with the strategy of its type: time-limited discount or purchase, seckill,
         /// package price, extra-buy. A group buy prices a line at its goods row (Discount tenths for DiscountType 1, else
-        /// the present price), the saving in GroupBuyDiscountAmount; another promotion type without a pricing strategy,
-        /// or a line without a row, keeps the price. Both claim the lines. "ok" when priced; "" when the promotion
+        /// the present price), the saving in GroupBuyDiscountAmount; a row with neither (the newer form's), a line without
+        /// a row, or another promotion type without a pricing strategy keeps the price. All claim the lines. "ok" when priced; "" when the promotion
         /// refuses the lines.
         /// </summary>
         private async Task<string> DoMarketing(ShopOrderGoodsMarketingDto shopOrderGoodsMarketing)
@@ -445,7 +445,7 @@ namespace QuaviNia.XTime.Shop.Order
                     JsonHelper.CopyProperties(line, newLine);
                     newLine.MarketingId = shopOrderGoodsMarketing.Id;
                     newLine.MarketingType = shopOrderGoodsMarketing.Type;
-                    if (shopOrderGoodsMarketing.Type == ShopMarketingType.GroupBuying && line.MarketingDiscountType != null)
+                    if (shopOrderGoodsMarketing.Type == ShopMarketingType.GroupBuying && (line.MarketingDiscountType == ShopMarketingDiscountType.Discount || line.MarketingPrice > 0))
                     {
                         newLine.ActualPrice = line.MarketingDiscountType == ShopMarketingDiscountType.Discount ? line.ActualPrice * line.MarketingDiscount / 10 : line.MarketingPrice * line.SkuCount;
                         newLine.GroupBuyDiscountAmount = line.ActualPrice - newLine.ActualPrice;

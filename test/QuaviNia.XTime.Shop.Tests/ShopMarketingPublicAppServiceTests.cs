@@ -96,5 +96,21 @@ public class ShopMarketingPublicAppServiceTests
         Assert.Equal(new[] { "团员", "团长" }, detail.GroupBuyOrders.Select(x => x.UserName).Order());
         Assert.Empty((await _service.GetShopMarketingGroupBuyPageAsync(request)).Items);
         Assert.Equal(Guid.Empty, (await _service.GetShopMarketingGroupBuyAsync(Guid.NewGuid())).Id);
+
+        // The newer form's rows have no price: the line keeps its list price.
+        var plain = await flow.BuyerAsync();
+        using (_fixture.SignIn(Guid.NewGuid()))
+        {
+            var admin = _fixture.Get<IShopMarketingAdminAppService>();
+            var title = "拼团-" + Guid.NewGuid();
+            Assert.True((await admin.AddMarketingFunctionAsync(new ShopMarketingCreateDto
+            {
+                AppId = Guid.NewGuid(), Title = title, StartTime = DateTime.Now.AddHours(-1), EndTime = DateTime.Now.AddDays(1), Type = ShopMarketingType.GroupBuying, GoodsJoinType = ShopMarketingGoodsJoinType.Part,
+                SiteIds = new() { plain.Seed.Site }, Config = "{\"GroupNumber\":2,\"GroupTimeLimit\":24}", MarketingGoodsSku = new() { (ShopMarketingGoodType.Sku, plain.GoodsId, plain.SkuId, 2) }
+            })).Result);
+            var id = (await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == title)).Single().Id;
+            Assert.True((await admin.UpdateMarketingStatusFunctionAsync(id, new ShopMarketingStatusUpdateDto { Status = Status.Display })).Result);
+        }
+        Assert.Equal(10M, (await flow.PlaceAsync(plain, OrderFlow.Order(plain, 1))).TotalPayMoney);
     }
 }
