@@ -100,4 +100,20 @@ public sealed class GoodsSeed
         Assert.Equal(marketing.StartTime <= DateTime.Now && marketing.EndTime >= DateTime.Now, shown.Result);
         return marketing;
     }
+
+    /// <summary>A promotion of one SKU made and shown by the newer admin form, running from an hour ago for two days, with the config given; its id.</summary>
+    public async Task<Guid> ShownPromotionAsync(ShopMarketingType type, ShopMarketingGoodsJoinType joinType, Guid goodsId, Guid skuId, string config = "{}")
+    {
+        var admin = _fixture.Get<IShopMarketingAdminAppService>();
+        var title = "活动-" + Guid.NewGuid();
+        using var _ = _fixture.SignIn(Guid.NewGuid());
+        Assert.True((await admin.AddMarketingFunctionAsync(new ShopMarketingCreateDto
+        {
+            AppId = Guid.NewGuid(), Title = title, StartTime = DateTime.Now.AddHours(-1), EndTime = DateTime.Now.AddDays(2), Type = type, GoodsJoinType = joinType,
+            SiteIds = new() { "s1" }, Config = config, MarketingGoodsSku = new() { (ShopMarketingGoodType.Sku, goodsId, skuId, 2) }
+        })).Result);
+        var id = (await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == title)).Single().Id;
+        Assert.True((await admin.UpdateMarketingStatusFunctionAsync(id, new ShopMarketingStatusUpdateDto { Status = Status.Display })).Result);
+        return id;
+    }
 }

@@ -166,7 +166,7 @@ public class ShopGoodsPublicAppServiceTests
     public async Task Older_sku_list_gives_one_row_per_sku_asked_for_and_leaves_the_stored_skus_unchanged()
     {
         var (seed, goods, sku1, sku2) = await GoodsAsync();
-        await ShownPromotionAsync(ShopMarketingType.FlashSale, ShopMarketingGoodsJoinType.Part, goods.GoodsId, sku1);
+        await seed.ShownPromotionAsync(ShopMarketingType.FlashSale, ShopMarketingGoodsJoinType.Part, goods.GoodsId, sku1);
 
         var asked = await _service.GetGoodSkuPageAsync(new GoodSkuPageRequestDto { ChannelId = seed.ChannelId, MaxResultCount = 10, GoodsSkuIds = new() { sku1, sku2 } });
 
@@ -180,8 +180,8 @@ public class ShopGoodsPublicAppServiceTests
     public async Task Shop_sku_list_runs_beside_a_new_goods_promotion_and_shows_no_progress_without_sales_or_stock()
     {
         var (seed, goods, sku1, sku2) = await GoodsAsync();
-        var flash = await ShownPromotionAsync(ShopMarketingType.FlashSale, ShopMarketingGoodsJoinType.Part, goods.GoodsId, sku1);
-        await ShownPromotionAsync(ShopMarketingType.CompletedGoods, ShopMarketingGoodsJoinType.Newstore, goods.GoodsId, sku2);
+        var flash = await seed.ShownPromotionAsync(ShopMarketingType.FlashSale, ShopMarketingGoodsJoinType.Part, goods.GoodsId, sku1);
+        await seed.ShownPromotionAsync(ShopMarketingType.CompletedGoods, ShopMarketingGoodsJoinType.Newstore, goods.GoodsId, sku2);
         var request = new GoodSkuPageRequestDto { SiteCode = seed.Site, ChannelCode = seed.Channel, SortType = GoodsSortType.PriceDesc, PageIndex = 1, PageSize = 10 };
 
         var page = await _service.PageAsync(request);
@@ -197,26 +197,10 @@ public class ShopGoodsPublicAppServiceTests
     [Fact]
     public async Task Promotion_lookup_by_sku_gives_only_the_promotions_listing_it()
     {
-        var (_, goods, sku1, sku2) = await GoodsAsync();
-        var flash = await ShownPromotionAsync(ShopMarketingType.FlashSale, ShopMarketingGoodsJoinType.Part, goods.GoodsId, sku1);
+        var (seed, goods, sku1, sku2) = await GoodsAsync();
+        var flash = await seed.ShownPromotionAsync(ShopMarketingType.FlashSale, ShopMarketingGoodsJoinType.Part, goods.GoodsId, sku1);
 
         Assert.Empty(await _service.GetMarketingInfoListBySKUAsync(new ShopGoodsBySKURequestDto { SkuIds = new() { sku2 } }));
         Assert.Equal(flash, Assert.Single(await _service.GetMarketingInfoListBySKUAsync(new ShopGoodsBySKURequestDto { SkuIds = new() { sku1 } })).Id);
-    }
-
-    /// <summary>A promotion of one SKU made and shown by the admin, running from an hour ago for two days; its id.</summary>
-    private async Task<Guid> ShownPromotionAsync(ShopMarketingType type, ShopMarketingGoodsJoinType joinType, Guid goodsId, Guid skuId)
-    {
-        var admin = _fixture.Get<Marketing.IShopMarketingAdminAppService>();
-        var title = "活动-" + Guid.NewGuid();
-        using var _ = _fixture.SignIn(Guid.NewGuid());
-        Assert.True((await admin.AddMarketingFunctionAsync(new Marketing.Dto.Admin.ShopMarketingCreateDto
-        {
-            AppId = Guid.NewGuid(), Title = title, StartTime = DateTime.Now.AddHours(-1), EndTime = DateTime.Now.AddDays(2), Type = type, GoodsJoinType = joinType,
-            SiteIds = new() { "s1" }, Config = "{}", MarketingGoodsSku = new() { (ShopMarketingGoodType.Sku, goodsId, skuId, 2) }
-        })).Result);
-        var id = (await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == title)).Single().Id;
-        Assert.True((await admin.UpdateMarketingStatusFunctionAsync(id, new Marketing.Dto.Admin.ShopMarketingStatusUpdateDto { Status = XTime.Enum.Status.Display })).Result);
-        return id;
     }
 }

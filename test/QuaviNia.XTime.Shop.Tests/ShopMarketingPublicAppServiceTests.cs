@@ -99,18 +99,7 @@ public class ShopMarketingPublicAppServiceTests
 
         // The newer form's rows have no price: the line keeps its list price.
         var plain = await flow.BuyerAsync();
-        using (_fixture.SignIn(Guid.NewGuid()))
-        {
-            var admin = _fixture.Get<IShopMarketingAdminAppService>();
-            var title = "拼团-" + Guid.NewGuid();
-            Assert.True((await admin.AddMarketingFunctionAsync(new ShopMarketingCreateDto
-            {
-                AppId = Guid.NewGuid(), Title = title, StartTime = DateTime.Now.AddHours(-1), EndTime = DateTime.Now.AddDays(1), Type = ShopMarketingType.GroupBuying, GoodsJoinType = ShopMarketingGoodsJoinType.Part,
-                SiteIds = new() { plain.Seed.Site }, Config = "{\"GroupNumber\":2,\"GroupTimeLimit\":24}", MarketingGoodsSku = new() { (ShopMarketingGoodType.Sku, plain.GoodsId, plain.SkuId, 2) }
-            })).Result);
-            var id = (await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == title)).Single().Id;
-            Assert.True((await admin.UpdateMarketingStatusFunctionAsync(id, new ShopMarketingStatusUpdateDto { Status = Status.Display })).Result);
-        }
+        await plain.Seed.ShownPromotionAsync(ShopMarketingType.GroupBuying, ShopMarketingGoodsJoinType.Part, plain.GoodsId, plain.SkuId, "{\"GroupNumber\":2,\"GroupTimeLimit\":24}");
         Assert.Equal(10M, (await flow.PlaceAsync(plain, OrderFlow.Order(plain, 1))).TotalPayMoney);
     }
 }
