@@ -148,6 +148,7 @@ namespace QuaviNia.XTime.Shop.Order
 
             UserCoupons userCoupon = null;
             decimal couponPrice = 0;
+            var couponShares = new Dictionary<NewShopOrderGoodsDto, decimal>();
             if (shopOrder.UserCouponId.HasValue)
             {
                 userCoupon = await _userCouponsRepository.FindAsync(x => x.Id == shopOrder.UserCouponId && x.UserId == CurrentUser.Id && !x.IsUsed
@@ -157,10 +158,18 @@ namespace QuaviNia.XTime.Shop.Order
                     return response;
                 }
 
-                couponPrice = await CouponPriceAsync(userCoupon, orderGoodsLines).ConfigureAwait(false);
+                (couponPrice, var couponLines) = await CouponPriceAsync(userCoupon, orderGoodsLines).ConfigureAwait(false);
                 if (couponPrice <= 0)
                 {
                     return response;
+                }
+
+                // The coupon comes off the lines it may be used on, in proportion to their money; the last of them takes what is left.
+                var couponLeft = couponPrice;
+                foreach (var line in couponLines)
+                {
+                    couponShares[line] = line == couponLines.Last() ? couponLeft : Math.Round(couponPrice * line.ActualPrice / couponLines.Sum(x => x.ActualPrice), 2);
+                    couponLeft -= couponShares[line];
                 }
             }
 
@@ -192,16 +201,11 @@ namespace QuaviNia.XTime.Shop.Order
             await _totalOrdersRepository.InsertAsync(totalOrder).ConfigureAwait(false);
 
             var supplierIndex = 0;
-            var payLeft = totalOrder.TotalPayMoney;
-            var supplierGroups = orderGoodsLines.GroupBy(x => x.SupplierId).ToList();
-            foreach (var supplierLines in supplierGroups)
+            foreach (var supplierLines in orderGoodsLines.GroupBy(x => x.SupplierId))
             {
                 supplierIndex++;
                 var linesMoney = supplierLines.Sum(x => x.ActualPrice);
-                // The coupon comes off the orders in proportion to their money; the last order takes what is left.
-                var orderPayMoney = supplierIndex == supplierGroups.Count ? payLeft
-                    : Math.Round(totalOrder.TotalPayMoney * (orderGoodsLines.Sum(x => x.ActualPrice) == 0 ? 0 : linesMoney / orderGoodsLines.Sum(x => x.ActualPrice)), 2);
-                payLeft -= orderPayMoney;
+                var linesCoupon = supplierLines.Sum(x => couponShares.GetValueOrDefault(x));
                 var order = new Orders
                 {
                     No = totalNo + "-" + supplierIndex,
@@ -214,8 +218,13 @@ namespace QuaviNia.XTime.Shop.Order
                     Type = input.DeliveryType,
                     Status = OrderStatus.WaitForPayment,
                     PaymentStatus = PaymentStatus.Waitpayment,
-                    TotalPayMoney = orderPayMoney,
-                    AdjustBeforeMoney = orderPayMoney,
+                    TotalPayMoney = linesMoney - linesCoupon,
+                    AdjustBeforeMoney = linesMoney - linesCoupon,
+                    TotalMoney = linesMoney,
+                    CouponPrice = linesCoupon,
+                    OrderGoodsSkuCount = supplierLines.Sum(x => x.SkuCount),
+                    UserCouponId = userCoupon?.Id,
+                    CouponIds = userCoupon?.CouponsId.ToString(),
                     Message = shopOrder.Message,
                     SignTime = DateTime.MinValue,
                     FinishTime = DateTime.MinValue
@@ -259,6 +268,16 @@ namespace QuaviNia.XTime.Shop.Order
                         + line.NthDiscountAmount + line.FullMuchDiscountAmount + line.SecKillAmount,
                     OrderStatus = OrderStatus.WaitForPayment
                 }).ToList();
+                // A line's share of the coupon comes off what it costs; its promotion and normal money keep their ratio.
+                foreach (var (goods, line) in orderGoods.Zip(supplierLines).Where(x => couponShares.ContainsKey(x.Second)))
+                {
+                    goods.CouponPrice = couponShares[line];
+                    goods.ActualPrice -= goods.CouponPrice;
+                    goods.MarketingAmount = goods.AdjustBeforeMoney == 0 ? 0 : Math.Round(goods.MarketingAmount / goods.AdjustBeforeMoney * goods.ActualPrice, 2);
+                    goods.NormalAmount = goods.ActualPrice - goods.MarketingAmount;
+                    goods.AdjustBeforeMoney = goods.ActualPrice;
+                    goods.MarketingBeforeAmount = goods.MarketingAmount;
+                }
                 var distribution = await InsertOrderGoodsHandleAsync(0, order.Id, shopOrder.DistributionUserCode ?? string.Empty, shopOrder.GroupSolitaireId, orderGoods, false).ConfigureAwait(false);
                 if (distribution.IsNullOrEmpty())
                 {
@@ -296,21 +315,22 @@ namespace QuaviNia.XTime.Shop.Order
         /// <summary>
         /// What the coupon takes off: its worth (CouponsParam), at most the money of the lines it may be used on (those
         /// whose promotion allows coupons and, for a coupon of listed goods, the listed or the unlisted SKUs), and
-        /// nothing when that money is below its condition.
+        /// nothing when that money is below its condition; with the lines it may be used on.
         /// </summary>
-        private async Task<decimal> CouponPriceAsync(UserCoupons userCoupon, List<NewShopOrderGoodsDto> orderGoodsLines)
+        private async Task<(decimal Price, List<NewShopOrderGoodsDto> Lines)> CouponPriceAsync(UserCoupons userCoupon, List<NewShopOrderGoodsDto> orderGoodsLines)
         {
             var couponSkuIds = (await _couponsGoodsRepository.GetListAsync(x => x.CouponsId == userCoupon.CouponsId).ConfigureAwait(false)).Select(x => x.SkuId).ToList();
-            var usable = orderGoodsLines.Where(x => x.UseCoupon
+            var usableLines = orderGoodsLines.Where(x => x.UseCoupon
                 && (userCoupon.ShopGoodsCouponsType == ShopGoodsCouponsType.All
                     || (userCoupon.ShopGoodsCouponsType == ShopGoodsCouponsType.Specified && couponSkuIds.Contains(x.SkuId))
                     || (userCoupon.ShopGoodsCouponsType == ShopGoodsCouponsType.NotAvailable && !couponSkuIds.Contains(x.SkuId))))
-                .Sum(x => x.ActualPrice);
+                .ToList();
+            var usable = usableLines.Sum(x => x.ActualPrice);
             if (usable <= 0 || usable < userCoupon.CouponsCondition)
             {
-                return 0;
+                return (0, usableLines);
             }
-            return Math.Min(userCoupon.CouponsParam, usable);
+            return (Math.Min(userCoupon.CouponsParam, usable), usableLines);
         }
 
         /// <summary>

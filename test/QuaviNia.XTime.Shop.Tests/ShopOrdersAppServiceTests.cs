@@ -87,7 +87,9 @@ public class ShopOrdersAppServiceTests
 
         Assert.Equal(13M, placed.TotalPayMoney);
         var line = (await _fixture.ListAsync<OrderGoods>(x => x.SKUId == buyer.SkuId)).Single();
-        Assert.Equal((16M, 4M, (Guid?)promotion), (line.ActualPrice, line.PromotionMoney, line.MarketingId));
+        Assert.Equal((13M, 3M, 4M, (Guid?)promotion), (line.ActualPrice, line.CouponPrice, line.PromotionMoney, line.MarketingId));
+        var order = (await _fixture.ListAsync<Orders>(x => x.TotalOrderId == placed.TotalOrderId)).Single();
+        Assert.Equal((16M, 3M, 2, 13M), (order.TotalMoney, order.CouponPrice, order.OrderGoodsSkuCount, order.TotalPayMoney));
         Assert.Single(await _fixture.ListAsync<MarketingActivityOrders>(x => x.TotalOrderId == placed.TotalOrderId && x.MarketingId == promotion));
         Assert.True((await _fixture.ListAsync<UserCoupons>(x => x.Id == coupon.Id)).Single().IsUsed);
     }
