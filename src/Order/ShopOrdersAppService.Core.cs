@@ -166,9 +166,10 @@ namespace QuaviNia.XTime.Shop.Order
 
                 // The coupon comes off the lines it may be used on, in proportion to their money; the last of them takes what is left.
                 var couponLeft = couponPrice;
+                var couponLinesMoney = couponLines.Sum(x => x.ActualPrice);
                 foreach (var line in couponLines)
                 {
-                    couponShares[line] = line == couponLines.Last() ? couponLeft : Math.Round(couponPrice * line.ActualPrice / couponLines.Sum(x => x.ActualPrice), 2);
+                    couponShares[line] = line == couponLines[^1] ? couponLeft : Math.Round(couponPrice * line.ActualPrice / couponLinesMoney, 2);
                     couponLeft -= couponShares[line];
                 }
             }
