@@ -45,7 +45,7 @@ namespace QuaviNia.XTime.Shop.Coupon
     {
       PagedResultDto<GetShopCouponsPageResponseDto> result = new PagedResultDto<GetShopCouponsPageResponseDto>();
       
-      // An unknown site code throws. The coupon query below does not use the site.
+      // An unknown site code throws. The coupon query below is limited to this site.
       var site = await sitesRepository.FindAsync(x => x.Code == input.SiteCode);
       if (site == null)
       {
@@ -59,6 +59,7 @@ namespace QuaviNia.XTime.Shop.Coupon
       };
 
       var query = (await couponsRepository.GetQueryableAsync())
+        .Where(x => x.SiteCode == site.Code)
         .WhereIf(!string.IsNullOrEmpty(input.Keyword), x => x.Name.Contains(input.Keyword))
         .WhereIf(input.CouponsType.HasValue, x => x.CouponsType == input.CouponsType);
 

@@ -9,7 +9,7 @@ using QuaviNia.XTime.Shop.Shop.Dto;
 namespace QuaviNia.XTime.Shop.Tests;
 
 /// <summary>
-/// The admin's coupons. Coupons are not kept apart by site, so each test finds its own by a name of its own.
+/// The admin's coupons; each test finds its own by a name of its own.
 /// </summary>
 [Collection(nameof(ShopCollection))]
 public class ShopCouponsAdminAppServiceTests
