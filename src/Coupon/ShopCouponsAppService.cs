@@ -438,7 +438,7 @@ namespace QuaviNia.XTime.Shop.Coupon
             }
             
             //获取优惠券
-            List<UserCoupons> userCoupons = await _userCouponsRepository.GetListAsync(x => x.ValidityStartTime <= DateTime.Now && x.ValidityEndTime >= DateTime.Now && x.UserId==CurrentUser.Id&&x.IsUsed == false);
+            List<UserCoupons> userCoupons = await _userCouponsRepository.GetListAsync(x => x.SiteCode == input.SiteCode && x.ValidityStartTime <= DateTime.Now && x.ValidityEndTime >= DateTime.Now && x.UserId==CurrentUser.Id&&x.IsUsed == false);
             if (userCoupons.Count > 0)
             {
                 List<UserCoupons> userCouponsAllGoods = userCoupons.Where(x=>x.ShopGoodsCouponsType == ShopGoodsCouponsType.All).ToList();
