@@ -435,6 +435,7 @@ namespace QuaviNia.XTime.Shop.Distribution
                 InviterId = x.y.InviterId,
                 RootInviterId = x.y.RootInviterId,
                 CalculableTotalIncome = x.w != null ? x.w.CalculableTotalIncome : 0,
+                TotalIncome = x.w != null ? x.w.TotalIncome : 0,
             }).ToList();
             var count = query.Count();
 
