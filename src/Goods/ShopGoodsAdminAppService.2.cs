@@ -54,7 +54,7 @@ namespace QuaviNia.XTime.Shop.Goods
                 query = query.Where(x => x.IsGift == true && x.SiteCode == input.SiteCode && x.ChannelCode == input.ChannelCode)
                     .WhereIf(!string.IsNullOrEmpty(input.Keyword), x => x.Name.Contains(input.Keyword));
 
-                var list = query.PageBy(sorting).Select(x => new GoodsGiftPageResponseDto()
+                var list = query.OrderBy(x => x.Id).PageBy(sorting).Select(x => new GoodsGiftPageResponseDto()
                 {
                     Id = x.Id,
                     Name = x.Name,
