@@ -64,7 +64,7 @@ namespace QuaviNia.XTime.Shop.Goods
                                   .WhereIf(input.IsRecommend.HasValue, x => (bool?)x.Goods.IsRecommend == input.IsRecommend)
                                   .WhereIf(input.IsGift.HasValue, x => (bool?)x.Goods.IsGift == input.IsGift);
 
-                var dataList = goods.PageBy(requestDto)
+                var dataList = goods.OrderBy(x => x.Goods.Id).PageBy(requestDto)
                    .Select(x => new GoodsPageResponseDto()
                    {
                        GoodsId = x.Goods.Id,
