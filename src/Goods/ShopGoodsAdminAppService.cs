@@ -425,6 +425,10 @@ namespace QuaviNia.XTime.Shop.Goods
                 // The exception is swallowed and logged, so the caller receives the default
                 // response instead of an error.
                 _logger.LogError(e, $"添加商品异常！");
+                if (CurrentUnitOfWork != null)
+                {
+                    await CurrentUnitOfWork.RollbackAsync().ConfigureAwait(false);
+                }
             }
 
             return response;
@@ -468,8 +472,8 @@ namespace QuaviNia.XTime.Shop.Goods
                 foreach (var x in input.SkuStockAdjustments)
                 {
                     // Each SKU's stock is changed by AdjustmentCount, whose sign and range are
-                    // handled by the manager. An exception on any SKU stops the loop and is only
-                    // logged.
+                    // handled by the manager. An exception on any SKU stops the loop, is logged,
+                    // and the unit of work is rolled back.
                     var goodsSku = await _goodsSkuManager.UpdateStockAsync(x.SkuId, x.AdjustmentCount).ConfigureAwait(false);
 
                     _logger.LogInformation($"-----Admin：StockAdjustmentAsync，商品规格库存调整，SkuId：{x.SkuId}，AdjustmentCount：{x.AdjustmentCount}！");
@@ -486,6 +490,10 @@ namespace QuaviNia.XTime.Shop.Goods
             catch (Exception e)
             {
                 _logger.LogError(e, $"商品规格库存调整异常！");
+                if (CurrentUnitOfWork != null)
+                {
+                    await CurrentUnitOfWork.RollbackAsync().ConfigureAwait(false);
+                }
             }
 
             return response;

@@ -46,6 +46,11 @@ public class ShopGoodsAdminAppServiceTests
         unknownSupplier.GoodsBasicInfo.SupplierId = Guid.NewGuid();
         Assert.False((await seed.CreateAsync(unknownSupplier)).Result);
         Assert.Empty(await _fixture.ListAsync<Goods.Goods>(x => x.Name == "无供应商" && x.SiteCode == seed.Site));
+        // Without SKUs the default SKU takes the first picture; with none the create fails after the goods row and writes nothing.
+        var noPicture = seed.Request("无图");
+        (noPicture.GoodsSkus, noPicture.GoodsBasicInfo.Thumbs) = (null, new());
+        Assert.False((await seed.CreateAsync(noPicture)).Result);
+        Assert.Empty(await _fixture.ListAsync<Goods.Goods>(x => x.Name == "无图" && x.SiteCode == seed.Site));
 
         var mall = seed.Request("商城商品");
         mall.GoodsSkus = null;

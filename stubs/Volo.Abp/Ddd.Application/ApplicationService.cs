@@ -49,6 +49,9 @@ namespace Volo.Abp.Application.Services
         /// <summary>The service's logger, named after its class.</summary>
         protected ILogger Logger => LazyServiceProvider.LazyGetRequiredService<ILoggerFactory>().CreateLogger(GetType().FullName);
 
+        /// <summary>The unit of work the call runs in, or null outside one.</summary>
+        protected IUnitOfWork CurrentUnitOfWork => LazyServiceProvider.LazyGetRequiredService<IUnitOfWorkManager>().Current;
+
         protected IAsyncQueryableExecuter AsyncExecuter => LazyServiceProvider.LazyGetRequiredService<IAsyncQueryableExecuter>();
 
         protected IObjectMapper ObjectMapper => ObjectMapperContext == null

@@ -1,6 +1,7 @@
 // Stand-in for ABP's Volo.Abp.Uow (package not served). The outermost unit of work owns a service scope, the
 // DbContexts made in it and one transaction each; CompleteAsync saves and commits, disposing without it rolls
-// back. A unit begun inside another joins it.
+// back, and RollbackAsync rolls back at once so that a later CompleteAsync saves nothing. A unit begun inside
+// another joins it.
 using System.Reflection;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
@@ -25,6 +26,8 @@ namespace Volo.Abp.Uow
     public interface IUnitOfWork : IDisposable
     {
         Task CompleteAsync(CancellationToken cancellationToken = default);
+
+        Task RollbackAsync(CancellationToken cancellationToken = default);
     }
 
     public interface IUnitOfWorkManager
@@ -51,7 +54,7 @@ namespace Volo.Abp.Uow
             var outer = _current.Value;
             if (outer != null && !requiresNew)
             {
-                return new JoinedUnitOfWork();
+                return new JoinedUnitOfWork(outer);
             }
 
             var unitOfWork = new UnitOfWork(_scopeFactory.CreateScope(), () => _current.Value = outer);
@@ -62,7 +65,16 @@ namespace Volo.Abp.Uow
         /// <summary>A unit begun inside another: the outer one saves and commits.</summary>
         private sealed class JoinedUnitOfWork : IUnitOfWork
         {
+            private readonly UnitOfWork _outer;
+
+            public JoinedUnitOfWork(UnitOfWork outer)
+            {
+                _outer = outer;
+            }
+
             public Task CompleteAsync(CancellationToken cancellationToken = default) => Task.CompletedTask;
+
+            public Task RollbackAsync(CancellationToken cancellationToken = default) => _outer.RollbackAsync(cancellationToken);
 
             public void Dispose()
             {
@@ -77,6 +89,7 @@ namespace Volo.Abp.Uow
         private readonly Dictionary<Type, DbContext> _dbContexts = new();
         private readonly List<IDbContextTransaction> _transactions = new();
         private bool _completed;
+        private bool _rolledBack;
 
         public UnitOfWork(IServiceScope scope, Action onDisposed)
         {
@@ -101,6 +114,11 @@ namespace Volo.Abp.Uow
 
         public async Task CompleteAsync(CancellationToken cancellationToken = default)
         {
+            if (_rolledBack)
+            {
+                return;
+            }
+
             foreach (var dbContext in _dbContexts.Values)
             {
                 await dbContext.SaveChangesAsync(cancellationToken);
@@ -112,6 +130,18 @@ namespace Volo.Abp.Uow
             }
 
             _completed = true;
+        }
+
+        public async Task RollbackAsync(CancellationToken cancellationToken = default)
+        {
+            foreach (var transaction in _transactions)
+            {
+                await transaction.RollbackAsync(cancellationToken);
+                await transaction.DisposeAsync();
+            }
+
+            _transactions.Clear();
+            _rolledBack = true;
         }
 
         public void Dispose()
