@@ -85,7 +85,7 @@ public partial class ShopGoodsPublicAppService : ApplicationService, IShopGoodsP
                 {
                     // Runs in memory after paging, so only one page is mapped and masked.
                     var map = ObjectMapper.Map<OrderGoodsReviews, ShopGoodsSkuReviewsDto>(x);
-                    if (x.IsAnonymous && x.UserName != null)
+                    if (x.IsAnonymous && !string.IsNullOrEmpty(x.UserName))
                     {
                         // Keeps only the first and last character, e.g. "Alice" becomes "A*****e".
                         // A one-character name "a" becomes "a*****a".
