@@ -48,7 +48,7 @@ public partial class ShopGoodsPublicAppService : ApplicationService, IShopGoodsP
             if (marketing != null)
             {
                 var item = ObjectMapper.Map<Marketing.Marketing, MarketingInfoDto>(marketing);
-                var goodsList = marketingList.Where(x => x.GoodsId == id && x.Type == 1).ToList();
+                var goodsList = marketingList.Where(x => x.GoodsId == id && x.MarketingId == marketing.Id && x.Type == 1).ToList();
                 item.GoodsList = goodsList;
                 result.Add(item);
             }
