@@ -75,9 +75,9 @@ namespace QuaviNia.XTime.Shop.LinkedMall.Admin
                 }
 
                 string text = string.Empty;
-                // Builds the signed text: keys sorted with the default culture-aware comparer,
+                // Builds the signed text: keys sorted with the ordinal comparer,
                 // values via ToString, no URL encoding. Example: {b=2, a=1} gives "a=1&b=2".
-                Dictionary<string, string> valuesMap = dic.OrderBy(o => o.Key).ToDictionary(o => o.Key, p => p.Value.ToString());
+                Dictionary<string, string> valuesMap = dic.OrderBy(o => o.Key, StringComparer.Ordinal).ToDictionary(o => o.Key, p => p.Value.ToString());
                 foreach (KeyValuePair<string, string> keyValuePair in valuesMap)
                 {
                     text += (string.IsNullOrEmpty(text) ? "" : "&") + keyValuePair.Key + "=" + keyValuePair.Value;
