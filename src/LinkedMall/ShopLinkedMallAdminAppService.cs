@@ -23,7 +23,7 @@ using GoodsSKU = QuaviNia.XTime.Shop.Goods.GoodsSKU;
 namespace QuaviNia.XTime.Shop.LinkedMall
 {
     /// <summary>
-    /// This applies to every public method, the callback handlers included.
+    /// This applies to every public method except the callback handlers, which check the platform signature.
     /// </summary>
     [Authorize]
     public class ShopLinkedMallAdminAppService :
@@ -55,7 +55,7 @@ namespace QuaviNia.XTime.Shop.LinkedMall
         private readonly IGoodsSkuRepository _goodsSkuRepository;
         private readonly LinkedMallSubOrderAfterSaleManager _linkedMallSubOrderAfterSaleManager;
         private readonly ILinkedMallSubOrderAfterSaleRepository _linkedMallSubOrderAfterSaleRepository;
-        private readonly IShopAfterSalesOrdersAdminAppService _shopAfterSalesOrdersAdminAppService;
+        private readonly ShopAfterSalesOrdersAdminAppService _shopAfterSalesOrdersAdminAppService;
         private readonly GoodsSKUManager _goodsSkuManager;
         private readonly GoodsManager _goodsManager;
         private readonly GoodsInfoManager _goodsInfoManager;
@@ -97,7 +97,7 @@ namespace QuaviNia.XTime.Shop.LinkedMall
           IGoodsSkuRepository goodsSkuRepository,
           LinkedMallSubOrderAfterSaleManager linkedMallSubOrderAfterSaleManager,
           ILinkedMallSubOrderAfterSaleRepository linkedMallSubOrderAfterSaleRepository,
-          IShopAfterSalesOrdersAdminAppService shopAfterSalesOrdersAdminAppService,
+          ShopAfterSalesOrdersAdminAppService shopAfterSalesOrdersAdminAppService,
           GoodsSKUManager goodsSkuManager,
           GoodsManager goodsManager,
           GoodsInfoManager goodsInfoManager,
@@ -254,6 +254,7 @@ namespace QuaviNia.XTime.Shop.LinkedMall
         /// <param name="input"></param>
         /// <returns></returns>
         [UnitOfWork]
+        [AllowAnonymous]
         public async Task<DistributionResponseDto> SyncDistributionStatusAsync(SyncDistributionStatusRequestDto input)
         {
             var response = new DistributionResponseDto()
@@ -423,6 +424,7 @@ namespace QuaviNia.XTime.Shop.LinkedMall
         /// <param name="input"></param>
         /// <returns></returns>
         [UnitOfWork]
+        [AllowAnonymous]
         public async Task<DistributionResponseDto> SyncDistributionOrderInfoAsync(SyncDistributionOrderInfoRequestDto input)
         {
             var response = new DistributionResponseDto()
@@ -526,6 +528,7 @@ namespace QuaviNia.XTime.Shop.LinkedMall
         /// <param name="input"></param>
         /// <returns></returns>
         [UnitOfWork]
+        [AllowAnonymous]
         public async Task<DistributionResponseDto> SyncDistributionLogisticsInfoAsync(SyncDistributionLogisticsInfoRequestDto input)
         {
             var response = new DistributionResponseDto()
@@ -738,6 +741,7 @@ namespace QuaviNia.XTime.Shop.LinkedMall
         /// <param name="input"></param>
         /// <returns></returns>
         [UnitOfWork]
+        [AllowAnonymous]
         public async Task<DistributionResponseDto> SyncDistributionRefundInfoAsync(SyncDistributionRefundInfoRequestDto input)
         {
             var response = new DistributionResponseDto()
@@ -859,6 +863,7 @@ namespace QuaviNia.XTime.Shop.LinkedMall
         /// <param name="input"></param>
         /// <returns></returns>
         [UnitOfWork]
+        [AllowAnonymous]
         public async Task<DistributionResponseDto> DistributionItemChangeNotifyAsync(DistributionItemChangeNotifyRequestDto input)
         {
             var response = new DistributionResponseDto()

@@ -285,10 +285,8 @@ public class ShopAfterSalesOrdersAppServiceTests
 
         var callback = new SyncDistributionStatusRequestDto { requestId = "r-" + tradeId, distributionTradeId = tradeId, distributionTradeStatus = "NORMAL_CLOSE", signatureMethod = "RSA2" };
         callback.signature = Sign(callback);
-        using (Admin())
-        {
-            Assert.Equal("SUCCESS", (await _fixture.Get<IShopLinkedMallAdminAppService>().SyncDistributionStatusAsync(callback)).code);
-        }
+        // The platform calls in signed, without a sign-in.
+        Assert.Equal("SUCCESS", (await _fixture.Get<IShopLinkedMallAdminAppService>().SyncDistributionStatusAsync(callback)).code);
 
         var afterSale = await CaseAsync(seed);
         Assert.Equal((AfterSaleType.Refund, AfterSaleStatus.WaitAudited, seed.UserId), (afterSale.AfterSaleType, afterSale.AfterSaleStatus, afterSale.CreatorId.Value));
