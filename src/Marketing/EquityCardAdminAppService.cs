@@ -496,6 +496,7 @@ namespace QuaviNia.XTime.Shop.Marketing
 
                 //移除缓存
                 await _equityCardsCache.RemoveAsync($"Equity_Cards_{equityCardsData.Id}").ConfigureAwait(false);
+                await _equityCardsCache.RemoveAsync($"Equity_Cards_Code_{equityCardsData.Code}").ConfigureAwait(false);
 
                 // Result is set to true only after both the delete and the cache removal succeed.
                 response = new EquityCardsDeleteResponseDto() { Result = true };
@@ -524,8 +525,8 @@ namespace QuaviNia.XTime.Shop.Marketing
             var response = new EquityCardsUpdateStatusResponseDto();
             try
             {
-                // This read also goes through the cache. A card cached before this call supplies
-                // every field except Status.
+                // This read also goes through the cache. The entity itself is loaded from the
+                // repository below.
                 var equityCardsData = await SelectFunctionAdminAsync(input.EquityCardsId).ConfigureAwait(false);
 
                 if (equityCardsData == null || equityCardsData.Id == Guid.Empty)
@@ -534,7 +535,11 @@ namespace QuaviNia.XTime.Shop.Marketing
                 }
 
                 //更新权益卡从表
-                EquityCards equityCard = ObjectMapper.Map<EquityCardsDto, EquityCards>(equityCardsData);
+                EquityCards equityCard = await _equityCardsRepository.FindAsync(input.EquityCardsId).ConfigureAwait(false);
+                if (equityCard == null)
+                {
+                    return response;
+                }
                 // Only the status setter runs here. Other setters and their checks are not
                 // applied.
                 equityCard.SetStatus(input.Status);
@@ -542,6 +547,7 @@ namespace QuaviNia.XTime.Shop.Marketing
 
                 //移除缓存
                 await _equityCardsCache.RemoveAsync($"Equity_Cards_{equityCard.Id}").ConfigureAwait(false);
+                await _equityCardsCache.RemoveAsync($"Equity_Cards_Code_{equityCard.Code}").ConfigureAwait(false);
 
                 // Result is set to true only after both the update and the cache removal succeed.
                 response = new EquityCardsUpdateStatusResponseDto() { Result = true };

@@ -80,6 +80,9 @@ public class EquityCardAppServiceTests
         Assert.Equal("Gold+", (await admin.SelectFunctionAdminAsync(cardId)).Name);
         Assert.True((await admin.UpdateEquityCardStatusFunctionAdminAsync(new EquityCardsUpdateStatusRequestDto { EquityCardsId = cardId, Status = 2 })).Result);
         Assert.Equal(2, (await _fixture.ListAsync<EquityCards>(x => x.Id == cardId)).Single().Status);
+        var (_, kept) = await CardAsync("C7");
+        Assert.True((await admin.UpdateEquityCardStatusFunctionAdminAsync(new EquityCardsUpdateStatusRequestDto { EquityCardsId = kept, Status = 2 })).Result);
+        Assert.Contains("info", (await _fixture.ListAsync<EquityCards>(x => x.Id == kept)).Single().Config);
         var unknown = Guid.NewGuid();
         Assert.False((await admin.UpdateEquityCardStatusFunctionAdminAsync(new EquityCardsUpdateStatusRequestDto { EquityCardsId = unknown, Status = 2 })).Result);
         Assert.False((await admin.DeleteFunctionAdminAsync(unknown)).Result);
