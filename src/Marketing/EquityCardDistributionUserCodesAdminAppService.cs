@@ -150,9 +150,10 @@ public class EquityCardDistributionUserCodesAdminAppService : ApplicationService
                 // now still counts as valid.
                 if (equityCardRecord.ValidityEndTime >= DateTime.Now)
                 {
-                    // The new code is stored but not returned. This call still yields null, so the
-                    // caller only sees the code on a later lookup.
-                    var createResponse = await CreateAsync(userId);
+                    // The new code is stored and mapped into cacheItem, so this call returns it.
+                    var createdCodes = await _equityCardDistributionUserCodesManager.CreateAsync(userId, Status.Default);
+                    createdCodes = await _equityCardDistributionUserCodesRepository.InsertAsync(createdCodes);
+                    cacheItem = ObjectMapper.Map<EquityCardDistributionUserCodes, EquityCardDistributionUserCodesCacheItems>(createdCodes);
                 }
                 return cacheItem;
             }
