@@ -196,9 +196,10 @@ public class EquityCardDistributionUserCodesAppService : ApplicationService, IEq
                 // as valid, and an expired card gets no code.
                 if (equityCard.ValidityEndTime >= DateTime.Now)
                 {
-                    // The created code is not mapped into cacheItem, so this call returns null
-                    // even after creating it.
-                    var createResponse = await CreateAsync(userId);
+                    // The created code is mapped into cacheItem and returned.
+                    var createdCodes = await _equityCardDistributionUserCodesManager.CreateAsync(userId, Status.Default);
+                    createdCodes = await _equityCardDistributionUserCodesRepository.InsertAsync(createdCodes);
+                    cacheItem = ObjectMapper.Map<EquityCardDistributionUserCodes, EquityCardDistributionUserCodesCacheItems>(createdCodes);
                 }
                 return cacheItem;
             }

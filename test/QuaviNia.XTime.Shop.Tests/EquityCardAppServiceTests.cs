@@ -148,8 +148,8 @@ public class EquityCardAppServiceTests
         }
 
         using var _ = _fixture.SignIn(holder);
-        Assert.Null(await codes.SelectAsync());
         var code = (await codes.SelectAsync()).Code;
+        Assert.Equal(code, (await codes.SelectAsync()).Code);
         Assert.Equal(code, (await codes.CreateAsync(holder)).Code);
         Assert.Equal(holder, (await _fixture.Get<IEquityCardDistributionUserCodesAdminAppService>().GetAsync(code)).UserId);
         Assert.Empty(await _fixture.ListAsync<EquityCardDistributionUserCodes>(x => x.UserId == stranger));
