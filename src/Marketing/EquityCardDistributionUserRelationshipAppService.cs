@@ -186,9 +186,13 @@ namespace QuaviNia.XTime.Shop.Marketing
                 pagedAndSortedResultRequestDto.MaxResultCount = input.PageSize;
                 pagedAndSortedResultRequestDto.SkipCount = input.GetSkipCount();
 
+                var invitedUserIdQueryable = (await _equityCardDistributionUserRelationshipRepository.GetQueryableAsync())
+                    .Where(r => r.InviterId == CurrentUser.Id)
+                    .Select(r => r.UserId);
                 // Sorting newest first before the join makes pages come back in CreateDate
                 // descending order.
                 var equityCardUserStatisticsInfoQueryable = (await _equityCardUserStatisticsInfoRepository.GetQueryableAsync())
+                    .Where(x => invitedUserIdQueryable.Contains(x.UserId))
                     .OrderByDescending(x => x.CreateDate);
 
                 var identityUserQueryable = await _usersRepository.GetQueryableAsync();
@@ -288,6 +292,7 @@ namespace QuaviNia.XTime.Shop.Marketing
                 pagedAndSortedResultRequestDto.SkipCount = input.GetSkipCount();
 
                 var equityCardDistributionUserRelationshipQueryable = (await _equityCardDistributionUserRelationshipRepository.GetQueryableAsync())
+                    .Where(x => x.InviterId == CurrentUser.Id)
                     .OrderByDescending(x => x.CreateDate);
 
                 var identityUserQueryable = await _usersRepository.GetQueryableAsync();

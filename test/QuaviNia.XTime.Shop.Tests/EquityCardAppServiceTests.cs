@@ -179,6 +179,13 @@ public class EquityCardAppServiceTests
         Assert.True((await relationships.CreateAsync(new DistributionUserRelationshipCreateRequestDto { userId = friend, siteCode = site, inviterCode = code })).Result);
         Assert.True((await relationships.CreateAsync(new DistributionUserRelationshipCreateRequestDto { userId = other, siteCode = site, inviterCode = code })).Result);
         Assert.Empty(await _fixture.ListAsync<EquityCardDistributionUserRelationship>(x => x.UserId == other));
+        var othersFriend = await UserAsync(site, "OthersFriend");
+        using (_fixture.SignIn(other))
+        {
+            var otherCode = (await _fixture.Get<IEquityCardDistributionUserCodesAppService>().CreateAsync(other)).Code;
+            Assert.True((await relationships.CreateAsync(new DistributionUserRelationshipCreateRequestDto { userId = othersFriend, siteCode = site, inviterCode = otherCode })).Result);
+        }
+        Assert.Equal(friend, (await relationships.SelectAsync(new EquityCardDistributionUserRelationshipDetailRequestDto { PageIndex = 1, PageSize = 10 })).Items.Single().UserId);
 
         var page = await relationships.GetPageAsync(new DistributionUserRelationshipPageRequestDto { SiteCode = site, PageIndex = 1, PageSize = 10 });
         Assert.Equal(("Friend", 1), (page.Items.Single().UserName, page.Items.Single().Layer));
