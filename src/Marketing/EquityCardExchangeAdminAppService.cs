@@ -156,9 +156,9 @@ namespace QuaviNia.XTime.Shop.Marketing
                 {
                     return response;
                 }
-                // The entity is rebuilt from the cached DTO, not loaded from the repository. The
+                // The entity is loaded from the repository, not rebuilt from the cached DTO. The
                 // manager setters below then apply the edited fields to it.
-                var exchange = ObjectMapper.Map<EquityCardExchangeDto, EquityCardExchange>(exchangeData);
+                var exchange = await _exchangeRepository.GetAsync(id);
                 await _equityCardExchangeManager.SetMobile(exchange, input.Mobile);
                 await _equityCardExchangeManager.SetEquityCard(exchange, input.EquityCardId);
                 await _equityCardExchangeManager.SetInviterInfo(exchange, input.InviterId);
