@@ -192,7 +192,10 @@ namespace QuaviNia.XTime.Shop.Marketing
                             var distribution = siteinfo.DistributionType.Split(',').Select(z => z.ToInt32());
                             // 查找主配送站点
                             var site = await _sitesRepository.FindAsync(z => z.IsDeleted == false && z.MerchantId == siteinfo.MerchantId && distribution.Contains(z.SiteType));
-                            result.SiteType = site.SiteType;
+                            if (site != null)
+                            {
+                                result.SiteType = site.SiteType;
+                            }
                             // SiteId and SameCity come from the code's own site, while SiteType
                             // comes from the matched main delivery site.
                             result.SiteId = siteinfo.Id;
@@ -285,12 +288,14 @@ namespace QuaviNia.XTime.Shop.Marketing
                                     $"核销码指定权益卡: {input.EquityCardId}, " +
                                     $"升级条件: {equityCard.UpgradationConductId}");
                             }
-
-                            // 需要重置订单并允许变更选项
-                            _orderManager.ResetUpgradedOrder(order);
-                            _orderGoodsManager.AllowChanges(order);
-                            await _orderGoodsRepository.UpdateManyAsync(order.Goods);
-                            await _ordersRepository.UpdateAsync(order);
+                            else
+                            {
+                                // 需要重置订单并允许变更选项
+                                _orderManager.ResetUpgradedOrder(order);
+                                _orderGoodsManager.AllowChanges(order);
+                                await _orderGoodsRepository.UpdateManyAsync(order.Goods);
+                                await _ordersRepository.UpdateAsync(order);
+                            }
                         }
                     }
                     // On success the Code is left unset, and only the site fields chosen above are
