@@ -144,6 +144,7 @@ public class ProbabilityGamesAdminAppService(
         catch (Exception e)
         {
             logger.LogError(e, $"添加抽奖活动异常！");
+            await (CurrentUnitOfWork?.RollbackAsync() ?? Task.CompletedTask).ConfigureAwait(false);
         }
 
         return response;
@@ -284,6 +285,7 @@ public class ProbabilityGamesAdminAppService(
         catch (Exception e)
         {
             logger.LogError(e, $"修改未开始的抽奖活动异常！");
+            await (CurrentUnitOfWork?.RollbackAsync() ?? Task.CompletedTask).ConfigureAwait(false);
         }
 
         return response;
@@ -310,6 +312,7 @@ public class ProbabilityGamesAdminAppService(
             var requestDto = new PagedAndSortedResultRequestDto { MaxResultCount = input.PageSize, SkipCount = input.GetSkipCount() };
 
             var query = await probabilityGamesRepository.GetQueryableAsync().ConfigureAwait(false);
+            query = query.Where(x => x.SiteCode == input.SiteCode);
             query = query.WhereIf(!string.IsNullOrEmpty(input.Keyword), x => x.Name.Contains(input.Keyword)).WhereIf(input.Type.HasValue, x => x.Type == input.Type);
             if (input.ProbabilityGamesType.HasValue)
             {
