@@ -201,6 +201,8 @@ namespace QuaviNia.XTime.Shop.Marketing
                     var totalRecords = await _probabilityGameRecordsRepository.GetListAsync(x => x.GameId == probabilityGamesModel.Id && x.UserId == CurrentUser.Id).ConfigureAwait(false);
                     if (probabilityGamesModel.TotalJoinLimitTime <= totalRecords.Count)
                         result = 0;
+                    else
+                        result = Math.Min(result, probabilityGamesModel.TotalJoinLimitTime - totalRecords.Count);
                 }
             }
             #endregion
