@@ -48,8 +48,9 @@ namespace QuaviNia.XTime.Shop.Marketing
                 if (shopActivityPageModel == null) return response;
                 response = ObjectMapper.Map<ActivityPage, GetShopActivityPageInfoResponseDto>(shopActivityPageModel);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _logger.LogError(ex, $"获取活动页详情失败，ActivityPageId：{id}");
             }
 
             return response;
