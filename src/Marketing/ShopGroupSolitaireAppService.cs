@@ -303,7 +303,8 @@ public class ShopGroupSolitaireAppService(
             //获取群接龙详情
             var shopGroupSolitaireDto = new GetShopGroupSolitaireResponseDto();
             JsonHelper.CopyProperties(shopGroupSolitaireModel, shopGroupSolitaireDto);
-            shopGroupSolitaireDto.Images = shopGroupSolitaireModel.Images.Split(",").ToList();
+            if (!string.IsNullOrEmpty(shopGroupSolitaireModel.Images))
+                shopGroupSolitaireDto.Images = shopGroupSolitaireModel.Images.Split(",").ToList();
             shopGroupSolitaireDto.DistributionUserName = user.Name;
             if (!string.IsNullOrEmpty(shopGroupSolitaireModel.OrderGoodsJson))
                 shopGroupSolitaireDto.OrderGoodsJson =
