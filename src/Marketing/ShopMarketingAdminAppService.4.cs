@@ -187,9 +187,13 @@ namespace QuaviNia.XTime.Shop.Marketing
             }
             catch (Exception ex)
             {
-                // Exceptions are logged and swallowed; the caller sees the same unsuccessful
-                // result as a rule rejection.
+                // Exceptions are logged and swallowed, pending changes are rolled back, and the
+                // caller sees the same unsuccessful result as a rule rejection.
                 _logger.LogError(ex, "新增营销活动异常！");
+                if (CurrentUnitOfWork != null)
+                {
+                    await CurrentUnitOfWork.RollbackAsync();
+                }
             }
             return resultDto;
         }
