@@ -317,6 +317,7 @@ namespace QuaviNia.XTime.Shop.Marketing
             catch (Exception ex)
             {
                 _logger.LogError(ex, "编辑营销配置（满减、满折）！");
+                throw;
             }
 
             return resultDto;
@@ -406,6 +407,7 @@ namespace QuaviNia.XTime.Shop.Marketing
             catch (Exception ex)
             {
                 _logger.LogError(ex, "编辑营销配置（满赠）！");
+                throw;
             }
 
             return resultDto;
@@ -507,6 +509,7 @@ namespace QuaviNia.XTime.Shop.Marketing
             catch (Exception ex)
             {
                 _logger.LogError(ex, "编辑营销配置（秒杀）！");
+                throw;
             }
 
             return resultDto;
