@@ -249,9 +249,13 @@ namespace QuaviNia.XTime.Shop.Marketing
             }
             catch (Exception e)
             {
-                // Any exception is logged and swallowed, and the caller receives the failure
-                // result.
+                // Any exception is logged and swallowed, pending changes are rolled back, and the
+                // caller receives the failure result.
                 _logger.LogError(e, $"更新营销活动异常！");
+                if (CurrentUnitOfWork != null)
+                {
+                    await CurrentUnitOfWork.RollbackAsync().ConfigureAwait(false);
+                }
             }
             return result;
         }

@@ -146,6 +146,10 @@ public class ShopMarketingAdminAppServiceTests
         var row = Assert.Single(await _fixture.ListAsync<MarketingActivityGoods>(x => x.MarketingId == id));
         Assert.Equal((6M, 3), (row.PresentPrice, row.Stock));
         Assert.False((await _service.UpdateMarketingAsync(Guid.NewGuid(), request)).Result);
+        // An update without its config fails after the old terms are deleted; they stay.
+        request.Config = null;
+        Assert.False((await _service.UpdateMarketingAsync(id, request)).Result);
+        Assert.Single(await _fixture.ListAsync<MarketingActivityGoods>(x => x.MarketingId == id));
     }
 
     [Fact]
