@@ -333,6 +333,7 @@ public class ShopMarketingPublicAppService : ApplicationService, IShopMarketingP
         }
         catch (Exception e)
         {
+            _logger.LogError(e, "获取拼团列表异常");
         }
 
         return response;
