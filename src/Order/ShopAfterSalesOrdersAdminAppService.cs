@@ -599,6 +599,14 @@ namespace QuaviNia.XTime.Shop.Order
                     {
                         _logger.LogInformation($"-----Admin：ShopDistributionOrderAfterSalesAsync，系统发起售后订单退款，OrderId：{orderId}，ShopAfterSalesOrderId：{shopAfterSalesOrders.Id}！");
                         var refund = await OrderPayRefundFunctionAsync(shopAfterSalesOrders);
+                        if (!string.IsNullOrEmpty(refund))
+                        {
+                            var shopAfterSalesOrderRecordsComplated = await _afterSalesOrdersManager.UpdateAfterSaleStatus(shopAfterSalesOrders, AfterSaleStatus.FinishRefund, Guid.Empty, string.Empty, string.Empty, string.Empty, OperatorType.Administrators);
+                            await _afterSalesOrderRecordsManager.NegotiationHistory(shopAfterSalesOrders, shopAfterSalesOrderRecordsComplated, shopAfterSalesOrderGoods, CurrentUser.Name, OperatorType.Administrators);
+                            newShopAfterSalesOrderRecordList.Add(shopAfterSalesOrderRecordsComplated);
+                            await _afterSalesOrdersManager.UpdateAfterSaleOrderFinishTime(shopAfterSalesOrders, DateTime.Now);
+                            await _afterSalesOrdersManager.UpdateAfterSaleOrderRefundStatus(shopAfterSalesOrders, RefundStatus.Refunded);
+                        }
                     }
                     await _totalOrderManager.UpdateShopOrderGoodsAfterSaleStatus(item, shopAfterSalesOrders.AfterSaleStatus);
                     _logger.LogInformation($"-----Admin：ShopDistributionOrderAfterSalesAsync，修改订单商品售后状态，OrderId：{orderId}，ShopOrderGoodsId：{item.Id}，AfterSaleStatus：{shopAfterSalesOrders.AfterSaleStatus}！");
@@ -924,6 +932,10 @@ namespace QuaviNia.XTime.Shop.Order
                 await _orderPaySplitRefundApplyManager.UpdateStatusAsync(splitRefundApply, splitRefundApplyStatus,
                     refundResponse.ErrorMsg??"");
                 _logger.LogInformation($"-----Admin：BaoFuRefundConfirmFunctionAsync，更新分账退款申请状态");
+                if (splitRefundApplyStatus == OrderPaySplitRefundApplyStatus.Failed)
+                {
+                    return response;
+                }
                 
                 shopAfterSalesOrderRefund=await _afterSalesOrderRefundManager.CreateAsync(afterSalesOrders.Id, afterSalesOrders.No, string.Empty, refundResponse.Result.RefundOrderId, splitRefundApply.RefundReason, shopOrderPayments.TradeNo, shopTotalOrder.TotalNo, afterSalesOrders.RefundMoney, RefundStatus.Refunding, string.Empty);
                 await _afterSalesOrderRefundRepository.InsertAsync(shopAfterSalesOrderRefund);
