@@ -351,6 +351,21 @@ namespace QuaviNia.XTime.Shop.Order
                         return response;
                     }
 
+                    // A rejected request can only be reopened while no other live request exists
+                    // for the same order.
+                    if (shopTotalOrderInvoices.InvoiceStatus == XTime.Common.Enum.Invoice.InvoiceStatus.Rejected
+                        && input.InvoiceStatus == XTime.Common.Enum.Invoice.InvoiceStatus.Processing)
+                    {
+                        var hasOtherLiveInvoice = (await _totalOrderInvoicesRepository.GetQueryableAsync())
+                            .Any(x => x.Id != shopTotalOrderInvoices.Id
+                                && x.TotalOrderId == shopTotalOrderInvoices.TotalOrderId
+                                && x.InvoiceStatus != XTime.Common.Enum.Invoice.InvoiceStatus.Rejected);
+                        if (hasOtherLiveInvoice)
+                        {
+                            return response;
+                        }
+                    }
+
                     await _totalOrderInvoicesManager.UpdateInvoiceStatus(shopTotalOrderInvoices, input.InvoiceStatus);
 
                     await _totalOrderInvoicesRepository.UpdateAsync(shopTotalOrderInvoices);

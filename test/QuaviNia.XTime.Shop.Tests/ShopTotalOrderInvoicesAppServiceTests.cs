@@ -54,6 +54,8 @@ public class ShopTotalOrderInvoicesAppServiceTests
         Assert.False((await _service.UpdateShopTotalOrderInvoiceStatusAsync(invoice.Id, new UpdateShopTotalOrderInvoiceStatusRequestDto { InvoiceStatus = InvoiceStatus.Success })).Result);
         Assert.True((await _service.UpdateShopTotalOrderInvoiceStatusAsync(invoice.Id, new UpdateShopTotalOrderInvoiceStatusRequestDto { InvoiceStatus = InvoiceStatus.Rejected })).Result);
         Assert.True((await _service.ShopTotalOrderInvoiceAsync(Request(seed, 70M))).Result);
+        // The new request is live, so the rejected one may not be reopened.
+        Assert.False((await _service.UpdateShopTotalOrderInvoiceStatusAsync(invoice.Id, new UpdateShopTotalOrderInvoiceStatusRequestDto { InvoiceStatus = InvoiceStatus.Processing })).Result);
     }
 
     [Fact]
