@@ -107,7 +107,7 @@ namespace QuaviNia.XTime.Shop.Service
                 };
 
                 //请求宝付开户接口
-                Logger.LogInformation("宝付开户请求参数:{@Request}", JsonHelper.SerializeObject(new { requestDto.ApiUrl, requestDto.Header, requestDto.Body }));
+                Logger.LogInformation("宝付开户请求参数:{@Request}", JsonHelper.SerializeObject(new { requestDto.ApiUrl, requestDto.Header, body.Version, body.AccType, body.NoticeUrl, body.BusinessType, accInfo.TransSerialNo }));
                 var openResponse = AccountInfoManager.OpenAccount(requestDto);
                 Logger.LogInformation("宝付开户返回结果:{@Response}", JsonHelper.SerializeObject(openResponse));
 
@@ -249,7 +249,7 @@ namespace QuaviNia.XTime.Shop.Service
                     PrivatePw = bfAccountConfigDto.PrivatePw,
                     CerFileName = bfAccountConfigDto.CerFileName
                 };
-                Logger.LogInformation("宝付开户查询请求参数:{@Request}", JsonHelper.SerializeObject(new { requestDto.ApiUrl, requestDto.Header, requestDto.Body }));
+                Logger.LogInformation("宝付开户查询请求参数:{@Request}", JsonHelper.SerializeObject(new { requestDto.ApiUrl, requestDto.Header, body.Version, body.AccType, body.PlatformNo, body.LoginNo }));
                 var queryResponse = AccountInfoManager.QueryAccount(requestDto);
                 if (queryResponse.Success)
                 {
@@ -315,7 +315,7 @@ namespace QuaviNia.XTime.Shop.Service
                     Body = body
                 };
                 //调用宝付开户修改接口
-                Logger.LogInformation("宝付修改开户信息请求参数:{@Request}", new { requestDto.ApiUrl, requestDto.Header, requestDto.Body });
+                Logger.LogInformation("宝付修改开户信息请求参数:{@Request}", new { requestDto.ApiUrl, requestDto.Header, body.Version, body.AccType, accInfo.ContractNo, accInfo.TransSerialNo });
                 var modifyResponse = AccountInfoManager.ModifyAccount(requestDto);
                 Logger.LogInformation("宝付修改开户信息返回结果:{@Response}", JsonHelper.SerializeObject(modifyResponse));
                 if (modifyResponse.Success)
