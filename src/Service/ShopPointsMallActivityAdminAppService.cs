@@ -87,6 +87,7 @@ namespace QuaviNia.XTime.Shop.Service
                     SkipCount = input.GetSkipCount()
                 };
                 var query = (await _pointsMallActivityRepository.GetQueryableAsync())
+                    .Where(x => x.SiteCode == site.Code)
                     .WhereIf(!string.IsNullOrEmpty(input.Keyword), x => x.Name.Contains(input.Keyword!));
                 if (input.ActivityType.HasValue)
                 {
@@ -266,6 +267,10 @@ namespace QuaviNia.XTime.Shop.Service
                 // Exceptions are logged and not rethrown. If one occurs after the insert, the
                 // caller still receives the default response.
                 _logger.LogError(e, "添加积分商城活动异常！");
+                if (CurrentUnitOfWork != null)
+                {
+                    await CurrentUnitOfWork.RollbackAsync();
+                }
             }
             return response;
         }
@@ -398,6 +403,10 @@ namespace QuaviNia.XTime.Shop.Service
             catch (Exception e)
             {
                 _logger.LogError(e, "修改未开始的积分活动异常！");
+                if (CurrentUnitOfWork != null)
+                {
+                    await CurrentUnitOfWork.RollbackAsync();
+                }
             }
 
             return response;
