@@ -144,6 +144,7 @@ namespace QuaviNia.XTime.Shop.Service
                         .WhereIf(input.StartPoints.HasValue && input.EndPoints.HasValue,
                             x => (int?)x.ActivityGoods.Points >= input.StartPoints &&
                                  (int?)x.ActivityGoods.Points <= input.EndPoints)
+                        .OrderBy(x => x.ActivityGoods.Id)
                         .PageBy(page).Select(x => new GetPointsMallGoodsPageResponseDto()
                         {
                             ActivityId = x.ActivityGoods.ActivityId,
