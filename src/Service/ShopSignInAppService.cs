@@ -98,6 +98,12 @@ public class ShopSignInAppService: ApplicationService,IShopSignInAppService
             {
                 return response;
             }
+            using var signLock = await _distributedLockFactory.CreateLockAsync($"ShopSignIn:{this.CurrentUser.Id}", TimeSpan.FromSeconds(30)).ConfigureAwait(false);
+            if (!signLock.IsAcquired)
+            {
+                return response;
+            }
+            using var signUow = UnitOfWorkManager.Begin(requiresNew: true);
             var shopSignInList = await _signInRepository.GetListAsync(x => x.UserId == this.CurrentUser.Id).ConfigureAwait(false);
             var checkSignIn = shopSignInList.Where(x => x.CreateTime.Date == DateTime.Now.Date).FirstOrDefault();
             if (checkSignIn != null)
@@ -109,7 +115,7 @@ public class ShopSignInAppService: ApplicationService,IShopSignInAppService
             int signCount = 1;
             while (true)
             {
-                var shopSignInModel = shopSignInList.Where(x => x.CreateTime.Date == signDate.Date && x.Type == SignInType.NormalSign).FirstOrDefault();
+                var shopSignInModel = shopSignInList.Where(x => x.CreateTime.Date == signDate.Date).FirstOrDefault();
                 if (shopSignInModel != null)
                 {
                     signCount++;
@@ -137,7 +143,7 @@ public class ShopSignInAppService: ApplicationService,IShopSignInAppService
                     }
                     //查询当前签到天数前几天，是否有连续签到的记录
                     DateTime startTime= DateTime.Now.AddDays(-rule.Days);
-                    var signInList=shopSignInList.Where(x=>x.CreateTime.Date>startTime.Date && x.CreateTime.Date <= DateTime.Now.Date && x.Type == SignInType.NormalSign).Count();
+                    var signInList=shopSignInList.Where(x=>x.CreateTime.Date>startTime.Date && x.CreateTime.Date <= DateTime.Now.Date).Count();
                     if (signInList+1 == rule.Days)
                     {
                         rules.Add(rule);
@@ -181,6 +187,7 @@ public class ShopSignInAppService: ApplicationService,IShopSignInAppService
                 }
 
             }
+            await signUow.CompleteAsync().ConfigureAwait(false);
             response= result;
         }
         catch (Exception e)

@@ -49,8 +49,10 @@ namespace Volo.Abp.Application.Services
         /// <summary>The service's logger, named after its class.</summary>
         protected ILogger Logger => LazyServiceProvider.LazyGetRequiredService<ILoggerFactory>().CreateLogger(GetType().FullName);
 
+        protected IUnitOfWorkManager UnitOfWorkManager => LazyServiceProvider.LazyGetRequiredService<IUnitOfWorkManager>();
+
         /// <summary>The unit of work the call runs in, or null outside one.</summary>
-        protected IUnitOfWork CurrentUnitOfWork => LazyServiceProvider.LazyGetRequiredService<IUnitOfWorkManager>().Current;
+        protected IUnitOfWork CurrentUnitOfWork => UnitOfWorkManager.Current;
 
         protected IAsyncQueryableExecuter AsyncExecuter => LazyServiceProvider.LazyGetRequiredService<IAsyncQueryableExecuter>();
 
