@@ -132,6 +132,10 @@ public class ShopSignInRulesAdminAppService: ApplicationService,IShopSignInRules
         catch (Exception e)
         {
             _logger.LogError(e, "保存签到规则异常！");
+            if (CurrentUnitOfWork != null)
+            {
+                await CurrentUnitOfWork.RollbackAsync().ConfigureAwait(false);
+            }
         }
         return response;
     }
