@@ -178,7 +178,7 @@ public class UserAddressesAppService : ApplicationService, IUserAddressesAppServ
                 {
                     foreach (var item in userAddresss)
                     {
-                        var updateDefault = _userAddressesManager.UpdateIsDefaultAsync(item, false);
+                        await _userAddressesManager.UpdateIsDefaultAsync(item, false).ConfigureAwait(false);
                         await _userAddressesRepository.UpdateAsync(item).ConfigureAwait(false);
                     }
                 }
@@ -230,7 +230,7 @@ public class UserAddressesAppService : ApplicationService, IUserAddressesAppServ
                 {
                     foreach (var item in userAddresss)
                     {
-                        var updateDefault = _userAddressesManager.UpdateIsDefaultAsync(item, false);
+                        await _userAddressesManager.UpdateIsDefaultAsync(item, false).ConfigureAwait(false);
                         await _userAddressesRepository.UpdateAsync(item).ConfigureAwait(false);
                     }
                 }
