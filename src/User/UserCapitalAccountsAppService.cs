@@ -117,13 +117,23 @@ public class UserCapitalAccountsAppService : ApplicationService, IUserCapitalAcc
         try
         {
             var user = await _usersRepository.FindAsync(x => x.Id == CurrentUser.Id.Value).ConfigureAwait(false);
+            var redLock = await _distributedLockFactory.CreateLockAsync($"UserWithdrawal:{CurrentUser.Id.Value}", TimeSpan.FromSeconds(30)).ConfigureAwait(false);
+            if (!redLock.IsAcquired)
+            {
+                redLock.Dispose();
+                return response;
+            }
+            CurrentUnitOfWork!.Disposed += (_, _) => redLock.Dispose();
             var userExtend = await _userExtendsRepository.FindAsync(x => x.UserId == CurrentUser.Id.Value).ConfigureAwait(false);
             var capital = userExtend?.Capital ?? 0;
             var capitalNonWithdrawal = userExtend?.CapitalNonWithdrawal ?? 0;
-            // Withdrawable balance is Capital minus CapitalNonWithdrawal, with a missing extend
-            // record counting as 0. Example: Capital 100 and CapitalNonWithdrawal 30 give 70, so a
-            // request for 80 is refused.
-            var capitalWithdrawal = capital - capitalNonWithdrawal;
+            // Withdrawable balance is Capital minus CapitalNonWithdrawal and minus withdrawals still
+            // pending auditing, with a missing extend record counting as 0. Example: Capital 100 and
+            // CapitalNonWithdrawal 30 give 70, so a request for 80 is refused.
+            var pendingWithdrawal = await (await _userWithdrawalRepository.GetQueryableAsync().ConfigureAwait(false))
+                .Where(x => x.UserId == CurrentUser.Id.Value && x.Status == UserWithdrawalStatus.PendingAuditing)
+                .SumAsync(x => x.Capital).ConfigureAwait(false);
+            var capitalWithdrawal = capital - capitalNonWithdrawal - pendingWithdrawal;
             //提现金额必须大于0
             if (input.Amount <= 0)
             {

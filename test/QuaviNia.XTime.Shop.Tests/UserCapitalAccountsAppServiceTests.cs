@@ -68,6 +68,8 @@ public class UserCapitalAccountsAppServiceTests
         Assert.False((await _service.UserWithdrawalAsync(request)).Result);
         request.Amount = 50M;
         Assert.True((await _service.UserWithdrawalAsync(request)).Result);
+        // 50 of the 70 is pending, so a second 50 is more than is left.
+        Assert.False((await _service.UserWithdrawalAsync(request)).Result);
 
         Assert.Equal(50M, (await _fixture.ListAsync<UserCommissions>(x => x.UserId == userId)).Single().PendingAuditingWithdraw);
         var page = await _service.GetUserWithdrawalPageFunctionAsync(new UserWithdrawalPageRequestDto { PageIndex = 1, PageSize = 10 });

@@ -25,6 +25,9 @@ namespace Volo.Abp.Uow
 
     public interface IUnitOfWork : IDisposable
     {
+        /// <summary>Raised once the unit has committed or rolled back and let go of its scope.</summary>
+        event EventHandler Disposed;
+
         Task CompleteAsync(CancellationToken cancellationToken = default);
 
         Task RollbackAsync(CancellationToken cancellationToken = default);
@@ -72,6 +75,12 @@ namespace Volo.Abp.Uow
                 _outer = outer;
             }
 
+            public event EventHandler Disposed
+            {
+                add => _outer.Disposed += value;
+                remove => _outer.Disposed -= value;
+            }
+
             public Task CompleteAsync(CancellationToken cancellationToken = default) => Task.CompletedTask;
 
             public Task RollbackAsync(CancellationToken cancellationToken = default) => _outer.RollbackAsync(cancellationToken);
@@ -90,6 +99,8 @@ namespace Volo.Abp.Uow
         private readonly List<IDbContextTransaction> _transactions = new();
         private bool _completed;
         private bool _rolledBack;
+
+        public event EventHandler Disposed;
 
         public UnitOfWork(IServiceScope scope, Action onDisposed)
         {
@@ -158,6 +169,7 @@ namespace Volo.Abp.Uow
 
             _scope.Dispose();
             _onDisposed();
+            Disposed?.Invoke(this, EventArgs.Empty);
         }
     }
 
