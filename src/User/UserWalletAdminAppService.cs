@@ -138,7 +138,7 @@ namespace QuaviNia.XTime.Shop.User
                         FrozenCapital = 0,
                         MovableType = UserCapitalAccountMovableType.Withdrawal,
                         Type = CapitalType.Usable,
-                        WithdrawalType = WithdrawalType.Commission,
+                        WithdrawalType = withdrawal.Type,
                         FromAudit = true
                     };
                     var withdrawalResponse = await _userCapitalAccountsAdminService.UserWithdrawalFunctionAsync(requestDto);
