@@ -84,6 +84,7 @@ public class ShopGroupSolitaireAdminAppService : ApplicationService, IShopGroupS
                 .ConfigureAwait(false);
 
             query = query
+                .Where(x => x.SiteCode == siteModel.Code)
                 .WhereIf(!string.IsNullOrEmpty(input.Keyword),
                     x => x.Title.Contains(input.Keyword)
                 );
