@@ -95,8 +95,7 @@ public partial class ShopGoodsPublicAppService : ApplicationService, IShopGoodsP
                 //默认排序
                 switch (input.SortType)
                 {
-                    // Other sort types apply no ordering, and paging then follows the order the
-                    // database returns.
+                    // Other sort types order by SKU id, so that pages do not repeat or skip goods.
                     case GoodsSortType.Sort:
                         query = query.OrderBy(x => x.GoodsSku.Sort);
                         break;
@@ -108,6 +107,9 @@ public partial class ShopGoodsPublicAppService : ApplicationService, IShopGoodsP
                         break;
                     case GoodsSortType.PriceDesc:
                         query = query.OrderByDescending(x => x.GoodsSku.Price);
+                        break;
+                    default:
+                        query = query.OrderBy(x => x.GoodsSku.Id);
                         break;
                 }
 
