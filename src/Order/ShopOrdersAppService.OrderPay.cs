@@ -29,9 +29,9 @@ namespace QuaviNia.XTime.Shop.Order
             try
             {
                 var qy = await _usersRepository.GetQueryableAsync().ConfigureAwait(false);
-                var qyizy = await _userLoginsProviderKeysRepository.GetQueryableAsync().ConfigureAwait(false);
+                var userLoginKeysQuery = await _userLoginsProviderKeysRepository.GetQueryableAsync().ConfigureAwait(false);
                 var l = from user in qy
-                        join userLoginProviders in qyizy on user.Id equals userLoginProviders.UserId into ul
+                        join userLoginProviders in userLoginKeysQuery on user.Id equals userLoginProviders.UserId into ul
                         from ulm in ul.DefaultIfEmpty()
                         select new
                         {
