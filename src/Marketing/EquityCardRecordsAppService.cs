@@ -376,7 +376,6 @@ _orderGoodsRepository = orderGoodsRepository;
         {
             _logger.LogInformation("开始计算权益卡价格");
             decimal result = 0m;
-            var resultsd = new object();
 
             if (string.IsNullOrEmpty(config.name))
             {
@@ -463,8 +462,7 @@ _orderGoodsRepository = orderGoodsRepository;
             if (config.benefit == 1) result += 99;/*有加福保障 加99*/
 
             _logger.LogInformation($"权益卡价格：{result}");
-            resultsd = result;
-            return resultsd;
+            return result;
         }
 
         private static int GetCustomerAgeType(string cardNum)
