@@ -1150,7 +1150,7 @@ namespace QuaviNia.XTime.Shop.LinkedMall
                 response = new PagedResultDto<string>()
                 {
                     Items = orders,
-                    TotalCount = (long)count
+                    TotalCount = count
                 };
             }
             catch (Exception e)

@@ -406,7 +406,7 @@ namespace QuaviNia.XTime.Shop.Order
                                                 return response;
                                             }
                                             var Logistics = await _orderLogisticsManager.CreateAsync(order.SiteCode, order.Id, order.No,
-                                                (Guid)logisticsModel.Id, logisticsModel.Name, logisticsModel.Code, item.LogisticsNo, "");
+                                                logisticsModel.Id, logisticsModel.Name, logisticsModel.Code, item.LogisticsNo, "");
                                             orderLogistics.Add(Logistics);
                                         }
 
