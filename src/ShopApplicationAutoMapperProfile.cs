@@ -89,8 +89,6 @@ public class ShopApplicationAutoMapperProfile : Profile
         CreateMap<Marketing.CacheItems.DistributionUserCodesCacheItems, Distribution.Dto.DistributionUserCodesDto>();
         CreateMap<Distribution.DistributionUserRelationship, Distribution.Dto.DistributionUserRelationshipDto>();
         CreateMap<Marketing.CacheItems.Admin.EquityCardCacheItems, Marketing.Dto.Home.EquityCardsDto>();
-        CreateMap<Marketing.Dto.Home.EquityCardsDto, Marketing.EquityCards>()
-            .ForMember(x => x.Config, o => o.MapFrom(m => m.Config == null ? null : JsonConvert.SerializeObject(m.Config)));
         CreateMap<Marketing.Dto.Admin.DistributionLevelConfigDto, Marketing.Config.DistributionLevelConfig>();
         CreateMap<Marketing.Dto.Admin.DistributionLevelCommissionConfigDto, Marketing.Config.DistributionLevelCommissionConfig>();
         CreateMap<Marketing.Dto.Admin.DistributionLevelConditionDto, Marketing.Config.DistributionLevelCondition>();
@@ -107,7 +105,6 @@ public class ShopApplicationAutoMapperProfile : Profile
         CreateMap<Marketing.CacheItems.Admin.EquityCardDistributionUserCodesCacheItems, Marketing.Dto.Admin.EquityCardDistributionUserCodesDto>();
         CreateMap<Marketing.EquityCardDistributionUserGroups, Marketing.Dto.Admin.EquityCardDistributionUserGroupsDto>();
         CreateMap<Marketing.EquityCardDistributionUserLevels, Marketing.Dto.EquityCardDistributionUserLevelsDto>();
-        CreateMap<Marketing.Dto.Admin.EquityCardExchangeDto, Marketing.EquityCardExchange>();
         // What a card holder filled in is kept as JSON.
         CreateMap<Marketing.EquityCardRecords, Marketing.EquityCardRecordsDto>()
             .ForMember(x => x.Config, o => o.MapFrom(m => JsonHelper.Deserialize<Marketing.EquityCardConfigDto>(m.Config)));
