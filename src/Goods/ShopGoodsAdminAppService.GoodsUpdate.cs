@@ -26,7 +26,7 @@ namespace QuaviNia.XTime.Shop.Goods
         {
             var result = new GoodsCreateUpdateResponseDto();
             // Every failure is logged and swallowed, so the caller only sees Result false. Writes
-            // made before the failure are not undone here.
+            // made before the failure are rolled back.
             try
             {
                 //获取商品对象
@@ -109,9 +109,8 @@ namespace QuaviNia.XTime.Shop.Goods
                 var updateSkus = input.GoodsSkus.Where(x => x.SkuId != null && x.SkuId != Guid.Empty).ToList();
                 var goodsSkus = await _goodsSkuRepository.GetListAsync(x => x.GoodsId == id);
                 // When LMItemId is set, variants may only be updated. Any new variant or any
-                // delete request refuses the whole edit. DeleteSkuId must not be null here,
-                // because Any() on null throws and the edit then ends in the catch.
-                if (!string.IsNullOrEmpty(goods.LMItemId) && (createSkus.Any() || input.DeleteSkuId.Any()))
+                // delete request refuses the whole edit; a missing DeleteSkuId deletes nothing.
+                if (!string.IsNullOrEmpty(goods.LMItemId) && (createSkus.Any() || !input.DeleteSkuId.IsNullOrEmpty()))
                     return result;
                 // With appointment opening, the status is forced to ToBeOnline whatever status the
                 // client sent.
@@ -288,6 +287,10 @@ namespace QuaviNia.XTime.Shop.Goods
             catch (Exception ex)
             {
                 _logger.LogError(ex, "更新商品异常！");
+                if (CurrentUnitOfWork != null)
+                {
+                    await CurrentUnitOfWork.RollbackAsync().ConfigureAwait(false);
+                }
             }
             return result;
         }

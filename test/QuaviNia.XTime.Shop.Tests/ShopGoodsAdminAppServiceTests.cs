@@ -118,6 +118,24 @@ public class ShopGoodsAdminAppServiceTests
     }
 
     [Fact]
+    public async Task A_mall_goods_edits_its_skus_without_a_delete_list_and_a_failed_edit_writes_nothing()
+    {
+        var seed = await GoodsSeed.CreateAsync(_fixture);
+        var mallRequest = seed.Request("商城商品", GoodsSeed.Sku("1kg", 10M, 5));
+        mallRequest.GoodsBasicInfo.LMItemId = "lm-" + seed.Site;
+        var mall = await seed.CreateAsync(mallRequest);
+        var plain = await seed.CreateAsync(seed.Request("梨", GoodsSeed.Sku("1kg", 10M, 5)));
+        var changed = GoodsSeed.Sku("1kg", 12M, 5);
+        changed.SkuId = mall.SkuInfoDtos[0].SkuId;
+
+        using var _ = _fixture.SignIn(Guid.NewGuid());
+        Assert.True((await _service.UpdateGoodsAsync(mall.GoodsId, Update(seed, new(), new() { changed }, null))).Result);
+        Assert.Equal(12M, (await SkuAsync(changed.SkuId.Value)).Price);
+        Assert.False((await _service.UpdateGoodsAsync(plain.GoodsId, Update(seed, null, new(), new()))).Result);
+        Assert.Equal("梨", (await _fixture.ListAsync<Goods.Goods>(x => x.Id == plain.GoodsId)).Single().Name);
+    }
+
+    [Fact]
     public async Task Adjust_sku_stock_and_toggle_recommended_only_for_a_signed_in_admin()
     {
         var seed = await GoodsSeed.CreateAsync(_fixture);
