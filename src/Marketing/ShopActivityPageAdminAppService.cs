@@ -75,7 +75,7 @@ public class ShopActivityPageAdminAppService : ApplicationService, IShopActivity
             var queryable = await this._activityPageRepository.GetQueryableAsync().ConfigureAwait(false);
             // WhereIf adds a filter only when its condition holds, so a null or empty keyword, a
             // null status or a null type leaves that filter out.
-            queryable = queryable.Where(x => x.SiteCode == shopSite.Code)
+            queryable = queryable.Where(x => x.SiteCode == shopSite.Code && x.ChannelCode == shopChannel.Code)
                 .WhereIf(!string.IsNullOrEmpty(input.Keyword), x => x.Name.Contains(input.Keyword))
                 .WhereIf(input.Status != null, x => x.Status == input.Status)
                 .WhereIf(input.Type != null, x => x.Type == input.Type);

@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Http;
 using QuaviNia.XTime.Shop.Marketing;
 using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
+using QuaviNia.XTime.Site.Site;
 
 namespace QuaviNia.XTime.Shop.Tests;
 
@@ -37,6 +38,9 @@ public class ShopActivityPageAppServiceTests
         Assert.True((await _admin.CopyShopActivityPageAsync(id)).Result);
         var info = await _admin.GetShopActivityPageInfoAsync(id);
         Assert.Equal(("返场", 2, 6), (info.Name, info.Status, info.Sort));
+        var otherChannel = new Channels { Code = "h5-" + seed.Channel };
+        await _fixture.InsertAsync(otherChannel);
+        Assert.True((await _admin.CreateShopActivityPageAsync(new CreateShopActivityPageRequestDto { SiteCode = seed.Site, ChannelCode = otherChannel.Code, Name = "H5", Code = "h5", Config = "{}", Status = 2, Type = 1, Sort = 1 })).Result);
         request.Status = 2;
         Assert.Equal(new[] { "返场", "返场" }, (await _admin.GetShopActivityPageAsync(request)).Items.Select(x => x.Name));
 
