@@ -106,7 +106,7 @@ namespace QuaviNia.XTime.Shop.Marketing
                 // With no paid orders the totals keep their default values.
                 if (marketingActivityOrders.Count > 0)
                 {
-                    result.TotalUser = marketingActivityOrders.DistinctBy(x => x.TotalOrderId).Count();
+                    result.TotalUser = marketingActivityOrders.DistinctBy(x => x.CreatorId).Count();
                     result.TotalOrder = marketingActivityOrders.DistinctBy(x => x.TotalOrderId).Count();
                     result.TotalOrderMoney = marketingActivityOrders.Sum(x => x.TotalPayMoney);
                 }

@@ -680,11 +680,11 @@ public partial class ShopMarketingAdminAppService : ApplicationService,
                 }
                 else
                 {
-                    var _queryMarketingGoodSku = await _marketingActivityGoodsRepository.Where(x => x.MarketingId != marketing.Id).ToListAsync().ConfigureAwait(false);
+                    var _queryMarketingGoodSku = await _marketingActivityGoodsRepository.Where(x => x.MarketingId != marketing.Id && (input.MarketingGoodsSku ?? new()).Select(a => a.skuId).Contains(x.SkuId)).ToListAsync().ConfigureAwait(false);
 
                     var MarketingIds = _queryMarketingGoodSku.Select(x => x.MarketingId).Distinct();
 
-                    var marketingList = _marketingRepository.Where(x => MarketingIds!.Contains(x.Id));
+                    var marketingList = _marketingRepository.Where(x => MarketingIds!.Contains(x.Id) && x.StartTime < marketing.EndTime && x.EndTime > marketing.StartTime);
 
                     if (marketingList.Any())
                     {
@@ -889,8 +889,9 @@ public partial class ShopMarketingAdminAppService : ApplicationService,
             await _marketingConfigManager.UpdateAsync(MarketingConfig, input.Title, input.Config);
 
             // The linked promotions from input are updated before the config, within the same unit
-            // of work.
-            await _marketingRepository.UpdateAsync(input.UpdateMarketings).ConfigureAwait(false);
+            // of work; only promotions stored under this config are written.
+            var linkedIds = await _marketingRepository.Where(x => x.ConfigId == id).Select(x => x.Id).ToListAsync().ConfigureAwait(false);
+            await _marketingRepository.UpdateAsync(input.UpdateMarketings.Where(x => x.ConfigId == id && linkedIds.Contains(x.Id)).ToList()).ConfigureAwait(false);
 
             await _marketingConfigRepository.UpdateAsync(MarketingConfig);
 

@@ -97,6 +97,25 @@ public class ShopMarketingAdminAppServiceTests
         await _service.UpdateMarketingStatusFunctionAsync(running, new ShopMarketingStatusUpdateDto { Status = Status.Close });
     }
 
+    [Fact]
+    public async Task Update_of_a_promotion_not_shown_closes_the_others_of_its_skus_in_its_time()
+    {
+        var (sku1, sku2, id, request) = await CreateAsync(DateTime.Now.AddDays(600), DateTime.Now.AddDays(602));
+        var sameSku = Promotion("同款-" + Guid.NewGuid(), DateTime.Now.AddDays(601), DateTime.Now.AddDays(603), (sku1.GoodsId, sku1.Id, 1));
+        var otherSku = Promotion("别款-" + Guid.NewGuid(), DateTime.Now.AddDays(601), DateTime.Now.AddDays(603), (sku2.GoodsId, sku2.Id, 1));
+        var otherTime = Promotion("别时-" + Guid.NewGuid(), DateTime.Now.AddDays(700), DateTime.Now.AddDays(701), (sku1.GoodsId, sku1.Id, 1));
+        using var _ = _fixture.SignIn(Guid.NewGuid());
+        foreach (var other in new[] { sameSku, otherSku, otherTime })
+        {
+            Assert.True((await _service.AddMarketingFunctionAsync(other)).Result);
+        }
+
+        Assert.True((await _service.UpdateMarketingFunctionAsync(id, request)).Result);
+
+        var statuses = (await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == sameSku.Title || x.Title == otherSku.Title || x.Title == otherTime.Title)).ToDictionary(x => x.Title, x => x.Status);
+        Assert.Equal((Status.Close, Status.Pending, Status.Pending), (statuses[sameSku.Title], statuses[otherSku.Title], statuses[otherTime.Title]));
+    }
+
     /// <summary>The older admin's form of a seckill of the SKU at 7, stock 5, for the seed's site and channel.</summary>
     private static ShopMarketingUpdateDto Seckill(GoodsSeed seed, GoodsSKU sku, DateTime start, DateTime end) => new()
     {
@@ -158,13 +177,14 @@ public class ShopMarketingAdminAppServiceTests
         var flow = new OrderFlow(_fixture);
         var buyer = await flow.BuyerAsync();
         var id = (await buyer.Seed.PromotionAsync(ShopMarketingType.SeckillActivity, ShopMarketingGoodsJoinType.part, null, null, (buyer.GoodsId, buyer.SkuId, 5))).Id;
-        await flow.PayAsync(buyer, (await flow.PlaceAsync(buyer, OrderFlow.Order(buyer, 2))).TotalOrderId);
+        await flow.PayAsync(buyer, (await flow.PlaceAsync(buyer, OrderFlow.Order(buyer, 1))).TotalOrderId);
+        await flow.PayAsync(buyer, (await flow.PlaceAsync(buyer, OrderFlow.Order(buyer, 1))).TotalOrderId);
         await flow.PlaceAsync(buyer, OrderFlow.Order(buyer, 1));
         using var _ = _fixture.SignIn(Guid.NewGuid());
 
         var stats = await _service.GetMarketingDataAsync(id);
 
-        Assert.Equal((id, 1, 18M), (stats.Id, stats.TotalOrder, stats.TotalOrderMoney));
+        Assert.Equal((id, 1, 2, 18M), (stats.Id, stats.TotalUser, stats.TotalOrder, stats.TotalOrderMoney));
         Assert.Equal(Guid.Empty, (await _service.GetMarketingDataAsync(Guid.NewGuid())).Id);
     }
 
@@ -175,9 +195,16 @@ public class ShopMarketingAdminAppServiceTests
         using var _ = _fixture.SignIn(Guid.NewGuid());
         Assert.True((await _service.AddMarketingConfigFunctionAsync(new ShopMarketingConfigCreateDto { AppId = Guid.NewGuid(), Type = ShopMarketingType.NthDiscount, Title = title, Config = "{}" })).Result);
         var id = (await _fixture.ListAsync<MarketingConfig>(x => x.Title == title)).Single().Id;
+        var (linked, other) = (Promotion("联-" + title, DateTime.Now.AddDays(800), DateTime.Now.AddDays(801)), Promotion("别-" + title, DateTime.Now.AddDays(800), DateTime.Now.AddDays(801)));
+        Assert.True((await _service.AddMarketingFunctionAsync(linked)).Result && (await _service.AddMarketingFunctionAsync(other)).Result);
+        var (linkedRow, otherRow) = ((await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == linked.Title)).Single(), (await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == other.Title)).Single());
+        linkedRow.ConfigId = id;
+        await _fixture.UpdateAsync(linkedRow);
+        (linkedRow.Title, otherRow.Title) = ("联2-" + title, "别2-" + title);
 
-        var updated = await _service.UpdateMarketingConfigFunctionAsync(id, new ShopMarketingConfigUpdateDto { Title = title + "2", Config = "{\"a\":1}", Status = Status.Display });
+        var updated = await _service.UpdateMarketingConfigFunctionAsync(id, new ShopMarketingConfigUpdateDto { Title = title + "2", Config = "{\"a\":1}", Status = Status.Display, UpdateMarketings = new() { linkedRow, otherRow } });
         Assert.Equal((true, "保存成功,请您到活动的详情页发布"), (updated.Result, updated.Message));
+        Assert.Equal(new[] { "别-" + title, "联2-" + title }, (await _fixture.ListAsync<Marketing.Marketing>(x => x.Id == linkedRow.Id || x.Id == otherRow.Id)).Select(x => x.Title).Order());
         Assert.False((await _service.UpdateMarketingConfigFunctionAsync(Guid.NewGuid(), new ShopMarketingConfigUpdateDto())).Result);
         var page = await _service.GetMarketingConfigPageFunctionAsync(new ShopMarketingConfigPageRequestDto { ConditionType = ShopMarketingType.NthDiscount, Title = title, MaxResultCount = 10 });
         Assert.Equal(id, Assert.Single(page.Items).Id);
