@@ -246,6 +246,11 @@ public class ShopMarketingPublicAppService : ApplicationService, IShopMarketingP
                         }
                     }
                 }
+
+                if (SkuIds.Count > 0)
+                {
+                    result = await _shopGoodsPublicAppService.ShopGoodsBySKUAsync(new ShopGoodsBySKURequestDto { SkuIds = SkuIds }).ConfigureAwait(false);
+                }
             }
 
             response = result;

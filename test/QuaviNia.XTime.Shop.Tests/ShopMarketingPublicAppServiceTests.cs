@@ -73,6 +73,20 @@ public class ShopMarketingPublicAppServiceTests
     }
 
     [Fact]
+    public async Task A_running_promotion_of_a_sku_shows_its_other_skus()
+    {
+        var seed = await GoodsSeed.CreateAsync(_fixture);
+        var goods = await seed.CreateAsync(seed.Request("苹果", GoodsSeed.Sku("1kg", 10M, 5), GoodsSeed.Sku("2kg", 20M, 5)));
+        var (sku1, sku2) = (goods.SkuInfoDtos[0].SkuId, goods.SkuInfoDtos[1].SkuId);
+        await seed.PromotionAsync(ShopMarketingType.SeckillActivity, ShopMarketingGoodsJoinType.part, null, null, (goods.GoodsId, sku1, 5), (goods.GoodsId, sku2, 5));
+
+        var related = await _service.GetShopMarketingGoodsAsync(sku1);
+
+        Assert.Equal(sku2, Assert.Single(related.SKUGoods).SKUId);
+        Assert.Null((await _service.GetShopMarketingGoodsAsync(Guid.NewGuid())).SKUGoods);
+    }
+
+    [Fact]
     public async Task A_group_buy_sells_at_its_price_lists_open_groups_and_completes_on_the_second_payment()
     {
         var flow = new OrderFlow(_fixture);
