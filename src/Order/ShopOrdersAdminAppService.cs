@@ -215,9 +215,9 @@ namespace QuaviNia.XTime.Shop.Order
                              && ((input.QueryType == 1 && order.UserId == input.UserId) || (input.QueryType != 1))
                              //站点
                              && order.SiteCode == input.SiteCode
-                             && (input.EquipmentId == 0 || site.UseSharingMall != null)
+                             && (input.EquipmentId == null || input.EquipmentId == 0 || site.UseSharingMall != null)
                              //渠道
-                             && ((input.EquipmentId != null && input.EquipmentId != 0 && (site.UseSharingMall == false || !IsExitEuipment) && order.Channel == site.Channel)
+                             && (input.EquipmentId == null || (input.EquipmentId != null && input.EquipmentId != 0 && (site.UseSharingMall == false || !IsExitEuipment) && order.Channel == site.Channel)
                              || (input.EquipmentId == 0 && site.UseSharingMall == null && order.Channel == site.Channel)
                              || (input.EquipmentId != null && input.EquipmentId != 0 && site.UseSharingMall == true && IsExitEuipment))
                             select new OrdersPageResponseDto()

@@ -54,6 +54,8 @@ public class ShopOrdersAdminAppServiceTests
 
         var order = (await _service.GetOrdersPageAsync(input)).Items.Single();
         Assert.Equal((seed.Order.Id, "张三", "苹果"), (order.OrderId, order.UserName, order.ShopOrderGoodsDtos.Single().GoodsName));
+        input.EquipmentId = null;
+        Assert.Equal(seed.Order.Id, (await _service.GetOrdersPageAsync(input)).Items.Single().OrderId);
 
         _fixture.Get<IHttpContextAccessor>().HttpContext = new DefaultHttpContext();
         await Assert.ThrowsAsync<ArgumentException>(() => _service.GetOrdersPageAsync(input));
