@@ -273,9 +273,9 @@ namespace QuaviNia.XTime.Shop.Order
                 var secondTierDistribution = Convert.ToInt32(wechatDistributionLevelArray[1]);
                 orderGoods.TierDistribution = tierDistribution;
                 orderGoods.SecondTierDistribution = secondTierDistribution;
-                // Commission is the line total times the first-tier value. A TotalMoney of 50.00
-                // with a tier value of 3 gives 150.00.
-                var orderGoodsCommissionMoney = orderGoods.TotalMoney * tierDistribution;   //返钱
+                // Commission is the line total times the first-tier value, a whole percent. A
+                // TotalMoney of 50.00 with a tier value of 3 gives 1.50.
+                var orderGoodsCommissionMoney = orderGoods.TotalMoney * tierDistribution / 100;   //返钱
 
                 if (shopGoodsUserInfo.Any())
                 {
