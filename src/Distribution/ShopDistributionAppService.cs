@@ -505,6 +505,7 @@ namespace QuaviNia.XTime.Shop.Distribution
         {
             try
             {
+                using var orderUnitOfWork = UnitOfWorkManager.Begin(requiresNew: true);
                 //获取订单商品表
                 List<OrderGoods> orderGoodsList = await _orderGoodsRepository.GetListAsync(x => x.OrderId == orders.Id).ConfigureAwait(false);
                 // An order with no line items changes nothing and writes no log.
@@ -626,12 +627,15 @@ namespace QuaviNia.XTime.Shop.Distribution
                         _logger.LogInformation("商城分销佣金计算写入日志成功,OrderId:{ShopOrdersId}", orders.Id);
                     }
                 }
+
+                await orderUnitOfWork.CompleteAsync().ConfigureAwait(false);
             }
             catch (Exception e)
             {
-                // The error is logged, not rethrown, so one failing order does not stop the loop
-                // in CommissionCalcFunctionAsync. A Fail log with no line item, users or amounts
-                // is written in its place.
+                // The order's own unit of work is rolled back, so nothing of it stays and its
+                // commissions wait for a later run. The error is logged, not rethrown, so one failing
+                // order does not stop the loop in CommissionCalcFunctionAsync. A Fail log with no line
+                // item, users or amounts is written in its place.
                 _logger.LogError(e, "商城分销佣金计算");
                 //添加日志错误信息
                 var calcLogs = await _commissionCalcLogsManager.CreateAsync(

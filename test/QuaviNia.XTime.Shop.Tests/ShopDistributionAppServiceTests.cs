@@ -163,6 +163,24 @@ public class ShopDistributionAppServiceTests
     }
 
     [Fact]
+    public async Task A_failed_settlement_of_an_order_keeps_nothing_of_it_for_a_later_run()
+    {
+        var (seed, alice, bob) = await CommissionedOrderAsync();
+        // Bob has an account on a second site too, so crediting his capital fails.
+        await _fixture.InsertAsync(new UserExtends { UserId = bob, SiteCode = "other-" + seed.Site, Nickname = "Bob", CreationTime = DateTime.Now });
+
+        using var _ = _fixture.SignIn(null);
+        await _distribution.CommissionCalcFunctionAsync(DateTime.Now.AddDays(-1), DateTime.Now, seed.Site);
+
+        Assert.All(await _fixture.ListAsync<DistributionCommission>(x => x.OrderGoodsId == seed.Goods.Id), x => Assert.Equal(ShopCommissionStatus.ToBeSettled, x.Status));
+        var aliceCommission = (await _fixture.ListAsync<UserCommissions>(x => x.UserId == alice)).Single();
+        Assert.Equal((10M, 5M), (aliceCommission.PendingSettlement, aliceCommission.TotalEarnings));
+        Assert.Equal(0M, (await _fixture.ListAsync<UserExtends>(x => x.UserId == alice)).Single().Capital);
+        Assert.Empty(await _fixture.ListAsync<UserCommissions>(x => x.UserId == bob));
+        Assert.Equal(ShopDistributionCommissionCalcStatus.Fail, (await _fixture.ListAsync<DistributionCommissionCalcLogs>(x => x.OrderId == seed.Order.Id)).Single().Status);
+    }
+
+    [Fact]
     public async Task Rollback_of_a_refunded_line_takes_the_pending_commission_back_once()
     {
         var (seed, alice, bob) = await CommissionedOrderAsync();
