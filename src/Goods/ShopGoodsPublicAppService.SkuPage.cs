@@ -186,6 +186,7 @@ public partial class ShopGoodsPublicAppService : ApplicationService, IShopGoodsP
                 {
                     //添加适用于优惠卷活动商品不受活动范围选择限制的筛选条件
                     var skuIdsJoin = new List<Guid>();
+                    var allGoodsCount = 0;
                     //筛选正在进行活动中的活动，并取前端筛选的活动类型
                     var marketingList = (await _marketingRepository.GetQueryableAsync().ConfigureAwait(false))
                         .Where(x => (int)x.Status == 1 && x.StartTime <= DateTime.Now && x.EndTime >= DateTime.Now &&
@@ -193,7 +194,7 @@ public partial class ShopGoodsPublicAppService : ApplicationService, IShopGoodsP
                         .ToList();
                     if (marketingList.Count > 0)
                     {
-                        int allGoodsCount = marketingList.Where(x => x.GoodsJoinType == ShopMarketingGoodsJoinType.ShopGoodsAll)
+                        allGoodsCount = marketingList.Where(x => x.GoodsJoinType == ShopMarketingGoodsJoinType.ShopGoodsAll)
                             .Count();
                         if (allGoodsCount <= 0)
                         {
@@ -210,9 +211,9 @@ public partial class ShopGoodsPublicAppService : ApplicationService, IShopGoodsP
 
                     // When a promotion type is requested, only SKUs listed as participating goods
                     // of a running promotion of that type remain. If no such promotion is running,
-                    // or any of them covers all goods, skuIdsJoin stays empty and the page comes
-                    // back empty.
-                    query = query.Where(x => skuIdsJoin.Contains(x.GoodsSku.Id));
+                    // the page comes back empty; if any of them covers all goods, every SKU stays.
+                    if (allGoodsCount <= 0)
+                        query = query.Where(x => skuIdsJoin.Contains(x.GoodsSku.Id));
                 }
 
 

@@ -483,10 +483,10 @@ namespace QuaviNia.XTime.Shop.Marketing
                 var equityCardUserLevelDetailList = new List<EquityCardUserLevelDetailDto>();
                 var myDetail = new EquityCardUserLevelDetailDto();
 
-                // Every income figure below is based on this fixed price of 199, not on the card
-                // named by equityCardId. For example, a 10 percent layer-1 commission gives 199 *
-                // 10 / 100 = 19.90.
-                decimal equityCardPrice = 199;
+                // Every income figure below is based on the price of the card named by
+                // equityCardId (0 for an unknown card). For example, a 10 percent layer-1
+                // commission on a card of 199 gives 199 * 10 / 100 = 19.90.
+                decimal equityCardPrice = (await _equityCardsRepository.FindAsync(equityCardId))?.Price ?? 0;
 
                 var userLevelQueryable = await _equityCardDistributionUserLevelsRepository.GetQueryableAsync();
                 var levelQueryable = await _equityCardDistributionLevelsRepository.GetQueryableAsync();

@@ -357,6 +357,7 @@ namespace QuaviNia.XTime.Shop.Marketing
                     exchangeQueryable.GroupJoin(recordQueryable, exchange => exchange.RecordId, record => record.Id, (exchange, r) => new { exchange, r = r.DefaultIfEmpty() })
                         .SelectMany(rm => rm.r, (rm, r) => new { Exchange = rm.exchange, Record = r })   
                         .OrderByDescending(x => x.Exchange.CreateTime)
+                        .Where(x => x.Exchange.SiteCode == input.SiteCode)
                         .WhereIf(!input.Keyword.IsNullOrEmpty(), x => x.Exchange.Mobile.Contains(input.Keyword))
                         .WhereIf(input.StartDate.HasValue && input.EndDate.HasValue, x => x.Exchange.BuyDate >= input.StartDate && x.Exchange.BuyDate <= input.EndDate)
                         .WhereIf(input.Status.HasValue, x => x.Exchange.Status == (Enum.EquityCardExchangeStatus?)input.Status);
@@ -418,6 +419,7 @@ namespace QuaviNia.XTime.Shop.Marketing
                     exchangeQueryable.GroupJoin(recordQueryable, exchange => exchange.RecordId, record => record.Id, (exchange, r) => new { exchange, r = r.DefaultIfEmpty() })
                         .SelectMany(rm => rm.r, (rm, r) => new { Exchange = rm.exchange, Record = r })
                         .OrderByDescending(x => x.Exchange.CreateTime)
+                        .Where(x => x.Exchange.SiteCode == input.SiteCode)
                         .WhereIf(!input.Keyword.IsNullOrEmpty(), x => x.Exchange.Mobile.Contains(input.Keyword))
                         .WhereIf(input.StartDate.HasValue && input.EndDate.HasValue, x => x.Exchange.BuyDate >= input.StartDate && x.Exchange.BuyDate <= input.EndDate)
                         .WhereIf(input.Status.HasValue, x => x.Exchange.Status == (Enum.EquityCardExchangeStatus?)input.Status);

@@ -787,6 +787,7 @@ _orderGoodsRepository = orderGoodsRepository;
                 await _equityCardRecordsManager.UpdateValidaTime(record, validityStartTime, validityEndTime);
 
                 await _equityCardRecordsRepository.UpdateAsync(record);
+                await _equityCardRecordsCache.RemoveAsync($"Equity_Cards_Record_{record.Id}");
                 var equityCards = await _equityCardsRepository.FindAsync(x => x.Id == record.EquityCardId);
                 if (equityCards != null && equityCards.IsDistribution && equityCards.Code == "BanMiVIP")
                 {

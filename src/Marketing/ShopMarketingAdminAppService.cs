@@ -137,9 +137,9 @@ public partial class ShopMarketingAdminAppService : ApplicationService,
         // Orders by status value, then newest first.
         IQueryable<Marketing> marketingList = queryable.OrderBy(x => x.Status)
                         .ThenByDescending(x => x.CreationTime);
-        // Group promotions skip paging and return every matching row unless GetAll is set. All
-        // other types are paged by SkipCount and MaxResultCount.
-        if (input.ConditionType != ShopMarketingType.Group || input.GetAll)
+        // Group promotions, and any list with GetAll set, skip paging and return every matching
+        // row. All others are paged by SkipCount and MaxResultCount.
+        if (input.ConditionType != ShopMarketingType.Group && !input.GetAll)
         {
             marketingList = marketingList.PageBy(input.SkipCount, input.MaxResultCount);
         }
@@ -602,9 +602,16 @@ public partial class ShopMarketingAdminAppService : ApplicationService,
                             }
                         }
                         // When any overlapping promotion exists, a request to display stops here
-                        // with Result false after the alarm checks. A request for any other status
-                        // carries on to the checks below.
-                        if (isDisplay) return response;
+                        // with Result false after the alarm checks, and what it changed is rolled
+                        // back. A request for any other status carries on to the checks below.
+                        if (isDisplay)
+                        {
+                            if (CurrentUnitOfWork != null)
+                            {
+                                await CurrentUnitOfWork.RollbackAsync().ConfigureAwait(false);
+                            }
+                            return response;
+                        }
                     }
                 }
 
@@ -708,7 +715,11 @@ public partial class ShopMarketingAdminAppService : ApplicationService,
         {
             _logger.LogError(e, "更新营销活动出现异常！");
             // Exceptions, including the AbpException above, return Result false with the exception
-            // message.
+            // message, and what the update changed is rolled back.
+            if (CurrentUnitOfWork != null)
+            {
+                await CurrentUnitOfWork.RollbackAsync().ConfigureAwait(false);
+            }
             return response with { Message = e.Message };
         }
         return response;
@@ -945,14 +956,7 @@ public partial class ShopMarketingAdminAppService : ApplicationService,
         {
             if (input.Status.Count > 0)
             {
-                if (input.Status.Contains(input.Status.FirstOrDefault()))
-                {
-                    condition = condition.And(x => true);
-                }
-                else
-                {
-                    condition = condition.And(x => input.Status.Contains(x.Status));
-                }
+                condition = condition.And(x => input.Status.Contains(x.Status));
             }
         }
 

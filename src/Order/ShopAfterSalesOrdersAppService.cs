@@ -502,6 +502,10 @@ namespace QuaviNia.XTime.Shop.Order
             catch (Exception e)
             {
                 _logger.LogError(e, "申请售后异常！");
+                if (CurrentUnitOfWork != null)
+                {
+                    await CurrentUnitOfWork.RollbackAsync().ConfigureAwait(false);
+                }
             }
 
             return response;
@@ -1536,6 +1540,10 @@ namespace QuaviNia.XTime.Shop.Order
             catch (Exception e)
             {
                 _logger.LogError(e, "申请售后异常！");
+                if (CurrentUnitOfWork != null)
+                {
+                    await CurrentUnitOfWork.RollbackAsync().ConfigureAwait(false);
+                }
             }
 
             return response;

@@ -210,7 +210,8 @@ namespace QuaviNia.XTime.Shop.Order
                             || (input.SearchType == 3 && user.Mobile.Contains(input.KeyWord))
                             || (input.SearchType == 4 && orderAddresse.UserName.Contains(input.KeyWord))
                             || (input.SearchType == 5 && totalOrder.No.Contains(input.KeyWord))
-                            || (input.SearchType == 6 && user.Id.ToString().Contains(input.KeyWord)))
+                            || (input.SearchType == 6 && user.Id.ToString().Contains(input.KeyWord))
+                            || input.SearchType == 0)
                              //用户ID
                              && ((input.QueryType == 1 && order.UserId == input.UserId) || (input.QueryType != 1))
                              //站点
@@ -350,6 +351,13 @@ namespace QuaviNia.XTime.Shop.Order
                             case OrderStatus.Cancel:
                                 if (order.Status == OrderStatus.Pay)
                                 {
+                                    // The order is closed first; a close that failed before cancelling it stops here,
+                                    // and the mall's trade is cancelled only after a close.
+                                    var result = await CloseOrderAsync(order.Id);
+                                    if (result.IsNullOrEmpty() && order.Status != OrderStatus.Cancel)
+                                    {
+                                        return response;
+                                    }
                                     //关闭分佣订单
                                     var shopLinkedMallProcureGoods = (await _linkedMallProcureGoodsRepository.GetQueryableAsync()).Where(x => x.TotalOrderId == order.TotalOrderId).FirstOrDefault();
                                     if (shopLinkedMallProcureGoods != null)
@@ -362,8 +370,6 @@ namespace QuaviNia.XTime.Shop.Order
                                         };
                                         await QuaviNia.XTime.Shop.LinkedMall.Admin.LinkedMall.Create(_logger).CancelDistributionTrade(cancelDistributionTrade);
                                     }
-
-                                    var result = await CloseOrderAsync(order.Id);
                                 }
                                 else
                                 {
@@ -427,7 +433,7 @@ namespace QuaviNia.XTime.Shop.Order
                                         var orderList = await _ordersRepository.GetListAsync(x => x.TotalOrderId == order.TotalOrderId && x.Id != order.Id);
                                         if (orderList.Count > 0)
                                         {
-                                            var deliveryOrderCount = orderList.Where(x => x.DeliveryStatus != DeliveryStatus.DeliveryExtractGood).Count();
+                                            var deliveryOrderCount = orderList.Where(x => x.DeliveryStatus != DeliveryStatus.Normal).Count();
                                             if (orderList.Count == deliveryOrderCount)
                                             {
                                                 var totalOrder = await _totalOrdersRepository.GetAsync(order.TotalOrderId);
@@ -486,6 +492,10 @@ namespace QuaviNia.XTime.Shop.Order
             catch (Exception e)
             {
                 _logger.LogError(e, "修改订单状态异常！");
+                if (CurrentUnitOfWork != null)
+                {
+                    await CurrentUnitOfWork.RollbackAsync().ConfigureAwait(false);
+                }
             }
 
             return response;
@@ -621,6 +631,10 @@ namespace QuaviNia.XTime.Shop.Order
             catch (Exception e)
             {
                 _logger.LogError(e, "调整订单价格异常！");
+                if (CurrentUnitOfWork != null)
+                {
+                    await CurrentUnitOfWork.RollbackAsync().ConfigureAwait(false);
+                }
             }
 
             return response;
@@ -698,8 +712,10 @@ namespace QuaviNia.XTime.Shop.Order
                                            join order in await _ordersRepository.GetQueryableAsync() on goods.OrderId equals order.Id
                                            join user in await _usersRepository.GetQueryableAsync() on order.UserId equals user.Id
                                            join address in await _orderAddressesRepository.GetQueryableAsync() on order.Id equals address.OrderId
-                                           join payment in await _orderPaymentsRepository.GetQueryableAsync() on order.TotalOrderId equals payment.OrderId
-                                           join totalOrder in await _totalOrdersRepository.GetQueryableAsync() on order.TotalOrderId equals totalOrder.Id
+                                           join payment in await _orderPaymentsRepository.GetQueryableAsync() on order.TotalOrderId equals payment.OrderId into payments
+                                           from payment in payments.DefaultIfEmpty()
+                                           join totalOrder in await _totalOrdersRepository.GetQueryableAsync() on order.TotalOrderId equals totalOrder.Id into totalOrders
+                                           from totalOrder in totalOrders.DefaultIfEmpty()
                                            join marketing in await _marketingRepository.GetQueryableAsync() on goods.MarketingId equals (Guid?)marketing.Id into market
                                            from marketing in market.DefaultIfEmpty()
                                            where order.Id == orderId
@@ -765,8 +781,8 @@ namespace QuaviNia.XTime.Shop.Order
                     };
 
                     decimal skuTotalOriginalPrices = 0;
-                    decimal pointDeductionMoney = 0;
-                    decimal integralDeductionPrice = 0;
+                    decimal pointDeductionMoney = orderDto.PointDeductionMoney;
+                    decimal integralDeductionPrice = orderDto.PointDeductionMoney;
 
                     var shopOrderGoodsDtos = new List<ShopOrderGoodsDto>();
 
@@ -808,7 +824,7 @@ namespace QuaviNia.XTime.Shop.Order
 
                         if (dto.GrouponIsLeader == 1)
                         {
-                            dto.GrouponLinkUserOrderSkuNum = item.totalOrders.Status == OrderStatus.Finish ? item.order.OrderGoodsSkuCount : 0;
+                            dto.GrouponLinkUserOrderSkuNum = item.totalOrders?.Status == OrderStatus.Finish ? item.order.OrderGoodsSkuCount : 0;
                         }
 
                         //整体结果的计算 
@@ -908,10 +924,14 @@ namespace QuaviNia.XTime.Shop.Order
                         if (item.MarketingId != null && item.MarketingId != Guid.Empty)
                         {
                             var marketingActivitys = await _marketingRepository.FindAsync(x => x.Id == item.MarketingId
-                            && x.Type == MarketingType.Groupon && x.SiteCode == siteCode);
+                            && x.SiteCode == siteCode);
                             if (marketingActivitys == null)
                             {
                                 throw new DataNotExistsErrorException("未查询到拼团活动信息！");
+                            }
+                            if (marketingActivitys.Type != MarketingType.Groupon)
+                            {
+                                continue;
                             }
 
                             var activityGoods = await _marketingGoodsRepository.GetListAsync(x => x.GoodsId == item.GoodsId);
@@ -966,6 +986,10 @@ namespace QuaviNia.XTime.Shop.Order
             catch (Exception ex)
             {
                 _logger.LogError(ex, "订单关闭异常！");
+                if (CurrentUnitOfWork != null)
+                {
+                    await CurrentUnitOfWork.RollbackAsync().ConfigureAwait(false);
+                }
             }
 
             return response;

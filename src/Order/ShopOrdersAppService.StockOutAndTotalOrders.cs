@@ -97,7 +97,8 @@ namespace QuaviNia.XTime.Shop.Order
                             x.CreatorId == CurrentUser.Id && x.OrderSource == OrderSource.Shop &&
                             x.Status != OrderStatus.Closed);
 
-                    if (orders.Any())
+                    // A buyer with no such orders has sold none, and the request alone is held
+                    // against the cap.
                     {
                         var orderIds = orders.Select(t => t.Id).Distinct().ToList();
 
@@ -105,8 +106,8 @@ namespace QuaviNia.XTime.Shop.Order
                             orderIds.Contains(x.OrderId) && goodsIds.Contains(x.GoodsId) && x.GoodsId == goods.goodsId);
 
                         var soldCount = soldOrderGoodsList.Sum(x => x.Count);
-                        // Only the first request line for this goods supplies the requested count.
-                        var count = SkuListInfo.Where(x => x.GoodsId == goods.goodsId).Select(x => x.SkuCount).FirstOrDefault();
+                        // Every request line of this goods counts, whichever of its SKUs it names.
+                        var count = SkuListInfo.Where(x => x.GoodsId == goods.goodsId).Sum(x => x.SkuCount);
 
                         // The cap is per buyer. With validVolume 5, 3 already sold in this user's
                         // non-closed shop orders and 3 requested, 5 - 3 - 3 = -1, so the order is
@@ -298,10 +299,11 @@ namespace QuaviNia.XTime.Shop.Order
                 orderGoods.GroupSolitaireId = groupSolitaireId;
                 orderGoods.ReturnableMoney = orderGoodsCommissionMoney;
 
-                // The referrer is looked up only among the users of these order lines, so their
-                // counters change only when they are one of those users.
+                // The referrer is looked up among the users of these order lines first, then in
+                // the users, so their counters change whoever they are.
                 var orderGoodsDistributionUserModel =
-                    shopGoodsUserInfo.Where(x => x.Id == orderGoods.FirstDistributionUserId).FirstOrDefault();
+                    shopGoodsUserInfo.Where(x => x.Id == orderGoods.FirstDistributionUserId).FirstOrDefault()
+                    ?? await _usersRepository.FindAsync(x => x.Id == orderGoods.FirstDistributionUserId);
 
                 if (orderGoodsDistributionUserModel != null)
                 {

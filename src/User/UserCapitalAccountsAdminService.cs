@@ -295,6 +295,10 @@ namespace QuaviNia.XTime.Shop.User
             UserCapitalAccountsMovableResponseDto response = new();
             try
             {
+                // The lock is taken before the balances are read, so a second freeze or unfreeze
+                // of the user reads what the first one saved.
+                var lockKey = $"{input.UserId}";//锁以用户id为主
+                await using var redLock = await _distributedLockFactory.CreateLockAsync(lockKey, TimeSpan.FromSeconds(20));
                 var userModel = await _identityUserRepository.GetAsync(input.UserId, true);
                 if (userModel == null)
                 {
@@ -307,8 +311,6 @@ namespace QuaviNia.XTime.Shop.User
                     throw new UserFriendlyException(XTimeErrorCodes.UserWithdrawalUserWalletIsEmpty);
                 }
 
-                var lockKey = $"{userExtends.Id}";//锁以用户资金账户id为主
-                await using var redLock = await _distributedLockFactory.CreateLockAsync(lockKey, TimeSpan.FromSeconds(20));
                 if (redLock.IsAcquired)
                 {
                     // Frozen moves from Balance to BalanceFrozen, Movable moves it back: Balance

@@ -165,10 +165,11 @@ public class EquityCardAppServiceTests
         var levels = _fixture.Get<IEquityCardDistributionLevelsAdminAppService>();
         using (_fixture.SignIn(Guid.NewGuid()))
         {
+            await _fixture.Get<IEquityCardAdminAppService>().UpdateFunctionAdminAsync(cardId, new EquityCardsUpdateRequestDto { Name = "Gold", Price = 299M, Status = 1, GetType = 1 });
             for (var sort = 0; sort < 2; sort++)
             {
                 await levels.CreateAsync(new EquityCardsDistributionLevelCreateRequestDto { SiteCode = site, Name = "LV." + sort, Sort = sort,
-                    Config = new DistributionLevelConfigDto { Condition = new DistributionLevelConditionDto { DistributionCount = sort * 2 } } });
+                    Config = new DistributionLevelConfigDto { CommissionConfigList = new() { new() { Layer = 1, Percent = 10 } }, Condition = new DistributionLevelConditionDto { DistributionCount = sort * 2 } } });
             }
         }
 
@@ -191,7 +192,7 @@ public class EquityCardAppServiceTests
         Assert.Equal(("Friend", 1), (page.Items.Single().UserName, page.Items.Single().Layer));
         Assert.Equal(holder, (await relationships.SelectUserRelationshipAsync(friend)).Single().InviterId);
         var detail = await relationships.SelectLevelDetailAsync(cardId);
-        Assert.Equal("LV.0", detail.EquityCardUserLevelDetailList.First().DistributionLevelName);
+        Assert.Equal(("LV.0", 29.9M), (detail.EquityCardUserLevelDetailList.First().DistributionLevelName, detail.EquityCardUserLevelDetailList.First().Money));
         Assert.Null(await _fixture.Get<IEquityCardDistributionUserLevelsAppService>().GetByUserIdAsync(friend));
     }
 
@@ -214,6 +215,9 @@ public class EquityCardAppServiceTests
         var page = await exchanges.GetEquityCardExchangePageFunctionAsync(new EquityCardExchangePageRequestDto { SiteCode = site, Keyword = "13900000008", PageIndex = 1, PageSize = 10 });
         Assert.Equal("13900000008", page.Items.Single().Mobile);
         Assert.Empty((await exchanges.GetEquityCardExchangePageFunctionAsync(new EquityCardExchangePageRequestDto { SiteCode = "nosite", PageIndex = 1, PageSize = 10 })).Items);
+        var otherSite = await _fixture.CreateSiteAsync();
+        Assert.Empty((await exchanges.GetEquityCardExchangePageFunctionAsync(new EquityCardExchangePageRequestDto { SiteCode = otherSite, PageIndex = 1, PageSize = 10 })).Items);
+        Assert.Empty((await exchanges.GetEquityCardExchangePageExportFunctionAsync(new EquityCardExchangeExportRequestDto { SiteCode = otherSite, PageIndex = 1, PageSize = 10 })).Items);
         Assert.IsType<JsonResult>(await exchanges.EquityCardExchangeExportFunctionAsync(new EquityCardExchangeExportRequestDto { SiteCode = site }));
         Assert.True((await exchanges.DeleteEquityCardExchangeFunctionAsync(id)).Result);
         Assert.False((await exchanges.DeleteEquityCardExchangeFunctionAsync(id)).Result);
@@ -284,11 +288,13 @@ public class EquityCardAppServiceTests
         var recordId = await RecordAsync(site, holder, cardId, 0, order.No);
         await records.RegisterYjyFunctionAsync(recordId);
         Assert.Empty(await _fixture.ListAsync<EquityCardUserStatisticsInfo>(x => x.UserId == holder));
+        Assert.True((await records.SelectFunctionAsync(recordId)).ValidityEndTime < DateTime.Now.AddDays(1));
         order.Status = OrderStatus.Finish;
         await _fixture.UpdateAsync(order);
         await records.RegisterYjyFunctionAsync(recordId);
 
         Assert.True((await _fixture.ListAsync<EquityCardRecords>(x => x.Id == recordId)).Single().ValidityEndTime > DateTime.Now.AddDays(360));
+        Assert.True((await records.SelectFunctionAsync(recordId)).ValidityEndTime > DateTime.Now.AddDays(360));
         Assert.Single(await _fixture.ListAsync<EquityCardDistributionUserCodes>(x => x.UserId == holder));
         Assert.Single(await _fixture.ListAsync<EquityCardUserStatisticsInfo>(x => x.UserId == holder && x.EquityCardId == cardId));
         Assert.NotNull(await _fixture.Get<IEquityCardDistributionUserLevelsAppService>().GetByUserIdAsync(holder));

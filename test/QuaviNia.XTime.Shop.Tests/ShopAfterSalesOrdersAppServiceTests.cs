@@ -139,6 +139,13 @@ public class ShopAfterSalesOrdersAppServiceTests
         var request = Request(seed, AfterSaleType.RefundOnly, 20M);
         request.OrderId = unpaid.Id;
         Assert.False((await _service.CreateShopAfterSalesOrderAsync(request)).Result);
+
+        var delivered = await OrderSeed.CreateAsync(_fixture, OrderStatus.Delivered, DateTime.MinValue);
+        using var __ = _fixture.SignIn(delivered.UserId);
+        var exchange = Request(delivered, AfterSaleType.Exchange, 0M);
+        exchange.UserAddressesId = Guid.NewGuid();
+        Assert.False((await _service.CreateShopAfterSalesOrderAsync(exchange)).Result);
+        Assert.Equal(delivered.Goods.AfterSaleStatus, (await _fixture.ListAsync<OrderGoods>(x => x.Id == delivered.Goods.Id)).Single().AfterSaleStatus);
     }
 
     [Fact]

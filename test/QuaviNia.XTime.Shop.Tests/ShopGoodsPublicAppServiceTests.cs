@@ -1,3 +1,4 @@
+using QuaviNia.XTime.Enum;
 using QuaviNia.XTime.Shop.Coupon;
 using QuaviNia.XTime.Shop.Domain.Shared.Enum;
 using QuaviNia.XTime.Shop.Enum;
@@ -5,6 +6,8 @@ using QuaviNia.XTime.Shop.Goods;
 using QuaviNia.XTime.Shop.Goods.Admin.Dto;
 using QuaviNia.XTime.Shop.Goods.Public.Dto;
 using QuaviNia.XTime.Shop.Goods.Public.Dto.Request;
+using QuaviNia.XTime.Shop.Marketing;
+using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
 using QuaviNia.XTime.Shop.Order;
 using QuaviNia.XTime.Shop.Shared;
 using Volo.Abp.Domain.Entities;
@@ -12,7 +15,8 @@ using Volo.Abp.Domain.Entities;
 namespace QuaviNia.XTime.Shop.Tests;
 
 /// <summary>
-/// The shopper's goods. Promotions here list their SKUs (never all goods), so that they touch no other test.
+/// The shopper's goods. Promotions here list their SKUs, so that they touch no other test; the one of all goods is
+/// closed before its test ends.
 /// </summary>
 [Collection(nameof(ShopCollection))]
 public class ShopGoodsPublicAppServiceTests
@@ -81,6 +85,25 @@ public class ShopGoodsPublicAppServiceTests
         Assert.Equal(sku1, Assert.Single((await _service.PageAsync(request)).Items).ShopGoodsSkuInfo.SkuId);
         request.SiteCode = "nope";
         Assert.Empty((await _service.PageAsync(request)).Items);
+    }
+
+    [Fact]
+    public async Task Shop_sku_list_of_a_promotion_type_keeps_every_sku_while_a_promotion_of_all_goods_of_it_runs()
+    {
+        var (seed, _, sku1, sku2) = await GoodsAsync();
+        var request = new GoodSkuPageRequestDto { SiteCode = seed.Site, ChannelCode = seed.Channel, MarketingType = ShopMarketingType.OrderComplaint, PageIndex = 1, PageSize = 10 };
+        Assert.Empty((await _service.PageAsync(request)).Items);
+
+        var all = await seed.PromotionAsync(ShopMarketingType.OrderComplaint, ShopMarketingGoodsJoinType.ShopGoodsAll, null, null);
+        try
+        {
+            Assert.Equal(new[] { sku1, sku2 }.Order(), (await _service.PageAsync(request)).Items.Select(x => x.ShopGoodsSkuInfo.SkuId).Order());
+        }
+        finally
+        {
+            using var _ = _fixture.SignIn(Guid.NewGuid());
+            await _fixture.Get<IShopMarketingAdminAppService>().UpdateMarketingStatusFunctionAsync(all.Id, new ShopMarketingStatusUpdateDto { Status = Status.Close });
+        }
     }
 
     [Fact]

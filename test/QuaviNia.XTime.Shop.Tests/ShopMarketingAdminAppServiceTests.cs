@@ -59,6 +59,9 @@ public class ShopMarketingAdminAppServiceTests
 
         Assert.False((await _service.GetMarketingDetailFunctionAsync(Guid.NewGuid())).Result);
         Assert.False((await _service.AddMarketingFunctionAsync(Promotion("倒置", request.EndTime, request.StartTime))).Result);
+        Assert.True((await _service.AddMarketingFunctionAsync(Promotion(request.Title + "-2", request.StartTime, request.EndTime))).Result);
+        Assert.Single((await _service.GetMarketingPageFunctionAsync(new ShopMarketingPageRequestDto { Title = request.Title, MaxResultCount = 1 })).Items);
+        Assert.Equal(2, (await _service.GetMarketingPageFunctionAsync(new ShopMarketingPageRequestDto { Title = request.Title, MaxResultCount = 1, GetAll = true })).Items.Count);
     }
 
     [Fact]
@@ -95,6 +98,24 @@ public class ShopMarketingAdminAppServiceTests
         var statuses = (await _fixture.ListAsync<Marketing.Marketing>(x => x.Id == running || x.Id == later || x.Id == clashingId)).ToDictionary(x => x.Id, x => x.Status);
         Assert.Equal((Status.Display, Status.Pending, Status.Pending), (statuses[running], statuses[later], statuses[clashingId]));
         await _service.UpdateMarketingStatusFunctionAsync(running, new ShopMarketingStatusUpdateDto { Status = Status.Close });
+    }
+
+    [Fact]
+    public async Task Showing_a_promotion_in_the_time_of_a_shown_one_is_refused_and_changes_nothing()
+    {
+        var (_, sku2, shownId, shown) = await CreateAsync(DateTime.Now.AddDays(900), DateTime.Now.AddDays(903));
+        var inside = Promotion("其间-" + Guid.NewGuid(), DateTime.Now.AddDays(901), DateTime.Now.AddDays(902));
+        using var _ = _fixture.SignIn(Guid.NewGuid());
+        shown.Status = Status.Display;
+        Assert.True((await _service.UpdateMarketingFunctionAsync(shownId, shown)).Result);
+        Assert.True((await _service.AddMarketingFunctionAsync(inside)).Result);
+        var insideId = (await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == inside.Title)).Single().Id;
+
+        var show = Promotion(inside.Title + "改", inside.StartTime, inside.EndTime, (sku2.GoodsId, sku2.Id, 1));
+        show.Status = Status.Display;
+        Assert.False((await _service.UpdateMarketingFunctionAsync(insideId, show)).Result);
+
+        Assert.Equal((inside.Title, Status.Pending), (await _fixture.ListAsync<Marketing.Marketing>(x => x.Id == insideId)).Select(x => (x.Title, x.Status)).Single());
     }
 
     [Fact]
@@ -208,6 +229,7 @@ public class ShopMarketingAdminAppServiceTests
         Assert.False((await _service.UpdateMarketingConfigFunctionAsync(Guid.NewGuid(), new ShopMarketingConfigUpdateDto())).Result);
         var page = await _service.GetMarketingConfigPageFunctionAsync(new ShopMarketingConfigPageRequestDto { ConditionType = ShopMarketingType.NthDiscount, Title = title, MaxResultCount = 10 });
         Assert.Equal(id, Assert.Single(page.Items).Id);
+        Assert.Empty((await _service.GetMarketingConfigPageFunctionAsync(new ShopMarketingConfigPageRequestDto { ConditionType = ShopMarketingType.NthDiscount, Title = title, Status = new() { Status.Close }, MaxResultCount = 10 })).Items);
         var detail = await _service.GetMarketingConfigDetailFunctionAsync(id);
         Assert.Equal((title + "2", "{\"a\":1}"), (detail.Title, detail.Config));
         Assert.Null((await _service.GetMarketingConfigDetailFunctionAsync(Guid.NewGuid())).Title);

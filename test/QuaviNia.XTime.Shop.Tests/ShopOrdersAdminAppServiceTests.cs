@@ -1,6 +1,8 @@
 using Microsoft.AspNetCore.Http;
 using QuaviNia.XTime.Shop.Domain.Users;
 using QuaviNia.XTime.Shop.Enum;
+using QuaviNia.XTime.Shop.Marketing;
+using QuaviNia.XTime.Shop.Marketing.Dto.Admin;
 using QuaviNia.XTime.Shop.Order;
 using QuaviNia.XTime.Shop.Order.Dto.Admin;
 using QuaviNia.XTime.Site.Common;
@@ -56,6 +58,8 @@ public class ShopOrdersAdminAppServiceTests
         Assert.Equal((seed.Order.Id, "张三", "苹果"), (order.OrderId, order.UserName, order.ShopOrderGoodsDtos.Single().GoodsName));
         input.EquipmentId = null;
         Assert.Equal(seed.Order.Id, (await _service.GetOrdersPageAsync(input)).Items.Single().OrderId);
+        (input.SearchType, input.KeyWord) = (0, null);
+        Assert.Equal(seed.Order.Id, (await _service.GetOrdersPageAsync(input)).Items.Single().OrderId);
 
         _fixture.Get<IHttpContextAccessor>().HttpContext = new DefaultHttpContext();
         await Assert.ThrowsAsync<ArgumentException>(() => _service.GetOrdersPageAsync(input));
@@ -77,6 +81,23 @@ public class ShopOrdersAdminAppServiceTests
         var totalOrder = (await _fixture.ListAsync<TotalOrders>(x => x.Id == seed.TotalOrder.Id)).Single();
         Assert.Equal((OrderStatus.Completed, DeliveryStatus.DeliveryParent), (totalOrder.Status, totalOrder.DeliveryStatus));
         Assert.Equal("SF1000000001", (await _fixture.ListAsync<OrderLogistics>(x => x.OrderId == seed.Order.Id)).Single().LogisticsNo);
+    }
+
+    [Fact]
+    public async Task The_total_order_of_two_is_finished_with_the_last_of_them_delivered()
+    {
+        var seed = await OrderAsync(OrderStatus.Ship);
+        using var _ = AsAdmin(seed.Site);
+        var sibling = new Orders { No = seed.TotalOrder.TotalNo + "-2", TotalOrderId = seed.TotalOrder.Id, SiteCode = seed.Site, Status = OrderStatus.Ship, PaymentStatus = PaymentStatus.Paid };
+        await _fixture.InsertAsync(sibling);
+        var courier = new LogisticsCompanies { Name = "顺丰速运", Code = "SF" };
+        await _fixture.InsertAsync(courier);
+        var finish = new UpdateOrderStatusRequestDto { OrderStatus = OrderStatus.Finish, OrderLogistics = new() { new OrderLogisticsRequestDto { LogisticsId = courier.Id, LogisticsNo = "SF1000000002" } } };
+
+        Assert.True((await _service.UpdateOrderStatusAsync(seed.Order.Id, finish)).Result);
+        Assert.Equal(OrderStatus.Ship, (await _fixture.ListAsync<TotalOrders>(x => x.Id == seed.TotalOrder.Id)).Single().Status);
+        Assert.True((await _service.UpdateOrderStatusAsync(sibling.Id, finish)).Result);
+        Assert.Equal(OrderStatus.Completed, (await _fixture.ListAsync<TotalOrders>(x => x.Id == seed.TotalOrder.Id)).Single().Status);
     }
 
     [Fact]
@@ -117,6 +138,11 @@ public class ShopOrdersAdminAppServiceTests
         var paid = await OrderAsync(OrderStatus.PendingDelivery);
         using var __ = AsAdmin(paid.Site);
         Assert.False((await _service.UpdateOrderPriceAsync(paid.Order.Id, new UpdateOrderPriceRequestDto { TotalPayMoney = 1M })).Result);
+
+        var unshared = await OrderAsync(OrderStatus.Pay, PaymentStatus.Waitpayment);
+        using var ___ = AsAdmin(unshared.Site);
+        Assert.False((await _service.UpdateOrderPriceAsync(unshared.Order.Id, new UpdateOrderPriceRequestDto { TotalPayMoney = 1M })).Result);
+        Assert.Equal(20M, (await _fixture.ListAsync<Orders>(x => x.Id == unshared.Order.Id)).Single().TotalPayMoney);
     }
 
     [Fact]
@@ -124,9 +150,13 @@ public class ShopOrdersAdminAppServiceTests
     {
         var seed = await OrderAsync(OrderStatus.PendingDelivery);
         using var _ = AsAdmin(seed.Site);
+        seed.Order.PointDeductionMoney = 3M;
+        await _fixture.UpdateAsync(seed.Order);
+        Assert.Single((await _service.GetOrderAsync(seed.Order.Id)).ShopOrderGoodsDtos);
         await _fixture.InsertAsync(new OrderPayments { TotalOrderId = seed.TotalOrder.Id, TradeNo = "BF1", Status = PaymentStatus.Paid });
 
         var order = await _service.GetOrderAsync(seed.Order.Id);
+        Assert.Equal((3M, 3M), (order.PointDeductionMoney, order.IntegralDeductionPrice));
 
         Assert.Equal(("138****0000", 1), (order.UserAddress.Mobile, order.ShopOrderGoodsDtos.Count));
         Assert.Equal("13800000000", (await _fixture.ListAsync<OrderAddresses>(x => x.OrderId == seed.Order.Id)).Single().Mobile);
@@ -139,8 +169,21 @@ public class ShopOrdersAdminAppServiceTests
         var seed = await OrderAsync(OrderStatus.Pay, PaymentStatus.Waitpayment);
         using var _ = AsAdmin(seed.Site);
         var direct = await OrderAsync(OrderStatus.Pay, PaymentStatus.Waitpayment);
+        var cancel = new UpdateOrderStatusRequestDto { OrderStatus = OrderStatus.Cancel };
+        seed.Goods.MarketingId = Guid.NewGuid();
+        await _fixture.UpdateAsync(seed.Goods);
+        Assert.False((await _service.UpdateOrderStatusAsync(seed.Order.Id, cancel)).Result);
+        Assert.Equal(OrderStatus.Pay, (await _fixture.ListAsync<Orders>(x => x.Id == seed.Order.Id)).Single().Status);
+        using (_fixture.SignIn(Guid.NewGuid()))
+        {
+            var title = "秒杀-" + seed.Site;
+            Assert.True((await _fixture.Get<IShopMarketingAdminAppService>().CreateAsync(new ShopMarketingCreateDto { SiteCode = seed.Site, ChannelCode = seed.Channel, Title = title,
+                Type = ShopMarketingType.FlashSale, GoodsJoinType = ShopMarketingGoodsJoinType.ShopGoodsPart, StartTime = DateTime.Now, EndTime = DateTime.Now.AddDays(1), Config = "{}", GoodsList = new() })).Result);
+            seed.Goods.MarketingId = (await _fixture.ListAsync<Marketing.Marketing>(x => x.Title == title)).Single().Id;
+        }
+        await _fixture.UpdateAsync(seed.Goods);
 
-        Assert.True((await _service.UpdateOrderStatusAsync(seed.Order.Id, new UpdateOrderStatusRequestDto { OrderStatus = OrderStatus.Cancel })).Result);
+        Assert.True((await _service.UpdateOrderStatusAsync(seed.Order.Id, cancel)).Result);
         Assert.Equal("ok", await _service.CloseOrderAsync(direct.Order.Id));
         Assert.Equal("", await _service.CloseOrderAsync(direct.Order.Id));
 

@@ -119,6 +119,23 @@ public class ShopOrdersAppServiceTests
     }
 
     [Fact]
+    public async Task A_goods_cap_counts_every_sku_line_and_holds_a_first_order_too()
+    {
+        var seed = await GoodsSeed.CreateAsync(_fixture);
+        var goods = await seed.CreateAsync(seed.Request("苹果", GoodsSeed.Sku("1kg", 10M, 5), GoodsSeed.Sku("2kg", 20M, 5)));
+        var stored = (await _fixture.ListAsync<Goods.Goods>(x => x.Id == goods.GoodsId)).Single();
+        stored.ValidVolume = 2;
+        await _fixture.UpdateAsync(stored);
+        var (sku1, sku2) = (goods.SkuInfoDtos.Single(x => x.SkuName == "1kg").SkuId, goods.SkuInfoDtos.Single(x => x.SkuName == "2kg").SkuId);
+        var buyer = await _flow.BuyerOfAsync(new Buyer(seed, goods.GoodsId, sku1, default, default));
+        var bothSkus = Order(buyer, 1);
+        bothSkus.ShopOrder.ShopOrderGoodsSkuDto.Add(new ShopOrderGoodsSkuDto { SkuId = sku2, SkuGoodsCount = 2 });
+
+        await Assert.ThrowsAsync<UserFriendlyException>(() => PlaceAsync(buyer, bothSkus));
+        Assert.Equal(10M, (await PlaceAsync(buyer, Order(buyer, 1))).TotalPayMoney);
+    }
+
+    [Fact]
     public async Task My_total_order_is_shown_in_full_in_summary_and_in_my_list()
     {
         var buyer = await BuyerAsync();

@@ -5,7 +5,7 @@ using QuaviNia.XTime.Shop.Enum;
 namespace QuaviNia.XTime.Shop.Marketing.Dto.Admin;
 
 /// <summary>
-/// A page of promotions of a type (None: all), by title and statuses; group buys come whole unless GetAll.
+/// A page of promotions of a type (None: all), by title and statuses; group buys, and any list with GetAll, come whole.
 /// </summary>
 public class ShopMarketingPageRequestDto
 {
